@@ -1,0 +1,23 @@
+namespace EmbeddedHttpServer.Constants
+{
+    /// <summary>
+    /// Le type de compression de donnée en sortie
+    /// </summary>
+    public enum HttpZipTransferPolicy
+    {
+        /// <summary>
+        /// Jamais de compression
+        /// </summary>
+        Never,
+
+        /// <summary>
+        /// Automatiquement selon la taille du document
+        /// </summary>
+        Auto,
+
+        /// <summary>
+        /// Toujours la compression
+        /// </summary>
+        Always
+    }
+}

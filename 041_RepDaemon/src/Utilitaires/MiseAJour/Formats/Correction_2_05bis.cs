@@ -1,0 +1,30 @@
+using System;
+using RepGestionSQL;
+using TemplateObjet;
+
+namespace RepDaemon.Utilitaires.MiseAJour.Formats
+{
+    /// <summary>
+    /// Upgrade step labelled correctiontva at version 2.0600 that runs the 2.05bis script.
+    /// </summary>
+    class Correction_2_05bis : ConversionTable
+    {
+        protected override string Table
+        {
+            get { return "correctiontva"; }
+        }
+
+        protected override decimal Version
+        {
+            get
+            {
+                return 2.0600M;
+            }
+        }
+
+        protected override void Conversion(ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
+            ExecuteSQLScript(ConversionTraitment, "V2.V2_5.Correction_2_05bis.sql");
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using TemplateObjet;
+
+namespace RepDaemon.Utilitaires.MiseAJour.Formats
+{
+    class LotPromo_1_11 : ConversionTable
+    {
+        protected override string Table
+        {
+            get
+            {
+                return "lotpromo";
+            }
+        }
+
+        protected override decimal Version
+        {
+            get
+            {
+                return 1.11002M;
+            }
+        }
+
+        protected override void Conversion(ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
+            Progress.Todo = 5;
+            // Script failures are not passed through here, since the last argument is false.
+            this.ExecuteSQLScript(ConversionTraitment, "V1.V1_11.LotPromo_1_11.sql", false);
+            Progress.Done++;
+        }
+    }
+
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace RepDaemon.Utilitaires.MiseAJour.Formats
+{
+    /// <summary>
+    /// Step for the priofournisseur table. It adds a toption flag column with default 0.
+    /// </summary>
+    class PrioFournisseur_2_02 : ConversionTable
+    {
+        protected override string Table { get { return "priofournisseur"; } }
+        protected override decimal Version { get { return 2.0201M; } }
+
+        protected override void Conversion(TemplateObjet.ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
+            Progress.Todo = 1;
+
+            SQLCreateColumn("priofournisseur", "flag", "toption", "0", true, true);
+
+            Progress.Done++;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using RepGestionSQL;
+using TemplateObjet;
+
+namespace RepDaemon.Utilitaires.MiseAJour.Formats.V2_7
+{
+    /// <summary>
+    /// Version marker for profil at 2.0701; it has no conversion of its own.
+    /// </summary>
+    class Profil_2_07 : ConversionTable
+    {
+        protected override string Table
+        {
+            get { return "profil"; }
+        }
+
+        protected override decimal Version
+        {
+            get
+            {
+                return 2.0701M;
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using RepClient.System.NetFile;
+using RepClient.System.NetFile.Request;
+using RepCommon.CommandLineCommons;
+using RepCommon.Constantes;
+using RepCommon.NetFileCommons;
+using RepCommon.PlugIns;
+using RepCommon.Stocks;
+using RepCommon.Stocks.Isolation;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepGestionSQL;
+using RepManager;
+using RepManager.Formatages;
+using RepProcs;
+using RepStocks;
+using RepStocks.Requests.Stocks.Arrivage;
+
+namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00
+{
+    /// <summary>
+    /// Adds the exterieur flag to shops, defaulting to false.
+    /// </summary>
+    class magasin_6_03 : ConversionTable
+    {
+        protected override string Table
+        {
+            get
+            {
+                return "magasin";
+            }
+        }
+
+        protected override decimal Version
+        {
+            get
+            {
+                return 6.03M;
+            }
+        }
+
+        public override bool DoDelayed()
+        {
+            return false;
+        }
+
+        protected override bool DoTransaction()
+        {
+            return false;
+        }
+
+        protected override void CleanUp(TemplateObjet.ProgressTraitment CleanUpTraitment)
+        {
+
+        }
+
+        /// <param name="ConversionTraitment">Le Traitement</param>
+        /// <param name="Progress">Objet pour notifier la progresion</param>
+        protected override void Conversion(TemplateObjet.ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
+            Progress.Todo = 1;
+            // The default of false fills existing rows, so no shop is left without a value.
+            SQLCreateColumn("magasin", "exterieur", "boolean", "false", true, true);
+        }
+    }
+}
