@@ -3,7 +3,6 @@ using System.Diagnostics;
 
 using PlugIns;
 using TemplateObjet.ParamsControl;
-using AvForm;
 using LoadResources;
 using IOLicence;
 

@@ -25,10 +25,8 @@ namespace DynamicCodes
             CPara.GenerateExecutable = false;
             CPara.GenerateInMemory = true;
             CPara.CompilerOptions = "/optimize";
-            string CurDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string p = CurDir + Path.DirectorySeparatorChar;
-            CPara.ReferencedAssemblies.Add(p + "TemplateObjet.dll");
-            CPara.ReferencedAssemblies.Add(p + "DynamicCodes.dll");
+            // TemplateObjet and DynamicCodes are both built into this assembly.
+            CPara.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
             CompilerResults Res = CodeDomProvider.CreateProvider(Provider).CompileAssemblyFromSource(CPara, Code);
             if (Res.Errors.Count > 0)
             {

@@ -43,7 +43,7 @@ namespace logger
             /// </summary>
             async Task NextFileAsync()
             {
-                var start = StartDate.ToString("yyyyMMddHHmm");
+                var start = StartDate.ToString("yyyyMMdd");
                 var end = EndDate.ToString("yyyyMMddHHmm");
                 string nextFilename = null;
                 foreach (var f in ULogSystem.FetchLogFiles(System.GetDirectoryForNUR(NUR)))
@@ -51,8 +51,8 @@ namespace logger
                     if ((string.Compare(f, _LastFilename) > 0))
                     {
                         var lfd = ULogFile.ConvertFilenameToDetail(f);
-                        // Date tags and the bounds are both in "yyyyMMddHHmm" form, so ordinal
-                        // string comparison follows time order.
+                        // A tag is the time its file was opened and a file holds one day, so files
+                        // are kept from the start's day ("yyyyMMdd" sorts before that day's tags).
                         if ((string.Compare(lfd.DateTag, start) >= 0))
                         {
                             if ((string.Compare(lfd.DateTag, end) > 0))

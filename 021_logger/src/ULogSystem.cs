@@ -473,6 +473,7 @@ namespace logger
                     }
                 }
                 this._FilesLogs = null;
+                this._CurrentFileLog = null;
             }
         }
 
@@ -715,7 +716,7 @@ namespace logger
                     }
                     /// Fichier
                     var logItem = this.EncodeLogLine(logEntryDate, this._NUR, log._LogName, logLineLevel, remoteEndPoint, sessionID, log._CtxLogId, user, ctxId, logEntryStr);
-                    if (this._CurrentFileLog != null)
+                    if (this._CurrentFileLog != null && logLineLevel >= _LogsRecordThresold)
                     {
                         this._CurrentFileLog.Write(logEntryDate, logLineLevel, logItem, true);
                     }

@@ -64,7 +64,9 @@ namespace AlleTra
 			// 
 			// serviceController
 			// 
-			this.serviceController.ServiceName = "PeltaVo";
+			// Mono's service controller has no Close, which setting the name calls.
+			if (Environment.OSVersion.Platform != PlatformID.Unix)
+				this.serviceController.ServiceName = "PeltaVo";
 			// 
 			// MyService
 			// 
@@ -90,7 +92,8 @@ namespace AlleTra
 		protected override void OnStart(string[] args)
 		{
             // Request 10 minutes to complete the load
-            this.RequestAdditionalTime(600000);
+            try { this.RequestAdditionalTime(600000); }
+            catch { }
 
             string configFileName = _ConfigurationFile;
 

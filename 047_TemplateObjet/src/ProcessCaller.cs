@@ -116,7 +116,10 @@ using LoadResources;
         }
 
         private bool _running = false;
-        private bool _reading = false;
+        /// <summary>
+        /// Number of reader threads (stdout, stderr) still draining their pipe.
+        /// </summary>
+        private int _reading = 0;
         /// <summary>
         /// Starts the process and two reader threads without waiting; call WaitForExit to block
         /// until it ends.
@@ -146,7 +149,9 @@ using LoadResources;
             if (_process.Start())
             {
                 // Stdout and stderr are drained on separate threads so that a child that fills one
-                // pipe does not block while the other is read.
+                // pipe does not block while the other is read. Both count as reading from now on,
+                // so WaitForExit cannot return before either has started.
+                _reading = 2;
                 Thread thread1 = new Thread(new ThreadStart(ReadStdOut));
                 thread1.Start();
                 Thread thread2 = new Thread(new ThreadStart(ReadStdErr));
@@ -161,9 +166,9 @@ using LoadResources;
         public virtual void WaitForExit()
         {
             if (_process == null) return;
-            // Also waits while _reading is set, so output still buffered after the exit is
-            // delivered before returning.
-            while (!_process.HasExited || _reading)
+            // Also waits while a reader is still running, so output still buffered after the exit
+            // is delivered before returning.
+            while (!_process.HasExited || _reading > 0)
             {
                 Thread.Sleep(500);
                 // On cancellation the child is killed and CancelCheck throws CancelException out
@@ -184,7 +189,6 @@ using LoadResources;
         protected virtual void ReadStdOut()
         {
             string Buffer;
-            _reading = true;
             try {
                 // In binary mode each event reports one block of at most BinaryReadBuffer.Length
                 // bytes, not one line.
@@ -222,7 +226,7 @@ using LoadResources;
                     ExceptionOnReceived(this, ex);
                 }
             } finally {
-                _reading = false;
+                Interlocked.Decrement(ref _reading);
             }
         }
         /// <summary>
@@ -230,7 +234,6 @@ using LoadResources;
         /// </summary>
         protected virtual void ReadStdErr()
         {
-            _reading = true;
             try {
                 string Buffer;
                 while ((Buffer = _process.StandardError.ReadLine()) != null)
@@ -243,7 +246,7 @@ using LoadResources;
                     }
                 }
             } catch { }
-            finally { _reading = false; }
+            finally { Interlocked.Decrement(ref _reading); }
         }
         public void WriteLine(string Txt)
         {

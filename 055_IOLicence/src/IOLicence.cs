@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+
+namespace IOLicence
+{
+    /// <summary>
+    /// A customer's licence: the options it grants, the client specifics it enables and the
+    /// number of stores. A new licence grants nothing; no licence file can be loaded here.
+    /// </summary>
+    public class IOLicence
+    {
+        readonly Dictionary<IOLicenceOptions, string> _Options = new Dictionary<IOLicenceOptions, string>();
+        readonly HashSet<string> _Specifics = new HashSet<string>();
+
+        /// <summary>
+        /// Number of stores the licence covers.
+        /// </summary>
+        public int Magasins { get; private set; }
+
+        public bool ContainsAll(params IOLicenceOptions[] options)
+        {
+            return Array.TrueForAll(options, _Options.ContainsKey);
+        }
+
+        /// <summary>
+        /// Specifics are compared in lower case.
+        /// </summary>
+        public bool ContainsAllSpecifics(params string[] specifics)
+        {
+            return Array.TrueForAll(specifics, s => _Specifics.Contains(s.ToLower()));
+        }
+    }
+}
