@@ -17,9 +17,7 @@ using logger;
 using TemplateObjet;
 using TemplateObjet.Progression;
 using RepCommon;
-using static TemplateObjet.SQLDirectReader;
 using DataRow = System.Data.DataRow;
-using UFileType = RepCommon.UFileType;
 using NetworkLayer.Utilitaires;
 
 namespace RepGestionSQL
@@ -394,9 +392,7 @@ namespace RepGestionSQL
             if (!IsOpen)
                 throw new Exception("Le pool de connexion est fermé et ne peut délivrer de connexion.");
             DbConnection conn = null;
-            // The timeOut argument is ignored. The synchronous call always uses -1, which becomes
-            // 300000 ms.
-            await Task.Run(() => conn = GetConnection(connectTraitment, -1)).ConfigureAwait(false);
+            await Task.Run(() => conn = GetConnection(connectTraitment, timeOut)).ConfigureAwait(false);
             return conn;
         }
 
@@ -794,10 +790,9 @@ namespace RepGestionSQL
                                         catch (Exception exc)
                                         {
                                             Close(connection);
-                                            // `throw exc` resets the stack trace. The outer catch
-                                            // then wraps the exception as error 16777251 along
-                                            // with host:port.
-                                            throw exc;
+                                            // The outer catch wraps the exception as error
+                                            // 16777251 along with host:port.
+                                            throw;
                                         }
                                     }   
                                 }
@@ -918,6 +913,53 @@ namespace RepGestionSQL
             QD.Execute(SetTraitment);
         }
 
+        /// <summary>
+        /// Valeurs internes du pool, rangées dans la table internaldatas sous leur nom.
+        /// </summary>
+        public enum InternalDataTypes
+        {
+            DB_MAINTENANCE,
+            EMElementsVersion,
+            RemoteConfigurationNoMagasin,
+        }
+
+        /// <summary>
+        /// Lit une valeur interne ; DefaultValue when it is absent or NULL.
+        /// </summary>
+        public string GetInternalDataValue(ProgressTraitment tt, DbConnection SqlConnection, InternalDataTypes Type, string DefaultValue)
+        {
+            using (DbCommand command = SqlConnection.CreateCommand())
+            {
+                command.CommandText = "SELECT data_value FROM internaldatas WHERE data_name = @name";
+                _AddParameter(command, "name", Type.ToString());
+                object value = command.ExecuteScalar();
+                return value == null || value is DBNull ? DefaultValue : Convert.ToString(value);
+            }
+        }
+
+        /// <summary>
+        /// Ecrit une valeur interne, en la créant au besoin.
+        /// </summary>
+        public void SetInternalDataValue(ProgressTraitment tt, DbConnection SqlConnection, InternalDataTypes Type, string Value)
+        {
+            using (DbCommand command = SqlConnection.CreateCommand())
+            {
+                command.CommandText = "INSERT INTO internaldatas (data_name, data_value) VALUES (@name, @value) " +
+                    "ON CONFLICT (data_name) DO UPDATE SET data_value = EXCLUDED.data_value";
+                _AddParameter(command, "name", Type.ToString());
+                _AddParameter(command, "value", Value);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static void _AddParameter(DbCommand Command, string Name, object Value)
+        {
+            DbParameter parameter = Command.CreateParameter();
+            parameter.ParameterName = Name;
+            parameter.Value = Value ?? (object)DBNull.Value;
+            Command.Parameters.Add(parameter);
+        }
+
         public void SetOptimisation(ProgressTraitment tt, DbConnection SqlConnection,
             int geqo_threshold, int join_collapse_limit, int from_collapse_limit)
         {
@@ -932,7 +974,7 @@ namespace RepGestionSQL
         }
 
         public SqlAccessLockContext ObtainExclusiveAccess(ProgressTraitment LockTraitment, 
-            DbConnection SqlConnection, SqlMaintenanceOperation Reason, string Explain)
+            DbConnection SqlConnection, SqlMaintenanceOperation Reason, string Explain = null)
         {
             return ObtainExclusiveAccess(LockTraitment, SqlConnection, Reason, Explain, -1);
         }

@@ -1,0 +1,10 @@
+-- UPPER on numbers and dates: the value as text, as UPPER gives a text.
+-- The service runs this when "SELECT UPPER(0)" or "SELECT UPPER(0::double precision)" fails.
+
+CREATE OR REPLACE FUNCTION upper(smallint) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(integer) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(bigint) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(numeric) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(double precision) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(date) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION upper(timestamp) RETURNS text AS $BODY$ SELECT $1::text $BODY$ LANGUAGE sql IMMUTABLE;
