@@ -5,6 +5,9 @@ namespace EmbeddedHttpServer
     /// <summary>
     /// Type de lien réseau
     /// </summary>
+    /// <remarks>
+    /// Les appelants nomment ces quatre valeurs de plusieurs façons : les noms supplémentaires sont des alias.
+    /// </remarks>
     public enum LinkType
     {
         /// <summary>
@@ -20,6 +23,52 @@ namespace EmbeddedHttpServer
         LAN,
 
         [Description("Lien distant")]
-        WAN
+        WAN,
+
+        /// <summary>Boucle locale IPv4</summary>
+        [Description("Boucle locale")]
+        LocalIP4 = Local,
+
+        /// <summary>Boucle locale IPv6</summary>
+        [Description("Boucle locale")]
+        LocalIP6 = Local,
+
+        [Description("Boucle locale")]
+        LOCAL = Local,
+
+        [Description("Boucle locale")]
+        _LOCAL_HOST = Local,
+
+        [Description("Boucle locale")]
+        OpenLocalHost = Local,
+
+        [Description("Boucle locale")]
+        NetLocal = Local,
+
+        /// <summary>Poste de développement : la machine elle-même par la boucle locale</summary>
+        [Description("Boucle locale")]
+        LINK_DEVELOPPEMENT = Local,
+
+        [Description("Machine")]
+        INTERNAL = Host,
+
+        [Description("Machine")]
+        NamedLocal = Host,
+
+        /// <summary>Relais ou poste en local : une des adresses de la machine</summary>
+        [Description("Machine")]
+        _RELAY = Host,
+
+        [Description("Machine")]
+        Unknow = Host,
+
+        [Description("Lien local")]
+        LINK_LOCAL = LAN,
+
+        [Description("Lien local")]
+        NetPrivate = LAN,
+
+        [Description("Lien distant")]
+        ExternalConnection = WAN
     }
 }

@@ -18,6 +18,11 @@ namespace EmbeddedHttpServer.Constants
         /// <summary>
         /// Toujours la compression
         /// </summary>
-        Always
+        Always,
+
+        /// <summary>
+        /// Compression si le client la prend en charge, selon la taille du document (alias de <see cref="Auto"/>)
+        /// </summary>
+        IfSupported = Auto
     }
 }
