@@ -152,7 +152,9 @@ namespace RepDaemon.Tests
                 SqlAccessLockContext lockContext = pool.ObtainExclusiveAccess(tt, kept, SqlMaintenanceOperation.Check, "test");
                 Assert.Equal(SqlMaintenanceOperation.Check, pool.ExclusiveLockReason);
                 Assert.Equal(ConnectionState.Closed, other.State);
-                await Assert.ThrowsAsync<TimeoutException>(() => pool.GetConnectionAsync(new ProgressTraitment(), 1500));
+                // Waited on synchronously: the lock belongs to this thread, which must not run the
+                // pool's task.
+                Assert.Throws<TimeoutException>(() => pool.GetConnectionAsync(new ProgressTraitment(), 1500).GetAwaiter().GetResult());
 
                 pool.ReleaseExclusiveAccess(lockContext);
                 Assert.Equal(SqlMaintenanceOperation.None, pool.ExclusiveLockReason);
