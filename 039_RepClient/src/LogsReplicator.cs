@@ -139,7 +139,7 @@ namespace RepClient
                 try
                 {
                     // When disconnected nothing is sent; the next timer tick tries again.
-                    if ((_Replicateur.LinkState & Constantes.RepLinkStatus.Connected) != Constantes.RepLinkStatus.Connected)
+                    if ((_Replicateur.LinkState & RepStream.StreamState.Connected) != RepStream.StreamState.Connected)
                     {
                         _Sending = false;
                         return;
@@ -158,8 +158,7 @@ namespace RepClient
                         {
                             doing.SetProgress("init.");
                             // The pass repeats only when a stream hit its per-request limit; a
-                            // pass that failed and waited also repeats, since the flag is still
-                            // the forced value.
+                            // pass that failed waits, then leaves the next try to the timer.
                             hasNewLog = false;
                             try
                             {
@@ -229,9 +228,8 @@ namespace RepClient
                                                     break;
                                                 stream.WriteLine(line.OriginalLine);
 
-                                                // Post-decrement writes 10001 lines before stopping;
-                                                // the rest go in the next pass of the outer loop.
-                                                if (compteMaxLogParRequete-- <= 0)
+                                                // The rest go in the next pass of the outer loop.
+                                                if (--compteMaxLogParRequete <= 0)
                                                 {
                                                     hasNewLog |= FORCE_HAS_NEW_LOG;
                                                     break;

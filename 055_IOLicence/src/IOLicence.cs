@@ -13,6 +13,16 @@ namespace IOLicence
         readonly HashSet<string> _Specifics = new HashSet<string>();
 
         /// <summary>
+        /// Identifier (root name) of the licence; empty while none is loaded.
+        /// </summary>
+        public string LicenceID { get; private set; } = "";
+
+        /// <summary>
+        /// Name of the customer the licence is granted to; empty while none is loaded.
+        /// </summary>
+        public string Name { get; private set; } = "";
+
+        /// <summary>
         /// Number of stores the licence covers.
         /// </summary>
         public int Magasins { get; private set; }
