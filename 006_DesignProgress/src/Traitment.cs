@@ -437,7 +437,7 @@ namespace DesignProgress
                     }
                     else
                     {
-                        logger.ULog.AppLog.Log((Err is CancelException) ? logger.LogLevel.log : logger.LogLevel.err, Err);
+                        logger.ULog.AppLog.Log((Err is CancelException) ? logger.LogLevel.INFO : logger.LogLevel.ERR, Err);
                     }
                 }
             }
@@ -499,7 +499,7 @@ namespace DesignProgress
             if (_InvokeCtrl != null && !_InvokeCtrl.InvokeRequired)
             {
                 int c = 400;
-                while (!_InvokeCtrl.IsHandleCreated && this._CancelFlag== CancelExecutionFlag.None)
+                while (!_InvokeCtrl.IsHandleCreated && this._CancelFlag== CancelExecutionFlag.NoAbort)
                 {
                     Thread.Sleep(10);
                     //Si on attend trop longtemps le formulaire actif d'appel, c'est vraiment suspect, on émet une remontée d'erreur

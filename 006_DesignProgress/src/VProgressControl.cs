@@ -548,6 +548,8 @@ namespace DesignProgress
                 {
                     components.Dispose();
                 }
+                // The render timer is not in components, and would tick on after the control.
+                vTimerRender.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -6,9 +6,6 @@ using System.ComponentModel;
 using AvForm;
 using VReport.Formaters;
 using VReport.Formaters.Layout;
-using VReport.Formaters.Const;
-using VReport.Providers;
-using VReport.Providers.Filtre;
 
 using MelnoBex;
 using LienSGBDM.Impressions;

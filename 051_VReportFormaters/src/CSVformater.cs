@@ -22,14 +22,15 @@ namespace VReport.Formaters
 
         public void SetParameters(IParamsValues UserParams)
         {
-            Separator = UserParams.GetString("SepOptionsListes");
+            // An empty separator or decimal mark keeps the default, so fields stay apart and
+            // decimals keep their mark.
+            Separator = UserParams.GetString("SepOptionsListes") is string sep && sep != "" ? sep : Separator;
             Cote = UserParams.GetString("Paramscote");
             SpeMillier = UserParams.GetString("Paramsspemillier");
-            // An empty thousands mark would make Replace(SpeMillier, "") throw, so a space is used
-            // instead.
+            // Values are written without thousands mark; an empty one is still read as a space.
             if (SpeMillier == "")
                 SpeMillier = " ";
-            SpeDecimal = UserParams.GetString("Paramsspedecimal");
+            SpeDecimal = UserParams.GetString("Paramsspedecimal") is string dec && dec != "" ? dec : SpeDecimal;
         }
 
         public CSVFormater(String Filename, IParamsValues UserParams)
@@ -141,32 +142,31 @@ namespace VReport.Formaters
                 case ElementFieldType.UnitPrice:
                 case ElementFieldType.Quantity:
 
-                    // Invariant formatting gives "." as decimal mark, which is then swapped for
-                    // SpeDecimal; narrow no-break spaces and the thousands mark are removed first,
-                    // so "." must not be that mark.
+                    // Invariant formatting without group separator gives "." as decimal mark,
+                    // which is then swapped for SpeDecimal.
                     if (Data != null)
-                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}",Data).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
+                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}",Data).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Multiplic:
                     if (Data != null)
-                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:n4}",
-                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
+                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F4}",
+                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Decimal:
                     if (Data != null)
-                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:n2}",
-                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
+                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}",
+                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Percentage:
                     if (Data != null)
-                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:n2}",
-                                    (Convert.ToDecimal(Data) * 100)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
+                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}",
+                                    (Convert.ToDecimal(Data) * 100)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
@@ -247,6 +247,14 @@ namespace VReport.Formaters
                 _FileStream.WriteLine(SB.ToString().Substring(1));
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Writes the data set that a printable formater was given.
+        /// </summary>
+        public void Render(PrintableFormater Formater)
+        {
+            Render(Formater.ReportDataSet);
         }
 
         public override void Render(DataSet DataSet)

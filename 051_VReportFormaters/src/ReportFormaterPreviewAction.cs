@@ -15,7 +15,8 @@ namespace VReport.Formaters
 
         public enum TypeAction
         {
-            Integer
+            Integer,
+            Numeric = Integer
         }
 
         public delegate Boolean TestEventHandler();

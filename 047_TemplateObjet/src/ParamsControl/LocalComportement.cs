@@ -4,7 +4,7 @@ namespace TemplateObjet.ParamsControl
 {
     /// <summary>
     /// How the program behaves for the session whose values it belongs to: number of decimals
-    /// shown, rounding of amounts.
+    /// shown, rounding of amounts, theme of the windows.
     /// </summary>
     public class LocalComportement
     {
@@ -23,9 +23,15 @@ namespace TemplateObjet.ParamsControl
         /// </summary>
         public Arrondi Arrondi { get; set; } = new Arrondi();
 
+        /// <summary>
+        /// Fonts and colours of the windows, read from the same values.
+        /// </summary>
+        public Theme Theme { get; private set; }
+
         public LocalComportement(IParamsValues paramsValues)
         {
             ParamsValues = paramsValues;
+            Theme = new Theme(paramsValues);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Framework;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;

@@ -24,5 +24,15 @@ namespace MelnoBex.Templates
 		CronTab,
 		See,
 		Clone,
+		Refuser,
+		Assistant,
+		BTN_MOINS,
+		Niveau2,
+		/// <summary>
+		/// French names that the windows use for the same templates.
+		/// </summary>
+		Ok = OK,
+		Annuler = Cancel,
+		Fermer = Close,
 	}
 }
