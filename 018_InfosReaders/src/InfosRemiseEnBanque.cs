@@ -128,8 +128,8 @@ namespace InfosReaders
 			entrem._Date = StringSQL.FromSQLDateTime(DataReader.GetString(DataReader.GetOrdinal(entremisebanque_alias + "_date")));
 			entrem._CodeRemise = DataReader.GetString(DataReader.GetOrdinal(entremisebanque_alias + "_code_remise"));
 			entrem._Libelle = DataReader.GetString(DataReader.GetOrdinal(entremisebanque_alias + "_libelle"));
-			// The left joins give null columns when the account is missing, and GetString throws
-			// on those, so a slip without an account fails to load.
+			// The left joins give null columns when the account is missing; the slip then gets an
+			// empty account.
 			entrem._CompteBancaire = InfosCompteBancaire.CreateFromDataReader(compte_alias, banque_alias, banquepays_alias, DataReader, antiDoubleInstances);
 			// antiDoubleInstances may be null. Each record is then built as its own instance.
 			if (antiDoubleInstances != null)

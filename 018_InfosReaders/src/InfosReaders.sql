@@ -1,0 +1,75 @@
+-- Tables the InfosReaders read besides the system tables of baseSOS.sql (societe, magasin,
+-- pays), in their first form.
+
+CREATE TABLE monnaies (
+	no_monnaies BIGINT NOT NULL PRIMARY KEY,
+	nom VARCHAR(50) NOT NULL DEFAULT '',
+	symbole VARCHAR(10) NOT NULL DEFAULT '',
+	code_int VARCHAR(3) NOT NULL DEFAULT '',
+	code_int_a VARCHAR(3) NOT NULL DEFAULT '',
+	flag INTEGER NOT NULL DEFAULT 0,
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE banque (
+	no_banque BIGINT NOT NULL PRIMARY KEY,
+	no_pays BIGINT,
+	nom VARCHAR(50) NOT NULL DEFAULT '',
+	adresse1 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse2 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse3 VARCHAR(38) NOT NULL DEFAULT '',
+	code_postal VARCHAR(10) NOT NULL DEFAULT '',
+	ville VARCHAR(64) NOT NULL DEFAULT '',
+	flag INTEGER NOT NULL DEFAULT 0,
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE comptebanque (
+	no_comptebanque BIGINT NOT NULL PRIMARY KEY,
+	no_banque BIGINT,
+	nom VARCHAR(50) NOT NULL DEFAULT '',
+	domiciliation VARCHAR(50) NOT NULL DEFAULT '',
+	codebanque VARCHAR(5) NOT NULL DEFAULT '',
+	codeguichet VARCHAR(5) NOT NULL DEFAULT '',
+	numerocompte VARCHAR(11) NOT NULL DEFAULT '',
+	clerib VARCHAR(2) NOT NULL DEFAULT '',
+	typebanque INTEGER NOT NULL DEFAULT 0,
+	flag INTEGER NOT NULL DEFAULT 0,
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE entremisebanque (
+	no_entremisebanque BIGINT NOT NULL PRIMARY KEY,
+	no_comptebanque BIGINT,
+	date DATE NOT NULL DEFAULT CURRENT_DATE,
+	code_remise VARCHAR(20) NOT NULL DEFAULT '',
+	libelle VARCHAR(50) NOT NULL DEFAULT '',
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE code (
+	no_code BIGINT NOT NULL PRIMARY KEY,
+	code VARCHAR(20) NOT NULL,
+	type INTEGER NOT NULL DEFAULT 0,
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE vendeur (
+	no_vendeur BIGINT NOT NULL PRIMARY KEY,
+	code_vendeur INTEGER NOT NULL UNIQUE,
+	no_magasin BIGINT,
+	no_pays BIGINT,
+	no_code BIGINT,
+	nom VARCHAR(50) NOT NULL DEFAULT '',
+	prenom VARCHAR(50) NOT NULL DEFAULT '',
+	adresse1 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse2 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse3 VARCHAR(38) NOT NULL DEFAULT '',
+	code_postal VARCHAR(10) NOT NULL DEFAULT '',
+	ville VARCHAR(64) NOT NULL DEFAULT '',
+	tel1 VARCHAR(20) NOT NULL DEFAULT '',
+	tel2 VARCHAR(20) NOT NULL DEFAULT '',
+	mail1 VARCHAR(255) NOT NULL DEFAULT '',
+	info TEXT NOT NULL DEFAULT '',
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);

@@ -1,0 +1,130 @@
+namespace TemplateObjet.API
+{
+    using System.Net;
+    using System.Text;
+    using System.Text.RegularExpressions;
+
+    /// <summary>
+    /// Mise en forme des textes lus de la base pour l'affichage, et textes mis dans du SQL ou du
+    /// HTML. Labels are stored in lower case; these helpers give them their display case.
+    /// </summary>
+    public static class FormatString
+    {
+        private static readonly Regex _Mail = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        private static readonly Regex _Numeric = new Regex("^[0-9]+$");
+
+        /// <summary>
+        /// Style d'affichage d'un libellé : "banque du rhone" gives "Banque du rhone". Callers pass
+        /// any stored label (names, brands, levels, task names) and show the result; the plainest
+        /// reading is the label with its first letter in capitals. Null gives "".
+        /// </summary>
+        public static string Style(string Value)
+        {
+            if (Value == null)
+                return "";
+            return UcFirst(Value);
+        }
+
+        /// <summary>
+        /// Style d'un prénom : each part, between spaces or hyphens, starts with a capital and goes
+        /// on in lower case; "jean-PIERRE" gives "Jean-Pierre". Null gives "".
+        /// </summary>
+        public static string StylePrenom(string Value)
+        {
+            if (Value == null)
+                return "";
+            StringBuilder sb = new StringBuilder(Value.Length);
+            bool start = true;
+            foreach (char c in Value)
+            {
+                sb.Append(start ? char.ToUpperInvariant(c) : char.ToLowerInvariant(c));
+                start = char.IsWhiteSpace(c) || c == '-';
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Première lettre en capitale, le reste inchangé : "lyon" gives "Lyon". Null stays null.
+        /// </summary>
+        public static string UcFirst(this string Value)
+        {
+            if (string.IsNullOrEmpty(Value))
+                return Value;
+            return char.ToUpperInvariant(Value[0]) + Value.Substring(1);
+        }
+
+        /// <summary>
+        /// Première lettre de chaque mot en capitale, le reste inchangé : "paris nord" gives
+        /// "Paris Nord". Null stays null.
+        /// </summary>
+        public static string UcWords(string Value)
+        {
+            if (Value == null)
+                return null;
+            StringBuilder sb = new StringBuilder(Value.Length);
+            bool start = true;
+            foreach (char c in Value)
+            {
+                sb.Append(start ? char.ToUpperInvariant(c) : c);
+                start = char.IsWhiteSpace(c);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Double les quotes, pour une valeur mise entre quotes dans du SQL : "l'eau" gives
+        /// "l''eau". Null stays null.
+        /// </summary>
+        public static string SqlEscape(this string Value)
+        {
+            return Value?.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Texte sûr dans du HTML, contenu ou valeur d'attribut entre quotes : &amp;, &lt;, &gt;,
+        /// " and ' become entities. Null gives "".
+        /// </summary>
+        public static string Escape(this string Value)
+        {
+            return WebUtility.HtmlEncode(Value ?? "");
+        }
+
+        /// <summary>
+        /// Adresse mail de forme nom@domaine.ext, sans espace. Null gives false.
+        /// </summary>
+        public static bool IsMail(string Value)
+        {
+            return Value != null && _Mail.IsMatch(Value);
+        }
+
+        /// <summary>
+        /// Chiffres seuls, au moins un : "0123" is numeric, "12.5", "-1" and "" are not.
+        /// </summary>
+        public static bool IsNumeric(string Value)
+        {
+            return Value != null && _Numeric.IsMatch(Value);
+        }
+
+        /// <summary>
+        /// Première chaîne ni nulle ni vide, "" if there is none.
+        /// </summary>
+        public static string PremiereChaineNonVide(params string[] Values)
+        {
+            foreach (string value in Values)
+            {
+                if (!string.IsNullOrEmpty(value))
+                    return value;
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Aligne à droite sur Width caractères, with spaces on the left; a longer text is kept
+        /// whole.
+        /// </summary>
+        public static string PadLeft(string Value, int Width)
+        {
+            return (Value ?? "").PadLeft(Width);
+        }
+    }
+}
