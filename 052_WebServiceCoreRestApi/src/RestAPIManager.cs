@@ -347,7 +347,7 @@ namespace WebServiceCore.RestApi
             }
             catch (Exception e)
             {
-                _Logs.Log(LogLevel.ERROR, "Impossible d'ajouter l'API de type {0}", e, type.Name);
+                _Logs.Log(LogLevel.ERR, "Impossible d'ajouter l'API de type {0}", e, type.Name);
             }
         }
 
@@ -423,7 +423,7 @@ namespace WebServiceCore.RestApi
                         }
                         catch (Exception e)
                         {
-                            _Logs.Log(LogLevel.ERROR, "Impossible d'ajouter le type {0}", e, t.Name);
+                            _Logs.Log(LogLevel.ERR, "Impossible d'ajouter le type {0}", e, t.Name);
                         }
                     }
                 }
@@ -431,11 +431,11 @@ namespace WebServiceCore.RestApi
                 {
                     try
                     {
-                        _Logs.Log(LogLevel.ERROR, "Impossible de charger un assembly {0}", e, currentAssembly.GetName().Name);
+                        _Logs.Log(LogLevel.ERR, "Impossible de charger un assembly {0}", e, currentAssembly.GetName().Name);
                     }
                     catch
                     {
-                        _Logs.Log(LogLevel.ERROR, "Impossible de charger un assembly !", e);
+                        _Logs.Log(LogLevel.ERR, "Impossible de charger un assembly !", e);
                     }
                 }
             }
@@ -730,7 +730,7 @@ namespace WebServiceCore.RestApi
 
                 if (lnk.Request.QueryData["format"] == "md")
                 {
-                    lnk.ConfigureResponseString(apiDocBuilder, "text/markdown; charset=uf8", responseCode);
+                    lnk.ConfigureResponseString(apiDocBuilder, "text/markdown; charset=utf-8", responseCode);
                 }
                 else
                 {
@@ -846,7 +846,7 @@ namespace WebServiceCore.RestApi
             lnk.SetHeader("Access-Control-Expose-Headers", "*");
             lnk.SetHeader("Access-Control-Max-Age", "43200"); // 12h
             lnk.SetHeader("Permissions-Policy", "camera=(self), clipboard-read=(self), clipboard-write=(self)");
-            lnk.SetHeader("X-Content-Type-Options", "no-sniff");
+            lnk.SetHeader("X-Content-Type-Options", "nosniff");
         }
 
         private void ConfigureResponse(HttpResponse response, HttpStatusCode responseCode, ReturnDataCoding dataEncoding, object resultToSerialize)
@@ -1354,7 +1354,7 @@ namespace WebServiceCore.RestApi
 
                     if (errEx is null || (errEx is not null && !errEx.APIError))
                     {
-                        lnk.Request.Logs.Log(LogLevel.WARNING, "Erreur à l'exécution de l'API {0}", ex, lnk.Request.URI.AbsolutePath);
+                        lnk.Request.Logs.Log(LogLevel.WARN, "Erreur à l'exécution de l'API {0}", ex, lnk.Request.URI.AbsolutePath);
                     }
 
                     HttpStatusCode status = HttpStatusCode.InternalServerError;

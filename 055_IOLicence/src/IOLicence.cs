@@ -11,6 +11,28 @@ namespace IOLicence
     {
         readonly Dictionary<IOLicenceOptions, string> _Options = new Dictionary<IOLicenceOptions, string>();
         readonly HashSet<string> _Specifics = new HashSet<string>();
+        readonly List<OriginalToken> _OriginalTokens = new List<OriginalToken>();
+
+        /// <summary>
+        /// Seat tokens the licence grants; none while no licence is loaded.
+        /// </summary>
+        public IEnumerable<OriginalToken> OriginalTokens
+        {
+            get { return _OriginalTokens; }
+        }
+
+        /// <summary>
+        /// Number of tokens the licence grants, for every kind (0 for the kinds it does not grant).
+        /// </summary>
+        public Dictionary<TokenKind, int> NbOriginalTokens()
+        {
+            var result = new Dictionary<TokenKind, int>();
+            foreach (TokenKind kind in Enum.GetValues(typeof(TokenKind)))
+                result[kind] = 0;
+            foreach (var token in _OriginalTokens)
+                result[token.Kind]++;
+            return result;
+        }
 
         /// <summary>
         /// Identifier (root name) of the licence; empty while none is loaded.

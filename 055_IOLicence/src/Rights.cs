@@ -39,6 +39,14 @@ namespace IOLicence
             return Array.Exists(rights, Contains);
         }
 
+        /// <summary>
+        /// True when all the rights of one of the sets are held.
+        /// </summary>
+        public bool Contains(CSTRights[][] rightSets)
+        {
+            return Array.Exists(rightSets, ContainsAll);
+        }
+
         public bool ContainsAll(params CSTRights[] rights)
         {
             return Array.TrueForAll(rights, Contains);

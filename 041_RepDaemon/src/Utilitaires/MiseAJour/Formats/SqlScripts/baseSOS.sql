@@ -24,9 +24,11 @@ CREATE TABLE mappage (
 	PRIMARY KEY (nomtable, vno_interne)
 );
 
+CREATE SEQUENCE op_oa_seq;
+
 CREATE TABLE operations (
 	op_id BIGINT NOT NULL PRIMARY KEY,
-	oa BIGINT,
+	oa BIGINT DEFAULT nextval('op_oa_seq'),
 	priority INTEGER NOT NULL DEFAULT 0,
 	typeop INTEGER NOT NULL DEFAULT 0,
 	opsize INTEGER NOT NULL DEFAULT 0,
@@ -112,6 +114,14 @@ CREATE TABLE rep_replicateur (
 	map_point TEXT,
 	map_point_date TIMESTAMP,
 	quarantaine SMALLINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE rep_sync (
+	no_rep_sync BIGINT NOT NULL PRIMARY KEY,
+	no_rep_replicateur BIGINT NOT NULL,
+	date_request TIMESTAMP NOT NULL DEFAULT now(),
+	date_modif TIMESTAMP NOT NULL DEFAULT now(),
+	state INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE rep_token (

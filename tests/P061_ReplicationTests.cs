@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using Npgsql;
+using NetworkLayer.Utilitaires;
+using RepCommon;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using TemplateObjet;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    public class P061_ReplicationTests : IClassFixture<P061_ReplicationTests.Databases>
+    {
+        /// <summary>
+        /// Two databases of their own (two replicators) on the server named by PGHOST, PGPORT and
+        /// PGUSER, made from the shipped baseSOS.sql plus a small business table, dropped at the end.
+        /// </summary>
+        public class Databases : IDisposable
+        {
+            public readonly string First = "repdaemon_test_" + Guid.NewGuid().ToString("N");
+            public readonly string Second = "repdaemon_test_" + Guid.NewGuid().ToString("N");
+
+            public Databases()
+            {
+                string schema;
+                using (var reader = new StreamReader(typeof(Operation).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
+                    schema = reader.ReadToEnd();
+                foreach (string name in new[] { First, Second })
+                {
+                    using (var conn = Open("postgres"))
+                        Execute(conn, "CREATE DATABASE " + name);
+                    using (var conn = Open(name))
+                    {
+                        Execute(conn, schema);
+                        Execute(conn, "CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
+                    }
+                }
+            }
+
+            public NpgsqlConnection Open(string database)
+            {
+                var url = new VNWURL();
+                url.Protocol = "postgres";
+                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
+                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
+                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
+                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
+                url.Path = database;
+                var conn = StringSQL.CreateConnection(url);
+                conn.Open();
+                return conn;
+            }
+
+            public static void Execute(NpgsqlConnection conn, string sql)
+            {
+                using (var command = new NpgsqlCommand(sql, conn))
+                    command.ExecuteNonQuery();
+            }
+
+            public static object Scalar(NpgsqlConnection conn, string sql)
+            {
+                using (var command = new NpgsqlCommand(sql, conn))
+                    return command.ExecuteScalar();
+            }
+
+            public void Dispose()
+            {
+                using (var conn = Open("postgres"))
+                    foreach (string name in new[] { First, Second })
+                        Execute(conn, "DROP DATABASE " + name + " WITH (FORCE)");
+            }
+        }
+
+        private readonly Databases _Db;
+
+        public P061_ReplicationTests(Databases db)
+        {
+            _Db = db;
+        }
+
+        private static RepEnvironment Replicator(long nur)
+        {
+            return new RepEnvironment(null) { NUR = nur };
+        }
+
+        [Fact]
+        public void OperationAppliesItsInstructionsInOneTransactionAndRecordsItself()
+        {
+            using (var conn = _Db.Open(_Db.First))
+            {
+                var op = new Operation();
+                op.Instructions.Add(new InsInsertMagic("article", new Field("code", "A1"), new Field("libelle", "Chemise")));
+                op.Instructions.Add(new InstructionUpdateWithCondition("article", new Field[] { new Field("qte", 3) }, "code = '{0}'", new Field[] { new Field("code", "A1") }, false));
+
+                NoReturns result = op.TraitementOperation(new ProgressTraitment(), Replicator(5), conn);
+
+                Assert.Equal(2, result.NbModifs);
+                long no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'A1' AND qte = 3"));
+                Assert.Equal(5, no & 0x3FFF);
+                Assert.Equal(op.Job.Id, Convert.ToUInt64(Databases.Scalar(conn, "SELECT op_id FROM operations WHERE flag = 0 AND instruction LIKE '%A1%'")));
+            }
+        }
+
+        [Fact]
+        public void FailingInstructionRollsTheWholeOperationBack()
+        {
+            using (var conn = _Db.Open(_Db.First))
+            {
+                long operations = Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM operations"));
+                var op = new Operation();
+                op.Instructions.Add(new InsInsertMagic("article", new Field("code", "B1")));
+                op.Instructions.Add(new InstSQL("UPDATE article SET qte = 'many' WHERE code = 'B1'"));
+
+                Assert.ThrowsAny<Exception>(() => op.TraitementOperation(new ProgressTraitment(), Replicator(5), conn));
+
+                Assert.Equal(0L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM article WHERE code = 'B1'")));
+                Assert.Equal(operations, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM operations")));
+                Assert.Equal(0UL, op.Job.Id);
+            }
+        }
+
+        [Fact]
+        public void OperationSentToAnotherReplicatorReplaysThereTheSameWay()
+        {
+            string sent;
+            long no;
+            ulong id;
+            using (var conn = _Db.Open(_Db.First))
+            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), Replicator(5), conn))
+            {
+                var article = new MagicField("no_article");
+                ctx.SendToReplicateur(new Instructions
+                {
+                    new InsInsertMagic("article", article, new Field("code", "C1")),
+                    new InsUpdateMagic("article", new Field("libelle", "Pull"), MagicNumber.CreateMagic(article.MagicID)),
+                });
+                no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'C1' AND libelle = 'Pull'"));
+                id = Convert.ToUInt64(Databases.Scalar(conn, "SELECT max(op_id) FROM operations"));
+                sent = RepJob.LoadFromBase(ctx.ProgressTraitment, conn, id).ToXml();
+            }
+
+            using (var conn = _Db.Open(_Db.Second))
+            {
+                var received = new Operation(RepJob.LoadFromXMLWithError(sent));
+                received.TraitementOperation(new ProgressTraitment(), Replicator(7), conn, RepJob.OperationWay.Received);
+
+                Assert.Equal(no, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'C1' AND libelle = 'Pull'")));
+                Assert.Equal((int)OperationFlag.OPFlag_Received, Convert.ToInt32(Databases.Scalar(conn, "SELECT flag FROM operations WHERE op_id = " + id)));
+
+                var again = new Operation(RepJob.LoadFromXMLWithError(sent));
+                again.TraitementOperation(new ProgressTraitment(), Replicator(7), conn, RepJob.OperationWay.Received);
+                Assert.True(again.DejaTraitee);
+            }
+        }
+    }
+}
