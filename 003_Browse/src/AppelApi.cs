@@ -1,5 +1,5 @@
 using System;
-using RepDaemon.WebService2.ConnecteurWebFrom;
+using static RepDaemon.WebService2.ConnecteurWebFrom;
 using System.Web;
 using System.CodeDom;
 
@@ -11,7 +11,7 @@ namespace Browse
         {
             String Host = LienSGBDM.SGBDM.Replicateur.Host;
             if (Host.IndexOf(":")>=0) Host = "[" + Host + "]";
-            return LienSGBDM.SGBDM.Replicateur.WebAPI.WebServiceURI;
+            return Host;
         }
 
         public static String UriConnect(ComAPIBrowser ComAPIBrowser, out String Post)

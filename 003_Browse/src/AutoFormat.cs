@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using Listes;
 using RepCommon.Formats;
-using RepDaemon;
 using norteRo.Metier.Mouvement;
 
 namespace Browse
@@ -430,13 +429,12 @@ namespace Browse
                 case FormatHeaderType.SymboleMonnaies:
                     if (c != null)
                     {
-                        // The empty and plain-alias branches append to the existing ChampSQL, so
-                        // the price field must already be set before this kind is applied. The '_'
-                        // branch assigns instead of appending.
+                        // Every branch appends to the existing ChampSQL, so the price field must
+                        // already be set before this kind is applied.
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL += ", symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = string.Format(", {0}.symbole", alias[0].Trim());
+                            c.ChampSQL += string.Format(", {0}.symbole", alias[0].Trim());
                         else
                             c.ChampSQL += string.Format(", {0}.symbole", alias[0].Trim());
                     }
@@ -659,14 +657,14 @@ namespace Browse
                     if (c != null)
                     {
                         // Every tariff kind selects its price column plus the currency symbol. The
-                        // prefixed forms need a second alias for the symbol table. For example,
-                        // "a" and "m" give "a.pva, m.t_symbole".
+                        // second alias names the symbol table: "a" and "m" give "a.pva,
+                        // m.t_symbole"; with one alias the symbol is read from the same table.
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pva, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     // The tariff title and visibility are both driven by the matching
                     // UTarification setting.
@@ -682,9 +680,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvb, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationB;
                     PDisplayTarificationB(Column, EventArgs.Empty);
@@ -698,9 +696,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvc, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationC;
                     PDisplayTarificationC(Column, EventArgs.Empty);
@@ -714,9 +712,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvd, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationD;
                     PDisplayTarificationD(Column, EventArgs.Empty);
@@ -730,9 +728,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pve, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationE;
                     PDisplayTarificationE(Column, EventArgs.Empty);
@@ -746,9 +744,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvf, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[1].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationF;
                     PDisplayTarificationF(Column, EventArgs.Empty);
@@ -880,17 +878,30 @@ namespace Browse
                 case FormatHeaderType.AddSymboleMonnaies:
                     if (c != null)
                     {
-                        // As with SymboleMonnaies, the empty and plain forms append the symbol to
-                        // the field already set, while the '_' form assigns.
+                        // As with SymboleMonnaies, every form appends the symbol to the field
+                        // already set.
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL += ", t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = string.Format(", {0}.t_symbole", alias[0].Trim());
+                            c.ChampSQL += string.Format(", {0}.t_symbole", alias[0].Trim());
                         else
                             c.ChampSQL += string.Format(", {0}.t_symbole", alias[0].Trim());
                     }
                     Column.FormatChamp = ColumnCasing.NPrix;
                     Column.procStyle = ProcedureFormatage.PPrix;
+                    break;
+                case FormatHeaderType.Entier:
+                    // Entier and Decimal only format the field the column already reads; the
+                    // alias is not read.
+                    Column.FormatChamp = ColumnCasing.Numeric;
+                    Column.procStyle = ProcedureFormatage.PCode;
+                    break;
+                case FormatHeaderType.Decimal:
+                    Column.FormatChamp = ColumnCasing.PRIX;
+                    Column.procStyle = ProcedureFormatage.PPrix;
+                    break;
+                case FormatHeaderType.Recherche:
+                    Column.FormatChamp = ColumnCasing.Recherche;
                     break;
             }
         }

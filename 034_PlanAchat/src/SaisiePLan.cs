@@ -1,13 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PlugIn;
 using AvForm;
 using Templates;
-using VirtualTable;
-using DataSetGestion;
-using Service;
-using ProxyMDE;
-using Filtres;
 
 namespace PlanAchat
 {

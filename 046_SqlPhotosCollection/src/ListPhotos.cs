@@ -8,7 +8,7 @@ namespace SqlPhotosCollection
     /// </summary>
     internal class ListPhotos : Listes.BrowseMem<norroZo.Utilitaire.MetierSequencePhoto.Photo>
     {
-        public Dictionary<uint, int> DicStyle = new Dictionary<uint, int>();
+        public Dictionary<long, int> DicStyle = new Dictionary<long, int>();
         public ListPhotos()
         {
             this.AppelLigneParLigne += (List<norroZo.Utilitaire.MetierSequencePhoto.Photo> Liste, norroZo.Utilitaire.MetierSequencePhoto.Photo DonneeDansListe, Listes.BListViewItem Ligne) =>

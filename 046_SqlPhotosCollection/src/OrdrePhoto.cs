@@ -1,7 +1,7 @@
 using AvForm;
 using Listes;
 using Listes.DragDroppers;
-using norroZo.Utilitaire.MetierSequencePhoto;
+using static norroZo.Utilitaire.MetierSequencePhoto;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,0 +1,11 @@
+// Stand-in for GeckoFX (the embedded Firefox engine of 050_VegaGecko64), which no package
+// registry serves: a no-op engine, so the program runs under Mono without starting a browser.
+namespace Gecko.Certificates
+{
+    /// <summary>
+    /// A server's certificate.
+    /// </summary>
+    public class Certificate
+    {
+    }
+}
