@@ -91,6 +91,18 @@ namespace RepClient
         /// <summary>Ne pas précharger les numéros maximum des tables au démarrage</summary>
         public bool SkipMaxTablePreLoading;
 
+        /// <summary>Répondre aux commandes SOAP (commande soap)</summary>
+        public bool HandleSOAP;
+
+        /// <summary>Identifiant de l'accès superviseur des commandes SOAP ("" : aucun)</summary>
+        public string SOAPSuperAccessLogin = "";
+
+        /// <summary>Mot de passe de l'accès superviseur des commandes SOAP</summary>
+        public string SOAPSuperAccessPassword = "";
+
+        /// <summary>Autoriser les tests de non-régression (commande regressiontests)</summary>
+        public bool AllowRegressionsTests;
+
         /// <summary>Configuration tenue par le superviseur (copie locale)</summary>
         public RepRemoteConfig RemoteConfiguration = new RepRemoteConfig();
 

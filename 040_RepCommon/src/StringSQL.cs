@@ -139,6 +139,15 @@ namespace RepCommon
 		}
 
 		/// <summary>
+		/// Tableau de nombres sous la forme que PostgreSQL lit pour une colonne tableau : { 1, 2.5 }
+		/// gives "{1,2.5}", an empty array "{}", a null element NULL.
+		/// </summary>
+		public static string FormatSQLNumericArray(this Array Values)
+		{
+			return "{" + string.Join(",", Values.Cast<object>().Select(v => v == null || v is DBNull ? "NULL" : Convert.ToString(v, CultureInfo.InvariantCulture))) + "}";
+		}
+
+		/// <summary>
 		/// Liste pour une clause IN : les nombres tels quels, tout autre valeur entre quotes.
 		/// Example: { 16384, 32768 } gives "16384, 32768" and { "16384", "l'a" } gives
 		/// "'16384', 'l''a'". An empty list gives "NULL", so "IN (NULL)" matches no row.

@@ -12,5 +12,7 @@ namespace RepGestionSQL
         CreatingBase = 2,
         UpdatingSGBDM = 4,
         ConversionError = 8,
+        /// <summary>L'utilisateur de la base n'a pas les droits qu'il faut.</summary>
+        InsufficientRight = 16,
     }
 }

@@ -19,7 +19,7 @@ namespace RepGestionSQL
         /// <summary>
         /// Appelé pour chaque requête de lecture ou de valeur seule
         /// </summary>
-        public event DataTraitmentEventHandler DatasTraitment;
+        public DataTraitmentEventHandler DatasTraitment;
 
         /// <summary>
         /// Appelé une fois, avec la connexion ouverte dans SQLConnection, avant les requêtes

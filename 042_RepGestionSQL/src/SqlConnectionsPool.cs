@@ -44,6 +44,23 @@ namespace RepGestionSQL
         private readonly object _StatSyncObj = new object();
         public System.Version VersionSGBDM { get; private set; }
 
+        /// <summary>
+        /// Version du serveur de bases de données (0.0 avant la première connexion).
+        /// </summary>
+        public System.Version Version_Actuelle
+        {
+            get { return VersionSGBDM ?? new System.Version(0, 0); }
+        }
+
+        /// <summary>
+        /// Version du serveur de bases de données que le logiciel conseille ; la version actuelle
+        /// quand il n'en conseille pas.
+        /// </summary>
+        public System.Version Version_A_Avoir
+        {
+            get { return LoadResources.LoadPack.PostgreSQL_Conseillee ?? Version_Actuelle; }
+        }
+
         public bool Connected { get => _Connected; }
         private bool _Connected;
 
@@ -662,6 +679,7 @@ namespace RepGestionSQL
                             ConnectTraitment.Logs.Warning(e, "Impossible de rétribuer la version du serveur SQL !");
                         }
                         VersionSGBDM = v;
+                        _DeclinedSGBDMVersion = ReadDeclinedSGBDMVersion(Connection.DbConnection);
                     }
                     OriginalSqlConnectionEventArgs openEvt = new OriginalSqlConnectionEventArgs
                     {
@@ -862,6 +880,69 @@ namespace RepGestionSQL
         {
             var ue = UEG_Exception.ContainsDbError(e);
             return (ue != null && IsSGBDMOverloaded(ue));
+        }
+
+        const string DeclinedSGBDMVersionName = "SGBDM_NO_UPDATE";
+
+        /// <summary>
+        /// Version conseillée du serveur de bases de données dont l'administrateur a refusé la mise
+        /// à jour (internaldatas SGBDM_NO_UPDATE) ; null quand il n'en a refusé aucune.
+        /// </summary>
+        string _DeclinedSGBDMVersion;
+
+        static string ReadDeclinedSGBDMVersion(DbConnection connection)
+        {
+            try
+            {
+                using (DbCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = "SELECT data_value FROM internaldatas WHERE data_name = @name";
+                    DbParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = "name";
+                    parameter.Value = DeclinedSGBDMVersionName;
+                    command.Parameters.Add(parameter);
+                    return command.ExecuteScalar() as string;
+                }
+            }
+            catch (DbException)
+            {
+                // Base pas encore créée
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Le serveur de bases de données est plus ancien que la version conseillée, et
+        /// l'administrateur n'a pas refusé cette mise à jour.
+        /// </summary>
+        public bool Is_SGBDM_Updatable
+        {
+            get { return Version_Actuelle < Version_A_Avoir && _DeclinedSGBDMVersion != Version_A_Avoir.ToString(); }
+        }
+
+        /// <summary>
+        /// L'administrateur refuse la mise à jour du serveur vers la version conseillée : gardé dans
+        /// internaldatas, Is_SGBDM_Updatable devient faux jusqu'à ce qu'une autre version soit
+        /// conseillée.
+        /// </summary>
+        public void SignalNoSGBDMUpdateWanted(ProgressTraitment tt, DbConnection connection)
+        {
+            string version = Version_A_Avoir.ToString();
+            using (tt.Doing("Refus de la mise à jour du serveur de bases de données"))
+            using (DbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = "INSERT INTO internaldatas (data_name, data_value) VALUES (@name, @value) ON CONFLICT (data_name) DO UPDATE SET data_value = EXCLUDED.data_value";
+                DbParameter name = command.CreateParameter();
+                name.ParameterName = "name";
+                name.Value = DeclinedSGBDMVersionName;
+                command.Parameters.Add(name);
+                DbParameter value = command.CreateParameter();
+                value.ParameterName = "value";
+                value.Value = version;
+                command.Parameters.Add(value);
+                command.ExecuteNonQuery();
+            }
+            _DeclinedSGBDMVersion = version;
         }
 
         public void SignalSGBDMLockForUpdate(bool Block)

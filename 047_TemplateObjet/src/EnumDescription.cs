@@ -15,6 +15,7 @@ namespace TemplateObjet
         /// Uses the current culture of LoadPack; the culture argument is not used in the body.
         /// </summary>
         public static string ReturnDescription(Object value) { return ReturnDescription(LoadPack.CurrentCulture, value); }
+        public static string ReturnDescription(this Enum value) { return ReturnDescription(LoadPack.CurrentCulture, (Object)value); }
         public static Object ReturnAttribute(Type AttributeType, Object value)
         {
             Object[] attr = ReturnAttributes(AttributeType, value);

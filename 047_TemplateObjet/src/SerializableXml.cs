@@ -61,6 +61,15 @@ namespace TemplateObjet
             catch { return default(T); }
         }
 
+        /// <summary>
+        /// Reads the XML from the stream (to its end), default(T) on any error.
+        /// </summary>
+        public static T LoadFromXML(Stream stream)
+        {
+            try { return (T)Serializer.Deserialize(stream); }
+            catch { return default(T); }
+        }
+
         public static T LoadFromXMLWithError(string xml)
         {
             using (var reader = new StringReader(xml))
@@ -113,6 +122,16 @@ namespace TemplateObjet
         public void SaveToHumanXmlFile(string fileName, Encoding encoding = null)
         {
             Save(fileName, new XmlWriterSettings { Indent = true, Encoding = encoding ?? Encoding.UTF8 });
+        }
+
+        /// <summary>
+        /// Writes indented XML in UTF-8 to the stream, which stays open.
+        /// </summary>
+        public void SaveToHumanXmlStream(Stream stream)
+        {
+            var settings = new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false), CloseOutput = false };
+            using (var writer = XmlWriter.Create(stream, settings))
+                Serializer.Serialize(writer, (T)(object)this);
         }
 
         void Save(string fileName, XmlWriterSettings settings)

@@ -65,6 +65,8 @@ namespace IOLicence
         rMouvement_ExpRefMouvement = 55,
         rMouvement_ReporterUnAutreMouvement = 56,
         ADMIN = Admin,
+        /// <summary>Name of PHCSauvegardeBDD in the rights expressions of the legacy API.</summary>
+        Admin_SaveBDD = PHCSauvegardeBDD,
         /// <summary>Position 244 of the rights mask.</summary>
         Pujou_AfficherPA = 244,
     }

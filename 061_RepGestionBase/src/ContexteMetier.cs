@@ -160,6 +160,25 @@ namespace RepGestionBase
             get { return RepEnvironment.IsTLR; }
         }
 
+        /// <summary>
+        /// Filtre des données visibles du profil du contexte, à partir du filtre XML donné (null :
+        /// aucun).
+        /// </summary>
+        public Filters.UserFilterComponent CreateFilter(string XmlFilter = null)
+        {
+            return XmlFilter == null
+                ? new Filters.UserFilterComponent(Pool, UserParams)
+                : new Filters.UserFilterComponent(Pool, UserParams, XmlFilter);
+        }
+
+        /// <summary>
+        /// Caches du service (ceux que les objets métier y inscrivent) ; null sans service.
+        /// </summary>
+        public ReplicationCaches CacheStore
+        {
+            get { return Daemon?.Caches; }
+        }
+
         public SqlConnectionsPool Pool
         {
             get { return RepEnvironment.Pool; }

@@ -90,6 +90,45 @@ namespace TemplateObjet.API
         }
 
         /// <summary>
+        /// JavaScript: for a JavaScript string between quotes (backslash, quotes and line breaks
+        /// escaped with a backslash), no HTML encoding. Otherwise HTML as Escape, with spaces as
+        /// &amp;nbsp; when NonBreakingSpaces and line breaks as &lt;br/&gt; when LineBreaks.
+        /// </summary>
+        public static string Escape(this string Value, bool JavaScript, bool NonBreakingSpaces = false, bool LineBreaks = false)
+        {
+            if (JavaScript)
+                return (Value ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
+            var html = Escape(Value);
+            if (NonBreakingSpaces)
+                html = html.Replace(" ", "&nbsp;");
+            if (LineBreaks)
+                html = html.Replace("\r\n", "\n").Replace("\n", "<br/>");
+            return html;
+        }
+
+        /// <summary>
+        /// Identifiant d'une définition sans l'information qui peut le suivre après un "/" :
+        /// "uid/Libellé" gives "uid". Null gives "".
+        /// </summary>
+        public static string SimpleUID(string UID)
+        {
+            UID = UID ?? "";
+            int slash = UID.IndexOf('/');
+            return slash < 0 ? UID : UID.Substring(0, slash);
+        }
+
+        /// <summary>
+        /// Information qui suit l'identifiant après un "/" : "uid/Libellé" gives "Libellé", "uid"
+        /// gives "".
+        /// </summary>
+        public static string ExtendedInfoInUID(string UID)
+        {
+            UID = UID ?? "";
+            int slash = UID.IndexOf('/');
+            return slash < 0 ? "" : UID.Substring(slash + 1);
+        }
+
+        /// <summary>
         /// Adresse mail de forme nom@domaine.ext, sans espace. Null gives false.
         /// </summary>
         public static bool IsMail(string Value)

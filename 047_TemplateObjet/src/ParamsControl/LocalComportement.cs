@@ -123,6 +123,12 @@ namespace TemplateObjet.ParamsControl
         public int TypeMembre { get { return Int("ParamsTypeMembre"); } }
         public int TypeVendeur { get { return Int("ParamsTypeVendeur"); } }
 
+        /// <summary>
+        /// The site computes the reference codes of models and criteria itself
+        /// (ParamsGenerationRefCode).
+        /// </summary>
+        public bool GenerationRefCode { get { return ParamsValues != null && ParamsValues.GetBool("ParamsGenerationRefCode"); } }
+
         string Name(string Key, string Default)
         {
             string name = ParamsValues == null ? null : ParamsValues.GetString(Key);

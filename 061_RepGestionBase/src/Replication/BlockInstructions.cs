@@ -48,6 +48,14 @@ namespace RepGestionBase.Replication
             return block.Instructions;
         }
 
+        /// <summary>
+        /// Liste du bloc du magasin
+        /// </summary>
+        public List<Instruction> RetourEnCours(long NoMagasin)
+        {
+            return RetourEnCours(new[] { NoMagasin.ToString() });
+        }
+
         public IEnumerator<InformationBlock> GetEnumerator()
         {
             return _Blocks.GetEnumerator();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 
 namespace RepGestionBase.Replication
 {
@@ -10,6 +11,13 @@ namespace RepGestionBase.Replication
     [Serializable]
     public class InsInsertMagic : InstructionInsert
     {
+        /// <summary>
+        /// Champs calculés à l'insertion (see AutoCalCul); not kept in the operation, whose
+        /// fields have the values given.
+        /// </summary>
+        [XmlIgnore]
+        public readonly List<AutoCalCul> AutoCalCuls = new List<AutoCalCul>();
+
         public InsInsertMagic()
         {
         }
@@ -22,6 +30,18 @@ namespace RepGestionBase.Replication
         public InsInsertMagic(string Table, IEnumerable<Field> Fields)
             : base(Table, Fields)
         {
+        }
+
+        public InsInsertMagic(string Table, IEnumerable<Field> Fields, params AutoCalCul[] AutoCalCuls)
+            : base(Table, Fields)
+        {
+            this.AutoCalCuls.AddRange(AutoCalCuls);
+        }
+
+        internal override int Execute(OperationExecution Execution)
+        {
+            AutoCalCul.Apply(AutoCalCuls, this, Execution);
+            return base.Execute(Execution);
         }
     }
 }

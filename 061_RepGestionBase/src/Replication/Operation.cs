@@ -35,6 +35,15 @@ namespace RepGestionBase.Replication
         }
 
         private static readonly ConcurrentDictionary<string, PendingTransaction> _Transactions = new ConcurrentDictionary<string, PendingTransaction>();
+
+        /// <summary>
+        /// Transactions begun (BeginTransaction) and not yet committed or rolled back: their
+        /// operations are held back.
+        /// </summary>
+        public static int PendingTransactionsCount
+        {
+            get { return _Transactions.Count; }
+        }
         private static readonly object _BlockSync = new object();
         private static readonly Dictionary<long, Thread> _Blocks = new Dictionary<long, Thread>();
 
