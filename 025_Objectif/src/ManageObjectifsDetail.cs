@@ -1,6 +1,5 @@
 using System;
 using TemplateObjet;
-using TemplateObjet.Transaction;
 using RepGestionSQL;
 using System.Data;
 using RepGestionBase.Replication;

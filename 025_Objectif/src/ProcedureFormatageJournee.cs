@@ -1,7 +1,6 @@
 using System;
 using TemplateObjet.ParamsControl;
 using RepCommon;
-using TemplateObjet.Transaction;
 
 namespace Objectif
 {

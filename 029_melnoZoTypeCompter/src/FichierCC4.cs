@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using RepGestionBase;
 using logger;
 using LoadResources;
-using RepGestionSQL.API;
-using RepGestionSQL.METIER;
 using ralrifen_Referencier.Common;
 
 namespace melnoZo.TypeCompter

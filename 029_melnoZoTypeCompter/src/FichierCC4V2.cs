@@ -4,8 +4,6 @@ using RepGestionBase;
 using logger;
 using LoadResources;
 using TemplateObjet.API;
-using RepGestionSQL.METIER;
-using RepGestionSQL.API;
 
 namespace melnoZo.TypeCompter
 {

@@ -228,7 +228,7 @@ namespace RepMetier
             _IsClone = true;
             foreach (var t in ClassTables)
             {
-                if (t._RefTable.TypeInsWrite != TypeInsWrite.Lien && (t.TypeRW & TClassTable.TypeAccess.Write) == TClassTable.TypeAccess.Write)
+                if (t._RefTable.TypeInsWrite != TypeInsWrite.Lien && (t.TypeRW & TypeRW.RWW) == TypeRW.RWW)
                 {
                     t.CloneNew();
                 }

@@ -157,7 +157,7 @@ namespace RepMetier
                             var added = new HashSet<TClassTable>();
                             foreach (var t in ClassTables)
                             {
-                                if ((t.TypeRW & TClassTable.TypeAccess.Write) == TClassTable.TypeAccess.Write)
+                                if ((t.TypeRW & TypeRW.RWW) == TypeRW.RWW)
                                 {
                                     t.SetLectureAllCascade(added);
                                 }
@@ -584,7 +584,7 @@ namespace RepMetier
                 var added = new HashSet<TClassTable>();
                 foreach (var t in ClassTables)
                 {
-                    if ((t.TypeRW & TClassTable.TypeAccess.Write) == TClassTable.TypeAccess.Write)
+                    if ((t.TypeRW & TypeRW.RWW) == TypeRW.RWW)
                     {
                         t.SetLectureAllCascade(added);
                     }

@@ -1358,6 +1358,9 @@ namespace RepMetier
                     _Instruction = _RefTable.OnCreateInstructionForManual(this, _Comportement.Table, Fields);
                     break;
 
+                case TypeInsWrite.NotWrite:
+                    break;
+
                 default:
                     throw new logger.UEG_Exception(ErreurMetier,
                         LoadResources.LoadPack.StringFormat("{0} n'est pas pris en charge", _RefTable.TypeInsWrite));

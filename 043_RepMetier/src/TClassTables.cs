@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using CMetier;
 using TemplateObjet;
 using logger;
 
@@ -36,7 +35,7 @@ namespace RepMetier
 			{
 				// Reading is skipped entirely unless the Read flag is set; a write-only collection
 				// stays as it is.
-				if ( (TypeRW & E_TypeRW.Read) != E_TypeRW.Read )
+				if ( (TypeRW & TypeRW.RWR) != TypeRW.RWR )
 					return;
 				ContexteDeLecture.InitRead();
 
@@ -359,7 +358,7 @@ namespace RepMetier
 				if (_RefTable.TypeInsWrite != RepMetier.TypeInsWrite.Lien)
 					SetLecture(_Comportement.NomNo_Interne, null);
 				this._TableDonnee._ExistBase = false;
-				if ((_RefTable.TypeRW & E_TypeRW.Write) == E_TypeRW.Write)
+				if ((_RefTable.TypeRW & TypeRW.RWW) == TypeRW.RWW)
 					_DicNoClass.Clear();
 				foreach (TClassTable OrigCTable in _ClassTables)
 				{
@@ -646,7 +645,7 @@ namespace RepMetier
 			public override BlockInstructions Write(ContexteDeSauvegarde ContexteDeSauvegarde)
 			{
 				// Null, not an empty block, tells the caller that this collection is not writable.
-				if ((TypeRW & E_TypeRW.Write) != E_TypeRW.Write)
+				if ((TypeRW & TypeRW.RWW) != TypeRW.RWW)
 					return null;
 				// S'il y a des fils à écrire.
 				BlockInstructions BlockInstructions = new BlockInstructions();

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using LoadResources;
+using NetworkLayer.Utilitaires;
+using Npgsql;
+using RepCommon;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepGestionSQL;
+using RepMetier;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// The RepMetier core (CMetier, TClassTable, TClassTables) on a business object made here with
+    /// the shape of 028's MetierClient (a family with its member and the member's list of external
+    /// keys), as its own business classes are not written yet.
+    /// </summary>
+    public class P043_RepMetierTests : IClassFixture<P043_RepMetierTests.Database>
+    {
+        /// <summary>
+        /// A database of its own on the server named by PGHOST, PGPORT and PGUSER, made from the
+        /// shipped baseSOS.sql and the customer tables of P043_RepMetier.sql, and a service on it.
+        /// </summary>
+        public class Database : IDisposable
+        {
+            public readonly string Name = "repdaemon_test_" + Guid.NewGuid().ToString("N");
+            public readonly ReplicationDaemon Daemon;
+
+            public Database()
+            {
+                Execute("postgres", "CREATE DATABASE " + Name);
+                Execute(Name, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
+                Execute(Name, Resource(typeof(Database).Assembly, "P043_RepMetier.sql"));
+                Daemon = new ReplicationDaemon(null);
+                Daemon.SqlPool.DbURL = Url(Name);
+                Daemon.Start();
+                // As the service does: business objects take their tables' fields from its base.
+                Comportement.SchemaPool = Daemon.SqlPool;
+            }
+
+            private static string Resource(System.Reflection.Assembly assembly, string name)
+            {
+                using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
+                    return reader.ReadToEnd();
+            }
+
+            private static VNWURL Url(string database)
+            {
+                var url = new VNWURL();
+                url.Protocol = "postgres";
+                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
+                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
+                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
+                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
+                url.Path = database;
+                return url;
+            }
+
+            public static object Execute(string database, string sql)
+            {
+                using (var conn = StringSQL.CreateConnection(Url(database)))
+                {
+                    conn.Open();
+                    using (var command = new NpgsqlCommand(sql, conn))
+                        return command.ExecuteScalar();
+                }
+            }
+
+            public object Scalar(string sql)
+            {
+                return Execute(Name, sql);
+            }
+
+            public ContexteMetier Context()
+            {
+                return new ContexteReplicateur(Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(Daemon) { NUR = 5 });
+            }
+
+            public void Dispose()
+            {
+                Daemon.Stop();
+                Execute("postgres", "DROP DATABASE " + Name + " WITH (FORCE)");
+            }
+        }
+
+        /// <summary>
+        /// A customer as MetierClient builds one: the family is read and saved (TypeRW.Read,
+        /// TypeInsWrite.Metier), its member is a child table, the member's external keys a list.
+        /// </summary>
+        class MetierFamille : CMetier
+        {
+            private TClassTable _FamilleClient;
+            private TClassTable _Membre;
+
+            public long? NoFamille => (long?)_FamilleClient["no_familleclient"];
+            public long? NoMembre => (long?)_Membre["no_membre"];
+            public string Nom { get => (string)_Membre["nom"]; set => _Membre["nom"] = value; }
+            public TClassTables Cles => _Membre.GetTables("cachemembre");
+
+            public TClassTable AddCle(string prefix, string cle)
+            {
+                TClassTable row = Cles.AddNewClassTable();
+                row["prefix"] = prefix;
+                row["cle"] = cle;
+                return row;
+            }
+
+            public void Save(ContexteMetier ctx) => Sauvegarde(ctx, true);
+
+            [ErreurAttribut(@"1 : Le nom n'est pas défini")]
+            public override List<int> ListCheckData(ContexteMetier ContexteMetier)
+            {
+                var errors = new List<int>();
+                if (string.IsNullOrEmpty(Nom))
+                    errors.Add(1);
+                return errors;
+            }
+
+            protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)
+            {
+                _FamilleClient = new TClassTable(Parent, new Ref_FamilleClient(), ContexteCMetier);
+                _Membre = _FamilleClient.GetTable("membre");
+                return new[] { _FamilleClient };
+            }
+
+            class Ref_FamilleClient : TRefTable
+            {
+                public Ref_FamilleClient() : base("familleclient")
+                {
+                    TypeRW = TypeRW.Read;
+                    TypeInsWrite = TypeInsWrite.Metier;
+                    EvConstruction += (sender, e) =>
+                    {
+                        new TClassTable(e.Parent, new Ref_Membre());
+                        e.Parent["date_create"] = DateTime.Now;
+                        e.Parent.SetLecture("flag", 0);
+                    };
+                }
+            }
+
+            class Ref_Membre : TRefTable
+            {
+                public Ref_Membre() : base("membre")
+                {
+                    TypeRW = TypeRW.Read;
+                    TypeInsWrite = TypeInsWrite.Metier;
+                    EvConstruction += (sender, e) =>
+                    {
+                        new TClassTables(e.Parent, new TRefTable("cachemembre"));
+                        e.Parent.SetLecture("mail", "");
+                    };
+                }
+            }
+        }
+
+        private readonly Database _Db;
+
+        public P043_RepMetierTests(Database db)
+        {
+            _Db = db;
+        }
+
+        [Fact]
+        public void LoadsARecordWithItsChildListAndSavesAChangeThroughTheReplication()
+        {
+            _Db.Scalar("INSERT INTO familleclient (no_familleclient, flag) VALUES (100, 0);" +
+                       "INSERT INTO membre (no_membre, no_familleclient, nom) VALUES (200, 100, 'Martin');" +
+                       "INSERT INTO cachemembre (no_cachemembre, no_membre, prefix, cle) VALUES (300, 200, 'web', 'a1'), (301, 200, 'web', 'a2')");
+            long operations = Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM operations"));
+
+            var famille = new MetierFamille();
+            using (var ctx = _Db.Context())
+            {
+                famille.Load(ctx, new ChampWhere("familleclient", "familleclient.no_familleclient = 100"));
+                Assert.Equal(200L, famille.NoMembre);
+                Assert.Equal("Martin", famille.Nom);
+                Assert.Equal(new[] { "a1", "a2" }, new[] { (string)famille.Cles.GetNo(300)["cle"], (string)famille.Cles.GetNo(301)["cle"] });
+                Assert.False(famille.IsModification());
+
+                famille.Nom = "Durand";
+                famille.AddCle("web", "a3");
+                famille.Save(ctx);
+            }
+
+            Assert.Equal("Durand", _Db.Scalar("SELECT nom FROM membre WHERE no_membre = 200"));
+            long no = Convert.ToInt64(_Db.Scalar("SELECT no_cachemembre FROM cachemembre WHERE no_membre = 200 AND cle = 'a3'"));
+            Assert.Equal(5, no & 0x3FFF);
+            Assert.Equal(no, famille.Cles[2]["no_cachemembre"]);
+            Assert.True(Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM operations")) > operations);
+            Assert.False(famille.IsModification());
+        }
+
+        [Fact]
+        public void NewObjectInsertsItsTablesLinkedByTheNumbersTheReplicationGives()
+        {
+            var famille = new MetierFamille { Nom = "Petit" };
+            // The key is calculated at the insert: it takes a number of its column's counter.
+            famille.AddCle("web", null).AddAutoCalcul(new AutoCalCul("cle"));
+            using (var ctx = _Db.Context())
+                famille.Save(ctx);
+
+            Assert.NotNull(famille.NoFamille);
+            Assert.Equal(famille.NoFamille, Convert.ToInt64(_Db.Scalar($"SELECT no_familleclient FROM membre WHERE no_membre = {famille.NoMembre} AND nom = 'Petit'")));
+            object cle = _Db.Scalar($"SELECT cle FROM cachemembre WHERE no_membre = {famille.NoMembre}");
+            Assert.NotNull(famille.Cles[0]["cle"]);
+            Assert.Equal(cle, famille.Cles[0]["cle"]);
+            Assert.False(famille.IsCreation());
+        }
+
+        [Fact]
+        public void DataFailingItsCheckIsNotSavedAndTheErrorIsNamed()
+        {
+            var famille = new MetierFamille();
+            famille.AddCle("web", "c1");
+            using (var ctx = _Db.Context())
+            {
+                var error = Assert.ThrowsAny<Exception>(() => famille.Save(ctx));
+                Assert.Contains("Le nom n'est pas défini", error.Message);
+            }
+            Assert.Equal(0L, Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM cachemembre WHERE cle = 'c1'")));
+        }
+    }
+}
