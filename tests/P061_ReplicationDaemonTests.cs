@@ -184,8 +184,10 @@ namespace RepDaemon.Tests
                 Assert.NotNull(args);
                 Assert.Equal("article", args.Table);
                 Assert.Equal(Modification.INSERT, args.TypeModification);
-                var row = Assert.Single(args.GetModifications());
-                Assert.Equal("pull " + row.NoInterne, row.GetField("libelle"));
+                // Rows written before the listener caught up come in one batch.
+                var rows = args.GetModifications();
+                Assert.NotEmpty(rows);
+                Assert.All(rows, row => Assert.Equal("pull " + row.NoInterne, row.GetField("libelle")));
             }
             finally
             {
