@@ -10,7 +10,9 @@ namespace EmbeddedHttpServer
     using System.Reflection;
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
+    using System.Threading;
     using System.Threading.Tasks;
+    using EmbeddedHttpServer.Acme;
     using EmbeddedHttpServer.Core;
     using EmbeddedHttpServer.Exceptions;
     using EmbeddedHttpServer.Utils;
@@ -135,6 +137,146 @@ namespace EmbeddedHttpServer
             }
         }
 
+        #region Certificats
+
+        /// <summary>
+        /// Délai avant expiration sous lequel un certificat du magasin est renouvelé
+        /// </summary>
+        public static readonly TimeSpan CERTIFICATE_RENEW_DELAY = TimeSpan.FromDays(30);
+
+        /// <summary>
+        /// Charge le certificat du domaine depuis le magasin (<see cref="HttpConfig.SSLCertsStorePath"/>, fichier
+        /// &lt;domaine&gt;.pfx) et en fait le certificat des connexions https. S'il manque ou expire bientôt et que
+        /// <paramref name="allowRequest"/> est vrai, un nouveau est demandé à l'autorité de certification (défi
+        /// DNS-01). Rend vrai si le certificat des connexions https a changé.
+        /// </summary>
+        /// <param name="domain">domaine du certificat</param>
+        /// <param name="allowRequest">vrai pour demander un certificat s'il le faut</param>
+        /// <param name="enableSANForRenew">vrai pour qu'un renouvellement couvre aussi les sous-domaines</param>
+        public async Task<bool> LoadCertificateAsync(string domain, bool allowRequest, bool enableSANForRenew, CancellationToken ct)
+        {
+            if (string.IsNullOrEmpty(Configuration.SSLCertsStorePath) || string.IsNullOrEmpty(domain))
+            {
+                return false;
+            }
+            string certificateFile = Path.Combine(Configuration.SSLCertsStorePath, domain + ".pfx");
+            X509Certificate2 stored = null;
+            try
+            {
+                if (File.Exists(certificateFile))
+                {
+                    stored = new X509Certificate2(certificateFile, (string)null, X509KeyStorageFlags.Exportable);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logs.Warning(ex, "certificat illisible : {0}", certificateFile);
+            }
+
+            if (stored == null || stored.NotAfter.ToUniversalTime() - DateTime.UtcNow < CERTIFICATE_RENEW_DELAY)
+            {
+                if (allowRequest)
+                {
+                    bool isRenew = stored != null;
+                    string[] names = isRenew && enableSANForRenew ? new[] { domain, "*." + domain } : new[] { domain };
+                    try
+                    {
+                        Directory.CreateDirectory(Configuration.SSLCertsStorePath);
+                        await new AcmeClient().OrderCertificateAsync(names, certificateFile, OnDns01ValidationAsync, ct).ConfigureAwait(false);
+                        await OnCertificateGeneratedAsync(certificateFile, isRenew, ct).ConfigureAwait(false);
+                        stored = new X509Certificate2(certificateFile, (string)null, X509KeyStorageFlags.Exportable);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logs.Warning(ex, "impossible d'obtenir un certificat pour {0}", domain);
+                    }
+                }
+                if (stored == null || stored.NotAfter.ToUniversalTime() < DateTime.UtcNow)
+                {
+                    return false;
+                }
+            }
+
+            if (SSLCertificate != null && SSLCertificate.Thumbprint == stored.Thumbprint)
+            {
+                return false;
+            }
+            SetDefaultSSLCert(stored, true);
+            return true;
+        }
+
+        /// <summary>
+        /// Les noms couverts par un certificat : ses noms DNS alternatifs, sinon le nom de son sujet
+        /// </summary>
+        public List<string> GetCertificatNames(X509Certificate2 certificate)
+        {
+            var names = new List<string>();
+            foreach (X509Extension extension in certificate.Extensions)
+            {
+                if (extension.Oid.Value != "2.5.29.17")
+                {
+                    continue;
+                }
+                foreach (string part in extension.Format(false).Split(new[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    int sep = part.IndexOfAny(new[] { '=', ':' });
+                    if (sep > 0 && part.Substring(0, sep).Trim().StartsWith("DNS", StringComparison.OrdinalIgnoreCase))
+                    {
+                        names.Add(part.Substring(sep + 1).Trim());
+                    }
+                }
+            }
+            if (names.Count == 0)
+            {
+                names.Add(certificate.GetNameInfo(X509NameType.DnsName, false));
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// Appelé quand un certificat vient d'être obtenu de l'autorité de certification
+        /// </summary>
+        protected virtual Task OnCertificateGeneratedAsync(string certificateFile, bool isRenew, CancellationToken ct)
+        {
+            Logs.Info("certificat {0} : {1}", isRenew ? "renouvelé" : "obtenu", certificateFile);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Appelé pour publier le défi DNS-01 (enregistrement TXT _acme-challenge) avant sa validation par l'autorité
+        /// de certification. Par défaut, rien ne le publie : la validation échoue.
+        /// </summary>
+        protected virtual Task OnDns01ValidationAsync(string dnsChallenge, CancellationToken ct)
+        {
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Ouvre les ports https d'écoute sur le routeur du réseau local (UPnP) quand le serveur démarre
+        /// </summary>
+        /// <param name="isMaster">vrai pour un service maître</param>
+        /// <param name="name">nom du service, pour la description des redirections</param>
+        public void SetUPNPAutoConfig(bool isMaster, string name)
+        {
+            _UPNPDescription = (isMaster ? "Polaris maître " : "Polaris ") + name;
+        }
+
+        private string _UPNPDescription;
+
+        private async Task OpenRouterPortsAsync()
+        {
+            var mapper = new UPnP.UpnpPortMapper();
+            foreach (ListenAddressDirective directive in CurrentlyListenOn)
+            {
+                if (directive.SSL && !await mapper.MapAsync(directive.Port, _UPNPDescription).ConfigureAwait(false))
+                {
+                    Logs.Warning("aucun routeur UPnP n'a ouvert le port {0}", directive.Port);
+                }
+            }
+        }
+
+        #endregion
+
         #region Ressources
 
         /// <summary>
@@ -249,6 +391,10 @@ namespace EmbeddedHttpServer
                 {
                     Logs.Error(ex, "impossible d'écouter sur {0}", directive);
                 }
+            }
+            if (_UPNPDescription != null)
+            {
+                _ = OpenRouterPortsAsync();
             }
         }
 
