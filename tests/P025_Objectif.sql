@@ -1,5 +1,6 @@
 -- Sales target tables (objectif per store, objectifs_vendeur per salesperson) with the columns
 -- 025 Objectif and 041 Companion read and write; loaded after baseSOS.sql by P025_ObjectifTests.
+DROP TABLE IF EXISTS objectif CASCADE;
 CREATE TABLE objectif (
     no_objectif BIGINT NOT NULL PRIMARY KEY,
     no_magasin BIGINT NOT NULL,

@@ -1,5 +1,6 @@
 -- Customer tables read and saved by the RepMetier test (P043_RepMetierTests), with the columns
 -- the business classes of 028 (MetierClient) read and write. Loaded after baseSOS.sql.
+DROP TABLE IF EXISTS familleclient CASCADE;
 CREATE TABLE familleclient (
     no_familleclient BIGINT NOT NULL PRIMARY KEY,
     no_magasin BIGINT,
@@ -9,6 +10,7 @@ CREATE TABLE familleclient (
     flag INTEGER NOT NULL DEFAULT 0,
     quarantaine SMALLINT NOT NULL DEFAULT 0
 );
+DROP TABLE IF EXISTS membre CASCADE;
 CREATE TABLE membre (
     no_membre BIGINT NOT NULL PRIMARY KEY,
     no_familleclient BIGINT NOT NULL REFERENCES familleclient,

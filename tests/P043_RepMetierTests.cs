@@ -18,6 +18,7 @@ namespace RepDaemon.Tests
     /// the shape of 028's MetierClient (a family with its member and the member's list of external
     /// keys), as its own business classes are not written yet.
     /// </summary>
+    [Collection("RepMetier")]
     public class P043_RepMetierTests : IClassFixture<P043_RepMetierTests.Database>
     {
         /// <summary>
@@ -161,6 +162,8 @@ namespace RepDaemon.Tests
         public P043_RepMetierTests(Database db)
         {
             _Db = db;
+            // Other test classes of the collection point it at their own base.
+            Comportement.SchemaPool = db.Daemon.SqlPool;
         }
 
         [Fact]

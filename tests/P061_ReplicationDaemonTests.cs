@@ -31,7 +31,7 @@ namespace RepDaemon.Tests
                     Execute(conn, "CREATE DATABASE " + Name);
                 using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
                     Execute(reader.ReadToEnd());
-                Execute("CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50))");
+                Execute("DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50))");
             }
 
             public VNWURL Url

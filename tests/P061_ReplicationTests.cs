@@ -33,7 +33,7 @@ namespace RepDaemon.Tests
                     using (var conn = Open(name))
                     {
                         Execute(conn, schema);
-                        Execute(conn, "CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
+                        Execute(conn, "DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
                     }
                 }
             }

@@ -538,6 +538,34 @@ namespace logger
             LogSystem.RecordLogEntry(LogLevel.INFO, this, LoadPack.StringFormat(logTxt != null ? logTxt : "", args), null);
         }
         /// <summary>
+        /// Journalise une étape : its text now, then again with the time it took (in ms) when the
+        /// returned object is disposed, as a using block around the step.
+        /// </summary>
+        public IDisposable Do(string logTxt, params object[] args)
+        {
+            string text = LoadPack.StringFormat(logTxt != null ? logTxt : "", args);
+            Info("{0}", text);
+            var watch = Stopwatch.StartNew();
+            return new DoToken(() => Info("{0} ({1} ms)", text, watch.ElapsedMilliseconds));
+        }
+
+        private class DoToken : IDisposable
+        {
+            private Action _End;
+
+            public DoToken(Action End)
+            {
+                _End = End;
+            }
+
+            public void Dispose()
+            {
+                _End?.Invoke();
+                _End = null;
+            }
+        }
+
+        /// <summary>
         /// Journalise une information d'audit, la position et l'heure sont systématiquement prélevées
         /// </summary>
         /// <param name="logTxt"></param>

@@ -28,6 +28,17 @@ namespace RepCommon
 		}
 
 		/// <summary>
+		/// Code visuel d'un numéro interne (of a transfer...): the NUR (low 14 bits), then the
+		/// counter above them on 8 digits, then an EAN check digit; (5 &lt;&lt; 14) + 12 gives
+		/// "12000000058".
+		/// </summary>
+		public static string RetourCode(long No)
+		{
+			string code = (No & 0x3FFF).ToString(CultureInfo.InvariantCulture) + (No >> 14).ToString("D8", CultureInfo.InvariantCulture);
+			return code + Ean13.CalCulKey(code);
+		}
+
+		/// <summary>
 		/// Code (de document, de ligne, de débit) : the number as it is, without grouping;
 		/// 1234567 gives "1234567".
 		/// </summary>

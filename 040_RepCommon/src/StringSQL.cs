@@ -126,6 +126,33 @@ namespace RepCommon
 		}
 
 		/// <summary>
+		/// Lit une date UTC écrite "2019-01-01 00:00:00" (or as FromSQLDateTime reads it), as
+		/// UTC; a text that is not a date throws.
+		/// </summary>
+		public static DateTime FromSQLUDateTime(this string Value)
+		{
+			return DateTime.SpecifyKind(FromSQLDateTime(Value), DateTimeKind.Utc);
+		}
+
+		/// <summary>
+		/// Numéro de téléphone tel qu'on l'enregistre : without the spaces, dots, dashes and
+		/// slashes it is written with; "06 12.34-56 78" gives "0612345678".
+		/// </summary>
+		public static string PhoneNumberToSQL(this string Value)
+		{
+			return Value?.Replace(" ", "").Replace(".", "").Replace("-", "").Replace("/", "");
+		}
+
+		/// <summary>
+		/// Doubles the backslashes, for a text put in SQL (standard or LIKE) without its
+		/// backslashes being read as escapes: "a\b" gives "a\\b".
+		/// </summary>
+		public static string EncodeSlash(this string Value)
+		{
+			return Value?.Replace("\\", "\\\\");
+		}
+
+		/// <summary>
 		/// Example: 1234.50m gives "1234.50".
 		/// </summary>
 		public static string FormatSQLDecimal(this decimal Value)
@@ -168,6 +195,16 @@ namespace RepCommon
 		public static string GenerationINCote<T>(this IEnumerable<T> Values)
 		{
 			return _JoinIN(Values.Cast<object>().Select(v => "'" + AddSlash(Convert.ToString(v, CultureInfo.InvariantCulture)) + "'"));
+		}
+
+		/// <summary>
+		/// Image d'un texte base64 (a photo stored in the base); null for a null or empty text.
+		/// </summary>
+		public static System.Drawing.Image ImgFromBase64(string Base64)
+		{
+			if (string.IsNullOrEmpty(Base64))
+				return null;
+			return System.Drawing.Image.FromStream(new System.IO.MemoryStream(Convert.FromBase64String(Base64)));
 		}
 
 		private static string _JoinIN(IEnumerable<string> Items)

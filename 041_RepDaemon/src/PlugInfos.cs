@@ -35,7 +35,7 @@ namespace RepDaemon
 
             // Registers this update type as a derived type of the queued work so that serialized
             // queued work holding it can be read back.
-            TemplateObjet.SerializableXml<RepCommon.RepQueuedWork>.AddInheritance( new Type[] { typeof(Services.Maj.UpdatePolaris) });
+            TemplateObjet.SerializableXml<RepCommon.RepQueuedWork>.AddInheritance( new Type[] { typeof(UpdatePolaris) });
 
             return ;
         }

@@ -18,11 +18,8 @@ using RepClient;
 using RepClient.Api;
 using RepClient.RepMessaging;
 
-using do_polaris_piu_gestioncollect;
-using do_iCatalog;
 using TemplateObjet;
 using TemplateObjet.API;
-using ManagedReports;
 using RepDaemon.Cmds;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
@@ -99,6 +96,16 @@ namespace RepDaemon {
             new CmdCommit(),
             new CmdRollBack(),
             new CmdACKRESYNC(),
+            new CmdSOAP(),
+            new CmdLOCALRESYNC(),
+            new CmdBANDWITHTEST(),
+            new CmdWHO(),
+            new CmdMajVte(),
+            new CmdSEARCHFORUPDATE(),
+            new CmdREGRESSIONTESTS(),
+            new global::RepDaemon.Cmds.Utils.CmdINTERCEPT(),
+            new global::RepDaemon.Cmds.Utils.CmdCTRLBASE(),
+            new global::RepDaemon.Cmds.Utils.CmdEXECUTENOW(),
         };
 
         #endregion Variables
@@ -129,9 +136,9 @@ namespace RepDaemon {
                         return await ManagerLink.SendMetrics(@this, metrics, etag, ct);
                     }
                 }, true);
-            IOLicence.MetricsManager.App.Collect("os_version", Environment.OSVersion, false);
-            IOLicence.MetricsManager.App.Collect("is_64", Environment.Is64BitOperatingSystem ? "1" : "0", false);
-            IOLicence.MetricsManager.App.Collect("clr_version", Environment.Version, false);
+            IOLicence.MetricsManager.App.Collect("os_version", System.Environment.OSVersion, false);
+            IOLicence.MetricsManager.App.Collect("is_64", System.Environment.Is64BitOperatingSystem ? "1" : "0", false);
+            IOLicence.MetricsManager.App.Collect("clr_version", System.Environment.Version, false);
             IOLicence.MetricsManager.App.Collect("culture", LoadPack.CurrentCulture.DisplayName, false);
             IOLicence.MetricsManager.App.Collect("version", LoadPack.ProductVersion, false);
 
@@ -141,7 +148,7 @@ namespace RepDaemon {
             PluginManager pm = PluginManager.DefaultManager;
 
             string PluginPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase.Replace("file:///", "").Replace('/',Path.DirectorySeparatorChar));
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            if (System.Environment.OSVersion.Platform == PlatformID.Unix)
                 PluginPath = '/' + PluginPath;
 
             // Api* and piu-* libraries are searched with the third argument set to true, unlike
@@ -176,6 +183,8 @@ namespace RepDaemon {
             SqlPool.PrepareOriginalSqlConnection += SqlPool_PrepareOriginalSqlConnection;
             SqlPool.OriginalSqlConnection += SqlPool_OriginalSqlConnection;
             SqlPool.NewSqlConnection += SqlPool_NewSqlConnection;
+            // Business objects build the fields of their tables from the schema of this pool.
+            RepMetier.Comportement.SchemaPool = SqlPool;
             this._config = RepConfiguration;
 
             IOLicence.MetricsManager.App.Collect("std_port", _config.StdListenPort, false);
@@ -276,9 +285,20 @@ namespace RepDaemon {
         }
 
         internal Version CheckOrFindBddUtilities(ProgressTraitment tt, bool forceDetection = false) {
-            var lookFor = new string[] {
+            // Under Linux the client programs have no extension and live in
+            // /usr/lib/postgresql/<version>/bin, whose folder name gives the version (no FileVersion).
+            bool unix = System.Environment.OSVersion.Platform == PlatformID.Unix;
+            var lookFor = unix ? new[] { "psql", "pg_dump" } : new string[] {
                 "psql.exe",
                 "pg_dump.exe",
+            };
+            Func<string, Version> utilitiesVersion = bin => {
+                if (unix) {
+                    int major;
+                    return int.TryParse(Path.GetFileName(Path.GetDirectoryName(bin.TrimEnd(Path.DirectorySeparatorChar))), out major) ? new Version(major, 0) : null;
+                }
+                var fv = FileVersionInfo.GetVersionInfo(Path.Combine(bin, lookFor[0]));
+                return fv != null ? new Version(fv.FileVersion) : null;
             };
 
             Version bestUtilitiesVersion = null;
@@ -295,21 +315,20 @@ namespace RepDaemon {
                 }
             }
             if (found) {
-                var fv = FileVersionInfo.GetVersionInfo(Path.Combine(bestUtilitiesPath, lookFor[0]));
                 // The version comes from psql.exe only. If its FileVersion string is not a
                 // parsable version, the Version constructor throws instead of falling back to the
                 // scan.
-                bestUtilitiesVersion = fv != null ? new Version(fv.FileVersion) : null;
+                bestUtilitiesVersion = utilitiesVersion(bestUtilitiesPath);
             }
 
             // (re)find
             if (!found || bestUtilitiesVersion == null) {
                 using (tt.LogDoing("Recherche des utilitaires de base de données"))
-                    foreach (var drive in System.IO.DriveInfo.GetDrives()) {
-                        if (drive.DriveType == DriveType.Fixed) {
-                            foreach (var progFiles in new[] { "Program Files", "Program Files (x86)" }) {
-                                if (Directory.Exists(Path.Combine(drive.Name, progFiles, "PostgreSQL"))) {
-                                    foreach (var pgDir in Directory.GetDirectories(Path.Combine(drive.Name, progFiles, "PostgreSQL"))) {
+                    foreach (var drive in unix ? new[] { "/" } : System.IO.DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed).Select(d => d.Name)) {
+                        {
+                            foreach (var progFiles in unix ? new[] { "usr/lib" } : new[] { "Program Files", "Program Files (x86)" }) {
+                                if (Directory.Exists(Path.Combine(drive, progFiles, unix ? "postgresql" : "PostgreSQL"))) {
+                                    foreach (var pgDir in Directory.GetDirectories(Path.Combine(drive, progFiles, unix ? "postgresql" : "PostgreSQL"))) {
                                         // look for all utilities
                                         found = true;
                                         foreach (var fileName in lookFor) {
@@ -318,8 +337,7 @@ namespace RepDaemon {
                                         }
 
                                         if (found) {
-                                            var fv = FileVersionInfo.GetVersionInfo(Path.Combine(pgDir, "bin", lookFor[0]));
-                                            var version = fv != null ? new Version(fv.FileVersion) : null;
+                                            var version = utilitiesVersion(Path.Combine(pgDir, "bin"));
                                             if (version != null) {
                                                 if (bestUtilitiesVersion == null || bestUtilitiesVersion < version) {
                                                     bestUtilitiesVersion = version;
@@ -342,7 +360,7 @@ namespace RepDaemon {
                 // The config file is rewritten only when the chosen folder differs from the saved
                 // one, so repeated calls with no change cause no disk write.
                 if (bestUtilitiesPath != this._config.BddSaveUtilities) {
-                    this.Logs.Log(LogLevel.Info, $"Les utilitaires de base de données ont été détectés dans {bestUtilitiesPath}");
+                    this.Logs.Log(LogLevel.INFO, $"Les utilitaires de base de données ont été détectés dans {bestUtilitiesPath}");
                     this._config.BddSaveUtilities = bestUtilitiesPath;
                     this.SaveConfig();
                 }
@@ -418,7 +436,7 @@ namespace RepDaemon {
                 }
 
                 ctx.SqlForEach("SELECT url, port, action & 1, no_rep_replicateur, action, synchro_a_faire, no_groupe_magasins, no_groupe_magasins_cli FROM rep_replicateur WHERE no_replicateur_maitre = {0} AND quarantaine = 0",
-                delegate (RepCommon.DataVega reader) {
+                delegate (DbDataReader reader) {
                     var noRepMag = ExtDataReader.GetUInt64(reader, "no_rep_replicateur");
                     var url= reader.GetString(0);
                     var port= reader.GetInt32(1);
@@ -461,7 +479,7 @@ namespace RepDaemon {
                                             // format.
                                             if (slotData.Service != null && slotData.Service.NoInterne == noRepMag.ToString()) {
                                                 Logs.Info("Déconnexion du service {0} pour synchronisation planifiée", slotData.Service.ServiceName);
-                                                this.KickSlot(ltt, Constantes.RepBrokeReason.ApiRefused, slot);
+                                                this.KickSlot(ltt, RepClient.Constantes.RepBrokeReason.ApiRefused, slot);
                                             }
                                         }
                                     }
@@ -503,7 +521,7 @@ namespace RepDaemon {
                         slotsToKick.Add(slot);
                     }
                 }
-                base.KickSlots(ctx.ProgressTraitment, Constantes.RepBrokeReason.NotAllowed, slotsToKick);
+                base.KickSlots(ctx.ProgressTraitment, RepClient.Constantes.RepBrokeReason.NotAllowed, slotsToKick);
             }
         }
 

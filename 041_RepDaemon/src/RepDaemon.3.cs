@@ -9,19 +9,11 @@ using NetworkLayer.Utilitaires;
 using RepClient;
 using RepClient.Constantes;
 using RepCommon;
-using RepCommon.Comm;
-using RepCommon.Envs;
 using RepCommon.Utilitaires;
-using RepDaemon.Collections;
-using RepDaemon.Dynamique;
-using RepDaemon.Packages;
-using RepDaemon.RepAction;
 using RepDaemon.Threads;
 using RepDaemon.Utilitaires;
-using RepDaemon.WebService;
 using RepDaemon.WebService2;
 using RepGestionBase;
-using RepGestionBase.Comm;
 using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
 using ICSharpCode.SharpZipLib.Zip;
@@ -42,7 +34,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.Common;
 
 namespace RepDaemon
 {

@@ -12,10 +12,6 @@ using System.ServiceProcess;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web.Http;
-using System.Web.Http.SelfHost;
-using System.Web.Http.Tracing;
-using DataAccess;
 using ICSharpCode.SharpZipLib.BZip2;
 using IDaemon;
 using IOLicence;
@@ -23,24 +19,14 @@ using logger;
 using LoadResources;
 using NetworkLayer;
 using NetworkLayer.Comm;
-using norroZo.Params;
-using Rensaren.Net.WebSvc;
-using Rensaren.ServiceModel;
 using RepClient.Utilitaires;
 using RepCommon;
 using RepCommon.Constantes;
 using RepGestionBase;
-using RepGestionBase.API;
-using RepGestionBase.ExtDataModel;
-using RepGestionBase.NetworkCompLayer.DataDependencies;
-using RepGestionBase.NetworkCompLayer.ProxyApi;
 using RepGestionBase.Replication;
-using RepGestionBase.Replication.RepJob.HelperSvc;
-using RepGestionBase.Replication.RepJob.HelperSvc.ExtDaemon;
 using RepGestionSQL;
 using TemplateObjet;
 using TemplateObjet.API;
-using API = RepGestionBase.API.API;
 
 namespace RepDaemon
 {

@@ -512,15 +512,16 @@ namespace RepDaemon
         /// </summary>
         private void CreateDirectory(string directoryName)
         {
-            var sub = "";
+            directoryName = directoryName.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+            // An absolute Unix path keeps its leading separator.
+            var sub = directoryName.StartsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
             // Builds the path one level at a time, creating each missing directory. Empty parts
-            // left by doubled or leading separators are skipped. A leading separator is therefore
-            // dropped, so an absolute Unix path becomes relative.
-            foreach (string subDir in directoryName.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).Split(Path.DirectorySeparatorChar))
+            // left by doubled separators are skipped.
+            foreach (string subDir in directoryName.Split(Path.DirectorySeparatorChar))
             {
                 if (subDir != "")
                 {
-                    if (sub != "")
+                    if (sub != "" && !sub.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         sub += Path.DirectorySeparatorChar;
                     sub += subDir;
                     if (!Directory.Exists(sub))

@@ -1,6 +1,5 @@
 using IDaemon;
 using NetworkLayer;
-using NetworkLayer.IOLicence;
 using RepCommon;
 using RepCommon.Utilitaires;
 using RepGestionBase;
@@ -18,9 +17,7 @@ using System.Security.Policy;
 using System.Web;
 using RepGestionBase.Replication;
 using System.Net.Http;
-using ManagedReports;
 using System.Threading.Tasks;
-using PRTK.Parametre;
 namespace RepDaemon
 {
     /// <summary>
@@ -42,6 +39,7 @@ namespace RepDaemon
             public ulong NoGroupeMagasins;
             public ulong NoGroupeClients;
         }
+#if DUPLICATE_IMAGE_FILE_HEADER // second copy of the struct declared in Repdaemon.6.cs
         private struct _IMAGE_FILE_HEADER
         {
             public ushort Machine;
@@ -63,6 +61,7 @@ namespace RepDaemon
                 Characteristics = 0;
             }
         }
+#endif
         private static string EscapeSql(object value)
         {
             return Convert.ToString(value).Replace("'", "''");

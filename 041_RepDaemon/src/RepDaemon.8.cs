@@ -17,39 +17,19 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.XPath;
 using EmbeddedHttpServer;
-using EmbeddedHttpServer.Methods;
-using HttpPostServer.AnwserFactories;
 using ICSharpCode.SharpZipLib.Zip;
 using IDaemon;
 using logger;
 using LoadResources;
 using NetworkLayer.Comm;
-using OfficeOpenXml;
-using norteRo.Articles.Classeurs;
-using sydaZo.PIUConnect.Dal.SqlData;
 using norroZo.Utilitaire;
 using RepClient;
-using RepClient.PortalMarket;
 using RepClient.Utilitaires;
 using RepCommon;
-using RepCommon.Commandes.Exceptions;
-using RepCommon.Didacticiels.Items;
-using RepCommon.Fax.Standard;
-using RepCommon.SqlTools;
 using RepClient.Api;
 using RepDaemon.Utilitaires;
 using RepGestionBase;
-using RepGestionBase.OperFact;
-using RepGestionSQL.SqlCommon;
-using RepGestionSQL.SqlCommon.Orders.Filters;
-using RepMetier.MobilEntite;
 using System.Threading;
-using RepMetier.MobileEntity.Sync;
-using RepGestionSQL.Tools.SqlQuery;
-using RepGestionSQL.Tools;
-using RepGestionSQL.HtmlEditor;
-using RepGestionBase.Reports;
-using RepGestionBase.Clients.Actions;
 using TemplateObjet;
 
 namespace RepDaemon
@@ -96,7 +76,16 @@ namespace RepDaemon
             [Description("Récupération dernières opérations")]
             Finishing,
             [Description("Réimportation des données cruciales")]
-            ReImporting
+            ReImporting,
+            // Étapes de la synchronisation poussée par le TLR (autre version), lues par SyncInProgress
+            [Description("Connecté au TLR")]
+            Connected,
+            [Description("Extraction des données poussées")]
+            PushExtracted,
+            [Description("Récupération des données poussées")]
+            PushFetch,
+            [Description("Échange des données poussées")]
+            PushTradeFetched,
         }
 
         /// <summary>

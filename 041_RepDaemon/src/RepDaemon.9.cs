@@ -2,9 +2,7 @@ using System.Data.Common;
 
 
 using Npgsql;
-using Mono.Nat;
 
-using sydaZo;
 using logger;
 using LoadResources;
 using NetworkLayer;
@@ -22,5 +20,5 @@ namespace RepDaemon
     /// Signature for handlers that receive a log entry together with the RepDaemon that produced
     /// it.
     /// </summary>
-    public delegate void RepDaemonLogEventHandler(RepDaemon Sender, LogEntry Msg);
+    public delegate void RepDaemonLogEventHandler(RepDaemon Sender, LogLine Msg);
 }

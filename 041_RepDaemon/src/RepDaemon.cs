@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceProcess;
 using System.Threading;
-using System.Web.Script.Serialization;
 using System.Web.SessionState;
 using EmbeddedHttpServer.Utils;
 using ICSharpCode.SharpZipLib.Zip;
@@ -22,49 +21,23 @@ using logger;
 using Npgsql;
 using NetworkLayer;
 using NetworkLayer.Utilitaires;
-using NetworkLayer.WebSocket;
 using PlugIns;
-using PlugIns.Sessions;
-using RazorEngine.ContextPages;
 using RepClient;
 using RepClient.Utilitaires;
 using RepCommon;
 using RepCommon.Utilitaires;
-using RepDaemon.EmbeddedWebService;
-using RepDaemon.Parameters;
 using RepDaemon.WebService2;
 using RepGestionBase;
-using RepGestionBase.Automatism;
-using RepGestionBase.Cloture;
-using RepGestionBase.Parameters;
 using RepGestionBase.Replication;
-using RepGestionBase.SqlProtocol;
-using RepGestionBase.Sync;
-using RepGestionBase.Sync.Enreg;
-using RepGestionBase.Sync.Sequence;
 using RepGestionSQL;
-using RepGestionSQL.Sauvegarde;
 using RepMessaging = RepClient.RepMessaging;
 using RepMetier;
-using RepDaemon.Synchronata;
 using RepDaemon.Utilitaires;
-using RepClient.Messaging;
-using RepDaemon.Db;
-using RepDaemon.EmbeddedWebService.ModulesWeb;
 using RepDaemon.Threads;
-using RepDaemon.WSPosUbuntu;
-using RepSDK;
-using RepSDK.Container;
-using RepSDK.Filters;
+using IDaemon;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
-using Zlinq;
 using norteRo.Metier.BaseSetup;
-using IParameters = RepDaemon.Parameters.IParameters;
-using CinfoStock = nortero.nortero.CinfoStock;
-using op = RepDaemon.Operations;
-using TemplateObjet.Serialization;
-using VRemote;
 using Encoding = System.Text.Encoding;
 
 namespace RepDaemon
@@ -473,7 +446,7 @@ namespace RepDaemon
 								postdata += "&cur=" + LoadPack.ProductVersion.ToString(4);
 							}
 							var FilesToUpdate = wc.Download(CoreTraitment, postdata, Config.ZonePath + UpdateDir, true, 10);
-							Notify(tt, "CHK_UPDTS", FilesToUpdate.ServerFilename);
+							Notify(tt, "CHK_UPDTS", Path.GetFileName(FilesToUpdate));
 						}
 						catch (Exception exc)
 						{

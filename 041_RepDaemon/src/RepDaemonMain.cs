@@ -3,23 +3,14 @@ using logger;
 using NetworkLayer.Comm;
 using piu_Ventes;
 using RepClient;
-using RepClient.Comm;
 using RepClient.Constantes;
 using RepCommon;
-using RepCommon.Struc;
 using RepCommon.Utilitaires;
-using RepDaemon.FusionNBase;
-using RepDaemon.Http.EmbeddedHttpServer;
-using RepDaemon.Network;
-using RepDaemon.Repair;
 using RepDaemon.Utilitaires;
 using RepGestionBase;
-using RepGestionBase.CloudInvariants;
-using RepGestionBase.CP;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
-using RepUpgrade;
 using System;
 using System.Data;
 using System.Data.Common;
@@ -31,9 +22,6 @@ using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using TemplateObjet;
-using TemplateObjet.Elements;
-using WebServiceCore.Exceptions;
-using WebServiceCore.Tracing;
 
 namespace RepDaemon
 {

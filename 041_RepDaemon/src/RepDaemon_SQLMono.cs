@@ -125,7 +125,7 @@ namespace RepDaemon
       }
 
       // Insufficient rights are reported with a fixed progress of 25.
-      if (SqlPool.State.HasFlag(ConnectionStates.InsufficientRight)) 
+      if (SqlPool.State.HasFlag(PoolerState.InsufficientRight)) 
         return new ExtendedRepProtocol(RepProtocol.E19A_RESYNC_MODE, 25); // msg indéfini par défaut (p25)
 
       // A base that isn't okay means installation is required on the master and a version check

@@ -1,7 +1,6 @@
 using System;
 
 using NetworkLayer;
-using NetworkLayer.RSA;
 
 using RepDaemon.WebService2;
 
@@ -133,7 +132,7 @@ namespace RepDaemon
             public string StartPlugin = "";
 
             public IOLicence.TokenKind WorkingAs = IOLicence.TokenKind.Nothing;
-            public RepClient.RepMessaging.RepProfilAttribute ProfilProperties = null;
+            public RepClient.RepMessaging.RepProfilAttribute ProfilProperties = RepClient.RepMessaging.RepProfilAttribute.NoAccess;
         }
 
         public class PasswordPart

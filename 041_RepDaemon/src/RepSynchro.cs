@@ -34,7 +34,6 @@ using RepActions = RepCommon.Constantes.RepActions;
 using RepDaemon.Utilitaires;
 using System.IO;
 
-using GestionBase.RESTApis;
 using RepClient.Api;
 using IOLicence;
 
@@ -130,6 +129,44 @@ namespace RepDaemon
 		public bool PropagatingDataReceive
 		{
 			get { return _PropagateReceive; }
+		}
+
+		/// <summary>
+		/// Sending to the parent (or receiving from it) is paused (cron task RepCtrl) until resumed,
+		/// across reconnections.
+		/// </summary>
+		private bool _SendingPaused, _ReceivingPaused;
+
+		public void PauseSending(ProgressTraitment tt)
+		{
+			tt.Logs.Info("Envoi des opérations au service parent suspendu");
+			_SendingPaused = true;
+			_PropagateSend = false;
+			OnChangeState(tt, 0);
+		}
+
+		public void PauseReceiving(ProgressTraitment tt)
+		{
+			tt.Logs.Info("Réception des opérations du service parent suspendue");
+			_ReceivingPaused = true;
+			_PropagateReceive = false;
+			OnChangeState(tt, 0);
+		}
+
+		public void ResumeSending(ProgressTraitment tt)
+		{
+			tt.Logs.Info("Envoi des opérations au service parent repris");
+			_SendingPaused = false;
+			_PropagateSend = Connected;
+			OnChangeState(tt, 0);
+		}
+
+		public void ResumeReceiving(ProgressTraitment tt)
+		{
+			tt.Logs.Info("Réception des opérations du service parent reprise");
+			_ReceivingPaused = false;
+			_PropagateReceive = Connected;
+			OnChangeState(tt, 0);
 		}
 
 		public ModeRevueArgs ModeRevue { get { return _ModeRevue; } }
@@ -510,8 +547,8 @@ namespace RepDaemon
 								LastConnectError = "";
 								logDownloads = true;
 								NextReconnectionDate = new DateTime(2000, 01, 01);
-								_PropagateSend = true;
-								_PropagateReceive = true;
+								_PropagateSend = !_SendingPaused;
+								_PropagateReceive = !_ReceivingPaused;
 								OnChangeState(repSynchroTraitment, 0);
 								/*
 								 * Connexion établie !!
@@ -677,7 +714,7 @@ namespace RepDaemon
             if (First)
             {
                 tt.Logs.Info("Demande resynchronisation base sur celle du parent : attente fermeture terminaux...");
-                RepParent.AlertFrontEnds(tt, LoadPack.StringFormat("La base va bientôt être invalidée, vous devez disposez de {0} pour vous déconnecter !", LoadPack.FormatDuration(WaitMaxBeforeDisco)));
+                RepParent.AlertFrontEnds(tt, LoadPack.StringFormat("La base va bientôt être invalidée, vous devez disposez de {0} pour vous déconnecter !", LoadPack.FormatDuration(TimeSpan.FromSeconds(WaitMaxBeforeDisco))));
                 RepParent.AlertFrontEnds(tt, LoadPack.Translate("Après ce délai, vous serez déconnecté automatiquement !"));
             }
 

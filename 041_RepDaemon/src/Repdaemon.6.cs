@@ -13,40 +13,31 @@ using System.Runtime.InteropServices;
 using norroZo.Utilitaire;
 
 using TemplateObjet;
-using TemplateObjet.UTools;
 
 using RepCommon;
 
 using RepClient;
-using RepClient.Services;
-using RepClient.Services.Interfaces;
 
 using IDaemon;
 
 using NetworkLayer;
 
 using IOLicence;
-using IOLicence.DataBaseRights;
-using IOLicence.Loader;
 
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionBase.Replication.ClientServer;
 
 using RepGestionSQL;
 
 using logger;
-using RepGestionSQL.Serializer;
 
 using EmbeddedHttpServer;
 
 using LoadResources;
 using Parametre;
-using RepGestionBase.Replication.OpenDataExport.Exports;
 using System.Threading.Tasks;
 using System.Runtime.ConstrainedExecution;
 using System.Security.Cryptography.X509Certificates;
-using RepGestionBase.Replication.WAN.API;
 
 namespace RepDaemon
 {
@@ -480,7 +471,7 @@ namespace RepDaemon
 										if (nurReplica == null || nurReplica != bddNUR) {
 											// Uniquement dans une base d'un réplica, donc forcément «master»
 											ctx.SendToReplicateur(new InsUpdateMagic("rep_replicateur",
-												new Field("bddnur", bddNUR)
+												new Field("bddnur", bddNUR), noReplicateur
 											), RepCommon.Constantes.RepPriorities.High, RepCommon.Constantes.JobTypes.Ordered_Paquet);
 											Logs.Info(LoadPack.StringFormat("Le nouveau NUR est : {0}", bddNUR));
 											RefreshEnv(ctx);
@@ -497,8 +488,8 @@ namespace RepDaemon
 						ReloadPrefetchCache(ctx, true /* On accepte le cache incohérent uniquement au premier chargement (suspicion) */);
 						try {
 							using (ctx.Doing("Calcul de la carte de réplication locale")) {
-								LocalReplicationMap = Utilities.RepMap.BuildFromBase(ctx);
-								LocalOldOpsReplicationMap = Utilities.RepMap.CreateFromString(GetInternalValue(InternalDataTypes.OldCatalog));
+								LocalReplicationMap = RepGestionBase.Replication.Utilities.RepMap.BuildFromBase(ctx);
+								LocalOldOpsReplicationMap = RepGestionBase.Replication.Utilities.RepMap.CreateFromString(GetInternalValue(InternalDataTypes.OldCatalog));
 							}
 						}
 						catch (Exception Ex) {
@@ -520,7 +511,9 @@ namespace RepDaemon
 								// map are rebuilt, because both depend on the upgraded schema.
 								Utilitaires.MiseAJour.ConversionTable.ConversionBase(this, Args.ConnectionTraitment, Args.SqlConnection);
 								PrepareSegmentationCache(ctx);
-								Utilitaires.MiseAJour.AutoUpdateDefinitions.AutoUpdate(ctx);
+								// AutoUpdateDefinitions (the built-in report definitions) is left out of the build with
+								// its report engine (ManagedReports), which was not shipped.
+								// Utilitaires.MiseAJour.AutoUpdateDefinitions.AutoUpdate(ctx);
 								SetInternalValue(ctx, InternalDataTypes.BuildDate, GetCurrentPolarisBuildDate());
 								if (Caches.Inconsistent) {
 									ReloadPrefetchCache(ctx);
@@ -558,8 +551,8 @@ namespace RepDaemon
 								throw new Exception("Erreur au chargement des caches systèmes (prefetch)", Ex);
 							}
 							using (var Doing = ctx.Doing("Chargement de la carte de la réplication")) {
-								LocalReplicationMap = Utilities.RepMap.BuildFromBase(ctx);
-								LocalOldOpsReplicationMap = Utilities.RepMap.CreateFromString(GetInternalValue(InternalDataTypes.OldCatalog));
+								LocalReplicationMap = RepGestionBase.Replication.Utilities.RepMap.BuildFromBase(ctx);
+								LocalOldOpsReplicationMap = RepGestionBase.Replication.Utilities.RepMap.CreateFromString(GetInternalValue(InternalDataTypes.OldCatalog));
 							}
 						}
 						else {

@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 
 using IDaemon;
-using RepDaemon.Specs;
 using RepGestionBase;
-using RepGestionBase.Clients;
-using RepGestionBase.OperFact.Remisages;
-using RepGestionBase.Reports;
-using RepGestionBase.Articles;
 
 using System.Diagnostics;
 
-using RepGestionBase.Clients.FDP.Implementations;
-using RepGestionBase.Clients.FDP;
 using RepClient;
-using RepClient.PortalMarket.Json;
 using TemplateObjet;
 using logger;
 

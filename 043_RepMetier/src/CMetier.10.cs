@@ -96,10 +96,11 @@ namespace RepMetier
                         pm.OnAvantLoad(ContexteMetier, this, Wheres, rd);
                     }
 
-                    // Tables are read in array order, so each one reads with the same where list.
+                    // Tables are read in array order, so each one reads with the same where list,
+                    // on the context's connection (the one a step or a transaction works on).
                     foreach (var t in ClassTables)
                     {
-                        t.Read(ContexteMetier.ProgressTraitment, ContexteMetier.Pool, rd, Wheres);
+                        t.Read(ContexteMetier.ProgressTraitment, ContexteMetier.SqlConnection, rd, Wheres);
                     }
 
                     // Runs after every table has read, so a where counts as used if any table
@@ -179,7 +180,7 @@ namespace RepMetier
                         pm.OnAvantLoad(ContexteMetier, this, Wheres, rd);
                     }
 
-                    ClassTable.Read(ContexteMetier.ProgressTraitment, ContexteMetier.Pool, rd, Wheres);
+                    ClassTable.Read(ContexteMetier.ProgressTraitment, ContexteMetier.SqlConnection, rd, Wheres);
                     ControleWhere(Wheres);
 
                     foreach (var pmA in _ContexteCMetier.PluginMetiers.Values)

@@ -2161,6 +2161,20 @@ namespace RepMetier
   
 
         /// <summary>
+        /// Makes the child Nom a link to the record its id names: it shares this record's id
+        /// field (as SetTableWrite with the child itself), so setting the id on this record
+        /// points at that record, and it writes nothing of its own.
+        /// </summary>
+        public void SetTableWrite(string Nom)
+        {
+            TClassTable TClass = GetTable(Nom);
+            if (TClass == null)
+                return;
+            SetTableWrite(Nom, TClass);
+            TClass._TableDonnee._NotWrite = true;
+        }
+
+        /// <summary>
         /// Mode none: the alias is neither read nor written, for every node that shares it.
         /// </summary>
         public void LectureOFF()

@@ -21,6 +21,11 @@ namespace TemplateObjet
             return new TmpStream(mb * 1024L * 1024L);
         }
 
+        public static TmpStream CreateWith(long bytes)
+        {
+            return new TmpStream(bytes);
+        }
+
         public override void Write(byte[] buffer, int offset, int count)
         {
             if (_Inner is MemoryStream && _Inner.Position + count > _MemoryLimit)

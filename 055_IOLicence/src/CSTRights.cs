@@ -64,6 +64,11 @@ namespace IOLicence
         rDecoDuplCoutReference = 54,
         rMouvement_ExpRefMouvement = 55,
         rMouvement_ReporterUnAutreMouvement = 56,
+        /// <summary>Rights of the business API (customers, sales) named in its rights expressions.</summary>
+        Client_ReadMembres = 57,
+        Client_WriteMembres = 58,
+        Ventes_Read = 59,
+        Ventes_Write = 60,
         ADMIN = Admin,
         /// <summary>Name of PHCSauvegardeBDD in the rights expressions of the legacy API.</summary>
         Admin_SaveBDD = PHCSauvegardeBDD,

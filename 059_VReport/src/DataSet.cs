@@ -15,6 +15,11 @@ namespace VReport
 
         public string SubTitle { get; set; } = "";
 
+        /// <summary>
+        /// Réglages du rapport
+        /// </summary>
+        public ReportParameter Report { get; } = new ReportParameter();
+
         public readonly List<LevelParameter> _LevelsDef = new List<LevelParameter>();
         public readonly List<DetailParameter> _DetailsDef = new List<DetailParameter>();
         public readonly List<ColumnParameter> _ColumnsDef = new List<ColumnParameter>();

@@ -139,19 +139,11 @@ namespace RepGestionBase
         public void SaveOperationErr(ProgressTraitment tt, RepJob job, RepEnvironment environment, DbConnection sqlConnection, Exception error)
         {
             using (tt.Doing("Enregistrement de l'opération en erreur"))
-            using (DbCommand command = sqlConnection.CreateCommand())
             {
-                command.CommandText = "INSERT INTO operations (op_id, oa, priority, instruction, erreur, flag, p_nur) " +
-                    "VALUES (@op_id, @oa, @priority, @instruction, @erreur, @flag, @p_nur) " +
-                    "ON CONFLICT (op_id) DO UPDATE SET instruction = EXCLUDED.instruction, erreur = EXCLUDED.erreur, flag = operations.flag | EXCLUDED.flag";
-                AddParameter(command, "op_id", (long)job.Id);
-                AddParameter(command, "oa", (long)job.OA);
-                AddParameter(command, "priority", (int)job.Priority);
-                AddParameter(command, "instruction", SerializableXml<RepJob>.ToXml(job));
-                AddParameter(command, "erreur", tt.Logs.FormatException(error));
-                AddParameter(command, "flag", (int)(job.F | OperationFlag.OF_ERROR | OperationFlag._NeedsBDDImport));
-                AddParameter(command, "p_nur", (long)(job.Id & 0x3FFF));
-                command.ExecuteNonQuery();
+                // A local operation that failed has no number yet (given back at its rollback):
+                // StoreError gives it one and writes its row, or updates the row it has.
+                job.F |= OperationFlag._NeedsBDDImport;
+                job.StoreError(tt, environment, sqlConnection, error);
             }
         }
 

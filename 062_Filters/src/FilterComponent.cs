@@ -167,7 +167,7 @@ namespace Filters
 		{
 			Filter filter;
 			if (!_RAWFilter.TryGetValue(CategoryId, out filter))
-				_RAWFilter[CategoryId] = filter = new Filter(NewMode);
+				_RAWFilter[CategoryId] = filter = CategoryId.StartsWith("Date.") ? new DateFilter(NewMode) : new Filter(NewMode);
 			return filter;
 		}
 

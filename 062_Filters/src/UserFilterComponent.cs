@@ -24,6 +24,14 @@ namespace Filters
 		}
 
 		/// <summary>
+		/// Filtre du profil du contexte
+		/// </summary>
+		public UserFilterComponent(RepGestionBase.ContexteMetier Contexte)
+			: this(Contexte.Pool, Contexte.UserParams, "")
+		{
+		}
+
+		/// <summary>
 		/// XmlFilter is the user's filter to start from (XMLFilter), "" for none. No category reads
 		/// the base, so SqlPool is not kept.
 		/// </summary>

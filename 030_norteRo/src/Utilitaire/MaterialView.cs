@@ -1,4 +1,3 @@
-using RepCommon.Utiles;
 using RepGestionSQL;
 using RepGestionBase;
 

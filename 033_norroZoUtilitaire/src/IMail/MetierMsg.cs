@@ -139,11 +139,11 @@ namespace norroZo.IMail
         }
 
         /// <summary>
-        /// Envoie le message à ce profil
+        /// Envoie le message à ce profil (or these profiles)
         /// </summary>
-        public NoReturns SendToNoProfil(ContexteMetier ContexteMetier, string NoProfil)
+        public NoReturns SendToNoProfil(ContexteMetier ContexteMetier, params string[] NoProfils)
         {
-            AddDestinataireNos(NoProfil);
+            AddDestinataireNos(NoProfils);
             return Send(ContexteMetier);
         }
 

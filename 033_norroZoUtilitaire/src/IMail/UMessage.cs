@@ -49,9 +49,33 @@ namespace norroZo.IMail
         {
         }
 
-        public IEnumerable<string> Recipients
+        /// <summary>
+        /// Copie d'un message (a template): its texts, sender, folder, priority, recipients and
+        /// attachments; what is added to the copy leaves the model as it is.
+        /// </summary>
+        public UMessage(UMessage Model)
         {
-            get { return _Recipients; }
+            Subject = Model.Subject;
+            SmallBody = Model.SmallBody;
+            BigBody = Model.BigBody;
+            SystemName = Model.SystemName;
+            TargetDirectory = Model.TargetDirectory;
+            Priority = Model.Priority;
+            _Recipients.AddRange(Model._Recipients);
+            _Attachments.AddRange(Model._Attachments);
+        }
+
+        public string[] Recipients
+        {
+            get { return _Recipients.ToArray(); }
+        }
+
+        /// <summary>
+        /// Ajoute un destinataire, once.
+        /// </summary>
+        public void AddRecipient(string Recipient)
+        {
+            AddRecipients(new[] { Recipient });
         }
 
         /// <summary>

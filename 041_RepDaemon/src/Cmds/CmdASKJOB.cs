@@ -56,7 +56,7 @@ namespace RepDaemon.Cmds
 
                     try {
                         hint.SetProgress("Lecture cache");
-                        RepUtils.RepJobsSenderCacheItem AskedOperation = SessionData.Service.SendSupplier.Peek(OperationTraitment, paren, true, RequestVector);
+                        Threads.RepUtils.RepJobsSenderCacheItem AskedOperation = SessionData.Service.SendSupplier.Peek(OperationTraitment, paren, true, RequestVector);
 
                         hint.SetProgress("Envoi");
                         // An OpId of zero or a negative size means nothing is pending, giving the

@@ -136,7 +136,7 @@ namespace RepDaemon.Cmds
                                             byte[] sep = Encoding.UTF8.GetBytes(" ");
                                             while (SqlDataResult.DataReader.Read())
                                             {
-                                                Args.OutputStream.Write(Encoding.UTF8.GetBytes((new PriorityOPID((Constantes.RepPriorities)SqlDataResult.DataReader.GetInt32(1), Convert.ToUInt64(SqlDataResult.DataReader.GetValue(0)))).ToString()));
+                                                Args.OutputStream.Write(Encoding.UTF8.GetBytes((new PriorityOPID((RepCommon.Constantes.RepPriorities)SqlDataResult.DataReader.GetInt32(1), Convert.ToUInt64(SqlDataResult.DataReader.GetValue(0)))).ToString()));
                                                 Args.OutputStream.Write(sep);
                                             }
                                         };

@@ -8,7 +8,7 @@ using System;
 using System.Data.Common;
 using System.IO;
 using System.Text;
-using static RepCommon.Utilitaires;
+using RepCommon.Utilitaires;
 
 namespace RepDaemon.Cmds
 {

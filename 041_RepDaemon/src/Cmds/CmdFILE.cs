@@ -47,6 +47,18 @@ namespace RepDaemon.Cmds
             return "file";
         }
 
+        /// <summary>
+        /// Brings a file of the parent service's zone into this service's zone, under the same
+        /// name.
+        /// </summary>
+        public static void OpenDistant(ProgressTraitment OpenTraitment, String FileName, RepDaemon Daemon)
+        {
+            RepSynchro parent = Daemon.Synchronoton;
+            if (parent == null || !parent.Connected)
+                throw new IOException(LoadResources.LoadPack.StringFormat("Pas de liaison avec le service parent pour obtenir «{0}»", FileName));
+            parent.WebAPI.DownloadFile(OpenTraitment, FileName, Daemon.Config.ZonePath + FileName, true, 3);
+        }
+
         bool ControlName(String filename)
         {
             // Returns false when the name contains a parent-directory or home-relative segment in

@@ -14,7 +14,6 @@ using RepCommon.Utilitaires;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepGestionSQL.Dialects;
 using TemplateObjet;
 
 namespace RepDaemon.Cmds
@@ -581,10 +580,6 @@ namespace RepDaemon.Cmds
                                 daemon.SqlPool.Delock(connection1);
                             }
 
-                            // By this point both a success response and possibly an earlier 500
-                            // may already have been sent. The method returns null, so nothing
-                            // further is returned to the caller.
-                            slot.SendPacket(OperationTraitment, GetResponsePacket(slot, ReceivedPacket, RepProtocol.BdOperationSuccessfull));
                             // Administrative sessions are disconnected only after all writes are
                             // done. Connections are then recycled, so the token pass works on
                             // fresh connections.
@@ -749,7 +744,9 @@ namespace RepDaemon.Cmds
             {
                 return VNWPacket.BuildResponse(ReceivedPacket, 500, new RepError(ex).ToXml());
             }
-            return null;
+            // The final line, once the tokens too are given out (an earlier 500 may have ended
+            // the answer already).
+            return GetResponsePacket(slot, ReceivedPacket, RepProtocol.BdOperationSuccessfull);
         }
 
         public override string GetQueryCmd()

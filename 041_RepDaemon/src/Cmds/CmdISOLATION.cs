@@ -2,7 +2,7 @@ using RepClient.RepMessaging;
 using RepCommon;
 using IOLicence;
 using NetworkLayer.Comm;
-using static RepCommon.Utilitaires;
+using RepCommon.Utilitaires;
 using RepDaemon.Utilitaires;
 using TemplateObjet;
 using RepGestionBase;

@@ -1,7 +1,7 @@
 using RepCommon;
 using IOLicence;
 using NetworkLayer.Comm;
-using static RepCommon.Utilitaires;
+using RepCommon.Utilitaires;
 using TemplateObjet;
 using RepClient.RepMessaging;
 

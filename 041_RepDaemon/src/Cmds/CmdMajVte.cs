@@ -49,7 +49,7 @@ namespace RepDaemon.Cmds
             try
             {
                 NoReturns answer;
-                IDbConnection connexion;
+                System.Data.Common.DbConnection connexion;
 
                 try
                 {

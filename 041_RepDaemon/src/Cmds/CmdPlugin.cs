@@ -42,7 +42,7 @@ namespace RepDaemon.Cmds
                 // The type name is resolved only as given, with no plugin lookup. Resolving the
                 // type and checking rights happen here so that rejected requests never reach
                 // execution.
-                if (T == null || !T.IsSubclassOf(typeof(ICmdPlugin)))
+                if (T == null || !typeof(ICmdPlugin).IsAssignableFrom(T))
                     return GetResponsePacket(slot, ReceivedPacket, RepProtocol.ERR_BAD_PARAMETERS);
 
                 ICmdPlugin Tr = (ICmdPlugin)Activator.CreateInstance(T);

@@ -16,10 +16,11 @@ using NetworkLayer.Utilitaires;
 using IOLicence;
 using RepClient;
 using RepClient.RepMessaging;
-using Replication = RepGestionBase.Replication;
 
 namespace RepDaemon.Cmds
 {
+    using Replication = RepGestionBase.Replication;
+
     class CmdREGRESSIONTESTS : CmdGeneric
     {
         #region Subtypage
@@ -30,7 +31,7 @@ namespace RepDaemon.Cmds
             public readonly VNWSlot Slot;
             public readonly VNWPacket ReceivedPacket;
             public readonly ProgressTraitment Traitment;
-            public System.Data.IDbConnection SqlConnection;
+            public System.Data.Common.DbConnection SqlConnection;
             public RegressionTest CurrentTest;
 
             public RegressionTestHandlerArgs(ProgressTraitment Traitment, VNWSlot Slot, VNWPacket ReceivedPacket)
@@ -43,7 +44,7 @@ namespace RepDaemon.Cmds
 
             public void Send(string Msg)
             {
-                Daemon.Information(string.Format("Test «{0}» : {1}", CurrentTest.Name, Msg));
+                Daemon.Logs.Info("Test «{0}» : {1}", CurrentTest.Name, Msg);
                 Slot.SendPacket(VNWPacket.BuildResponse(ReceivedPacket, (int)RepProtocol.Compliant, Msg));
             }
 
@@ -157,19 +158,19 @@ namespace RepDaemon.Cmds
 
             Args.SqlConnection = null;
 
-            Args.Daemon.ALogs.Enter(true, "Exécution du test «{0}»", Args.CurrentTest.Name);
+            var testDoing = Args.Traitment.LogDoing("Exécution du test «{0}»", Args.CurrentTest.Name);
             try
             {
                 Args.Send(LoadPack.StringLangFormat(Args.Slot.SlotCulture, "Exécution du test «{0}»...", Args.CurrentTest.Name));
 
-                Args.Daemon.ALogs.Enter(false, "Obtention d'une connexion SQL", new object[0]);
+                var connectionDoing = Args.Traitment.Doing("Obtention d'une connexion SQL");
                 try
                 {
                     Args.SqlConnection = Args.Daemon.SqlPool.GetConnection(Args.Traitment);
                 }
                 finally
                 {
-                    Args.Daemon.ALogs.Exit();
+                    connectionDoing.Dispose();
                 }
 
                 VNWChrono chrono = new VNWChrono();
@@ -187,13 +188,13 @@ namespace RepDaemon.Cmds
             }
             catch (Exception Ex)
             {
-                throw Args.Daemon.ALogs.Encapsulate(Ex);
+                throw;
             }
             finally
             {
                 if (Args.SqlConnection != null)
                     Args.Daemon.SqlPool.Delock(Args.SqlConnection);
-                Args.Daemon.ALogs.Exit();
+                testDoing.Dispose();
             }
         }
 
@@ -371,7 +372,7 @@ namespace RepDaemon.Cmds
 
             int phasesIndex = 0;
 
-            Args.Daemon.ALogs.Enter(true, "Test de débit (envoi)");
+            var sendDoing = Args.Traitment.LogDoing("Test de débit (envoi)");
             try
             {
                 foreach (int bufferLenght in bufferSizes)
@@ -405,13 +406,13 @@ namespace RepDaemon.Cmds
             }
             catch (Exception Ex)
             {
-                throw Args.Daemon.ALogs.Encapsulate(Ex);
+                throw;
             }
             finally
             {
-                Args.Daemon.ALogs.Exit();
+                sendDoing.Dispose();
             }
-            Args.Daemon.ALogs.Enter(true, "Test de débit (réception)");
+            var receiveDoing = Args.Traitment.LogDoing("Test de débit (réception)");
             try
             {
                 phasesIndex = 0;
@@ -444,11 +445,11 @@ namespace RepDaemon.Cmds
             }
             catch (Exception Ex)
             {
-                throw Args.Daemon.ALogs.Encapsulate(Ex);
+                throw;
             }
             finally
             {
-                Args.Daemon.ALogs.Exit();
+                receiveDoing.Dispose();
             }
 
             Args.Send(LoadPack.StringLangFormat(Args.Slot.SlotCulture, "Résultats du test de débit avec le service de réplication parent (Sens : Ce service -> Service Parent) : "));
@@ -482,7 +483,7 @@ namespace RepDaemon.Cmds
         {
             foreach (RepGestionBase.Utilitaire.IMessage.IMailPriorities prio in Enum.GetValues(typeof(RepGestionBase.Utilitaire.IMessage.IMailPriorities)))
             {
-                RepGestionBase.Utilitaire.IMessage.IMessageMetier Msg = new norroZo.IMail.MetierMsg(
+                var Msg = new norroZo.IMail.MetierMsg(
                     LoadPack.Translate("Robot de tests de regression"), "Test de regression de messagerie interne");
 
                 Msg.Priority = prio;

@@ -3,7 +3,7 @@ using RepCommon;
 using IOLicence;
 using NetworkLayer.Comm;
 using System;
-using static RepCommon.Utilitaires;
+using RepCommon.Utilitaires;
 using RepClient.Constantes;
 using RepDaemon.Utilitaires;
 using TemplateObjet;

@@ -4,7 +4,7 @@ using RepGestionBase;
 using IOLicence;
 using NetworkLayer.Comm;
 using System.Data.Common;
-using static RepCommon.Utilitaires;
+using RepCommon.Utilitaires;
 
 namespace RepDaemon.Cmds
 {

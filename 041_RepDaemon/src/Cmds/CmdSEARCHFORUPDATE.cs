@@ -1,20 +1,15 @@
 using logger;
+using IOLicence;
 using NetworkLayer.Comm;
 using RepClient.Constantes;
 using RepClient.RepMessaging;
 using RepCommon.Utilitaires;
-using RepCommon.StringSQL;
+using static RepCommon.StringSQL;
 using System;
 using System.IO;
 using System.Data;
 using System.Diagnostics;
 using RepGestionBase;
-using RepGestionBase.SQLMetier.StringTable;
-using RepGestionBase.Utilitaire.LSAlias;
-using RepGestionSQL.Utilitaires;
-using RepGestionSQL.Metier;
-using RepGestionSQL.StringSQL;
-using RepGestionSQL.Exceptions;
 using TemplateObjet;
 using NetworkLayer.Utilitaires;
 using System.Security.Cryptography;
@@ -73,8 +68,8 @@ namespace RepDaemon.Cmds
                     }
                     catch (Exception ex)
                     {
-                        slot.ParentDaemon.AddLogError(ex);
-                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), logger.LogEntry.ExtendMessage(ex));
+                        slot.ParentDaemon.Logs.Error(ex);
+                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), ex.Message);
                     }
 
                 case "download":
@@ -86,8 +81,8 @@ namespace RepDaemon.Cmds
                     }
                     catch (Exception ex)
                     {
-                        slot.ParentDaemon.AddLogError(ex);
-                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), logger.LogEntry.ExtendMessage(ex));
+                        slot.ParentDaemon.Logs.Error(ex);
+                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), ex.Message);
                     }
                     break;
 
@@ -119,15 +114,15 @@ namespace RepDaemon.Cmds
                     }
                     catch (Exception ex)
                     {
-                        slot.ParentDaemon.AddLogError(ex);
-                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), logger.LogEntry.ExtendMessage(ex));
+                        slot.ParentDaemon.Logs.Error(ex);
+                        return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), ex.Message);
                     }
                     break;
 
                 case "sgbdm_noupdate":
                     // The pooled connection must go back through Delock even if the call throws,
                     // which is why the finally follows.
-                    IDbConnection conn = repdaemon.SqlPool.GetConnection(OperationTraitment);
+                    System.Data.Common.DbConnection conn = repdaemon.SqlPool.GetConnection(OperationTraitment);
                     try
                     {
                         repdaemon.SqlPool.SignalNoSGBDMUpdateWanted(OperationTraitment, conn);
@@ -141,7 +136,7 @@ namespace RepDaemon.Cmds
                 case "sgbdm_download":
                     // Enter is matched by Exit in the outer finally, so the log scope closes on
                     // every early return and on every exception.
-                    repdaemon.ALogs.Enter(false, "Téléchargement du nouveau SGBDM");
+                    var downloadDoing = OperationTraitment.Doing("Téléchargement du nouveau SGBDM");
                     try {
                         try
                         {
@@ -161,17 +156,17 @@ namespace RepDaemon.Cmds
                         {
                             // Failures are logged only as warnings, and the encapsulated message
                             // is sent back to the client.
-                            slot.ParentDaemon.AddLogWarning(repdaemon.ALogs.Encapsulate(ex));
-                            return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), repdaemon.ALogs.Encapsulate(ex).ToString());
+                            slot.ParentDaemon.Logs.Warning(ex);
+                            return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), ex.ToString());
                         }
                     }
                     finally {
-                        repdaemon.ALogs.Exit();
+                        downloadDoing.Dispose();
                     }
                     break;
 
                 case "sgbdm_update":
-                    repdaemon.ALogs.Enter(false, "Installation du nouveau SGBDM");
+                    var installDoing = OperationTraitment.Doing("Installation du nouveau SGBDM");
                     try {
                         try
                         {
@@ -189,12 +184,12 @@ namespace RepDaemon.Cmds
                         }
                         catch (Exception ex)
                         {
-                            slot.ParentDaemon.AddLogWarning(repdaemon.ALogs.Encapsulate(ex));
-                            return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), repdaemon.ALogs.Encapsulate(ex).ToString());
+                            slot.ParentDaemon.Logs.Warning(ex);
+                            return VNWPacket.BuildResponse(ReceivedPacket, Convert.ToInt32(RepProtocol.PROT_RESPONSE_ERROR), ex.ToString());
                         }
                     }
                     finally {
-                        repdaemon.ALogs.Exit();
+                        installDoing.Dispose();
                     }
                     break;
 
@@ -311,7 +306,7 @@ namespace RepDaemon.Cmds
 
                     //Extracting
                     //======================================================================
-                    ParentDaemon.ALogs.Enter(true, "Décompression archive «{0}»", FileName);
+                    var archiveDoing = OperationTraitment.LogDoing("Décompression archive «{0}»", FileName);
                     try
                     {
                         //Récupération des fichiers de mise à jour du SGBDM
@@ -331,7 +326,7 @@ namespace RepDaemon.Cmds
                             // off the requesting client too.
                             if (Slot != null) Slot.SendPacket(GetResponsePacket(Slot, ReceivedPacket, RepProtocol.PROT_RESPONSE_DONE));
 
-                            ParentDaemon.AdministrativeKick(RepBrokeReason.BROKE_REASON_UPDATING, SessionType.ALL);
+                            ParentDaemon.AdministrativeKick(OperationTraitment, RepBrokeReason.BROKE_REASON_UPDATING, SessionType.ALL);
 
                             //Détection version actuelle & upgrade.bat
                             string UpgrSrc = TempFolder
@@ -364,7 +359,7 @@ namespace RepDaemon.Cmds
                                     + string.Format("upgrade.bat");
                             }
 
-                            ParentDaemon.ALogs.Replace(true, "Exécution de l'installateur «{0}»", runw);
+                            archiveDoing.SetProgress("Exécution de l'installateur «{0}»", runw);
 
                             System.Diagnostics.Process p = new System.Diagnostics.Process();
 
@@ -385,10 +380,10 @@ namespace RepDaemon.Cmds
                                 // is left running.
                                 while (!(p.WaitForExit(1000)))
                                 {
-                                    ParentDaemon._GeneralRepDaemonTraitment.CancelCheck();
+                                    ParentDaemon.CoreTraitment.CancelCheck();
                                 }
 
-                                ParentDaemon.Information(LoadResources.LoadPack.StringFormat("Retour de l'installateur SGBDM «{0}» ...", runw));
+                                ParentDaemon.Logs.Info("Retour de l'installateur SGBDM «{0}» ...", runw);
                             }
                             finally
                             {
@@ -396,15 +391,15 @@ namespace RepDaemon.Cmds
                             }
 
                             //Invalidation des connexions SQL existantes
-                            ParentDaemon.SqlPool.CloseConnections();
+                            ParentDaemon.SqlPool.CloseConnections(OperationTraitment);
 
                             //Connexion au SGBDM testant les versions & assurant chargement et caching de la référence actuelle du SGBDM
-                            IDbConnection sqlCon = ParentDaemon.SqlPool.GetConnection(OperationTraitment);
+                            System.Data.Common.DbConnection sqlCon = ParentDaemon.SqlPool.GetConnection(OperationTraitment);
                             // Opening a connection checks the new server version and caches it;
                             // SignalUsing runs while that connection is held.
                             try
                             {
-                                ParentDaemon.SignalUsing();
+                                ParentDaemon.SignalUsing(OperationTraitment);
                             }
                             finally
                             {
@@ -418,7 +413,7 @@ namespace RepDaemon.Cmds
                     }
                     finally
                     {
-                        ParentDaemon.ALogs.Exit();
+                        archiveDoing.Dispose();
                     }
                 }
                 finally

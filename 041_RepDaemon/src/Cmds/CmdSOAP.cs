@@ -6,7 +6,6 @@ using LoadResources;
 using NetworkLayer.Comm;
 using NetworkLayer;
 using NetworkLayer.Utilitaires;
-using RepClient.BasicQuery;
 using RepClient.RepMessaging;
 using RepClient;
 using RepCommon;
@@ -37,10 +36,10 @@ namespace RepDaemon.Cmds
       switch (((string)args[0]).ToLower())
       {
         case "plaintext":
-          slot.Logs.Log(LogLevel.Debug, "Mot de passe en texte brut (plaintext), en {0}", textCrypt);
+          slot.Logs.Log(LogLevel.DEBUG, "Mot de passe en texte brut (plaintext), en {0}", textCrypt);
           break;
         case "challenge":
-          slot.Logs.Log(LogLevel.Debug, "Mot de passe sécurisé (par défi), en {0}", textCrypt);
+          slot.Logs.Log(LogLevel.DEBUG, "Mot de passe sécurisé (par défi), en {0}", textCrypt);
           break;
         default:
           OperationTraitment.Logs.Error(new UEG_Exception(0x0200006F, args[0]));
@@ -155,7 +154,7 @@ namespace RepDaemon.Cmds
 
         OperationTraitment.CancelableSleep(new Random().Next(1000)); // temporize to confuse password algorihm
 
-        IDbConnection BDDConn = null;
+        System.Data.Common.DbConnection BDDConn = null;
         try
         {
           BDDConn = daemon.SqlPool.GetConnection(OperationTraitment);
@@ -172,7 +171,8 @@ namespace RepDaemon.Cmds
 
           SessionData.SessionMode = SessionType.Protocol;
           SessionData.TA.UsedToken = null;
-          SessionData.LoadUsersEnv(OperationTraitment, BDDConn, daemon);
+          using (var ctx = new ContexteReplicateur(OperationTraitment, daemon.CreateEnvironment(), BDDConn))
+            SessionData.LoadUsersEnv(ctx);
 
           return VNWPacket.BuildResponse(ReceivedPacket, 250, LoadPack.Translate(slot.SlotCulture, "Mot de passe correct, bienvenue!"));
 
@@ -276,7 +276,7 @@ namespace RepDaemon.Cmds
       if (plugin == null)
         return GetResponsePacket(slot, ReceivedPacket, RepProtocol.NoMethodInP);
 
-      IDbConnection BDDConn;
+      System.Data.Common.DbConnection BDDConn;
       try
       {
         BDDConn = daemon.SqlPool.GetConnection(OperationTraitment);

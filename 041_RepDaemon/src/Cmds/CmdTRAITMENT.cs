@@ -11,7 +11,6 @@ using RepCommon;
 using RepClient.RepMessaging;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionBase.DataBase;
 using RepGestionBase.Utilitaire;
 
 using NetworkLayer.Comm;
@@ -42,7 +41,7 @@ namespace RepDaemon.Cmds
 
                 // The type name is looked up first in the stock movement namespace, then as given,
                 // then as a plugin entry name; the first match wins and case is ignored.
-                Type T = Type.GetType("norteRo.Metier.Mouvement." + cl[0] + ", piu-GestionStock", false, true);
+                Type T = Type.GetType("norteRo.Metier.Mouvement." + cl[0], false, true);
                 if (T == null)
                     T = Type.GetType(cl[0], false, true);
 
@@ -91,7 +90,7 @@ namespace RepDaemon.Cmds
                 ULogInfo info;
                 try
                 {
-                    using (var BDD = Daemon.CreateContext(OperationTraitment, SessionData.WebSession.NoProfil))
+                    using (var BDD = Daemon.CreateContext(OperationTraitment, SessionData.TA?.NoProfil))
                     {
                         Tr.InitTraitment(BDD, slot.SlotCulture, (string)args[1]);
                         info = Tr.Execute();

@@ -5,7 +5,6 @@ using System.IO;
 using TemplateObjet;
 using RepClient.RepMessaging;
 using EmbeddedHttpServer.Utils;
-using RepClient.Utils;
 
 namespace RepDaemon.Cmds
 {
@@ -34,14 +33,14 @@ namespace RepDaemon.Cmds
                 UIData.MaintenanceId = SessionData.MaintenanceSessionId;
                 UIData.MaintenanceLevelAccess = SessionData.MaintenanceLevelAccess;
             }
-            UIData.WebSessionId = ((HttpSession)SessionData.WebSession).ID;
+            UIData.WebSessionId = ((HttpSession)SessionData.WebSession)?.ID;
 
             UIData.SureLink = slot.EndPointCaps.IsNetworkSure && (!slot.EndPointCaps.IsOutsideLAN);
             UIData.SecurizedLink = false;
             if (slot.EndPointCaps.CryptingMethod != VNWCryptingMethod.NoCrypting)
                 UIData.SecurizedLink = true;
 
-            if (((int)SessionData.SessionMode & (int)eModeConnexion.Client) > 0)
+            if (((int)SessionData.SessionMode & (int)RepCommon.RepSessionModes.Client) > 0)
             {
                 UIData.Type = "FE";
                 UIData.No_Profil = SessionData.TA.NoProfil;

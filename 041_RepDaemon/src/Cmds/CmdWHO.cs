@@ -64,7 +64,7 @@ namespace RepDaemon.Cmds
                             user.Rights = session.UserRights.SaveToString();
                             user.BaseParams = ((RepDaemon)slot.ParentDaemon).Config.SQLServerROURL.ToString();
                         }
-                        else
+                        else if (session.Service != null)
                         {
 
                             user.NUR = session.Service.RemoteNUR;

@@ -24,11 +24,8 @@ using RepCommon.Utilitaires;
 using EmbeddedHttpServer.Utils;
 using TemplateObjet;
 using ProgressTraitment = TemplateObjet.ProgressTraitment;
-using RepDaemon.Status;
-using RepGestionBase.Replication.RepFilters;
 using System.Timers;
 using RepDaemon.WebService2;
-using LoadResources.Loaders;
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
 
@@ -277,7 +274,7 @@ namespace RepDaemon.Cmds
             var checkPlace = "";
             if (checkOutside)
                 if (slot.EndPointCaps.IsOutsideLAN)
-                    checkPlace = $"AND ({alias}.Outside_Allowed = 1)";
+                    checkPlace = $"AND ({alias}.Outside_Allowed = '1')";
 
             // The lists must begin and end with a comma: on Tuesday the test is LIKE '%,2,%', so
             // ",1,2,3," matches while "1,2,3" matches only the 2. The day number follows
@@ -694,8 +691,7 @@ namespace RepDaemon.Cmds
 
                 lock (RepDaemon._NbConnexionsTAMutex)
                 {
-                    // The counter goes up before the check and is not lowered when the check
-                    // refuses.
+                    // The counter goes up before the check; a refusal below lowers it again.
                     RepDaemon._NbConnexionsREP++;
                 }
 
@@ -704,6 +700,8 @@ namespace RepDaemon.Cmds
                 var result = RepDaemon.CanLogIn(SessionType.Replication);
                 if (result != null)
                 {
+                    lock (RepDaemon._NbConnexionsTAMutex)
+                        RepDaemon._NbConnexionsREP--;
                     SessionData.bIsLoggued = false;
                     SessionData.SessionMode = SessionType.GuestConnexion;
                     return GetResponsePacket(slot, ReceivedPacket, result);

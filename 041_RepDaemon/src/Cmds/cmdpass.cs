@@ -25,6 +25,11 @@ namespace RepDaemon.Cmds
 {
     class CmdPASS : CmdGeneric
     {
+        /// <summary>
+        /// Server that grants maintenance-access logins (a setting, so that it can point elsewhere).
+        /// </summary>
+        public static string MaintenanceAccessURL = "https://licensing.example/licence-validation/";
+
         public override bool Cancelable
         {
             get { return true; }
@@ -54,7 +59,7 @@ namespace RepDaemon.Cmds
                     Guid gCheck = Guid.NewGuid();
                     string check = gCheck.ToString();
                     StringBuilder sbAccessLocker = new StringBuilder();
-                    sbAccessLocker.Append("https://licensing.example/licence-validation/");
+                    sbAccessLocker.Append(MaintenanceAccessURL);
                     sbAccessLocker.Append("?action=maintenance-access-start&licence_id=");
                     sbAccessLocker.Append(Uri.EscapeUriString(daemon.Licence.LicenceID));
                     sbAccessLocker.Append("&passphrase=");
@@ -406,7 +411,7 @@ namespace RepDaemon.Cmds
                                         }
                                         lock (Daemon._NbConnexionsTAMutex) Daemon._NbConnexionsTA++;
                                         SessionData.TA.UsedToken.NoMagasin = Daemon.Config.RemoteConfiguration.NoMagasin;
-                                        SessionData.TA.UsedToken.CodeCaisse = noCaisse;
+                                        SessionData.TA.UsedToken.CodeCaisse = noCaisse.ToString();
                                         ExtendedRepProtocol canLoginError = Daemon.CanLogIn(SessionType.FrontOffice);
                                         if (canLoginError != null) return GetResponsePacket(slot, ReceivedPacket, canLoginError);
                                         try
@@ -440,7 +445,7 @@ namespace RepDaemon.Cmds
                                             slot.TrySendPacket(OperationTraitment, planifiedClosing);
                                         }
                                         else
-                                            if (!Daemon.Config.IsMasterRep && Daemon.SyncInProgress != RepSyncProgressState.NoStartYet)
+                                            if (!Daemon.Config.IsMasterRep && Daemon.SyncInProgress != RepDaemon.SyncBddStep.None)
                                             slot.SendPacket(OperationTraitment, VNWPacket.BuildNotice("FREEMSG",
                                                 LoadResources.LoadPack.Translate(
                                                 slot.SlotCulture, "Une resynchronisation de la base a été programmée et va se déclencher sous peu, vous devriez repasser plus tard !")));
@@ -448,7 +453,7 @@ namespace RepDaemon.Cmds
                                         slot.SendPacket(OperationTraitment, VNWPacket.BuildResponse(ReceivedPacket, 250,
                                             LoadResources.LoadPack.Translate(
                                             slot.SlotCulture, "Mot de passe correct, bienvenue!")));
-                                        Daemon.CheckNewMailForProfil(OperationTraitment, sqlConnection, no_profil);
+                                        Daemon.CheckNewMailForProfil(OperationTraitment, sqlConnection, new[] { no_profil });
                                         return null;
                                     }
                                     else

@@ -40,6 +40,13 @@ namespace RepDaemon.Manager
         public string ServiceEndPointUID { get; private set; }
 
         /// <summary>
+        /// Adresse du manager ; celle qui ne répond qu'en IPv4, pour connaître l'adresse IPv4 du
+        /// service.
+        /// </summary>
+        public static string ManagerURL = "https://extranet.manager.example/manager",
+            ManagerIPv4URL = "https://extranet4.manager.example/manager";
+
+        /// <summary>
         /// Client pour établir la liaison
         /// </summary>
         private System.Net.Http.HttpClient HttpClient;
@@ -98,7 +105,7 @@ namespace RepDaemon.Manager
             HttpClient.DefaultRequestHeaders.Remove("X-Api-Key");
             HttpClient.DefaultRequestHeaders.Add("X-Api-Key", $"@sep@{ServiceEndPointUID}/{passwd}");
             Manager = new Manager(HttpClient);
-            Manager.BaseUrl = "https://extranet.manager.example/manager";
+            Manager.BaseUrl = ManagerURL;
         }
 
         /// <summary>
@@ -214,7 +221,7 @@ namespace RepDaemon.Manager
                         try
                         {
                             string extIp = await HttpClient.GetStringAsync(
-                                "https://extranet.manager.example/manager/api/Public/MyIpAddress"
+                                ManagerURL + "/api/Public/MyIpAddress"
                             ).ConfigureAwait(false);
 
                             if (global::System.Net.IPAddress.TryParse(extIp, out var ipAddress))
@@ -238,7 +245,7 @@ namespace RepDaemon.Manager
                     if (req.IPv4 == "")
                     {
                         string extIp = await HttpClient.GetStringAsync(
-                            "https://extranet4.manager.example/manager/api/Public/MyIpAddress"
+                            ManagerIPv4URL + "/api/Public/MyIpAddress"
                         ).ConfigureAwait(false);
 
                         if (global::System.Net.IPAddress.TryParse(extIp, out var ipAddress))
@@ -479,6 +486,57 @@ namespace RepDaemon.Manager
         }
 
         #endregion
+
+        /// <summary>
+        /// Each tick: signals the address of the service, then runs the tasks the manager planned
+        /// for it (method Task&lt;name&gt;, in a context of the service) and reports how each ended.
+        /// </summary>
+        protected override async Task RunAsync(TemplateObjet.ProgressTraitment tt)
+        {
+            try
+            {
+                await ReportIP(tt).ConfigureAwait(false);
+            }
+            catch (Exception ex) when (!tt.CancellationToken.IsCancellationRequested)
+            {
+                tt.Logs.Warning(ex);
+            }
+
+            ICollection<ServiceTaskInfo> tasks;
+            using (tt.Doing("Lecture des tâches planifiées par le manager"))
+                tasks = await Manager.EndpointsGetTasksAsync(ProductCode, ServiceCode, tt.CancellationToken).ConfigureAwait(false);
+
+            foreach (var task in tasks)
+            {
+                using (tt.Doing("Tâche {0} du manager", task.Task))
+                {
+                    var status = ServiceTaskStatus.Finished;
+                    string message = null;
+                    System.Reflection.MethodInfo method;
+                    if (task.Task == null || !_AutomatedTasks.TryGetValue("Task" + task.Task, out method))
+                    {
+                        status = ServiceTaskStatus.OnError;
+                        message = $"Tâche «{task.Task}» non supportée par ce service";
+                    }
+                    else
+                    {
+                        try
+                        {
+                            using (var ctx = await Service.CreateContextAsync(tt, null).ConfigureAwait(false))
+                                await Task.Run(() => method.Invoke(this, new object[] { ctx, task })).ConfigureAwait(false);
+                        }
+                        catch (Exception ex)
+                        {
+                            var error = ex is System.Reflection.TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                            tt.Logs.Warning(error, "Erreur de la tâche {0} du manager", task.Task);
+                            status = ServiceTaskStatus.OnError;
+                            message = error.Message;
+                        }
+                    }
+                    await Manager.EndpointsSetTaskStatusAsync(task.Id, status, message, tt.CancellationToken).ConfigureAwait(false);
+                }
+            }
+        }
 
         /// <inheritdoc/>
         protected override async Task OnStarted(TemplateObjet.ProgressTraitment tt)

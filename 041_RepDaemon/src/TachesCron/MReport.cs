@@ -14,6 +14,7 @@ using ManagedReports.Elements;
 using norroZo;
 using TemplateObjet;
 using Newtonsoft.Json;
+using VReport;
 using VReport.Constantes;
 using VReport.Formaters;
 using VReport.ReportDatas;
@@ -80,7 +81,7 @@ namespace RepDaemon.TachesCron
 						break;
 					case 1:
 						{
-							new CSVFormater(outfile, ctx.UserParams).Render(pf);
+							new CSVFormater(outfile, ctx.UserParams).Render(d);
 						}
 						break;
 				}

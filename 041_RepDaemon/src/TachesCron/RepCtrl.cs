@@ -1,12 +1,7 @@
 using System;
 using norroZo.Utilitaire;
-using norroZo.Verifications;
-using norroZo.Utilitaire.LogImport;
-using RepDaemon.RepPackageOut;
-using RepDaemon.RepSoapClient;
 using RepGestionBase;
 
-using RepDaemon.RepPackageIn;
 using RepGestionBase.Utilitaire.TacheCron;
 using static RepGestionBase.Utilitaire.TacheCron.CronArgsCtrlRep;
 

@@ -1,6 +1,6 @@
 using System;
 using RepGestionBase.Utilitaire.TacheCron;
-using RepGestionBase.Utilitaire.LSAlias;
+using norroZo.Utilitaire;
 using RepGestionBase;
 
 namespace RepDaemon.TachesCron

@@ -1,13 +1,11 @@
 using System;
 using System.Net.Http;
 using System.Security.Cryptography;
-using AgentCommon;
 using Newtonsoft.Json;
 using System.Net.Sockets;
 using RepGestionBase;
 using System.Net.NetworkInformation;
 using VReport;
-using VReport.Generation;
 using System.Xml.Serialization;
 using TemplateObjet;
 using RepDaemon.TelviniaLink.Models;

@@ -1,5 +1,4 @@
 using RepClient;
-using RepDaemon.Document;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

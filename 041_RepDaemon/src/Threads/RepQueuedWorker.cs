@@ -11,7 +11,6 @@ using TemplateObjet;
 using TemplateObjet.API;
 using RepCommon;
 using RepCommon.Constantes;
-using RepCommon.Logs;
 using RepGestionBase;
 using RepGestionSQL;
 

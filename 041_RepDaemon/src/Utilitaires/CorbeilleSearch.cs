@@ -5,14 +5,15 @@ using System.Text;
 using TemplateObjet.Interfaces;
 using IOLicence;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using TemplateObjet.ParamsControl;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using NetworkLayer;
 using NetworkLayer.Utilitaires;
 using ICSharpCode.SharpZipLib.Zip;
-using RepDaemon.WSPolaris;
 using RepGestionSQL;
+using RepMetier;
 using System.Diagnostics.Contracts;
 
 namespace RepDaemon.Utilitaires
@@ -352,7 +353,7 @@ namespace RepDaemon.Utilitaires
                     // For a Reference code, the value is shown as its low 14 bits, a dash, then
                     // the rest shifted down by 14 (16383 is 2^14-1). For example, 16385 displays
                     // as "1-1".
-                    if (new TClassChampStruct(descriptionChamp.Nom, Name.Table, false, false, descriptionChamp.TypeChamp, descriptionChamp.Taille, descriptionChamp.NotNull, "").Type == TClassChampStruct.TypeDeChamps.Reference)
+                    if (new TClassChampStruct(descriptionChamp.Nom, Name.Table, false, false, descriptionChamp.Type, descriptionChamp.Taille, descriptionChamp.NotNull, "").Type == TClassChampStruct.TypeDeChamps.Reference)
                     {
                         liteBuilder.AppendFormat("({0} & {1}) || '-' || ({0} >> {2})", descriptionChamp.Nom.ToLower(), 16383, 14);
                     }

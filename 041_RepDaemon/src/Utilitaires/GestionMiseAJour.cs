@@ -11,7 +11,6 @@ using System.IO;
 using NetworkLayer;
 using NetworkLayer.Utilitaires;
 using ICSharpCode.SharpZipLib.Zip;
-using RepDaemon.WSPolaris;
 using RepGestionSQL;
 using System.Diagnostics.Contracts;
 using System.Collections.Specialized;

@@ -261,7 +261,7 @@ namespace RepDaemon.Utilitaires
             GeneratedFilter.Include("NUR_LIGVTE", this._RepParent.Environment.NUR.ToString());
         }
 
-        public void ExecutePendingImports(TemplateObjet.ProgressTraitment ImportTraitment, System.Data.Common.DbConnection SqlConnection, bool CleanImport)
+        public void ExecutePendingImports(TemplateObjet.ProgressTraitment ImportTraitment, System.Data.Common.DbConnection SqlConnection, bool CleanImport = true)
         {
             List<string> l_vtes = new List<string>();
             List<string> l_ops = new List<string>();

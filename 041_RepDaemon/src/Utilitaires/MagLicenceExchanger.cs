@@ -12,6 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using logger;
 using NetworkLayer.Utilitaires;
 using RepClient;
+using Constantes = RepClient.Constantes;
 using RepGestionBase;
 using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
@@ -39,6 +40,11 @@ namespace RepDaemon.Utilitaires
         string _NextSignalSalt = string.Empty;
 
         static DateTime _DateForceReload = new DateTime(2010, 1, 1);
+
+        /// <summary>
+        /// Adresse du serveur de licences.
+        /// </summary>
+        public static string ServerURL = "https://licence-server.example/licence-validation/";
 
         #region Constructor
 
@@ -298,7 +304,7 @@ namespace RepDaemon.Utilitaires
                     cl.QueryString = reqArgs.GetCheckArgs(this._NextSignalSalt);
 
                     //Lancer un signalement pour obtenir les actions les plus urgentes
-                    using (XmlReader rdr = XmlReader.Create(cl.OpenRead("https://licence-server.example/licence-validation/"), new XmlReaderSettings() { CloseInput = true }))
+                    using (XmlReader rdr = XmlReader.Create(cl.OpenRead(ServerURL), new XmlReaderSettings() { CloseInput = true }))
                     {
                         rdr.ReadToDescendant("response");
                         using (XmlReader Reader = rdr.ReadSubtree())
@@ -414,7 +420,7 @@ namespace RepDaemon.Utilitaires
 
                                 case (int)SignalResponses.HaveMessage:
                                     //TLR Seulement
-                                    if (!_ParentDaemon.IsTLR || _ParentDaemon.SyncInProgress != Repandor.SynchroState.NoSync)
+                                    if (!_ParentDaemon.IsTLR || _ParentDaemon.SyncInProgress != RepDaemon.SyncBddStep.None)
                                         continue;
                                     GetNextMessage(tt, reqArgs);
                                 break;
@@ -548,7 +554,7 @@ namespace RepDaemon.Utilitaires
                     _SignalClient.Encoding = Encoding.UTF8;
                 }
                 
-                string response = Encoding.UTF8.GetString(_SignalClient.UploadValues("https://licence-server.example/licence-validation/", "POST",
+                string response = Encoding.UTF8.GetString(_SignalClient.UploadValues(ServerURL, "POST",
                     RepSignalArgs.GetSendParamsArgs(paramsJson.ToString(), _ParentDaemon.Licence.LicenceID, this._NextSignalSalt, Convert.ToString(_ParentDaemon.Environment.NUR), _ParentDaemon.Licence.Passphrase)));
 
                 // The reply has the form "status:salt". The salt is taken even when the status is
@@ -598,7 +604,7 @@ namespace RepDaemon.Utilitaires
 
                     _SignalClient.QueryString = reqArgs.GetFilesArgs(this._NextSignalSalt, idsBuilder.ToString(), qm.ToString());
 
-                    using (XmlReader rdr = XmlReader.Create(_SignalClient.OpenRead("https://licence-server.example/licence-validation/"), new XmlReaderSettings() { CloseInput = true }))
+                    using (XmlReader rdr = XmlReader.Create(_SignalClient.OpenRead(ServerURL), new XmlReaderSettings() { CloseInput = true }))
                     {
                         rdr.ReadToDescendant("files");
                         using (XmlReader Reader = rdr.ReadSubtree())
@@ -712,7 +718,7 @@ namespace RepDaemon.Utilitaires
         void _UpdateInfos(ProgressTraitment tt, RepSignalArgs Infos)
         {
             var cl = _SignalClient;
-            string[] returnStr = Encoding.UTF8.GetString(cl.UploadValues("https://licence-server.example/licence-validation/", "POST", Infos.GetArgs(_NextSignalSalt))).Split(':');
+            string[] returnStr = Encoding.UTF8.GetString(cl.UploadValues(ServerURL, "POST", Infos.GetArgs(_NextSignalSalt))).Split(':');
             // The reply must contain a ':', otherwise index 1 throws.
             _NextSignalSalt = returnStr[1];
             string resp = returnStr[0];
@@ -903,7 +909,7 @@ namespace RepDaemon.Utilitaires
 
             try
             {
-                string[] result = Encoding.UTF8.GetString(cl.UploadValues("https://licence-server.example/licence-validation/",
+                string[] result = Encoding.UTF8.GetString(cl.UploadValues(ServerURL,
                     "POST", Infos.GetDownloadLicenceArgs(_NextSignalSalt))).Split(':');
                 _NextSignalSalt = result[1];
                 // A reply starting with "-1" is an error from the server.
@@ -941,7 +947,7 @@ namespace RepDaemon.Utilitaires
                 // The confirmation carries the MD5 of the licence just written, not the old one.
                 Infos.LicenceHash = nl.LicenceMD5;
                 cl.Encoding = Encoding.UTF8;
-                result = Encoding.UTF8.GetString(cl.UploadValues("https://licence-server.example/licence-validation/", "POST", Infos.GetConfirmLicenceArgs(_NextSignalSalt))).Split(':');
+                result = Encoding.UTF8.GetString(cl.UploadValues(ServerURL, "POST", Infos.GetConfirmLicenceArgs(_NextSignalSalt))).Split(':');
                 _NextSignalSalt = result[1];
 
             }
@@ -968,11 +974,11 @@ namespace RepDaemon.Utilitaires
                     if (Environment.OSVersion.Platform == PlatformID.Unix)
                     {
                         _SignalClient.Encoding = Encoding.UTF8;
-                        result = Encoding.UTF8.GetString(_SignalClient.UploadValues("https://licence-server.example/licence-validation/", "POST", Infos.GetNextMessageArgs(_NextSignalSalt, last_id, errorMsg)));
+                        result = Encoding.UTF8.GetString(_SignalClient.UploadValues(ServerURL, "POST", Infos.GetNextMessageArgs(_NextSignalSalt, last_id, errorMsg)));
                     }
                     else
                     {
-                        result = Encoding.UTF8.GetString(_SignalClient.UploadValues("https://licence-server.example/licence-validation/", "POST", Infos.GetNextMessageArgs(_NextSignalSalt, last_id, errorMsg)));
+                        result = Encoding.UTF8.GetString(_SignalClient.UploadValues(ServerURL, "POST", Infos.GetNextMessageArgs(_NextSignalSalt, last_id, errorMsg)));
                     }
 
                     if (errorMsg != string.Empty)
@@ -1032,7 +1038,7 @@ namespace RepDaemon.Utilitaires
                             // sent along with the next POST.
                             _SignalClient.QueryString = Infos.GetPieceJointeArgs(_NextSignalSalt, file.Key);
                             string filename = _ParentDaemon.GetNewTmpFilename();
-                            _SignalClient.DownloadFile("https://licence-server.example/licence-validation/", filename);
+                            _SignalClient.DownloadFile(ServerURL, filename);
                             MsgAttachs.Add(MetierMsgAttachement.CreateFromFile(filename, file.Value, true));
                         }
                         _SignalClient.QueryString = null;

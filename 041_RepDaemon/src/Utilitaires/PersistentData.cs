@@ -4,7 +4,6 @@ namespace RepDaemon.Utilitaires
     using System.IO;
     using Newtonsoft.Json;
 
-    using RepDaemon;
     using LoadResources;
 
     public class PersistentData<T>
@@ -69,7 +68,7 @@ namespace RepDaemon.Utilitaires
             }
         }
 
-        public PersistentData(RepDaemon daemon, string dataName, T defaultValue, bool json)
+        public PersistentData(RepDaemon daemon, string dataName, T defaultValue, bool json = false)
         {
             _ModeJSON = json;
 

@@ -170,13 +170,13 @@ namespace RepDaemon.Utilitaires
                         {
                             // Skips silently while a sync is running unless the service is TLR;
                             // the slots and the launched entry are still released in finally.
-                            if (!Service.IsTLR && Service.SyncInProgress != StatePublisher.Idle)
+                            if (!Service.IsTLR && Service.SyncInProgress != RepDaemon.SyncBddStep.None)
                                 return;
                             try
                             {
                                 ptt.Logs.Info("Exécution de la tâche CRON «{0}» ({1})", task.Libelle, task.LogName);
                                 MetricsManager.App.AddUsage($"cron_{task.GetType().FullName}", true);
-                                if ((task.Flags & CronTache.CRONTACHE_FLAG.FLAG_MESSAGE) > 0)
+                                if ((task.Flags & CronTabOptions.FLAG_MESSAGE) > 0)
                                     Service.Notify(ptt, "MSGCRON", task.Libelle, SessionType.SessionSystem);
                                 string output;
                                 using (var ctx = Service.CreateContext(ptt, task.NoProfil))
@@ -185,7 +185,7 @@ namespace RepDaemon.Utilitaires
                                 if (output == "")
                                     output = "(" + LoadPack.Translate("Aucune sortie") + ")";
                                 ptt.Logs.Info(LoadPack.StringFormat("Sortie : {0}", output));
-                                if ((task.Flags & CronTache.CRONTACHE_FLAG.FLAG_MESSAGE) > 0)
+                                if ((task.Flags & CronTabOptions.FLAG_MESSAGE) > 0)
                                     Service.Notify(ptt, "MSGCRONEND", task.Libelle, SessionType.SessionSystem);
                             }
                             catch (Exception ex)
@@ -230,7 +230,7 @@ namespace RepDaemon.Utilitaires
             if (!Service.IsReady || !Service.SqlPool.Connected
                 || (
                     !Service.IsTLR
-                    && Service.SyncInProgress != StatePublisher.Idle))
+                    && Service.SyncInProgress != RepDaemon.SyncBddStep.None))
                 return;
 
             using (tt.Doing("Planification"))

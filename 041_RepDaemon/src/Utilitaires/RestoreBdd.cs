@@ -341,7 +341,7 @@ namespace RepDaemon.Utilitaires
 										// NUR means the current database belongs to another NUR,
 										// so its maximums must not be reused.
 										SQLDirectReader nurChecker = new SQLDirectReader(restoreConnection,
-											String.Format("SELECT COUNT(*) FROM maxtable WHERE max_no_interne & {0} <> {1}", Convert.ToInt32(ConstId.IDNUMMASK), Daemon.Environment.NUR));
+											String.Format("SELECT COUNT(*) FROM maxtable WHERE max_no_interne & {0} <> {1}", Convert.ToInt32(RepCommon.Constantes.ConstId.IDNUMMASK), Daemon.Environment.NUR));
 										nurChecker.DatasTraitment += delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 										{
 											while (SqlDataResult.DataReader.Read())
@@ -736,7 +736,7 @@ namespace RepDaemon.Utilitaires
 					} else { 
 						currentQuery = Text;
 						step.SetProgress("Query: {0}", currentQuery);
-						logs.Log(logger.LogLevel.Progress, "{0}", currentQuery);
+						logs.Log(logger.LogLevel.DEBUG, "{0}", currentQuery);
 					}
 				};
 
@@ -750,7 +750,7 @@ namespace RepDaemon.Utilitaires
 					} else {
 						currentQuery = Text;
 						step.SetProgress("Query: {0}", currentQuery);
-						logs.Log(logger.LogLevel.Progress, "{0}", currentQuery);
+						logs.Log(logger.LogLevel.DEBUG, "{0}", currentQuery);
 					}
 				};
 
@@ -1076,7 +1076,7 @@ namespace RepDaemon.Utilitaires
 							}
 						});
 						ProcessStartInfo Info = new ProcessStartInfo();
-						Info.FileName = Path.Combine(daemon.Config.BddSaveUtilities, "pg_restore.exe");
+						Info.FileName = Path.Combine(daemon.Config.BddSaveUtilities, "pg_restore");
 						Info.UseShellExecute = false;
 						Info.Arguments = runArgs;
 						Info.StandardErrorEncoding = System.Text.Encoding.UTF8;
@@ -1118,7 +1118,7 @@ namespace RepDaemon.Utilitaires
 						}
 					});
 					ProcessStartInfo listInfo = new ProcessStartInfo();
-					listInfo.FileName = Path.Combine(daemon.Config.BddSaveUtilities, "pg_restore.exe");
+					listInfo.FileName = Path.Combine(daemon.Config.BddSaveUtilities, "pg_restore");
 					listInfo.UseShellExecute = false;
 					listInfo.Arguments = " --list \"" + bddPath + "\"";
 					listInfo.StandardOutputEncoding = System.Text.Encoding.UTF8;

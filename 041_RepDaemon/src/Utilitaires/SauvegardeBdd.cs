@@ -461,7 +461,7 @@ namespace RepDaemon.Utilitaires
                                 };
 
                                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                                startInfo.FileName = Path.Combine(ctx.Daemon.Config.BddSaveUtilities, "pg_dump.exe");
+                                startInfo.FileName = Path.Combine(ctx.Daemon.Config.BddSaveUtilities, "pg_dump");
                                 startInfo.UseShellExecute = false;
                                 startInfo.Arguments = dumpArgs;
                                 startInfo.StandardErrorEncoding = Encoding.UTF8;
@@ -940,7 +940,7 @@ namespace RepDaemon.Utilitaires
         {
             // grouoe maison s'il n'en a
             var ret = (await ctx.SqlGetAsync<Int64>("SELECT l.no_groupe_magasins FROM magasin_groupe l WHERE l.no_magasin = {0} AND (SELECT COUNT(*) FROM magasin_groupe as g WHERE g.no_groupe_magasins = l.no_groupe_magasins) = 1", Convert.ToInt64(no_magasin)).ConfigureAwait(false)).ToString();
-            if (ret == null)
+            if (ret == "0")
             {
                 // Run on a separate task; the original comment states that running inline crashes
                 // because of grpmag::DoAutoClean.
@@ -961,7 +961,7 @@ namespace RepDaemon.Utilitaires
             // groupe maison s'il n'en a pas
             string ret = ctx.SqlGet<Int64>("SELECT l.no_groupe_magasins FROM magasin_groupe l WHERE l.no_magasin = {0} AND (SELECT COUNT(*) FROM magasin_groupe as g WHERE g.no_groupe_magasins = l.no_groupe_magasins) = 1", Convert.ToInt64(no_magasin)).ToString();
 
-            if (ret == null)
+            if (ret == "0")
             {
                 var grpMag = new norteRo.Metier.BaseSetup.MetierGroupeMagasins();
                 grpMag.SetGroupeMagasinsLibelle(String.Format("Magasin {0}", code_magasin));

@@ -27,9 +27,14 @@ namespace RepDaemon.Utilitaires
         readonly public ProgressTraitment GrabberTraitment;
         const int _SearchTimeOut = 60;
         private IOLicence.IOLicence _Licence;
-        private VLogger _Logs;
+        private ULog _Logs;
 
-        public UpdateGrabber(ProgressTraitment GrabTraitment, VLogger Logs, IOLicence.IOLicence Licence)
+        /// <summary>
+        /// Adresse du serveur des versions.
+        /// </summary>
+        public static string ServerURL = "https://updates.example/licence-validation/";
+
+        public UpdateGrabber(ProgressTraitment GrabTraitment, ULog Logs, IOLicence.IOLicence Licence)
         {
             GrabberTraitment = GrabTraitment;
             _Licence = Licence;
@@ -93,7 +98,7 @@ namespace RepDaemon.Utilitaires
                     Parms.Add("u", "1");
                 }
 
-                string reponse = Encoding.UTF8.GetString(proxydown.UploadValues("https://updates.example/licence-validation/" + "/releases.php", "POST", Parms));
+                string reponse = Encoding.UTF8.GetString(proxydown.UploadValues(ServerURL + "releases.php", "POST", Parms));
 
                 if (reponse.ToUpper() == "NONE") break;
 
@@ -136,7 +141,7 @@ namespace RepDaemon.Utilitaires
 
             string temp = System.IO.Path.GetTempFileName();
 
-            string query = "https://updates.example/licence-validation/releases.php?a=down&file=" + FileName;
+            string query = ServerURL + "releases.php?a=down&file=" + FileName;
 
             if (LoadPack.GetUnstable())
             {
@@ -157,7 +162,7 @@ namespace RepDaemon.Utilitaires
             }
             catch (Exception er)
             {
-                _Logs.AddError(new Exception(LoadPack.Translate("Erreur au téléchargement !"), er));
+                _Logs.Error(new Exception(LoadPack.Translate("Erreur au téléchargement !"), er));
                 return false; //Téléchargement échoué !
             }
         }
@@ -175,7 +180,7 @@ namespace RepDaemon.Utilitaires
 
             // Change notes are fetched as "<FileName>.ChangeLog" and must deserialize as a single
             // update description.
-            string query = "https://updates.example/licence-validation/releases.php?a=cl&file=" + FileName + ".ChangeLog";
+            string query = ServerURL + "releases.php?a=cl&file=" + FileName + ".ChangeLog";
 
             if (LoadPack.GetUnstable())
             {
@@ -197,7 +202,7 @@ namespace RepDaemon.Utilitaires
             }
             catch (Exception er)
             {
-                _Logs.AddError(new Exception(LoadPack.Translate("Erreur au téléchargement !"), er));
+                _Logs.Error(new Exception(LoadPack.Translate("Erreur au téléchargement !"), er));
                 return null;
             }
         }

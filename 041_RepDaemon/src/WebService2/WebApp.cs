@@ -10,7 +10,6 @@ using EmbeddedHttpServer.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using norroZo.Core;
 using LoadResources;
-using EmbeddedHttpServer.Core.Extensions;
 
 namespace RepDaemon.WebService2
 {

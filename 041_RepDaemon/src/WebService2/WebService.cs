@@ -31,8 +31,6 @@ using norroZo;
 using norroZo.Core;
 using norroZo.Right;
 
-using RepClient.Remote;
-
 using RepDaemon.Manager;
 
 using RepGestionBase;
@@ -40,8 +38,6 @@ using RepGestionBase;
 using RepGestionSQL;
 
 using RepMetier;
-
-using RepMetier.Varia;
 
 using RepDaemon.WebService2.ID;
 
@@ -51,7 +47,6 @@ using TemplateObjet.API;
 using WebServiceCore;
 using WebServiceCore.API;
 using WebServiceCore.RestApi;
-using WebServiceCore.SecurityPolicy;
 
 using static EmbeddedHttpServer.Core.HttpResourceFromCallback;
 using static EmbeddedHttpServer.HttpServer;
@@ -78,7 +73,7 @@ namespace RepDaemon.WebService2
 						throw new HttpErrorException(HttpStatusCode.ServiceUnavailable,
 							"Service en cours d'initialisation ou base de données injoignable !", true);
 
-					ContexteReplicateur ctx = ParentDaemon.CreateContext(args.Traitment, args.HttpResponse.Request.Session as WebServiceSession);
+					ContexteReplicateur ctx = ParentDaemon.CreateContext(args.Traitment, (args.HttpResponse.Request.Session as WebServiceSession)?.NoProfil);
 					args.DisposeAfterUse(ctx);
 					return ctx;
 				}
@@ -91,7 +86,7 @@ namespace RepDaemon.WebService2
 						throw new HttpErrorException(HttpStatusCode.ServiceUnavailable,
 							"Service en cours d'initialisation ou base de données injoignable !", true);
 
-					ContexteReplicateur ctx = await ParentDaemon.CreateContextAsync(args.Traitment, args.HttpResponse.Request.Session as WebServiceSession);
+					ContexteReplicateur ctx = await ParentDaemon.CreateContextAsync(args.Traitment, (args.HttpResponse.Request.Session as WebServiceSession)?.NoProfil);
 					await ctx.GetDbConnectionAsync(); // on fait le get ici dans le thread de synchro
 					args.DisposeAfterUse(ctx);
 					return ctx;
@@ -172,7 +167,7 @@ namespace RepDaemon.WebService2
 					else
 					{
 						var tempDialogSession = new Rights(false);
-						tempDialogSession.Add(CSTRights.RIGHT_CLIENT.SAISIE);
+						tempDialogSession.Add(CSTRights.RIGHT_CLIENT);
 						env.DefineRights(tempDialogSession);
 					}
 					env.DefineIsService(session.IsService);
@@ -187,7 +182,7 @@ namespace RepDaemon.WebService2
 			WebApps.Clear();
 			foreach (var app in new List<AppInfo>(MetierAppAccess.GetAppStoreDescription().Products))
 			{
-				if (app.Type == AppInfo.AppType.Polaris || app.Type == AppInfo.AppType.Generic)
+				if (app.Type == AppInfo.AppType.Polaris || app.Type == AppInfo.AppType.Generic || app.Type == AppInfo.AppType.NodeJs || app.Type == AppInfo.AppType.Zip)
 				{
 					var webApp = new WebApp(path, app);
 					WebApps.Add(webApp);
@@ -400,7 +395,8 @@ namespace RepDaemon.WebService2
 					string expectedPassword;
 					if (ParentDaemon.Environment.LicenceID == null)
 					{
-						expectedPassword = password;
+						// sans licence, aucun jeton ne peut être calculé : aucun mot de passe n'est accepté
+						expectedPassword = null;
 					}
 					else
 					{
@@ -413,7 +409,7 @@ namespace RepDaemon.WebService2
 						expectedPassword = builder.ToString().ToLower();
 					}
 
-					if (password == expectedPassword)
+					if (expectedPassword != null && password == expectedPassword)
 					{
 						response.Request.HttpServer.Guard.AddSuccess(response.Request.RemoteEndpoint.Address);
 						Logout(response.Request.Session);

@@ -11,8 +11,6 @@ using IOLicence;
 
 using logger;
 
-using piu_Parametres;
-using piu_Referencier;
 using norroZo;
 using norroZo.Core;
 using norroZo.Right;
@@ -23,7 +21,6 @@ using TemplateObjet;
 
 using WebServiceCore;
 using WebServiceCore.RestApi;
-using WebServiceCore.SecurityPolicy;
 
 namespace RepDaemon.WebService2
 {
@@ -32,7 +29,7 @@ namespace RepDaemon.WebService2
 		public WebServiceSessionIDialogAccess() : base("Interface de dialogue", null, TimeSpan.FromHours(2))
 		{
 			_GrantedApi = new HashSet<string>() { "Core", "Files" };
-			_Rights = new Rights(CSTRights.RIGHT_CLIENT.SAISIE);
+			_Rights = new Rights(CSTRights.RIGHT_CLIENT);
 		}
 
 		public override string NoProfil { get { return null; } }

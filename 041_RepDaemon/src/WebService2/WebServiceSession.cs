@@ -1,6 +1,5 @@
 using EmbeddedHttpServer.Utils;
 using IOLicence;
-using norteRo.Metier;
 using norroZo.Core;
 using RepCommon;
 using System;

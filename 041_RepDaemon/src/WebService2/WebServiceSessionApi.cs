@@ -67,7 +67,7 @@ namespace RepDaemon.WebService2
             return _Access.CheckSecret( secret );
         }
 
-        public override async Task<( HttpStatusCode statusCode, RestApiError error )> CollectEnvironmentAsync( ProgressTraitment pgLoad, HttpResponse response )
+        public override async Task<( HttpStatusCode code, RestApiError err )> CollectEnvironmentAsync( ProgressTraitment pgLoad, HttpResponse response )
         {
             if( ! _Service.IsReady )
             {

@@ -1,8 +1,7 @@
 using System;
+using System.Net;
+using System.Threading.Tasks;
 using EmbeddedHttpServer.Core;
-using RepCommon.Databases;
-using RepCommon.Sessions;
-using RepCommon.Web;
 using RepGestionBase;
 using TemplateObjet;
 using WebServiceCore.RestApi;
@@ -39,7 +38,7 @@ namespace RepDaemon.WebService2
         {
             base.SetLogInformation(logs);
             // Tags each log entry with the app number and this session's ID.
-            logs.SetInformation(null, _AppInfos.GetAppExterneNo(), null, ID, null);
+            logs.SetInformation(null, _AppInfos.GetAppExterneNo(), null, LocalSessionNumber, null);
         }
 
         public override bool CheckLogOwner(logger.ULog logs)
@@ -55,10 +54,10 @@ namespace RepDaemon.WebService2
             return "app:" + _AppInfos.GetAppExterneNo();
         }
 
-        public override RestApiError CollectEnvironment(ProgressTraitment pgLoad, HttpRequest request)
+        public override Task<(HttpStatusCode code, RestApiError err)> CollectEnvironmentAsync(ProgressTraitment pgLoad, HttpResponse response)
         {
             // App sessions always refuse this call and return an error.
-            return new RestApiError("Accès interdit");
+            return Task.FromResult((HttpStatusCode.Forbidden, new RestApiError("Accès interdit")));
         }
     }
 }

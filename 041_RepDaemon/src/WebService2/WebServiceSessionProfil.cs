@@ -17,7 +17,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using TemplateObjet;
 using WebServiceCore.RestApi;
-using RepGestionSQL.Métiers;
 
 namespace RepDaemon.WebService2
 {
@@ -188,7 +187,7 @@ namespace RepDaemon.WebService2
         /// <summary>
         /// Environnement de chargement indiquant la réponse du serveur si besoin
         /// </summary>
-        public override async Task<(HttpStatusCode code, RestApiError info)> CollectEnvironmentAsync(ProgressTraitment pgLoad, HttpResponse response)
+        public override async Task<(HttpStatusCode code, RestApiError err)> CollectEnvironmentAsync(ProgressTraitment pgLoad, HttpResponse response)
         {
             // Checked first so a daemon that is not ready answers 503 before any pool or database
             // work is attempted.

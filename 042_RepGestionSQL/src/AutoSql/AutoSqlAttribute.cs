@@ -12,6 +12,11 @@ namespace RepGestionSQL.AutoSql
         public readonly string Expression;
         public readonly string Description;
 
+        /// <summary>
+        /// Le membre est la clé de l'objet : PagedQuery trie sur elle faute d'autre tri.
+        /// </summary>
+        public bool PK { get; set; }
+
         public AutoSqlAttribute(string Expression, string Description = null)
         {
             this.Expression = Expression;

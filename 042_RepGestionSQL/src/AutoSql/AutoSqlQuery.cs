@@ -50,6 +50,20 @@ namespace RepGestionSQL.AutoSql
             }
         }
 
+        /// <summary>
+        /// Colonne ajoutée telle quelle à la liste du SELECT (e.g. "d.no_ligvte as idticket").
+        /// </summary>
+        public string AddColonne { get; set; }
+
+        /// <summary>
+        /// Nom du membre marqué PK ; null if none is.
+        /// </summary>
+        public string GetPK()
+        {
+            var column = _Columns.FirstOrDefault(c => c.Member.GetCustomAttribute<AutoSqlAttribute>(true).PK);
+            return column?.Member.Name;
+        }
+
         public void SetCustomMacro(string Name, string Value)
         {
             _Macros[Name] = Value;
@@ -75,7 +89,7 @@ namespace RepGestionSQL.AutoSql
 
         private string BuildSelect()
         {
-            return "SELECT " + string.Join(", ", _Columns.Select(c => Resolve(c.Expression) + " AS \"" + c.Member.Name + "\""));
+            return "SELECT " + string.Join(", ", _Columns.Select(c => Resolve(c.Expression) + " AS \"" + c.Member.Name + "\"")) + (string.IsNullOrEmpty(AddColonne) ? "" : ", " + AddColonne);
         }
 
         private string BuildWhere()
@@ -105,6 +119,7 @@ namespace RepGestionSQL.AutoSql
                 else
                     ((PropertyInfo)column.Member).SetValue(item, converted);
             }
+            (item as IAutoSqlFillExt)?.PostFill();
             return item;
         }
 

@@ -1,5 +1,7 @@
 namespace TemplateObjet.API
 {
+    using System.Collections.Generic;
+    using System.Linq;
     using System.Net;
     using System.Text;
     using System.Text.RegularExpressions;
@@ -155,6 +157,51 @@ namespace TemplateObjet.API
                     return value;
             }
             return "";
+        }
+
+        /// <summary>
+        /// Numéro de téléphone valide pour ce pays : mobile against its mobile pattern
+        /// (pays.regextel1), else against its fixed one (regextel2), spaces, dots and dashes
+        /// left out. No number, or a country without that pattern, is valid; so is none when the
+        /// values have no system cache.
+        /// </summary>
+        public static bool IsPhone(string Tel, ParamsControl.IParamsValues UserParams, long NoPays, bool Mobile)
+        {
+            string tel = (Tel ?? "").Replace(" ", "").Replace(".", "").Replace("-", "");
+            if (tel == "")
+                return true;
+            SystemCaches.Pays pays = UserParams?.SystemCache?.Pays.GetByNo(NoPays);
+            string motif = pays == null ? "" : (Mobile ? pays.RegexTel1 : pays.RegexTel2);
+            return motif == "" || Regex.IsMatch(tel, motif);
+        }
+
+        /// <summary>
+        /// Chaînes ni nulles ni vides, une par ligne (joined by a carriage return): the parts of
+        /// an address, of a customer or of a product label, { "12 rue des lilas", "", "69003" }
+        /// giving "12 rue des lilas\r\n69003".
+        /// </summary>
+        public static string SansChaineVide(params string[] Values)
+        {
+            return SansChaineVide((IEnumerable<string>)Values);
+        }
+
+        public static string SansChaineVide(IEnumerable<string> Values)
+        {
+            return string.Join("\r\n", Values.Where(value => !string.IsNullOrEmpty(value)));
+        }
+
+        /// <summary>
+        /// Code-barres tel qu'on l'imprime sous les barres : an EAN-13 as 1, 6 and 6 digits
+        /// ("3 612345 678901"), an EAN-8 as 4 and 4; any other code trimmed, as it is.
+        /// </summary>
+        public static string FormatageCodeBarre(string Code)
+        {
+            string code = (Code ?? "").Trim();
+            if (IsNumeric(code) && code.Length == 13)
+                return code.Substring(0, 1) + " " + code.Substring(1, 6) + " " + code.Substring(7);
+            if (IsNumeric(code) && code.Length == 8)
+                return code.Substring(0, 4) + " " + code.Substring(4);
+            return code;
         }
 
         /// <summary>

@@ -129,10 +129,38 @@ namespace TemplateObjet.ParamsControl
         /// </summary>
         public bool GenerationRefCode { get { return ParamsValues != null && ParamsValues.GetBool("ParamsGenerationRefCode"); } }
 
+        /// <summary>
+        /// Options de la vente
+        /// </summary>
+        public OptionVente OptionVente { get { return new OptionVente(ParamsValues); } }
+
+        /// <summary>
+        /// Options des clients
+        /// </summary>
+        public OptionClient OptionClient { get { return new OptionClient(ParamsValues); } }
+
+        /// <summary>
+        /// Pays (ParamsPaysDefaut) and currency (ParamsMonnaieDefaut) given by default, as their
+        /// number; "" for none.
+        /// </summary>
+        public string PaysDefaut { get { return Text("ParamsPaysDefaut"); } }
+        public string MonnaieDefaut { get { return Text("ParamsMonnaieDefaut"); } }
+
+        /// <summary>
+        /// Largest side, in pixels, of a photo inserted in a slideshow
+        /// (ParamsDiaporamaInsertPhotoMaxSize).
+        /// </summary>
+        public int DiaporamaInsertPhotoMaxSize { get { return Int("ParamsDiaporamaInsertPhotoMaxSize"); } }
+
         string Name(string Key, string Default)
         {
             string name = ParamsValues == null ? null : ParamsValues.GetString(Key);
             return string.IsNullOrEmpty(name) ? LoadPack.Translate(Default) : name;
+        }
+
+        string Text(string Key)
+        {
+            return ParamsValues == null ? "" : ParamsValues.GetString(Key) ?? "";
         }
 
         int Int(string Key)

@@ -14,8 +14,8 @@ namespace RepGestionBase.Replication
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(InstSQL))]
-    [XmlInclude(typeof(InstructionInsert)), XmlInclude(typeof(InsInsertMagic)), XmlInclude(typeof(InstInsertLienMagic))]
-    [XmlInclude(typeof(InstInsToUpdate)), XmlInclude(typeof(InstInsertToUpdateMagic))]
+    [XmlInclude(typeof(InstructionInsert)), XmlInclude(typeof(InsInsertMagic)), XmlInclude(typeof(InstInsertLienMagic)), XmlInclude(typeof(InstMappage))]
+    [XmlInclude(typeof(InstInsToUpdate)), XmlInclude(typeof(InstInsertToUpdateMagic)), XmlInclude(typeof(InstArticle))]
     [XmlInclude(typeof(InstructionUpdate)), XmlInclude(typeof(InsUpdateMagic)), XmlInclude(typeof(InstructionUpdateWithCondition))]
     [XmlInclude(typeof(InsUpdateConditionMagic)), XmlInclude(typeof(InstructionUpdateMasse))]
     [XmlInclude(typeof(InstructionDelete)), XmlInclude(typeof(InstructionDeleteWithCondition)), XmlInclude(typeof(InstructionDeleteMasse))]

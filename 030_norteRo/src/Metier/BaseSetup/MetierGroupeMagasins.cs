@@ -1,56 +1,73 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using RepGestionBase;
-using RepGestionBase.Replication;
+using RepMetier;
 
 namespace norteRo.Metier.BaseSetup
 {
     /// <summary>
-    /// Groupe de magasins (table groupe_magasins, its stores in magasin_groupe), as the backup and
-    /// sync utilities create it: a new group with its label and stores.
+    /// Groupe de magasins (table groupe_magasins) with its stores (link rows of magasin_groupe),
+    /// saved through the replication; a new group gets its number from the replication.
     /// </summary>
-    public class MetierGroupeMagasins
+    public class MetierGroupeMagasins : CMetier
     {
-        private string _Libelle = "";
-        private List<string> _Magasins = new List<string>();
-        private long _NoGroupeMagasins;
+        private TClassTable _GroupeMagasins;
+        private TClassTables _Magasins;
+
+        protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)
+        {
+            _GroupeMagasins = new TClassTable(Parent, new Ref_GroupeMagasins(), ContexteCMetier);
+            _Magasins = _GroupeMagasins.GetTables("magasin_groupe");
+            return new[] { _GroupeMagasins };
+        }
+
+        public override List<int> ListCheckData(ContexteMetier ContexteMetier)
+        {
+            return new List<int>();
+        }
 
         public void SetGroupeMagasinsLibelle(string Libelle)
         {
-            _Libelle = Libelle;
-        }
-
-        public void SetMagasin(List<string> NoMagasins)
-        {
-            _Magasins = NoMagasins;
-        }
-
-        public long GetNoGroupeMagasins()
-        {
-            return _NoGroupeMagasins;
+            _GroupeMagasins["libelle"] = Libelle;
         }
 
         /// <summary>
-        /// Writes the group and its stores through the replication in one transaction; the group
-        /// gets its number from the replication.
+        /// Les magasins du groupe deviennent ceux-ci (by number): the others leave it.
         /// </summary>
-        public void Sauvegarde(ContexteMetier ctx, bool Reload = false)
+        public void SetMagasin(List<string> NoMagasins)
         {
-            ctx.Transaction(Reload);
-            try
+            var wanted = new HashSet<long>(NoMagasins.Select(long.Parse));
+            foreach (TClassTable lien in _Magasins.ToList())
             {
-                var groupe = new InstructionInsert("groupe_magasins", new Field("libelle", _Libelle));
-                ctx.SendToReplicateur(groupe);
-                _NoGroupeMagasins = Convert.ToInt64(groupe.Fields.First(f => f.Champ == "no_groupe_magasins").Value);
-                ctx.SendToReplicateur(_Magasins.Select(no => (Instruction)new InstructionInsert("magasin_groupe",
-                    new Field("no_magasin", no), new Field("no_groupe_magasins", _NoGroupeMagasins))));
-                ctx.Commit();
+                if (!lien.A_Supprimer && !wanted.Remove((long)lien["no_magasin"]))
+                {
+                    lien.Delete();
+                }
             }
-            catch
+            foreach (long no in wanted)
             {
-                ctx.RollBack();
-                throw;
+                _Magasins.AddNewClassTable()["no_magasin"] = no;
+            }
+        }
+
+        /// <summary>
+        /// Numéro du groupe ; 0 until it is saved.
+        /// </summary>
+        public long GetNoGroupeMagasins()
+        {
+            return (long?)_GroupeMagasins["no_groupe_magasins"] ?? 0;
+        }
+
+        class Ref_GroupeMagasins : TRefTable
+        {
+            public Ref_GroupeMagasins() : base("groupe_magasins")
+            {
+                TypeRW = TypeRW.Read;
+                EvConstruction += (sender, e) =>
+                {
+                    new TClassTables(e.Parent, new TRefTable("magasin_groupe") { TypeRW = TypeRW.Read, TypeInsWrite = TypeInsWrite.Lien });
+                    e.Parent.SetLecture("libelle", "");
+                };
             }
         }
     }

@@ -3,7 +3,6 @@ using NetworkLayer;
 using NetworkLayer.Comm;
 using RepDaemon.Threads;
 using TemplateObjet;
-using ThreadSlotHandler;
 using System.ServiceProcess;
 using RepClient.RepMessaging;
 using IOLicence;
@@ -24,7 +23,7 @@ namespace RepDaemon.Cmds.Utils
         {
             RepDaemon daemon = (RepDaemon)slot.ParentDaemon;
 
-            System.Data.IDbConnection cn = daemon.SqlPool.GetConnection(OperationTraitment);
+            System.Data.Common.DbConnection cn = daemon.SqlPool.GetConnection(OperationTraitment);
             try
             {
                 daemon.ControlDb(OperationTraitment, daemon.SqlPool, cn, daemon.Config.SQLServerURL.User, daemon.Config.SQLServerROURL.User);

@@ -3,7 +3,6 @@ using NetworkLayer;
 using NetworkLayer.Comm;
 using RepDaemon.Threads;
 using TemplateObjet;
-using ThreadSlotHandler;
 using System.ServiceProcess;
 using RepClient.RepMessaging;
 using IOLicence;

@@ -2,7 +2,6 @@ using NetworkLayer;
 using NetworkLayer.Comm;
 using RepDaemon.Threads;
 using TemplateObjet;
-using ThreadSlotHandler;
 using System.ServiceProcess;
 using RepClient.RepMessaging;
 using IOLicence;
@@ -27,9 +26,8 @@ namespace RepDaemon.Cmds.Utils
 
             if (Arg == "fianetsac")
             {
-                // On reveille le daemon FIAnet SAC
-                if (daemon._FIAnetSACController != null)
-                    daemon._FIAnetSACController.ExecuteNow();
+                // On reveille le daemon FIAnet SAC : this version of the service runs no FIAnet
+                // SAC controller, so there is nothing to wake.
             }
             else
             {

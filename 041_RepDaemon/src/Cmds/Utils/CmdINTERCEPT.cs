@@ -2,12 +2,8 @@ using System;
 using NetworkLayer;
 using RepClient.RepMessaging;
 using NetworkLayer.Comm;
-using FilterPackage;
 using TemplateObjet;
 using RepGestionBase;
-using GestionBase;
-using Parametre.DaemonFilter;
-using GestionStock;
 using System.Data.Common;
 using Npgsql;
 

@@ -503,7 +503,7 @@ namespace RepDaemon.Replication.Client
                     throw new ApiException(httpResponse.StatusCode, msg + " : " + details.Message, details);
                 }
                 else
-                    throw new ApiException(httpResponse.StatusCode, msg + " : " + rbody);
+                    throw new ApiException(httpResponse.StatusCode, msg + " : " + rbody, null);
 
             }
         }
@@ -696,7 +696,7 @@ namespace RepDaemon.Replication.Client
                     throw new ApiException(httpResponse.StatusCode, msg + " : " + details.Message, details);
                 }
                 else
-                    throw new ApiException(httpResponse.StatusCode, msg + " : " + rbody);
+                    throw new ApiException(httpResponse.StatusCode, msg + " : " + rbody, null);
             }
         }
 

@@ -17,7 +17,6 @@ using IOLicence;
 using System.Text;
 using System.Linq;
 using System.Data.Common;
-using GestionBase.ExternalServices;
 
 namespace RepDaemon.Utilitaires.MiseAJour
 {
@@ -667,18 +666,18 @@ namespace RepDaemon.Utilitaires.MiseAJour
 
 		/// <summary>
 		/// The column is added with IF NOT EXISTS. When IgnoreIfExists is true, any failure is only
-		/// logged; otherwise it is rethrown.
+		/// logged; otherwise it is rethrown. With nodefault, no DEFAULT clause is written.
 		/// </summary>
-		protected void SQLCreateColumn(string Table, string ColumnName, string Type, string DefaultValue, bool NotNull, bool IgnoreIfExists)
+		protected void SQLCreateColumn(string Table, string ColumnName, string Type, string DefaultValue = null, bool notnull = false, bool IgnoreIfExists = false, bool nodefault = false)
 		{
 			try
 			{
 				string defaultValueStr = "";
-				if (DefaultValue != null)
+				if (DefaultValue != null && !nodefault)
 				{
 					defaultValueStr = string.Format("DEFAULT '{0}'", DefaultValue);
 				}
-				SQLDirectReader reader = new SQLDirectReader(_SqlConnection, "", new SQLQuery(0, TypeQuery.SQL, string.Format("ALTER TABLE {0} ADD COLUMN IF NOT EXISTS {1} {2} {3} {4}", Table, ColumnName, Type, NotNull ? "NOT NULL " : "", defaultValueStr)));
+				SQLDirectReader reader = new SQLDirectReader(_SqlConnection, "", new SQLQuery(0, TypeQuery.SQL, string.Format("ALTER TABLE {0} ADD COLUMN IF NOT EXISTS {1} {2} {3} {4}", Table, ColumnName, Type, notnull ? "NOT NULL " : "", defaultValueStr)));
 				reader.QueryTimeOut = 172800;
 				reader.Execute(_ConversionTraitment);
 			}
@@ -1359,13 +1358,13 @@ namespace RepDaemon.Utilitaires.MiseAJour
 						inst.Add(item);
 						if (inst.Count >= 1000)
 						{
-							ContexteMetier.SendToReplicateur(inst, Constantes.RepPriorities.Low, Constantes.JobTypes.Default, noMag, false);
+							ContexteMetier.SendToReplicateur(inst, RepCommon.Constantes.RepPriorities.Low, RepCommon.Constantes.JobTypes.Default, noMag, false);
 							inst = new Instructions();
 						}
 					}
 					if (inst.Count > 0)
 					{
-						ContexteMetier.SendToReplicateur(inst, Constantes.RepPriorities.Low, Constantes.JobTypes.Default, noMag, false);
+						ContexteMetier.SendToReplicateur(inst, RepCommon.Constantes.RepPriorities.Low, RepCommon.Constantes.JobTypes.Default, noMag, false);
 						inst = new Instructions();
 					}
 				}
@@ -1415,7 +1414,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 					object valu = ctx.SQLReader(string.Format("SELECT params_value FROM params_base WHERE params_key = '{0}'", (Option ?? "").Replace("'", "''")));
 					if (valu == null)
 					{
-						ctx.SendToReplicateur(new InstInsertToUpdateMagic("params_base", new string[] { "params_key" }, new Field("params_key", Option), new Field("params_value", Value)), Constantes.RepPriorities.Transactional, Constantes.JobTypes.Default);
+						ctx.SendToReplicateur(new InstInsertToUpdateMagic("params_base", new string[] { "params_key" }, new Field("params_key", Option), new Field("params_value", Value)), RepCommon.Constantes.RepPriorities.Transactional, RepCommon.Constantes.JobTypes.Default);
 					}
 				}
 			}

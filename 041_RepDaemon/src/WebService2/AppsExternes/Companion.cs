@@ -6,8 +6,6 @@ using System.Xml;
 using EmbeddedHttpServer.Core;
 using Filters;
 using RepCommon;
-using RepCommon.ConfigApp;
-using RepCommon.Web;
 using RepGestionBase;
 using RepGestionSQL;
 using TemplateObjet;
@@ -42,7 +40,7 @@ namespace RepDaemon.WebService2.AppsExternes
             WebServiceSessionApp appSession = session as WebServiceSessionApp;
             if (appSession == null)
             {
-                response.DoHttpError(System.Net.HttpStatusCode.Forbidden);
+                response.ConfigureResponse(System.Net.HttpStatusCode.Forbidden);
                 return;
             }
 
@@ -76,9 +74,8 @@ namespace RepDaemon.WebService2.AppsExternes
             }
             else syncTag = DateTime.MinValue;
 
-            // The content type must be set before the writer starts sending the body.
-            response.ContentType = "text/xml; charset=utf-8";
-            using (var xw = XmlWriter.Create(response))
+            // The content type is given with the body's stream, before the writer starts sending it.
+            using (var xw = XmlWriter.Create(response.ConfigureResponseStream("text/xml; charset=utf-8")))
             {
                 xw.WriteStartDocument(true);
 

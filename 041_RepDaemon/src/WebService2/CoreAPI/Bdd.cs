@@ -9,20 +9,13 @@ using EmbeddedHttpServer.Utils;
 using EmbeddedHttpServer.Core;
 using LoadResources;
 using logger.Chiffrement;
-using NetworkLayer.DAO;
 using RepClient;
 using RepClient.Constantes;
-using RepClient.ServicesRep;
 using RepClient.Utilitaires;
-using RepDaemon.PHPAPI;
 using RepDaemon.TachesCron;
 using RepDaemon.Utilitaires;
-using RepDaemon.Utilitaires.PharmacieNet;
 using RepGestionSQL;
-using RepGestionSQL.API;
-using RepGestionSQL.HistoVente;
 using RepGestionBase;
-using RepGestionSQL.ServicesRep;
 using TemplateObjet;
 using WebServiceCore.API;
 using InfosReaders;
@@ -150,11 +143,11 @@ namespace RepDaemon.WebService2.CoreAPI
 			pgtt.Logs.Info("Demande de sauvegarde de synchronisation pour {0}", session);
 			if (nocache)//force le recalcul de la sauvegarde
 			{
-				SauvegardeBdd.CleanAllSyncBackups(daemon);
+				BddSyncBuilder.CreateNewSyncPoint(daemon);
 			}
 			else
 			{
-				SauvegardeBdd.AutoCleanAllSyncBackups(daemon);
+				BddSyncBuilder.AutoClean(daemon, pgtt).Wait();
 			}
 			string searchedFile = GetSyncFile(daemon, GetSyncFileNameForNoService(daemon, pgtt, session.No, out no_groupemag_stock, out no_groupemag_cli));
 
@@ -178,7 +171,7 @@ namespace RepDaemon.WebService2.CoreAPI
 									{
 										using (var ctx = daemon.CreateContext(localPGTT))
 										{
-											SauvegardeBdd.CleanAllSyncBackups(daemon);
+											BddSyncBuilder.CreateNewSyncPoint(daemon);
 											SauvegardeBdd useArchiver = SauvegardeBdd.PourSynchroServiceReplication();
 											useArchiver.CreerSauvegarde(ctx, file);
 										}
@@ -245,7 +238,7 @@ namespace RepDaemon.WebService2.CoreAPI
 			//l'archive a du être construite, il faut s'assurer que l'utilisateur qui la télécharge aie les droits nécessaires
 			//vu que cette archive est sécurisée, on est pas obligé de restreindre la lecture aux utilisateurs de l'archive
 			//mais on fait par sureté quand même
-			if (ACLHandler.LoadForFile(searchedFile).WhatCanIDo(httpResponse.Request.RemoteEndpoint.Address, session.UnifiedID).HasFlag(EmbeddedHttpServer.Utils.ACLHandler.CheckResult.READ) != true)
+			if (ACLHandler.LoadForFile(searchedFile).WhatCanIDo(httpResponse.Request.RemoteEndpoint.Address, session.UnifiedID).HasFlag(ACLHandler.AccessRight.Read) != true)
 			{
 				//au cas ou l'archive n'aurait plus/pas d'ACL
 				ACLHandler aclToUse = new ACLHandler();
@@ -340,7 +333,7 @@ namespace RepDaemon.WebService2.CoreAPI
 			}
 			try
 			{
-				BDDMaintenance.DoMaintenance(ctx.ProgressTraitment, ctx.RepEnvironment, ctx.SqlConnection, false, null);
+				System.Threading.Tasks.Task.WaitAll(daemon.DoBddMaintenanceAsync(ctx, true, true));
 			}
 			finally
 			{

@@ -11,23 +11,11 @@ using WebServiceCore.API;
 using EmbeddedHttpServer.Core;
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionSQL.SQLUtilitaire;
 using TemplateObjet.ParamsControl;
 using RepCommon;
-using RepCommon.Client;
-using RepCommon.Client.Core;
-using RepCommon.Client.Utilitaire;
-using xNetwork;
-using RepGestionStock.Utilitaires.API.StockEngine;
 using Newtonsoft.Json;
-using RepCommon.Nomenclature;
-using RepGestionStock.Utilitaires.TarifsMetier;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using FiltreObjet;
-using FiltreObjetConfigure;
-using RepCommon.Client.WebService.Client.API;
-using PlugInsCommon.WebServices;
 using System.Xml.Serialization;
 
 namespace RepDaemon.WebService2.CoreAPI

@@ -13,7 +13,6 @@ using TemplateObjet.API;
 using EmbeddedHttpServer;
 using EmbeddedHttpServer.Core;
 using IOLicence;
-using IOLicence.LicenceBuilders;
 using LoadResources;
 using NetworkLayer;
 using NetworkLayer.Comm;
@@ -22,16 +21,14 @@ using RepCommon;
 using RepCommon.Constantes;
 using RepClient.Utilitaires;
 using RepCommon.Utilitaires;
-using RepDaemon.Extensions;
 using RepDaemon.Threads;
 using RepDaemon.Threads.RepUtils;
 using RepDaemon.Utilitaires;
 using RepDaemon.WebService2;
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionSQL.Utilitaires;
 using WebServiceCore.API;
-using RepSessionData = RepDaemon.Utilitaires.RepSessionData;
+using RepSessionData = RepDaemon.RepSessionData;
 using X509Utils = NetworkLayer.Utilitaires.X509Utils;
 
 namespace RepDaemon.WebService2.CoreAPI
@@ -578,7 +575,7 @@ namespace RepDaemon.WebService2.CoreAPI
                 // lastDate starts at now and ends as the rejoin date of the last log item, which
                 // is used for the "Idle" placeholder below.
                 DateTime lastDate = DateTime.UtcNow;
-                foreach (Progression.LogProcessItem pt in pg.DumpProcessLog())
+                foreach (TemplateObjet.Progression.LogProcessItem pt in pg.DumpProcessLog())
                 {
                     lastDate = pt.RejoinDate;
                     pinfo.Tasks.Add(new ProcessInfoTask(){
@@ -1023,7 +1020,7 @@ namespace RepDaemon.WebService2.CoreAPI
                 ret.Add(new EnvInfo("gc-memory", LoadResources.LoadPack.Translate(ci, "Mémoire GC"),
                     LoadPack.FormatSize(ci, false, GC.GetTotalMemory(true))));
                 ret.Add(new EnvInfo("pid",  LoadResources.LoadPack.Translate(ci, "Processus ID"),
-                    Process.GetCurrentProcess().Id.ToString()));
+                    System.Diagnostics.Process.GetCurrentProcess().Id.ToString()));
 
                 var jsonEps = new HashSet<string>();
                 var endPointsSummary = new StringBuilder();

@@ -41,7 +41,7 @@ namespace RepDaemon.WebService2.CoreAPI
             /// <summary>
             /// La liste des NUR
             /// </summary>
-            public List<NUR> NURs;
+            public List<RepDaemon.NUR> NURs;
         }
 
         /// <summary>
@@ -1487,7 +1487,7 @@ namespace RepDaemon.WebService2.CoreAPI
                                         // A service session imports only lines whose NUR equals
                                         // its own. Other lines are dropped without a warning.
                                         if (wss != null && wss.NUR == ull.NUR) // donc il faut importer
-                                            daemon.Logs.LogSystem.ImportLogs(ull.NUR, ull.Level, ull.Horodatage, rawlogline);
+                                            daemon.Logs.LogSystem.ImportLogs(ull.NUR, ull.Level, ull.Horodatage, rawlogline, false);
                                     }
                                 }
                             }

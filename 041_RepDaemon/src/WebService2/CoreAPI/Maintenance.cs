@@ -1,6 +1,5 @@
 using RepCommon;
 using RepCommon.Constantes;
-using RepDaemon.WindowControls;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using System;
@@ -10,7 +9,6 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using TemplateObjet;
-using WebServiceCommon;
 using WebServiceCore;
 using WebServiceCore.API;
 
@@ -400,7 +398,7 @@ namespace RepDaemon.WebService2.CoreAPI
             )
         {
             WebServiceSessionProfil s = webSession as WebServiceSessionProfil;
-            SQLScript script = new SQLScript(ctx, s.MaintenanceLevelAccess >= 3, reason, replicate);
+            SQLScript script = new SQLScript(ctx, s != null && s.MaintenanceLevelAccess >= 3, reason, replicate);
             script.NbOpsMax = nb_ops;
             script.Priority = priority;
             if (queries != null && queries != "")

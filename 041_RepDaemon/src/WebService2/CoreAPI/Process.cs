@@ -102,9 +102,10 @@ namespace RepDaemon.WebService2.CoreAPI {
             // overflow, and the integer result is rounded down (for example, 199/200 gives 99).
             result.ProgressionEtape = (int)((result.EtapeNbFait * 100) / result.EtapeNbAFaire);
 
-            // Once CurrentStepIndex reaches NbSteps, there is no current step to index. In that
-            // case the title and description stay empty and Quantifiable stays false.
-            ProgressStep cur = (result.NoEtape < stats.NbSteps) ? stats[result.NoEtape] : null;
+            // Before the first step (index -1) or once CurrentStepIndex reaches NbSteps, there is
+            // no current step to index: the title and description stay empty and Quantifiable
+            // stays false.
+            ProgressStep cur = (result.NoEtape >= 0 && result.NoEtape < stats.NbSteps) ? stats[result.NoEtape] : null;
             if (cur != null) {
                 result.TitreEtape = cur.Title;
                 result.DescriptionEtape = cur.Description;

@@ -13,8 +13,9 @@ using RepDaemon.TachesCron;
 using RepGestionBase;
 using RepGestionBase.Replication.Utilities;
 using RepGestionSQL;
-using RepSynchro;
+using static RepDaemon.RepSynchro;
 using TemplateObjet;
+using Constantes = RepCommon.Constantes;
 using WebServiceCore.API;
 
 namespace RepDaemon.WebService2.CoreAPI

@@ -10,10 +10,8 @@ namespace RepDaemon.WebService2.ID
     using System.Text;
     using System.Linq;
     using System.Security.Cryptography;
-    using piu.Environment.Piement;
     using LoadResources;
     using RepGestionBase;
-    using RepGestionBase.API;
     using TemplateObjet.API;
 
     /// <summary>
@@ -35,8 +33,8 @@ namespace RepDaemon.WebService2.ID
 
             server.AddResource(new HttpResourceFromCallback("/idialog", IDialog));
 
-            // A request for the root path is redirected to /system.
-            server.AddResource(new HttpResourceRedirection("/", "/system", false));
+            // A request for the root path is redirected to the admin home page.
+            server.AddResource(new HttpResourceRedirection("/", "/idialog", false));
 
         }
 

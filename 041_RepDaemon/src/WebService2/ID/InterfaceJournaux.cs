@@ -11,10 +11,8 @@ namespace RepDaemon.WebService2.ID
     using System.Linq;
     using System.Net;
     using System.Security.Cryptography;
-    using piu.Environment.Piement;
     using LoadResources;
     using RepGestionBase;
-    using RepGestionBase.API;
 
     /// <summary>
     /// Interface d'administration web : journal de debug

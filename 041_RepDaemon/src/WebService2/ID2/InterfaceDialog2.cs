@@ -1,6 +1,5 @@
 using System.Reflection;
 
-using RepCommon.Serveur;
 
 namespace RepDaemon.WebService2.ID2
 {

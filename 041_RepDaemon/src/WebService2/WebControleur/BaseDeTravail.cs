@@ -10,8 +10,6 @@ using EmbeddedHttpServer;
 using WebServiceCore.API;
 using Newtonsoft.Json;
 using System.IO.Compression;
-using piu.Environment.Piement;
-using piu.Medoc.ICatalog;
 using Parametre;
 
 namespace RepDaemon.WebService2.WebControleur
@@ -217,7 +215,7 @@ namespace RepDaemon.WebService2.WebControleur
                                             read:
                                             {
                                                 dataType: ""json"",
-                                                url: ""http://127.0.0.1:3500/core/api/ConnecteurWebFrom.GetValuesValeurCombo?type=langue&donnees=systemcodesiso&output=json"",
+                                                url: appelApi + ""ConnecteurWebFrom.GetValuesValeurCombo?type=langue&donnees=systemcodesiso&output=json"",
                                             }
                                         }
                                     }

@@ -1,5 +1,4 @@
 using EmbeddedHttpServer;
-using RepDaemon.WebService2.WebFrom;
 using LoadResources;
 using WebServiceCore.API;
 using RepGestionBase;

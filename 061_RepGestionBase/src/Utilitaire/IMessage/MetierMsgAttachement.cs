@@ -1,7 +1,6 @@
 using System.IO;
-using RepGestionBase.Utilitaire.IMessage;
 
-namespace norroZo.IMail
+namespace RepGestionBase.Utilitaire.IMessage
 {
     /// <summary>
     /// Pièce jointe d'un message interne, read when it is made.

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using WebServiceCore.RestApi;
 using PlugIns;
 using RepGestionSQL;
-using WM;
 using ICSharpCode.SharpZipLib.Zip;
 
 

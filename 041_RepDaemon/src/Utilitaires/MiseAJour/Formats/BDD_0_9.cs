@@ -4,10 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Npgsql;
-using RepDaemon.Classes;
 using RepDaemon.Utilitaires;
-using RepGestionBase.Classes;
-using RepGestionBase.Enumerations;
 using TemplateObjet;
 
 #endregion
@@ -24,7 +21,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 		}
 
 		protected override decimal Version{
-			// Six decimal places, matching the NUMERIC(30,6) version column created below.
+			// Six decimal places, matching the NUMERIC(30,6) version column set below.
 			get { return 0.90019M; }
 		}
 
@@ -35,11 +32,9 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 			// Total count for the progress display. Each region advances Done by one.
 			Progress.Todo = 35;
 
-			//Suppression de la version de toutes les bases existantes
-			SQLExecute("DROP TABLE tableversion");
-			// The version table is recreated empty, so every previously recorded table version is
-			// gone after this line. The unique nomtable allows one row per table.
-			SQLExecute("CREATE TABLE tableversion (nomtable VARCHAR(50) not null unique, version NUMERIC(30,6) NOT NULL)");
+			// The version column takes six decimal places. The versions already recorded are kept:
+			// the operations steps sort first and have run before this one.
+			SQLExecute("ALTER TABLE tableversion ALTER COLUMN version TYPE NUMERIC(30,6)");
 			Progress.Done++;
 			#region Suppression des triggers existant
 			// Every trigger is dropped before its function is replaced. NoError because a base may
@@ -448,7 +443,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 			#endregion
 
 			#region Actualisation des fichiers d'inventaires
-			// Removes the recorded version for invent from the freshly rebuilt version table.
+			// Removes the recorded version for invent, so its steps run again.
 			SQLExecuteNoError("DELETE FROM tableversion WHERE nomtable = 'invent';");
 			SQLExecuteNoError("DELETE FROM code WHERE code is null;");
 			SQLExecuteNoError("drop index k_ean_type_num;");

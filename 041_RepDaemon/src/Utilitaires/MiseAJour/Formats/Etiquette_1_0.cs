@@ -1,7 +1,6 @@
 using System;
 using Npgsql;
 using System.Data.Common;
-using GestionBase.Utilitaires;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats
 {

@@ -1,7 +1,7 @@
 using IOLicence;
 using RepDaemon.Utilitaires.MiseAJour;
 using TemplateObjet;
-using static RepDaemon.Utilitaires.MiseAJour.Formats.ConversionTable;
+using static RepDaemon.Utilitaires.MiseAJour.ConversionTable;
 using static TemplateObjet.ProgressTraitment;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

@@ -1,5 +1,5 @@
 using TemplateObjet;
-using static RepDaemon.Utilitaires.MiseAJour.Formats.ConversionTable;
+using static RepDaemon.Utilitaires.MiseAJour.ConversionTable;
 using static TemplateObjet.ProgressTraitment;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

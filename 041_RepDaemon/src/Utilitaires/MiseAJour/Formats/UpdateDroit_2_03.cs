@@ -1,5 +1,4 @@
 using System;
-using RepCommon.Outils;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

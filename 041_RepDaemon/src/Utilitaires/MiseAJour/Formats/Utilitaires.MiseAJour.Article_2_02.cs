@@ -5,13 +5,9 @@ using System.Reflection;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepClient;
 using RepGestionBase;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

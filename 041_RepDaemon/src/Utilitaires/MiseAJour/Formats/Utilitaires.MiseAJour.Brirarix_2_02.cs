@@ -1,14 +1,10 @@
 using System;
 using System.Text;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepClient;
 using RepGestionBase;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
 
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

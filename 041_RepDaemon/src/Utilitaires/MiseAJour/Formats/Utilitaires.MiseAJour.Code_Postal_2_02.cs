@@ -1,13 +1,9 @@
 using System;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepGestionBase;
 using RepClient;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
 
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

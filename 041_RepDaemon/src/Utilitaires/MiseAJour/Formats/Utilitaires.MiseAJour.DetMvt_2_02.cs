@@ -1,12 +1,7 @@
 using System;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepGestionBase;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
-using RepMetier.Item;
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

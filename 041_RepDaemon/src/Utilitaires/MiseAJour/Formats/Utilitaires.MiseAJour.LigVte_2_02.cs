@@ -1,11 +1,7 @@
 using System;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepGestionBase;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

@@ -1,12 +1,8 @@
 using System;
 using RepCommon;
-using RepCommun;
 using RepDaemon.Utilitaires.MiseAJour.Formats;
 using RepClient;
 using RepGestionBase;
-using RepGestionBase.BasesSqlDirect;
-using RepGestionBase.Items;
-using RepMetier.Metier;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats

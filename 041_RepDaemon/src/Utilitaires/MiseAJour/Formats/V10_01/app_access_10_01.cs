@@ -1,7 +1,5 @@
-using RepCommon.DialogParams;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.Metier.Configuration;
 using System;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V10_01

@@ -1,5 +1,4 @@
 using norteRo.Utilitaire;
-using RepDaemon.DAL.Update.ConversionDbs;
 using System;
 using TemplateObjet;
 

@@ -1,4 +1,3 @@
-using RepDaemon.DAL.Update.ConversionDbs;
 using System;
 using TemplateObjet;
 

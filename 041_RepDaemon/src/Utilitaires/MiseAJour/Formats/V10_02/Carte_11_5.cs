@@ -1,8 +1,6 @@
 using RepCommon;
-using RepCommon.DialogParams;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.Metier.Configuration;
 using System;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V10_02

@@ -1,7 +1,5 @@
-using RepCommon.DialogParams;
 using RepGestionBase.Replication;
 using RepGestionBase;
-using RepMetier.Metier.Configuration;
 using RepMetier;
 using System;
 using RepCommon;

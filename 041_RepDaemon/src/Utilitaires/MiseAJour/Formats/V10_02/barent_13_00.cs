@@ -1,6 +1,4 @@
-using RepCommon.DialogParams;
 using RepGestionBase;
-using RepMetier.Metier.Configuration;
 using System;
 using RepCommon;
 using RepMetier;

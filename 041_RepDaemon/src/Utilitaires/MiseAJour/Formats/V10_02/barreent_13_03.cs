@@ -1,13 +1,8 @@
-using RepCommon.DialogParams;
 using RepGestionBase.Replication;
 using RepGestionBase;
-using RepMetier.Metier.Configuration;
-using RepMetier.Metier.Vente;
 using RepMetier;
 using System;
 using RepCommon;
-using GestionBase;
-using RepGestionBase.Transactions;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V10_02
 {

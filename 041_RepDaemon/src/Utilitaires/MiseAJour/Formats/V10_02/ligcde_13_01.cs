@@ -1,18 +1,9 @@
-using RepCommon.DialogParams;
 using RepGestionBase.Replication;
 using RepGestionBase;
-using RepMetier.Metier.Configuration;
-using RepMetier.Metier.Vente;
 using RepMetier;
 using System;
 using RepCommon;
-using GestionBase;
-using RepGestionBase.Metiers;
-using RepGestionBase.Metiers.Parcours;
-using RepMetier.Metier;
 using RepGestionSQL;
-using RepMetier.Metier.Context;
-using RepMetier.Metier.Vente.Parcours;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V10_02
 {

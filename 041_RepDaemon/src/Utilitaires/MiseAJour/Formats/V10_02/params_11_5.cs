@@ -1,10 +1,5 @@
-using RepCommon.DialogParams;
-using RepGestionBase.Metiers.Parcours;
-using RepGestionBase.Services;
-using RepGestionBase.Transactions;
 using RepGestionBase;
 using RepMetier;
-using RepMetier.Metier.Configuration;
 using System;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V10_02

@@ -1,9 +1,6 @@
 using System;
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionSQL.Invent_;
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V2_4
 {

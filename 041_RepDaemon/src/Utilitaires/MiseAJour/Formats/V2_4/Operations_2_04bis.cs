@@ -1,7 +1,5 @@
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V2_4

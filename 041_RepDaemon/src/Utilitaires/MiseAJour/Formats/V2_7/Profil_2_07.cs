@@ -5,7 +5,7 @@ using TemplateObjet;
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V2_7
 {
     /// <summary>
-    /// Version marker for profil at 2.0701; it has no conversion of its own.
+    /// Version marker for profil at 2.0701; its conversion does nothing.
     /// </summary>
     class Profil_2_07 : ConversionTable
     {
@@ -20,6 +20,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V2_7
             {
                 return 2.0701M;
             }
+        }
+
+        protected override void Conversion(ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 using static RepDaemon.Utilitaires.MiseAJour.ConversionTable;
 

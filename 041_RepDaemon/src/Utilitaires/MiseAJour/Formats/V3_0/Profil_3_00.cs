@@ -1,6 +1,4 @@
 using IOLicence;
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 using static RepDaemon.Utilitaires.MiseAJour.ConversionTable;
 

@@ -1,5 +1,3 @@
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 using static RepDaemon.Utilitaires.MiseAJour.ConversionTable;
 

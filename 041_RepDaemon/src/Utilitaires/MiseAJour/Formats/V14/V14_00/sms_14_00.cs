@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using RepGestionBase;
-using RepGestionSQL.SQLBase;
-using RepServeur;
 using TemplateObjet;
 using Parametre;
 

@@ -1,7 +1,5 @@
 using RepMetier;
-using GestionBase;
 using System;
-using RepDaemon.Jobs.ProxyEvenements;
 using System.ComponentModel.DataAnnotations;
 using Npgsql;
 using VReport;
@@ -12,7 +10,6 @@ using RepCommon.Constantes;
 using RepGestionBase.Replication;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web;
-using RepGestionBase.Resources.GestionBase;
 using RepGestionBase;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Text;
 using TemplateObjet;
-using IVersionInfo = norroZo.Pattern.CDP.DataAccess.IVersionInfo;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

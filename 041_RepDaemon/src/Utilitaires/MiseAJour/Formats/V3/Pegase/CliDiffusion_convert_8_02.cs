@@ -5,6 +5,7 @@ using RepGestionSQL;
 using RepGestionBase;
 using RepCommon;
 using System.Threading;
+using Constantes = RepCommon.Constantes;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

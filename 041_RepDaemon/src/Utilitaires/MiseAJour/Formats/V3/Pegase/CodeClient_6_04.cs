@@ -25,6 +25,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         protected override void CleanUp(ProgressTraitment CleanUpTraitment)
         {
         }
+
+        protected override void Conversion(ProgressTraitment ConversionTraitment, ProgressConversion Progress)
+        {
+        }
         #endregion
 
         #region Virtuelles

@@ -1,8 +1,5 @@
 using System;
 using RepCommon;
-using RepCommon.Exceptions;
-using RepGestionBase.Conversion;
-using RepGestionBase.Remappage;
 using RepGestionBase.Replication;
 using TemplateObjet;
 

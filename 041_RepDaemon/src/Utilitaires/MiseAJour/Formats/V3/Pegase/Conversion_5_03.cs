@@ -7,24 +7,17 @@ using RepGestionBase;
 using logger;
 using System.Collections.Generic;
 using TemplateObjet;
-using RepEventArguments;
-using RepGestionSynchro;
 using Npgsql;
 using System.Data.SqlClient;
-using RepGestionMetier;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
-using norteRo.Metier.Ventes;
 using IOLicence;
 using ManagedReports.Elements;
 using ManagedReports;
-using RepGestionServices.Process;
 using System.ServiceProcess;
-using RepGestionServices.Http;
 using Newtonsoft.Json;
 using ManagedReports.Params;
 using System.Web;
-using norteRoV5.Metier.Laboratoire.Affaires;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -8,7 +8,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
     /// 
     /// Uniquement dans les versions 5.10 pour ne pas relancer systématiquement cette correction (performance)
     /// </summary>
-    class CorrectionDelete_5_10 : ConversionTable
+    partial class CorrectionDelete_5_10 : ConversionTable
     {
         /// <summary>
         /// Runs every statement through SQLExecuteNoError, so a statement that fails (constraint

@@ -1,11 +1,9 @@
-using RepDaemon.Jobs.ProxyEvenements;
 using RepMetier;
 using System.ComponentModel.DataAnnotations;
 using Npgsql;
 using System;
 
 using VReport;
-using GestionBase;
 using System.ServiceProcess;
 using System.Runtime;
 using System.Security.Policy;

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using TemplateObjet;
 using RepCommon;
-using RepDaemon.MoteurAcquisition;
 using RepGestionBase;
-using RepGestionBase.Conversion;
 using RepGestionBase.Replication;
+using Constantes = RepCommon.Constantes;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

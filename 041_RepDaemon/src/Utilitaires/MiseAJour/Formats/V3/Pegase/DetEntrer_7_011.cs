@@ -1,6 +1,4 @@
-using RepDaemon.MoteurAcquisition;
 using RepGestionBase;
-using RepGestionBase.Conversion;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

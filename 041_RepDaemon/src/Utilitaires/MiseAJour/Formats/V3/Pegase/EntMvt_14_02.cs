@@ -1,7 +1,5 @@
 using RepMetier;
-using GestionBase;
 using System;
-using RepDaemon.Jobs.ProxyEvenements;
 using System.ComponentModel.DataAnnotations;
 using Npgsql;
 using VReport;

@@ -3,7 +3,6 @@ using TemplateObjet;
 using RepGestionBase;
 using RepGestionSQL;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.Stock;
 using norteRo.Metier;
 using torbeZo;
 using RepGestionBase.Replication;

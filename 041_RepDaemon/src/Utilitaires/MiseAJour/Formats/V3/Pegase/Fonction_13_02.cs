@@ -3,6 +3,7 @@ using RepGestionBase.Replication;
 using RepGestionSQL;
 using TemplateObjet;
 using RepCommon.Constantes;
+using Constantes = RepCommon.Constantes;
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {
 	/// <summary>

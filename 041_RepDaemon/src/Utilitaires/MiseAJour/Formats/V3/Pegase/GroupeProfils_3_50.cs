@@ -1,6 +1,7 @@
 using IOLicence;
 using norteRo.Metier.BaseSetup;
 using norroZo;
+using IMail = norroZo.IMail;
 using RepCommon;
 using RepDaemon;
 using System;

@@ -10,6 +10,7 @@ using Filters;
 using ManagedReports;
 
 using norroZo;
+using IMail = norroZo.IMail;
 
 using norteRo.Metier;
 using norteRo.Metier.BaseSetup;

@@ -7,9 +7,7 @@ using RepGestionSQL;
 using RepMetier;
 
 using norteRo.Metier;
-using norteRo.Metier.GTE;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.GTV;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -7,7 +7,6 @@ using RepGestionSQL;
 using RepMetier;
 
 using norteRo.Metier;
-using norteRo.Metier.Referencier;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

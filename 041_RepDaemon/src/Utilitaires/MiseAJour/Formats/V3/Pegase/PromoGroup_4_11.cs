@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using TemplateObjet;
-using IVersionInfo = norroZo.Pattern.CDP.DataAccess.IVersionInfo;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -2,6 +2,7 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using System;
 using System.Collections.Generic;
 using System.Text;

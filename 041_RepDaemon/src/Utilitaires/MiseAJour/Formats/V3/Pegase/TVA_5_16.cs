@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using RepCommon.Constantes;
 using RepGestionBase.Replication;
 using RepGestionBase;
+using RepGestionSQL;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;

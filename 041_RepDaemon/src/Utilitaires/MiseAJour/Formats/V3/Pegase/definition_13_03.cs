@@ -1,4 +1,3 @@
-using GestionBase;
 using RepMetier;
 using System;
 

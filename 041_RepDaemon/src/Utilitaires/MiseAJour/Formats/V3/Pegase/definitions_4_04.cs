@@ -13,9 +13,7 @@ using NpgsqlTypes;
 using Filters;
 using norroZo;
 using norteRo.Metier;
-using norteRo.Metier.GTE;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.GTV;
 using RepDaemon.TachesCron;
 using ManagedReports.Constantes;
 

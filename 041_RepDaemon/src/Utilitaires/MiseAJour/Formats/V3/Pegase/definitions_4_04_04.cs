@@ -10,9 +10,7 @@ using Filters;
 using norroZo;
 
 using norteRo.Metier;
-using norteRo.Metier.GTE;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.GTV;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -1,7 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using GestionBase;
 using System;
-using RepDaemon.Jobs.ProxyEvenements;
 using Npgsql;
 using VReport;
 using System.ServiceProcess;

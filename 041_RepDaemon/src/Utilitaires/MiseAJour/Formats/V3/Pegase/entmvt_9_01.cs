@@ -1,6 +1,4 @@
-using GestionBase;
 using System;
-using RepDaemon.Jobs.ProxyEvenements;
 using Npgsql;
 using VReport;
 using System.ServiceProcess;

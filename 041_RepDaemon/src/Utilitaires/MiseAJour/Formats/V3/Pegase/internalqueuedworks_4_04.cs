@@ -11,9 +11,7 @@ using LoadResources;
 using norroZo;
 
 using norteRo.Metier;
-using norteRo.Metier.GTE;
 using norteRo.Metier.BaseSetup;
-using norteRo.Metier.GTV;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

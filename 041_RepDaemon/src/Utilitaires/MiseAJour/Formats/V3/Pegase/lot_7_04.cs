@@ -5,8 +5,6 @@ using RepGestionSQL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TemplateObjet.Kernel;
-using TemplateObjet.Kernel.Logs.NF525;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Data.Common;
-using RepClient.TablesDef;
-using RepGestionBase.Conversion;
 using RepGestionBase.Replication;
-using RepGestionBase.Triggers;
 using TemplateObjet;
 
 

@@ -10,6 +10,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using GestionBase;
+using Constantes = RepCommon.Constantes;
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using RepMetier;
 using System.ComponentModel.DataAnnotations;
-using GestionBase;
 using System;
-using RepDaemon.Jobs.ProxyEvenements;
 using Npgsql;
 using VReport;
 using System.ServiceProcess;

@@ -1,10 +1,7 @@
 using System;
 using System.Data.Common;
-using RepClient.TablesDef;
 using RepGestionBase;
-using RepGestionBase.Conversion;
 using RepGestionBase.Replication;
-using RepGestionBase.Triggers;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

@@ -2,7 +2,6 @@ using norroZo.Utilitaire;
 using RepGestionBase;
 using RepGestionSQL;
 using System;
-using TemplateObjet.Kernel;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

@@ -10,13 +10,9 @@ using TemplateObjet;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepGestionSQL.DataAssociation;
-using norroZo.RADSerie;
 using norroZo.Utilitaire;
-using RepCommon.Serial;
 using InfosReaders;
 using RepCommon;
-using iCatalog;
 using EmbeddedHttpServer.Core;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using RepCommon.MappingSub;
-using RepDaemon.WebService2.CoreAPI.Medias;
+using static RepDaemon.WebService2.CoreAPI.Medias;
 using RepGestionBase;
-using RepGestionBase.Conversion;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

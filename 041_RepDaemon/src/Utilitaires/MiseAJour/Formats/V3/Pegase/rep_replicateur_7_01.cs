@@ -1,7 +1,4 @@
 using System;
-using RepCommon.MappingSub;
-using RepGestionBase.Conversion;
-using RepGestionBase.Pieces;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

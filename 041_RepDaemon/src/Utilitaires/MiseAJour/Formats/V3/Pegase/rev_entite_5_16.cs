@@ -1,4 +1,5 @@
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using RepDaemon;
 using RepGestionBase;
 using RepGestionBase.Replication;

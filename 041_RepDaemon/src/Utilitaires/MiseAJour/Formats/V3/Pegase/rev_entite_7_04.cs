@@ -4,6 +4,7 @@ using RepGestionBase;
 using RepGestionSQL;
 using RepGestionBase.Replication;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

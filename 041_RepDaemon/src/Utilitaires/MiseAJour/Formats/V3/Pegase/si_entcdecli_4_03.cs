@@ -6,9 +6,6 @@ using RepGestionSQL;
 using RepMetier;
 using norroZo;
 using norteRo.Metier;
-using norteRo.Metier.Environment;
-using norteRo.Metier.GTE;
-using norteRo.Metier.GTV;
 using norteRo.Metier.BaseSetup;
 using RepDaemon.TachesCron;
 

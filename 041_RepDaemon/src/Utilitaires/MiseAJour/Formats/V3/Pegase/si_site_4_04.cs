@@ -9,14 +9,7 @@ using RepGestionSQL;
 using RepMetier;
 using norroZo;
 using norteRo.Metier;
-using norteRo.Metier.Environment;
-using norteRo.Metier.GTE;
-using norteRo.Metier.GTV;
 using norteRo.Metier.BaseSetup;
-using iCatalog.Metier;
-using iCatalog.Metier.Export.BaseSetup;
-using iCatalog.Metier.Export;
-using piu_EditionsSpec.Metier;
 using RepDaemon.TachesCron;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using RepGestionBase;
 using Npgsql;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {
+    using Replication = RepGestionBase.Replication;
     /// <summary>
     /// Upgrade step for "si_site" to 4.0452. It fills empty member phone fields from the address
     /// tel1 through replication, and only on TLR instances.

@@ -1,4 +1,3 @@
-using RepGestionBase.Conversion;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

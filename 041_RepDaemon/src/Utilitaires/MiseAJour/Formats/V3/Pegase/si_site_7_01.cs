@@ -1,11 +1,8 @@
-using RepClient.NF525;
 using RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using System;
-using TemplateObjet.Kernel;
-using TemplateObjet.Kernel.Logs.NF525;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

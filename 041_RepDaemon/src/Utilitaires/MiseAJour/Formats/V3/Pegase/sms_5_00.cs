@@ -4,31 +4,18 @@ using System;
 using System.IO.Compression;
 
 using RepDaemon.Utilitaires;
-using RepDaemon.Utilitaires.Conversion;
-using RepDaemon.Utilitaires.Conversion.Def;
 
 using RepGestionBase;
 
 using RepGestionSQL;
-using RepGestionSQL.Attributes;
-using RepGestionSQL.Get;
-using RepGestionSQL.Export.Mapeur;
 
 using norteRo;
 
 using RepMetier;
-using RepMetier.Vente;
 
-using RepPlugins;
 
-using RicherDataSet;
 
 using TemplateObjet;
-using RepGestionBase.Parametre.Metier;
-using RepGestionBase.Parametre.Metier.Vente;
-using RepGestionBase.RPC;
-using RepGestionBase.RepEDI;
-using RepGestionBase.RepEDI.Metier.Pegase;
 #endregion
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase

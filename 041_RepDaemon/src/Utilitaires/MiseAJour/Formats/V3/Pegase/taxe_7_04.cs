@@ -1,8 +1,6 @@
 using System;
 using TemplateObjet;
-using RepCommon.Exceptions;
 using RepGestionBase;
-using RepGestionBase.Conversion;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {

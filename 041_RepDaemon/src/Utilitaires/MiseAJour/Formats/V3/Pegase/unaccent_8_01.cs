@@ -206,6 +206,11 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         {
             var found = "";
 
+            // Without drive letters (Mono on Linux) the search below would walk the whole file
+            // system: no pg_hba.conf is looked for, and the extensions come from the script.
+            if (Path.DirectorySeparatorChar != '\\')
+                return found;
+
             ContexteMetier.Logs.Info("Recherche du fichier pg_hba");
             foreach (var l in Directory.GetLogicalDrives())
             {

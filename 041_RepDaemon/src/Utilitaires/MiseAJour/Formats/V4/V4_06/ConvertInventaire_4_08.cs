@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using TemplateObjet;
 using RepGestionBase;
 using RepCommon;
+using Constantes = RepCommon.Constantes;
 using RepCommon.Constantes;
-using RepGestionBase.EventArgsDefinition;
 using RepGestionSQL;
 using RepGestionBase.Replication;
 using IOLicence;
-using RepGestionBase.Exceptions;
-using RepGestionBase.Tables;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_06
 {

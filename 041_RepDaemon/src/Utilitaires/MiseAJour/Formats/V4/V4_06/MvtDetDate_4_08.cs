@@ -3,12 +3,9 @@ using TemplateObjet;
 using RepGestionBase;
 using RepCommon;
 using RepCommon.Constantes;
-using RepGestionBase.EventArgsDefinition;
 using RepGestionSQL;
 using RepGestionBase.Replication;
 using IOLicence;
-using RepGestionBase.Exceptions;
-using RepGestionBase.Tables;
 
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_06

@@ -1,6 +1,5 @@
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionBase.Tables;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_06

@@ -3,7 +3,6 @@ using TemplateObjet;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepCommon;
-using iCatalog.Metier;
 using norteRo.Metier.BaseSetup;
 using RepMetier;
 

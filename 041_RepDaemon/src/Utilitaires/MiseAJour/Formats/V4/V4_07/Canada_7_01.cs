@@ -5,7 +5,6 @@ using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepMetier;
-using iCatalog.Metier;
 using norteRo.Metier.BaseSetup;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_07

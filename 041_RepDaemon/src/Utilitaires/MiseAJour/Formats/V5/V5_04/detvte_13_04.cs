@@ -3,20 +3,10 @@ using TemplateObjet;
 using RepGestionBase;
 using RepCommon.Constantes;
 using RepGestionSQL;
-using RepGestionBase.Generer_Script_SQL.DBInformation;
 using RepMetier;
-using RepCommon.PlugIns;
-using RepCommon.Tables;
-using RepManager;
-using RepManager.Metier;
-using RepMetier.LANMetier;
-using RepCommon.Exceptions;
 using RepGestionBase.Replication;
-using RepEcomm.Plugins.DemandeStock;
-using RepManager.ModePlugIn;
 using norteRo.Metier.BaseSetup;
 using RepCommon;
-using RepCommon.NetFileCommons;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V5.V5_04
 {

@@ -1,11 +1,5 @@
-using GestionBase.API;
 using RepGestionBase;
-using RepGestionBase.API;
-using RepGestionBase.Remise.Config;
 using RepGestionBase.Replication;
-using RepLogger;
-using RepMetier.Import;
-using RepMetier.Ressources;
 using System;
 using System.Collections.Generic;
 using TemplateObjet;

@@ -1,12 +1,6 @@
-using GestionBase.API;
 using RepGestionBase;
-using RepGestionBase.API;
-using RepGestionBase.Remise.Config;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepLogger;
-using RepMetier.Import;
-using RepMetier.Ressources;
 using System;
 using TemplateObjet;
 

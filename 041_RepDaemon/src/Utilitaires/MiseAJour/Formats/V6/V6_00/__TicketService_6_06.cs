@@ -1,14 +1,7 @@
 using RepGestionBase;
-using RepGestionBase.Generer_Script_SQL;
-using RepGestionBase.Generer_Script_SQL.DBInformation;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepManager;
-using RepManager.Formatages;
-using RepManager.Metier;
-using RepManager.ModePlugIn;
 using RepMetier;
-using RepStocks;
 using System;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00

@@ -1,12 +1,7 @@
-using GestionBase.API;
-using RepGestionBase.Remise.Config;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepMetier.Import;
-using RepMetier.Ressources;
 using System;
 using TemplateObjet;
-using RepGestionBase.API;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00
 {

@@ -1,17 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using RepClient.System.NetFile;
-using RepClient.System.NetFile.Request;
-using RepCommon.CommandLineCommons;
 using RepCommon.Constantes;
-using RepCommon.NetFileCommons;
-using RepCommon.PlugIns;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepManager;
-using RepManager.Formatages;
-using RepProcs;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00
 {

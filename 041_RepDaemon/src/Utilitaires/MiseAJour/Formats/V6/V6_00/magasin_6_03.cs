@@ -1,21 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using RepClient.System.NetFile;
-using RepClient.System.NetFile.Request;
-using RepCommon.CommandLineCommons;
 using RepCommon.Constantes;
-using RepCommon.NetFileCommons;
-using RepCommon.PlugIns;
-using RepCommon.Stocks;
-using RepCommon.Stocks.Isolation;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepManager;
-using RepManager.Formatages;
-using RepProcs;
-using RepStocks;
-using RepStocks.Requests.Stocks.Arrivage;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00
 {

@@ -1,15 +1,9 @@
 using System;
 using norroZo;
-using RepDaemon.Utilitaires.MiseAJour.API;
 using RepDaemon.Utilitaires.MiseAJour.Formats.V6;
-using RepDaemon.Utilitaires.MiseAJour.Formats.V6.V5_02;
 using RepGestionBase;
-using RepGestionBase.API;
-using RepGestionBase.Remise.Config;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using RepMetier.Import;
-using RepMetier.Ressources;
 using TemplateObjet;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00

@@ -1,11 +1,5 @@
 using System;
 using RepGestionBase;
-using RepGestionBase.Market;
-using RepGestionBase.Metier;
-using RepGestionBase.Metier.Entete;
-using RepGestionBase.Objets;
-using RepGestionBase.Security;
-using RepGestionBase.Tables;
 using RepGestionSQL;
 using RepMetier;
 using RepCommon.Constantes;

@@ -1,4 +1,3 @@
-using norteRo.MetierExtension;
 using RepCommon.Constantes;
 using RepGestionSQL;
 using System;

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using RepGestionBase;
+using RepMetier;
+
+namespace norteRo.Metier.Import
+{
+    /// <summary>
+    /// Correspondance d'un code fournisseur (table ref_mapping): within a supplier catalogue
+    /// setting (no_param_referencier), the code a supplier gives (code_mapping) and the base's own
+    /// reference it stands for (no_lien), for one kind of reference (typemapping), saved through
+    /// the replication.
+    /// </summary>
+    public class MetierRefMapping : CMetier
+    {
+        /// <summary>
+        /// Genre de référence (ref_mapping.typemapping). The name is also the suffix of the
+        /// older table of that kind and of its columns: ref_categorie1 (code_categorie1,
+        /// no_categorie1)..., which param_referencier_8_06 copies from.
+        /// </summary>
+        public enum TypeRefMapping
+        {
+            CATEGORIE1 = 0,
+            CATEGORIE2 = 1,
+            CATEGORIE3 = 2,
+            CATEGORIE4 = 3,
+            NIVEAU1 = 4,
+            NIVEAU2 = 5,
+            NIVEAU3 = 6,
+            NIVEAU4 = 7,
+            COLLECTION = 8,
+            MAGASIN = 9,
+            MARQUE = 10,
+            GRILLETAILLE = 11,
+            SAISON = 12,
+            RFS = 13,
+            FOURNISSEUR = 14,
+            PAYS = 15,
+        }
+
+        private readonly TypeRefMapping _Type;
+        private TClassTable _RefMapping;
+
+        public MetierRefMapping(TypeRefMapping Type) : base(false)
+        {
+            _Type = Type;
+            NewMetier();
+        }
+
+        protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)
+        {
+            _RefMapping = new TClassTable(Parent, new TRefTable("ref_mapping") { TypeRW = TypeRW.Read }, ContexteCMetier);
+            _RefMapping["typemapping"] = (int)_Type;
+            return new[] { _RefMapping };
+        }
+
+        public override List<int> ListCheckData(ContexteMetier ContexteMetier)
+        {
+            return new List<int>();
+        }
+
+        public long NoParamReferencier
+        {
+            get { return Convert.ToInt64(_RefMapping["no_param_referencier"] ?? 0L); }
+            set { _RefMapping["no_param_referencier"] = value; }
+        }
+
+        public string CodeMapping
+        {
+            get { return (string)_RefMapping["code_mapping"] ?? ""; }
+            set { _RefMapping["code_mapping"] = (value ?? "").Trim(); }
+        }
+
+        public long NoLien
+        {
+            get { return Convert.ToInt64(_RefMapping["no_lien"] ?? 0L); }
+            set { _RefMapping["no_lien"] = value; }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace norteRo.Metier.Mouvement
+{
+    /// <summary>
+    /// Mouvements de stock entre magasins (tables mvtent, mvtmagasin, mvtlig, mvtdet): the kinds
+    /// a movement is stored with.
+    /// </summary>
+    public partial class MetierMvt
+    {
+        /// <summary>
+        /// Genre d'un mouvement. As mvtmagasin.typeent: the movements that take stock out of a
+        /// store (64), those that bring it in (128, the ones the transfer quantities QTraRep and
+        /// QTraEm count) and consumption (192, which moves no stock: sens 0), as the later steps
+        /// read them. As the low part of mvtmagasin.soustype (soustype holds typeent &lt;&lt; 16
+        /// plus it): how the goods of a transfer are valued, at cost (Entree, Sortie) or sold
+        /// between the stores (Cession, Vente).
+        /// </summary>
+        public enum TypeRealMvt
+        {
+            Entree = 1,
+            Sortie = 2,
+            Cession = 3,
+            Vente = 4,
+            /// <summary>
+            /// Document d'arrivée d'une commande interne (a request the sending store accepts)
+            /// and of a direct transfer, as the low part of soustype.
+            /// </summary>
+            LCVDemande = 5,
+            LCVTransfert = 6,
+            MutationSortiePartielle = 0x40,
+            MutationEntreePartielle = 0x80,
+            Consommation = 0xC0,
+        }
+
+        /// <summary>
+        /// Sous-genre d'une consommation (low part of mvtmagasin.soustype): a credit or a return,
+        /// the values of the low byte of the transfer flags they come from.
+        /// </summary>
+        public enum SousTypeRealMvt
+        {
+            Avoir = 1,
+            Retour = 2,
+        }
+    }
+}

@@ -1,0 +1,2 @@
+-- Clearance headers per store (EntsolMagasin_1_11): nothing reads entsolmagasin.
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Promotional lots (LotPromo_1_11): nothing reads lotpromo.
+-- Nothing in the code shows what this script made, so it makes nothing.

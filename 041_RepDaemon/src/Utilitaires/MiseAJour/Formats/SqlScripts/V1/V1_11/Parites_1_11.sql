@@ -1,0 +1,2 @@
+-- Exchange rates at 1.12005 (Parites_1_11).
+-- Nothing in the code shows what this script made, so it makes nothing.

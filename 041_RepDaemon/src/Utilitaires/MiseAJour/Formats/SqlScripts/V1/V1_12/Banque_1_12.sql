@@ -1,0 +1,13 @@
+-- Banks (Banque_1_12), as 018 InfosBanque reads them.
+CREATE TABLE banque (
+	no_banque BIGINT NOT NULL PRIMARY KEY,
+	no_pays BIGINT,
+	nom VARCHAR(50) NOT NULL DEFAULT '',
+	adresse1 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse2 VARCHAR(38) NOT NULL DEFAULT '',
+	adresse3 VARCHAR(38) NOT NULL DEFAULT '',
+	code_postal VARCHAR(10) NOT NULL DEFAULT '',
+	ville VARCHAR(64) NOT NULL DEFAULT '',
+	flag INTEGER NOT NULL DEFAULT 0,
+	quarantaine SMALLINT NOT NULL DEFAULT 0
+);

@@ -1,0 +1,2 @@
+-- Sale headers at 1.12001 (EntVte_1_12, which adds lastmodif, cloture and compta itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Models at 1.12101 (Modele_1_12).
+-- Nothing in the code shows what this script made, so it makes nothing.

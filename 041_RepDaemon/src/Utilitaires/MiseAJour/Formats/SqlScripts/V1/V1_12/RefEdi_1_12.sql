@@ -1,0 +1,2 @@
+-- EDI references (RefEdi_1_12): nothing reads refedi.
+-- Nothing in the code shows what this script made, so it makes nothing.

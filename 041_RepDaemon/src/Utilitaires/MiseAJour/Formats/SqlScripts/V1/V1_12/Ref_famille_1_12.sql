@@ -1,0 +1,2 @@
+-- Family references (Ref_Famille_1_12): nothing reads ref_famille.
+-- Nothing in the code shows what this script made, so it makes nothing.

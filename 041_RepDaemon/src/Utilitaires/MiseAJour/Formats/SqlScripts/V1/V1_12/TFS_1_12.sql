@@ -1,0 +1,2 @@
+-- Links and foreign keys over several tables (TFS_1_12, which adds detmvt.flag_type and the quarantine columns itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Links and foreign keys over several tables (TFS_1_12, cleaning pass).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Insert triggers of the price-label codes (Trigger_IPrixCode_1_12).
+-- Nothing in the code shows what this script made, so it makes nothing.

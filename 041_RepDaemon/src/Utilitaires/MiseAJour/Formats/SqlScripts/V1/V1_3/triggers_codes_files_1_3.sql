@@ -1,0 +1,2 @@
+-- Triggers of the handheld-terminal code files (EntInvBar_1_4).
+-- Nothing in the code shows what this script made, so it makes nothing.

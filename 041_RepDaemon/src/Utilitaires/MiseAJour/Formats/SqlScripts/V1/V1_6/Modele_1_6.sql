@@ -1,0 +1,2 @@
+-- Models at 1.06008 (Modele_1_6).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Model search table (RecheModele_1_6, which drops rechmodele before running this): nothing reads it.
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Criteria view _view_critere (_view_critere_1_7): nothing reads it.
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Articles at 1.19007 (Article_1_9, which then counts stock, orders and minimum stocks into critmod).
+-- Nothing in the code shows what this script made, so it makes nothing.

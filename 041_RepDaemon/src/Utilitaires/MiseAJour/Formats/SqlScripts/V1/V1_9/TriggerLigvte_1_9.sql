@@ -1,0 +1,2 @@
+-- Sale-line trigger (LigVte_1_9).
+-- Nothing in the code shows what this script made, so it makes nothing.

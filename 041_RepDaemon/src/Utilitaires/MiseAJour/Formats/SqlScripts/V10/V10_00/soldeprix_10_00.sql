@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: soldeprix_10_00's clean-up drops the trigger isoldeprix
+-- on soldeprix, but nothing shows its work.

@@ -1,0 +1,3 @@
+-- Nothing shows what this script made beyond barreent and barrecode, which barent_10_01's
+-- clean-up drops and barent_11_01 drops and makes again (barreent_11_01.sql) before anything
+-- uses them.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: facture_10_01's clean-up drops facturemodreg, but nothing
+-- shows its columns and no code reads it.

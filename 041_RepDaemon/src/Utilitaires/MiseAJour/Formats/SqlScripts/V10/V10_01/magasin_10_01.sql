@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: Magasin_10_01 adds magasin.siret itself, and no later step
+-- or reader needs anything from the script.

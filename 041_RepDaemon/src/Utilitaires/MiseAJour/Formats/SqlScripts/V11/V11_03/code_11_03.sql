@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step code_11_03 runs nothing that needs it, and no later
+-- step or reader needs anything from it.

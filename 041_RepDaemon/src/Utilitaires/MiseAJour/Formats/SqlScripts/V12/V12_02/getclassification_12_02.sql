@@ -1,0 +1,3 @@
+-- Nothing shows what this script made: getclassification_12_02's clean-up drops
+-- getoptionsclassification(bigint), which nothing calls, and the clone columns its foreign keys
+-- name come from mvtmagasin_11_5.

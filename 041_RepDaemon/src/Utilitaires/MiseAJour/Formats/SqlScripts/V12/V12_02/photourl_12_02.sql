@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: photourl_12_02's clean-up drops photourl and urlproduit,
+-- but nothing shows their columns and no code reads them.

@@ -1,0 +1,3 @@
+-- Nothing shows what this script made: Version_12_01 and Article_13_01 run it on a service that is
+-- not the head of the replication (Articlereptlr_13_01.sql on the head), and nothing needs
+-- anything from it.

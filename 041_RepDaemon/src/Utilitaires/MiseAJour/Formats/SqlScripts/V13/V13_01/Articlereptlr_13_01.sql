@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: Version_12_01 and Article_13_01 run it on the head of the
+-- replication (Articlerep_13_01.sql elsewhere), and nothing needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step Code_13_01 runs nothing that needs it, and no later
+-- step or reader needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: Budget_13_02's and Budget_13_03's clean-up drops budget,
+-- but nothing shows its columns and no code reads it.

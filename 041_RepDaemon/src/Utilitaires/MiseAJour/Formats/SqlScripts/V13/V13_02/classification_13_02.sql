@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step Fournisseur_13_02 runs nothing that needs it, and no later
+-- step or reader needs anything from it.

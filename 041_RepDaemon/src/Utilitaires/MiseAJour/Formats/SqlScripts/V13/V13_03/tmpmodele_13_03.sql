@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: tmpmodele_13_03's clean-up drops tmpmodelecde, but nothing
+-- shows its columns and no code reads it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: Facture_13_04's clean-up drops the type dcounttypechar,
+-- but nothing uses it, and the step makes the columns it needs itself.

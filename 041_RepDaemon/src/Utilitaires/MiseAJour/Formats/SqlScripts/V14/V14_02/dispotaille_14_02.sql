@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: dispotaille_14_02's clean-up drops the trigger
+-- bdispotaille, but nothing shows its work, and the step makes its columns itself.

@@ -1,0 +1,3 @@
+-- Nothing shows what this script made: tmpmodele_15_00's clean-up drops
+-- getsnoclassificationsfull(bigint[]), tmpmodele_cde and the trigger trg_tmpmodele_sync_cde, but
+-- nothing calls or reads them; the step then rewrites every model so its state is worked out again.

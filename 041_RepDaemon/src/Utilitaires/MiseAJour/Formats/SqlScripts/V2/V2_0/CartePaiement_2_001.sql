@@ -1,0 +1,2 @@
+-- Prepaid cards at 2.0011 (CartePaiement_2_001, which changes the reload payment kind itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

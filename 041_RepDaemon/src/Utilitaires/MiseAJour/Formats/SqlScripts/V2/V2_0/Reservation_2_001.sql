@@ -1,0 +1,2 @@
+-- Customer order details without purchase prices (Reservation_2_001, which drops pa and pa_hc).
+-- Nothing in the code shows what this script made, so it makes nothing.

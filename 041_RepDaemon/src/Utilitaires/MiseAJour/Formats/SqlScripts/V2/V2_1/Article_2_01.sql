@@ -1,0 +1,2 @@
+-- Articles at 2.011 (Article_2_011).
+-- Nothing in the code shows what this script made, so it makes nothing.

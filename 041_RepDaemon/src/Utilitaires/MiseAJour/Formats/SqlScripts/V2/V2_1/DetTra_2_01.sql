@@ -1,0 +1,2 @@
+-- Transfer details at 2.0104 (Dettra_2_01).
+-- Nothing in the code shows what this script made, so it makes nothing.

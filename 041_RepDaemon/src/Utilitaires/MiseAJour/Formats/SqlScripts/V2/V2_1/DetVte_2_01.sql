@@ -1,0 +1,2 @@
+-- Sale details at 2.02 (Article_2_01, which adds canet, paht and catheo to article and fills them itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Photo sequences at 2.0109 (ListeSequencePhoto_2_01).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Photos at 2.0101 (Photo_2_01, which then merges duplicate photos itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

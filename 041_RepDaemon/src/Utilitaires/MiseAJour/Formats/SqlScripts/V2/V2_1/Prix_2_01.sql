@@ -1,0 +1,2 @@
+-- Prices (Prix_2_01): nothing reads a table prix.
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Customer search words, second pass (Client_2_01).
+-- Nothing in the code shows what this script made, so it makes nothing.

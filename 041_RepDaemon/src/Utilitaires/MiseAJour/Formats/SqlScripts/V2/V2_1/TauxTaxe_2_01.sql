@@ -1,0 +1,2 @@
+-- Tax rates at 2.01 (TauxTaxe_2_01, which then sets the earliest start dates itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

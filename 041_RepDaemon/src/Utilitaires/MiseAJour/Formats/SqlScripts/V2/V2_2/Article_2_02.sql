@@ -1,0 +1,2 @@
+-- Articles at 2.0204 (Article_2_02, which adds article.quarantaine and recounts the critmod counters itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Sale headers at 2.0224 (Entvte_2_02, which adds the end-of-day and control columns and marks the sale lines itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Links between tables (Lien_2_02, which then drops the second customer link of re_client).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Links between tables, cleaning pass (Lien_2_02).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Mailing lists (ListeDiffusion_2_02): nothing reads listediffusion.
+-- Nothing in the code shows what this script made, so it makes nothing.

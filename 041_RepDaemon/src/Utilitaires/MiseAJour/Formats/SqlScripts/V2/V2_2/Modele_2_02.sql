@@ -1,0 +1,2 @@
+-- Models at 2.0219 and 2.04 (Modele_2_02 and Modele_2_04 both run it; Modele_2_02 adds modele.decalage itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Loyalty cards at 2.02 (ModifCarteClient_2_02).
+-- Nothing in the code shows what this script made, so it makes nothing.

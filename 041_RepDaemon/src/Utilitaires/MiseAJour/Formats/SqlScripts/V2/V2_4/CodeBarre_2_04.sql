@@ -1,0 +1,2 @@
+-- Barcodes (CodeBarre_2_04): nothing reads a table codebarre.
+-- Nothing in the code shows what this script made, so it makes nothing.

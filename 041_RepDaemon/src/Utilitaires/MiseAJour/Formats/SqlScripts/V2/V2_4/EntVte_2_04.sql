@@ -1,0 +1,2 @@
+-- Sale headers at 2.04 (Entvte_2_04).
+-- Nothing in the code shows what this script made, so it makes nothing.

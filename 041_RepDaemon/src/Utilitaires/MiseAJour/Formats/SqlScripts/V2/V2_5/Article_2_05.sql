@@ -1,0 +1,2 @@
+-- Articles at 2.0501 (Article_2_05).
+-- Nothing in the code shows what this script made, so it makes nothing.

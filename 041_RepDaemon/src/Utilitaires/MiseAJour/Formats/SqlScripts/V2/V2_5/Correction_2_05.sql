@@ -1,0 +1,2 @@
+-- Data correction of the headers at 2.06 (Correction_2_05).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Tax data correction at 2.06 (Correction_2_05bis).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Order lines at 2.0503 (LigCde_2_05, which adds pvht to ligcde and entcde itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

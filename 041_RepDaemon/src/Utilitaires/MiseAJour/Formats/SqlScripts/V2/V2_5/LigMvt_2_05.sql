@@ -1,0 +1,2 @@
+-- Movement lines at 2.05 (LigMvt_2_05, which adds pvht to ligmvt and entmvt itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

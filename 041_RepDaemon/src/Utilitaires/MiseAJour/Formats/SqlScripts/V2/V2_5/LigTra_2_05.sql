@@ -1,0 +1,2 @@
+-- Transfer lines at 2.0506 (LigTra_2_05, which adds pvhtc and pvhtd to ligtra and enttra itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Web shop at 2.0502, cleaning pass (si_site_2_05).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Customer search trigger at 2.0608 (ReClient_2_06).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Web shop at 2.0612 (si_site_2_061).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Customer orders at 2.0662 (si_site_2_066).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Customer orders at 2.068 (si_site_2_068).
+-- Nothing in the code shows what this script made, so it makes nothing.

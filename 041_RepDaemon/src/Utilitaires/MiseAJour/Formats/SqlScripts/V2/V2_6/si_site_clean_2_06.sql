@@ -1,0 +1,2 @@
+-- Web shop at 2.0608, cleaning pass (si_site_2_06).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Web shop at 2.0621, cleaning pass (si_site_2_062).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Links between tables at 2.07 (TFS_2_07, which rebuilds the inventory and photo-sequence links itself).
+-- Nothing in the code shows what this script made, so it makes nothing.

@@ -1,0 +1,2 @@
+-- Models at 2.08 (Modele_2_08).
+-- Nothing in the code shows what this script made, so it makes nothing.

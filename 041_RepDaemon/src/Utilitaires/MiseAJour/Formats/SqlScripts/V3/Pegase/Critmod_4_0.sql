@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: CritMod_4_00 and EntPrixBar_4_00 run it after renaming the t_ columns; nothing later needs an object from it.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: its clean-up drops returnconcurrencesolde(), which nothing calls.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Facture_4_00 adds its columns itself; Facture_5_00 reruns it; nothing later needs an object from it.

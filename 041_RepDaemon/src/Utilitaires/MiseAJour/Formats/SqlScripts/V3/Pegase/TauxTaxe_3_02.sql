@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: it runs after the trigger pbdatetaxe is dropped; tauxtaxe's columns read later already exist.

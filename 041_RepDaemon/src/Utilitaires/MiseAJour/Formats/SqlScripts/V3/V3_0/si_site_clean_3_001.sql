@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: si_site_3_001 runs it, errors ignored, before its script; no later code depends on it.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: detmvt.flag_type and the function idetmvt() that the step uses around it already exist (TFS_1_12, BDD_0_9).

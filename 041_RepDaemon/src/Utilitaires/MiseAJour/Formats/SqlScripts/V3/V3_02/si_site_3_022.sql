@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step only names the table si_site, and no later code needs anything that only this script could have made.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step then reads tauxtaxe and taxe, which already have the columns it uses.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: ligvtefacture is made by V3.Pegase.MvtEnt_4_00.sql with the columns read later.

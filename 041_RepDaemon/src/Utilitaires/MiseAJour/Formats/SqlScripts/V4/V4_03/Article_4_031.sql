@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Article_4_031 and Article_4_04 only name the table article.

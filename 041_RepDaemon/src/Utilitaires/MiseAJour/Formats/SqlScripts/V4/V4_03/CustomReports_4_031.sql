@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the customreports steps only record versions; no table of that name is read.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Facture_4_03 adds its columns itself before running it.

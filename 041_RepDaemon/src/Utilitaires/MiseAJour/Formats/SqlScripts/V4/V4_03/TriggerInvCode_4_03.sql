@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: invcode and its counters exist since BDD_0_9; the step only names the table.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: MtvMagasin_4_01 runs it first; nothing calls a stock-minimum procedure.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step only names the table soldeentete, made by V3.Pegase.Solde_3_50.sql.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Facture_4_041 and Facture_5_00 only name the table facture.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step only names si_membre, which nothing reads.

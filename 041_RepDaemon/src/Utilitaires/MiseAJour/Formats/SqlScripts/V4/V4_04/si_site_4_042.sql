@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: si_site_4_042 runs it as its clean-up, errors ignored; nothing later depends on it.

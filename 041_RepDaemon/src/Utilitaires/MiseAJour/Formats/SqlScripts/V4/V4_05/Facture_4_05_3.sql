@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Facture_4_05_3 and Facture_4_14 only name it (facturetrigeur).

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step only names fonctiondesuivie, which nothing reads or calls.

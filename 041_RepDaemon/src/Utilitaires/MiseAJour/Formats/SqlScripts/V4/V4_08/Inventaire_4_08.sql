@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Inventaire_4_08 adds invent.oldformat itself after it.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: MvtDetDate_4_08_1 adds and fills its columns itself.

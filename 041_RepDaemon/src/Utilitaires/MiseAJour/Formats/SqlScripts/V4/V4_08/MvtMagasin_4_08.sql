@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: MvtMagasin_4_08 adds and fills t_dateoriginale itself.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: its clean-up drops a trigger pnewinvarticle that nothing else names.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: FonctionEan_4_12 and FonctionEan_4_13 only name it; no SQL function on EAN codes is called.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: PrixSolde_5_08 only names prixsolde; soldeprix was made by V3.Pegase.Solde_3_50.sql.

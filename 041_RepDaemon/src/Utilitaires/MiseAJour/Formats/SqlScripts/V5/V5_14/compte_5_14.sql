@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: EntVte_5_14's clean-up drops a trigger icomptemodreg that nothing else names; compte is dropped later (Achats_5_14Diff).

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Modele_5_15 only names imodelerfs and drops ilibtaille itself.

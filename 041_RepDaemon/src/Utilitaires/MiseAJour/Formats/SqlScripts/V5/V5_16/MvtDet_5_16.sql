@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: Facture_5_16 adds mvtdet.t_code_tva and t_tva itself before it.

@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: ligvte_6_07 and ligvte_6_08 only name the table ligvte; the columns ligvte_6_08 then uses already exist.

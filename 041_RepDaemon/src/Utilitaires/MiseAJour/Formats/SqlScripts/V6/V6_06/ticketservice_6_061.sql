@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: the step only names ticletservice; the ts_ tables come from ticketservice_6_06.sql.

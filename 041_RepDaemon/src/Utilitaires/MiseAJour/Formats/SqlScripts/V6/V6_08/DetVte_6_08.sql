@@ -1,0 +1,1 @@
+-- Nothing in the code shows what this script made: ligvte_6_08 only names the table; the columns it then uses already exist.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: MvtDet_7_02 adds the mvtdet tax columns itself, and no
+-- later step or reader needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step DetEntrer_7_041 runs nothing else, and no later
+-- step or reader needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: Modele__7_04 (and later Purge_8_02) run it, and no later
+-- step or reader needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: FondCaisse_7_05's clean-up drops gestioncaisse_his and
+-- his_gestioncaisse, but nothing shows their columns and no code reads them.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: re_client_7_05 only drops a ligvtefacture constraint after
+-- it, and the readers of re_client (no_membre, champ) need nothing from it.

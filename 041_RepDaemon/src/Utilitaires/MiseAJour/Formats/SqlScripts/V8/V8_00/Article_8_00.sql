@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step Article_8_00 runs nothing else, and no later
+-- step or reader needs anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step CP_Carte_8_01 runs nothing else, and no later
+-- step or reader needs anything from it.

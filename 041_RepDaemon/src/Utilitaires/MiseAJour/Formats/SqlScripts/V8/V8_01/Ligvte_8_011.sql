@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: LigVte_8_11 adds ligvte.t_dateinsert itself, and nothing
+-- reads that column.

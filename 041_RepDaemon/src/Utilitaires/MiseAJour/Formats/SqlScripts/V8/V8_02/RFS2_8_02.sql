@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: rfs_8_02 runs it last, after copying the rows into
+-- classification, and the no_classification columns are filled by rfsDIF_8_02.

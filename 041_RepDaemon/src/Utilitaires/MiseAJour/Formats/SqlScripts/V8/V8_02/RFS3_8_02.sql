@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: rfs_8_022's clean-up drops the triggers and functions
+-- icategorie1-4 (on categorie1-4) and iniveau1-4 (on niveau1-4), but nothing shows their work.

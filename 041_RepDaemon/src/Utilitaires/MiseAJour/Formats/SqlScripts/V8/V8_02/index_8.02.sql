@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: its step Index_8_02 runs nothing else, and nothing shows
+-- which indexes it built.

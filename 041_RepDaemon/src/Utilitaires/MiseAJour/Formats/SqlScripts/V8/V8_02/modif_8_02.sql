@@ -1,0 +1,3 @@
+-- Nothing shows what this script made: Modif_8_02's clean-up drops the insert triggers
+-- insertpmajcarte, insertpmajmembre, insertpmajadresses and insertpmajfamilleclient, but nothing
+-- shows their work (t_lastmaj of those tables already defaults to now()).

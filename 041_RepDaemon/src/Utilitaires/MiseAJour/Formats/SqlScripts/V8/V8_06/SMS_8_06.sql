@@ -1,0 +1,3 @@
+-- Nothing shows what this script made: pays_9_00's clean-up drops
+-- getvalidtelforsms(character, character), but nothing calls that function (Regex_13_02 later
+-- makes getvalidtelforsms(character, bigint) itself).

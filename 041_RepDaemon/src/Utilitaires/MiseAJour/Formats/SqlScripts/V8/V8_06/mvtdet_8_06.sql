@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: mvtdet_8_06, entcde_8_06, mvtdet_10_00 and mvtdet_11_03
+-- run it, and none of them or their readers need anything from it.

@@ -1,0 +1,2 @@
+-- Nothing shows what this script made: valorisation_9_00's clean-up drops valorisation and
+-- valorisationlien, but nothing shows their columns and no code reads them.

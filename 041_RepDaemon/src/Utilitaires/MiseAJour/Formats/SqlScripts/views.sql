@@ -1,0 +1,5 @@
+-- Views restored after an upgrade (ConversionBase runs this when the base has no view left).
+-- The steps that name views (_view_critere_1_7 and LotBis_1_7 for _view_critere,
+-- _view_d_entmail_achat_1_0, _view_d_entmail_retours) only raise their version so that this
+-- script runs again; nothing in the code shows what these views held and nothing reads them, so
+-- this script makes none. (The showroom materialized views are made by 030 MaterialView itself.)

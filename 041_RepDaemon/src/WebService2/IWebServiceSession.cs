@@ -1,0 +1,9 @@
+namespace RepDaemon.WebService2
+{
+    /// <summary>
+    /// Session du service web du dæmon
+    /// </summary>
+    public interface IWebServiceSession
+    {
+    }
+}

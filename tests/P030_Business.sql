@@ -1,0 +1,49 @@
+-- Columns the business classes of the upgrade steps read and write beyond baseSOS.sql and
+-- P030_033_BusinessCore.sql (the steps' own scripts add them on a real base): phone formats and
+-- patterns of the countries (pays_6_00, pays_6_07, pays_8_06), layout and type of the labels
+-- (Etiquette_1_0; xml_def), the sale plans that Solde_3_50 converts into (V3.Pegase.Solde_3_50.sql)
+-- with what it converts from.
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS phone_prefix VARCHAR(10) NOT NULL DEFAULT '';
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS formattel VARCHAR(50);
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS formattelmobile VARCHAR(50);
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS regextel1 VARCHAR(256);
+ALTER TABLE pays ADD COLUMN IF NOT EXISTS regextel2 VARCHAR(256);
+ALTER TABLE etiquette ADD COLUMN IF NOT EXISTS typeetiquette INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE etiquette ADD COLUMN IF NOT EXISTS xml_def TEXT;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS no_magasin BIGINT;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS pva NUMERIC(16,4) NOT NULL DEFAULT 0;
+ALTER TABLE prix_solde ADD COLUMN IF NOT EXISTS quarantaine SMALLINT NOT NULL DEFAULT 0;
+-- The showroom views of MaterialView (diffmaterielle_13_03): orders, deliveries, stock document
+-- lines, sales, classification and sizes, with the columns the views read.
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS no_saison BIGINT;
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS date_debut DATE;
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS analysedatedebut DATE;
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS analysedatefin DATE;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_saison BIGINT;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_marque BIGINT;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_classification BIGINT;
+CREATE TABLE IF NOT EXISTS classification (no_classification BIGINT NOT NULL PRIMARY KEY, no_classificationlien BIGINT, t_niveau INTEGER NOT NULL DEFAULT 0);
+ALTER TABLE article ADD COLUMN IF NOT EXISTS stock INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS pamp NUMERIC(16,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pamp NUMERIC(16,4) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS date_vte DATE;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS no_collection BIGINT;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS no_magasin BIGINT;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS annulation BOOLEAN NOT NULL DEFAULT false;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS quarantaine SMALLINT NOT NULL DEFAULT 0;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS no_collection BIGINT;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS no_magasin BIGINT;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS annulation BOOLEAN NOT NULL DEFAULT false;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS quarantaine SMALLINT NOT NULL DEFAULT 0;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS flag_type INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS date_ent DATE;
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS maj INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS typeent INTEGER NOT NULL DEFAULT 0;
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS datevaleur DATE;
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS annulation BOOLEAN NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS mvtlig (no_mvtlig BIGINT NOT NULL PRIMARY KEY, no_mvtmagasin BIGINT);
+CREATE TABLE IF NOT EXISTS mvtdet (no_mvtdet BIGINT NOT NULL PRIMARY KEY, no_mvtlig BIGINT, no_article BIGINT, qt_mvt INTEGER NOT NULL DEFAULT 0, paht NUMERIC(16,4) NOT NULL DEFAULT 0, t_typeent INTEGER NOT NULL DEFAULT 0, t_datevaleur DATE);
+CREATE TABLE IF NOT EXISTS dispotaille (no_dispotaille BIGINT NOT NULL PRIMARY KEY, no_critmod BIGINT, no_libtaille BIGINT);

@@ -1,0 +1,32 @@
+using System;
+using norroZo.Utilitaire;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// J16: the execution plans of the crontab (minutes heures jom mois annee jos) that the
+    /// scheduler schedules its tasks by.
+    /// </summary>
+    public class P041_CronTests
+    {
+        [Fact]
+        public void TheWeeklyMaintenancePlanRunsOnSundayMidnightStrictlyAfterTheLastRun()
+        {
+            // the plan the service gives its database maintenance task (Repdaemon.6)
+            var plan = new CronTache.Plan("0 0 * * * 0");
+            Assert.Equal(new DateTime(2024, 5, 19, 0, 0, 0), plan.GetNextExecution(new DateTime(2024, 5, 15, 10, 30, 12)));
+            Assert.Equal(new DateTime(2024, 5, 26, 0, 0, 0), plan.GetNextExecution(new DateTime(2024, 5, 19, 0, 0, 0)));
+        }
+
+        [Fact]
+        public void StepsRangesAndYearAreHonouredAcrossTheEndOfTheYear()
+        {
+            var plan = new CronTache.Plan("*/20 8-9 * * 2025 *");
+            Assert.Equal(new DateTime(2025, 1, 1, 8, 0, 0), plan.GetNextExecution(new DateTime(2024, 12, 31, 8, 40, 0)));
+            Assert.Equal(new DateTime(2025, 1, 2, 8, 0, 0), plan.GetNextExecution(new DateTime(2025, 1, 1, 9, 40, 0)));
+            // no date matches any more: the scheduler drops such a task
+            Assert.Equal(DateTime.MinValue, plan.GetNextExecution(new DateTime(2026, 1, 1)));
+        }
+    }
+}

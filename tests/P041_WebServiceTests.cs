@@ -1,0 +1,290 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using EmbeddedHttpServer.Utils;
+using ICSharpCode.SharpZipLib.Zip;
+using IOLicence;
+using LoadResources;
+using NetworkLayer.Utilitaires;
+using norroZo.Core;
+using Npgsql;
+using TemplateObjet;
+using RepClient;
+using RepCommon;
+using RepDaemon.WebService2;
+using RepGestionBase;
+using RepGestionSQL;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// The daemon's web service, through a daemon running on loopback over a base of its own: the
+    /// REST API (J11), the legacy API /core/api (J12), the pages, downloads, UI resources and web
+    /// apps (J14).
+    /// </summary>
+    public class P041_WebServiceTests : IClassFixture<P041_WebServiceTests.RunningDaemon>
+    {
+        /// <summary>
+        /// A base made from the service's system tables (baseSOS.sql) on the server named by
+        /// PGHOST/PGPORT/PGUSER, and a daemon over it listening on a free loopback port.
+        /// </summary>
+        public class RunningDaemon : IDisposable
+        {
+            public readonly string DbName = "repdaemon_ws_" + Guid.NewGuid().ToString("N");
+            public readonly string Zone = Path.Combine(Path.GetTempPath(), "ws-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            public readonly RepDaemon Daemon;
+            public readonly int Port;
+
+            public RunningDaemon()
+            {
+                using (var conn = Open("postgres"))
+                    Execute(conn, "CREATE DATABASE " + DbName);
+                using (var conn = Open(DbName))
+                {
+                    Execute(conn, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
+                    Execute(conn, Resource(typeof(RunningDaemon).Assembly, "P041_Commands.sql"));
+                    // the slideshow tables that Medias reads, absent from the system tables
+                    Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);"
+                        + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL)");
+                }
+
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                using (var conn = Open(DbName))
+                    Execute(conn, "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_magasin) VALUES (16389, '127.0.0.1', " + Port + ", 1)");
+
+                Directory.CreateDirectory(Zone);
+                var config = new RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)Port, ZonePath = Zone, LicencePath = Zone, IsMasterRep = true, SQLServerURL = Url(DbName), SQLServerROURL = Url(DbName) };
+                new RepConfigsCollection { RepServices = { config } }.SaveToHumanXmlFile(Zone + "repdconf.xml");
+                Daemon = new RepDaemon(Zone + "repdconf.xml", config);
+                Daemon.SqlPool.DbURL = Url(DbName);
+                Assert.True(Daemon.Start());
+
+                // The licence check refuses here: what a successful LoadLicence leaves is set as it
+                // sets it (keeper of NUR 5, installed, authorised), then the first connection boots
+                // the base and the service is ready.
+                typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, new IOLicenceKeeper(Daemon.Licence, 5));
+                typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, true);
+                Daemon.LicenceAuthorized = true;
+                var tt = new ProgressTraitment();
+                Daemon.SqlPool.CloseConnections(tt);
+                Daemon.SqlPool.Delock(Daemon.SqlPool.GetConnection(tt));
+            }
+
+            private static string Resource(Assembly assembly, string name)
+            {
+                using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
+                    return reader.ReadToEnd();
+            }
+
+            public static VNWURL Url(string database)
+            {
+                var url = new VNWURL();
+                url.Protocol = "postgres";
+                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
+                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
+                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
+                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
+                url.Path = database;
+                return url;
+            }
+
+            private static NpgsqlConnection Open(string database)
+            {
+                var conn = StringSQL.CreateConnection(Url(database));
+                conn.Open();
+                return conn;
+            }
+
+            private static void Execute(NpgsqlConnection conn, string sql)
+            {
+                using (var command = new NpgsqlCommand(sql, conn))
+                    command.ExecuteNonQuery();
+            }
+
+            /// <summary>Cookie of a session opened as the daemon's own code opens it</summary>
+            public string Open(HttpSession session)
+            {
+                Daemon.SessionsManager.RegisterSession(session);
+                return HttpSessionsManager.COOKIE_NAME + "=" + session.ID;
+            }
+
+            /// <summary>x-api-token header of a session opened as the daemon's own code opens it</summary>
+            public string Token(HttpSession session)
+            {
+                Daemon.SessionsManager.RegisterSession(session);
+                return "x-api-token: " + session.ID;
+            }
+
+            public (HttpStatusCode code, string body) Call(string method, string pathAndQuery, string cookie = null, string body = null)
+            {
+                var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{Port}{pathAndQuery}");
+                request.Method = method;
+                request.AllowAutoRedirect = false;
+                if (cookie != null && cookie.StartsWith("x-api-token: "))
+                    request.Headers["x-api-token"] = cookie.Substring("x-api-token: ".Length);
+                else if (cookie != null)
+                    request.Headers[HttpRequestHeader.Cookie] = cookie;
+                if (body != null)
+                {
+                    request.ContentType = "application/json";
+                    using (var stream = request.GetRequestStream())
+                    {
+                        byte[] bytes = Encoding.UTF8.GetBytes(body);
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    response = (HttpWebResponse)e.Response;
+                }
+                using (response)
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return (response.StatusCode, reader.ReadToEnd());
+            }
+
+            public void Dispose()
+            {
+                Daemon.Stop();
+                using (var conn = Open("postgres"))
+                    Execute(conn, "DROP DATABASE " + DbName + " WITH (FORCE)");
+                Directory.Delete(Zone, true);
+            }
+        }
+
+        private readonly RunningDaemon _Run;
+
+        public P041_WebServiceTests(RunningDaemon run)
+        {
+            _Run = run;
+        }
+
+        private string ServiceCookie()
+        {
+            return _Run.Open(new WebServiceSessionService("service-test", "2", "service de test", 2));
+        }
+
+        [Fact]
+        public void RestApiAnswersFromTheReplicationApi()
+        {
+            var service = _Run.Token(new WebServiceSessionService("service-test", "2", "service de test", 2));
+            var (code, body) = _Run.Call("GET", "/api/Replication/Api/Replication/Operation?noOperation=1", service);
+            Assert.Equal(HttpStatusCode.NotFound, code);
+            Assert.Contains("Opération non trouvée", body);
+            Assert.Contains("/api?doc=Replication", _Run.Call("GET", "/api").body);
+        }
+
+        [Fact]
+        public void RestApiRefusesSessionsNotGrantedTheReplicationApiAndCallsWithoutSession()
+        {
+            string dialog = _Run.Token(new WebServiceSessionIDialogAccess());
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("POST", "/api/Replication/Api/Replication/BddSync", dialog, "{}").code);
+            Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/api/Replication/Api/Replication/Operation?noOperation=1").code);
+        }
+
+        [Theory]
+        [InlineData("ACL.WhoAmI", "service de test")]
+        [InlineData("Files.GetTmpFilename", "/xfers/tmp/")]
+        [InlineData("Process.GetProgress?process_name={core}", "<Progress")]
+        [InlineData("Health.HttpStatus", "<ArrayOfHttpUsage")]
+        [InlineData("Logs.List", "<LogsList")]
+        [InlineData("Replication.Infos", "<RepInfos")]
+        [InlineData("Bdd.GetCurrentBackup", "")]
+        [InlineData("Maintenance.DumpEnums", "<ArrayOfEnumDesc")]
+        [InlineData("Medias.GetDiapoContain?noDiaporama=1", "<ArrayOfPhotoInfos")]
+        [InlineData("Revision.ListeTables", "<ArrayOfHistoriqueRevision")]
+        public void LegacyApiClassesAnswerAServiceSession(string call, string expected)
+        {
+            call = call.Replace("{core}", _Run.Daemon.CoreTraitment.ID.ToString());
+            var (code, body) = _Run.Call("GET", "/core/api/" + call, ServiceCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Contains(expected), code + " " + body);
+        }
+
+        [Fact]
+        public void LegacyApiAsksForALoginWithoutSessionAndRefusesAMissingRight()
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/core/api/Files.List").code);
+            string dialog = _Run.Open(new WebServiceSessionIDialogAccess());
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", "/core/api/Maintenance.SQL?queries=SELECT%201", dialog).code);
+        }
+
+        [Fact]
+        public void LoginTokenIsRefusedWhateverThePasswordWhenNoLicenceIsInstalled()
+        {
+            var (code, _) = _Run.Call("GET", "/core/api/ACL.Login?user=!id-only!&password=anything");
+            Assert.Equal(HttpStatusCode.Unauthorized, code);
+        }
+
+        [Fact]
+        public void UiResourcesAndDownloadsAreServedFromTheZone()
+        {
+            Directory.CreateDirectory(Path.Combine(_Run.Zone, "addresource", "ui"));
+            File.WriteAllText(Path.Combine(_Run.Zone, "addresource", "ui", "theme.css"), "body{}");
+            Assert.Equal((HttpStatusCode.OK, "body{}"), _Run.Call("GET", "/resource/ui/theme.css"));
+
+            Directory.CreateDirectory(Path.Combine(_Run.Zone, "backups"));
+            File.WriteAllText(Path.Combine(_Run.Zone, "backups", "b.txt"), "sauvegarde");
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", "/downloads/backups/b.txt", ServiceCookie()).code);
+            File.WriteAllText(Path.Combine(_Run.Zone, "backups", "b.txt.acl"), "allow read for service:2\n");
+            Assert.Equal((HttpStatusCode.OK, "sauvegarde"), _Run.Call("GET", "/downloads/backups/b.txt", ServiceCookie()));
+        }
+
+        [Fact]
+        public void AZipWebAppShowsTheLoadingPageThenIsServedOnceDeployed()
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(typeof(WebApp).Assembly.Location), "WebApps");
+            Directory.CreateDirectory(dir);
+            using (var zip = new ZipOutputStream(File.Create(Path.Combine(dir, "demo-ws.zip"))))
+            {
+                zip.PutNextEntry(new ZipEntry("index.html"));
+                byte[] page = Encoding.UTF8.GetBytes("<p>demo</p>");
+                zip.Write(page, 0, page.Length);
+            }
+            MetierAppAccess.GetAppStoreDescription().Products.Add(new AppInfo { Id = "demo-ws", Url = "/apps/demo-ws", Type = AppInfo.AppType.Zip });
+            _Run.Daemon.WebService.ReloadWebApps();
+
+            var first = _Run.Call("GET", "/apps/demo-ws/index.html");
+            if (first.code == HttpStatusCode.ServiceUnavailable)
+                Assert.Contains("demo-ws", first.body);
+            for (int i = 0; i < 50 && _Run.Daemon.WebService.WebApps.Single(a => a.Name == "demo-ws").State != WebApp.WebAppStates.Deployed; i++)
+                Thread.Sleep(100);
+            Assert.Equal((HttpStatusCode.OK, "<p>demo</p>"), _Run.Call("GET", "/apps/demo-ws/index.html"));
+            File.Delete(Path.Combine(dir, "demo-ws.zip"));
+        }
+
+        [Fact]
+        public void PageControllersServeTheirPageAndTheirBrowseApi()
+        {
+            new PluginWebControler("fichephoto", typeof(WebService2.WebControleur.FichePhoto), IOLicence.CSTRights.Visualisation).Attach(_Run.Daemon.WebService);
+            var (code, body) = _Run.Call("GET", "/fichephoto");
+            Assert.True(code == HttpStatusCode.OK && body.Contains("kendo"), code + " " + body);
+            var info = _Run.Call("GET", "/core/api/Home.InfoBrowse?guid=" + Uri.EscapeDataString("{77CA8F7D-2127-44F3-99E8-F4FA17708C06}"), ServiceCookie());
+            Assert.Equal(HttpStatusCode.OK, info.code);
+            Assert.StartsWith("[\"", info.body);
+        }
+
+        [Fact]
+        public void AdminPagesRenderTheirSkeletonOnLoopback()
+        {
+            Assert.Equal(HttpStatusCode.Found, _Run.Call("GET", "/").code);
+            var (code, body) = _Run.Call("GET", "/idialog");
+            Assert.Equal(HttpStatusCode.OK, code);
+            Assert.Contains("127.0.0.1:" + _Run.Port, body);
+            Assert.DoesNotContain("{SERVICE_NAME}", body);
+            Assert.DoesNotContain("{NURID}", _Run.Call("GET", "/ijournaux?nurid=3").body);
+        }
+    }
+}
