@@ -16,10 +16,21 @@ ALTER TABLE profil
 
 ALTER TABLE rep_replicateur
 	ADD COLUMN IF NOT EXISTS action INTEGER NOT NULL DEFAULT 0,
+	ADD COLUMN IF NOT EXISTS map_point_date TIMESTAMP NOT NULL DEFAULT '2000-01-01 00:00:00',
 	ADD COLUMN IF NOT EXISTS synchro_a_faire TIMESTAMP,
 	ADD COLUMN IF NOT EXISTS pem_certificate TEXT NOT NULL DEFAULT '',
 	ADD COLUMN IF NOT EXISTS no_groupe_magasins BIGINT,
 	ADD COLUMN IF NOT EXISTS no_groupe_magasins_cli BIGINT;
+
+-- Stored report definitions, which the boot brings up to date.
+CREATE TABLE IF NOT EXISTS definitions (no_definitions BIGINT NOT NULL PRIMARY KEY);
+ALTER TABLE definitions ADD COLUMN IF NOT EXISTS uid VARCHAR(255) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS category INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS libelle VARCHAR(255) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS path VARCHAR(255) NOT NULL DEFAULT '', ADD COLUMN IF NOT EXISTS creator VARCHAR(255),
+	ADD COLUMN IF NOT EXISTS no_profil BIGINT, ADD COLUMN IF NOT EXISTS def TEXT,
+	ADD COLUMN IF NOT EXISTS revision INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS flag INTEGER NOT NULL DEFAULT 0,
+	ADD COLUMN IF NOT EXISTS quarantaine SMALLINT NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS selector VARCHAR(255) NOT NULL DEFAULT '',
+	ADD COLUMN IF NOT EXISTS protected INTEGER NOT NULL DEFAULT 0;
 
 -- Store groups, which filter what a child service is sent.
 CREATE TABLE IF NOT EXISTS magasin_groupe (no_magasin_groupe BIGINT NOT NULL PRIMARY KEY);
@@ -65,7 +76,8 @@ CREATE TABLE IF NOT EXISTS tvavte (no_tvavte BIGINT NOT NULL PRIMARY KEY);
 ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS no_ligvte BIGINT, ADD COLUMN IF NOT EXISTS taxe1 NUMERIC(16,4) NOT NULL DEFAULT 1,
 	ADD COLUMN IF NOT EXISTS pvtttc NUMERIC(16,4) NOT NULL DEFAULT 0;
 
--- @@ The tests' own rows, once the boot is done: a table for the writes, and till 2 of store 1
+-- @@
+-- The tests' own rows, once the boot is done: a table for the writes, and till 2 of store 1
 -- closed on 29 Feb (perpetual total 100), open on 1 Mar with a sale of 30 (two lines, rates 1.2
 -- and 1.055) and a training-mode sale of 5, its turnover not counted yet.
 CREATE TABLE essai (

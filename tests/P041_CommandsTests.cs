@@ -57,7 +57,7 @@ namespace RepDaemon.Tests
                     + "INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
                     + "INSERT INTO profil (no_profil, utilisateur, password, rights, no_magasin, flag) VALUES (16384, 'admin', 'secret', '', 1, 1), (2, 'vendeur', 'vente', '', 1, 0)");
                 string[] sql = Resource(typeof(Service).Assembly, "P041_Commands.sql").Split(new[] { "-- @@" }, StringSplitOptions.None);
-                if (!typeof(RepDaemon).Assembly.GetTypes().Any(t => (t.Namespace ?? "").StartsWith("RepDaemon.Utilitaires.MiseAJour.Formats")))
+                if (typeof(RepDaemon).Assembly.GetType("RepDaemon.Utilitaires.MiseAJour.Formats.BDD_0_9") == null)
                     Execute(DbName, sql[0]);
 
                 var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
+using IOLicence;
 using LoadResources;
 using NetworkLayer.Utilitaires;
 using Npgsql;
@@ -85,7 +87,14 @@ namespace RepDaemon.Tests
             config.SQLServerURL = Url(database);
             config.ZonePath = zone + Path.DirectorySeparatorChar;
             config.BddSaveUtilities = PgBin;
-            return new RepDaemon(null, config);
+            var daemon = new RepDaemon(null, config);
+            // As the service's start sets it from the configuration.
+            daemon.SqlPool.DbURL = config.SQLServerURL;
+            // The licence check refuses here: what a successful LoadLicence leaves is set as it sets
+            // it (keeper of NUR 5, installed), not authorised.
+            typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(daemon, new IOLicenceKeeper(daemon.Licence, 5));
+            typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(daemon, true);
+            return daemon;
         }
 
         /// <summary>
@@ -99,7 +108,11 @@ namespace RepDaemon.Tests
             {
                 daemon.SqlPool.ReloadSchema(conn);
                 using (var ctx = new ContexteReplicateur(tt, daemon.CreateEnvironment(), conn))
+                {
+                    // The replication map the first connection to the base builds.
+                    daemon.LocalReplicationMap = RepGestionBase.Replication.Utilities.RepMap.BuildFromBase(ctx);
                     Assert.Equal(file, SauvegardeBdd.PourSauvegarde(SauvegardeConfig.PostgreData).CreerSauvegarde(ctx, file));
+                }
             }
             return file;
         }
@@ -146,8 +159,11 @@ namespace RepDaemon.Tests
             using (var output = new ZipOutputStream(File.Create(altered)))
             {
                 ZipEntry entry;
+                // The data is altered and the signature, which would no longer match, left out.
                 while ((entry = input.GetNextEntry()) != null)
                 {
+                    if (entry.Name == TemplateObjet.SignedZipOutputStream.SignatureEntryName)
+                        continue;
                     output.PutNextEntry(new ZipEntry(entry.Name));
                     if (entry.Name == "0-full.sql")
                     {
@@ -163,7 +179,8 @@ namespace RepDaemon.Tests
             var staged = Restore(Daemon(_Target, Path.Combine(_Zone, "dst")), altered);
 
             Assert.False(File.Exists(staged));
-            Assert.Equal(0L, Scalar(_Target, "SELECT COUNT(*) FROM pg_tables WHERE tablename = 'article'"));
+            // The target keeps its own article table: the source's, with its libelle, never came in.
+            Assert.Equal(0L, Scalar(_Target, "SELECT COUNT(*) FROM information_schema.columns WHERE table_name = 'article' AND column_name = 'libelle'"));
             Assert.Equal(1L, Scalar(_Target, "SELECT COUNT(*) FROM pg_tables WHERE tablename = 'tableversion'"));
         }
 

@@ -74,6 +74,7 @@ namespace RepDaemon.Tests
                 typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, new IOLicenceKeeper(Daemon.Licence, 5));
                 typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, true);
                 Daemon.LicenceAuthorized = true;
+                Daemon.InitPersistentData();
                 var tt = new ProgressTraitment();
                 Daemon.SqlPool.CloseConnections(tt);
                 Daemon.SqlPool.Delock(Daemon.SqlPool.GetConnection(tt));

@@ -10,6 +10,10 @@ using RepGestionSQL;
 using TemplateObjet;
 using Xunit;
 
+// The daemons, the business-object schema pool and the WinForms tests share static state: the
+// test classes run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RepDaemon.Tests
 {
     public class P042_RepGestionSQLTests : IClassFixture<P042_RepGestionSQLTests.Database>

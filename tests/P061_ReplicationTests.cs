@@ -34,6 +34,9 @@ namespace RepDaemon.Tests
                     {
                         Execute(conn, schema);
                         Execute(conn, "DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
+                        // The sellers' revisions, as upgrade step rev_user_5_16 makes them.
+                        using (var reader = new StreamReader(typeof(Operation).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V5.V5_16.rev_user_5_16.sql")))
+                            Execute(conn, "ALTER TABLE vendeur ADD COLUMN no_rev_user bigint;" + reader.ReadToEnd() + "INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (32773, 1, 'Dupont')");
                     }
                 }
             }
@@ -151,6 +154,46 @@ namespace RepDaemon.Tests
                 var again = new Operation(RepJob.LoadFromXMLWithError(sent));
                 again.TraitementOperation(new ProgressTraitment(), Replicator(7), conn, RepJob.OperationWay.Received);
                 Assert.True(again.DejaTraitee);
+            }
+        }
+
+        [Fact]
+        public void RevisionIsWrittenOnlyWhenTheRowChangedAndReplaysUnderItsNumber()
+        {
+            string sent;
+            long first;
+            using (var conn = _Db.Open(_Db.First))
+            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), Replicator(5), conn))
+            {
+                ctx.SendToReplicateur(new InsRevUser(new Field("no_vendeur", 32773)));
+                first = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_rev_user FROM vendeur WHERE no_vendeur = 32773"));
+                sent = RepJob.LoadFromBase(ctx.ProgressTraitment, conn, Convert.ToUInt64(Databases.Scalar(conn, "SELECT max(op_id) FROM operations"))).ToXml();
+
+                ctx.SendToReplicateur(new InsRevUser(new Field("no_vendeur", 32773)));
+                Assert.Equal(1L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM rev_user WHERE no_vendeur = 32773")));
+
+                ctx.SendToReplicateur(new Instructions { new InsUpdateMagic("vendeur", new Field("nom", "Durand"), 32773), new InsRevUser(new Field("no_vendeur", 32773)) });
+                Assert.Equal(2L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM rev_user WHERE no_vendeur = 32773")));
+                Assert.NotEqual(first, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_rev_user FROM vendeur WHERE no_vendeur = 32773")));
+            }
+
+            using (var conn = _Db.Open(_Db.Second))
+            {
+                new Operation(RepJob.LoadFromXMLWithError(sent)).TraitementOperation(new ProgressTraitment(), Replicator(7), conn, RepJob.OperationWay.Received);
+                Assert.Equal(first, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_rev_user FROM vendeur WHERE no_vendeur = 32773")));
+                Assert.Equal(32773L, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_vendeur FROM rev_user WHERE no_rev_user = " + first)));
+            }
+        }
+
+        [Fact]
+        public void RowsReadByTheContextCanBeWrittenWhileTheyAreWalked()
+        {
+            using (var conn = _Db.Open(_Db.First))
+            using (var ctx = new ContexteReplicateur(new ProgressTraitment(), Replicator(5), conn))
+            {
+                ctx.SQLExecute("INSERT INTO article (no_article, code) VALUES (81925, 'R1'), (98309, 'R2')");
+                ctx.SQLReader("SELECT no_article FROM article WHERE code IN ('R1', 'R2')", row => ctx.SqlExecute("UPDATE article SET qte = 9 WHERE no_article = {0}", row.DataReader.GetInt64(0)));
+                Assert.Equal(2L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM article WHERE qte = 9")));
             }
         }
     }

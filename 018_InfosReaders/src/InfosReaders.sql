@@ -1,17 +1,7 @@
 -- Tables the InfosReaders read besides the system tables of baseSOS.sql (societe, magasin,
--- pays), in their first form.
+-- pays, monnaies, code, vendeur), in their first form, where the upgrade scripts have not made them.
 
-CREATE TABLE monnaies (
-	no_monnaies BIGINT NOT NULL PRIMARY KEY,
-	nom VARCHAR(50) NOT NULL DEFAULT '',
-	symbole VARCHAR(10) NOT NULL DEFAULT '',
-	code_int VARCHAR(3) NOT NULL DEFAULT '',
-	code_int_a VARCHAR(3) NOT NULL DEFAULT '',
-	flag INTEGER NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE banque (
+CREATE TABLE IF NOT EXISTS banque (
 	no_banque BIGINT NOT NULL PRIMARY KEY,
 	no_pays BIGINT,
 	nom VARCHAR(50) NOT NULL DEFAULT '',
@@ -24,7 +14,7 @@ CREATE TABLE banque (
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );
 
-CREATE TABLE comptebanque (
+CREATE TABLE IF NOT EXISTS comptebanque (
 	no_comptebanque BIGINT NOT NULL PRIMARY KEY,
 	no_banque BIGINT,
 	nom VARCHAR(50) NOT NULL DEFAULT '',
@@ -38,38 +28,11 @@ CREATE TABLE comptebanque (
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );
 
-CREATE TABLE entremisebanque (
+CREATE TABLE IF NOT EXISTS entremisebanque (
 	no_entremisebanque BIGINT NOT NULL PRIMARY KEY,
 	no_comptebanque BIGINT,
 	date DATE NOT NULL DEFAULT CURRENT_DATE,
 	code_remise VARCHAR(20) NOT NULL DEFAULT '',
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE code (
-	no_code BIGINT NOT NULL PRIMARY KEY,
-	code VARCHAR(20) NOT NULL,
-	type INTEGER NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE vendeur (
-	no_vendeur BIGINT NOT NULL PRIMARY KEY,
-	code_vendeur INTEGER NOT NULL UNIQUE,
-	no_magasin BIGINT,
-	no_pays BIGINT,
-	no_code BIGINT,
-	nom VARCHAR(50) NOT NULL DEFAULT '',
-	prenom VARCHAR(50) NOT NULL DEFAULT '',
-	adresse1 VARCHAR(38) NOT NULL DEFAULT '',
-	adresse2 VARCHAR(38) NOT NULL DEFAULT '',
-	adresse3 VARCHAR(38) NOT NULL DEFAULT '',
-	code_postal VARCHAR(10) NOT NULL DEFAULT '',
-	ville VARCHAR(64) NOT NULL DEFAULT '',
-	tel1 VARCHAR(20) NOT NULL DEFAULT '',
-	tel2 VARCHAR(20) NOT NULL DEFAULT '',
-	mail1 VARCHAR(255) NOT NULL DEFAULT '',
-	info TEXT NOT NULL DEFAULT '',
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );

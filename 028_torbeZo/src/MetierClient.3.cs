@@ -1,5 +1,4 @@
 using RepMetier;
-using RepGestionBase.Metier;
 using System.Collections.Generic;
 using RepCommon;
 using System;
@@ -14,10 +13,10 @@ using System.Text;
 using TemplateObjet;
 using TemplateObjet.API;
 using norroZo.IMail;
-using PlugIns.Api;
 using Parametre;
 using System.Linq;
 using PlugIns;
+using Constantes = RepCommon.Constantes;
 
 
 namespace torbeZo

@@ -9,6 +9,10 @@ using RepCommon;
 using RepGestionBase;
 using RepGestionSQL;
 using RepMetier;
+using AutoSql = RepGestionSQL.AutoSql;
+using Rgpd = RepGestionSQL.Rgpd;
+using SystemCaches = TemplateObjet.SystemCaches;
+using Constantes = RepCommon.Constantes;
 
 namespace torbeZo
 {
@@ -100,7 +104,7 @@ namespace torbeZo
             queryFilter.AppendFormat(" 0, {0}", Compteur);
 
             //on construit la fin de la requète
-            queryFilter.Append("FROM membre AS m ");
+            queryFilter.Append(" FROM membre AS m ");
             queryFilter.Append("LEFT JOIN familleclient AS fc USING(no_familleclient) ");
             queryFilter.Append("LEFT JOIN adresses AS ad USING(no_adresses) ");
 

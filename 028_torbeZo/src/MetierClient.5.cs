@@ -1,6 +1,3 @@
-extern alias G;
-extern alias T;
-
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -11,12 +8,10 @@ using RepGestionSQL;
 using RepGestionSQL.AutoSql;
 using RepGestionSQL.Rgpd;
 
-using T::API;
+using TemplateObjet.API;
 
-using R = LoadResources.R;
-using Res = LoadResources.Resource;
 using BCtx = RepGestionBase.ContexteMetier;
-using F = T::API.FormatString;
+using F = TemplateObjet.API.FormatString;
 using WebServiceCore.SQL;
 using RepCommon;
 

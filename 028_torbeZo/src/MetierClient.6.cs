@@ -4,6 +4,7 @@ using norroZo.MetaCentral;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
+using RepGestionSQL;
 using RepGestionSQL.AutoSql;
 using RepMetier;
 using System;
@@ -16,6 +17,7 @@ using TemplateObjet;
 using TemplateObjet.API;
 using WebServiceCore.SQL;
 using static norroZo.MetaCentral.MetaCentral;
+using Constantes = RepCommon.Constantes;
 
 
 namespace torbeZo

@@ -847,7 +847,7 @@ namespace torbeZo
                     return;
                 }
             }
-            TClassTable noClidiffus = ((TClassTable)this._Membre.GetTables("clidiffusionlien")).AddNewClassTable();
+            TClassTable noClidiffus = this._Membre.GetTables("clidiffusionlien").AddNewClassTable();
             noClidiffus["no_clidiffusion"] = No_CliDiffusion;
             // The subscription date is the current UTC date, with no time part.
             noClidiffus["dateentrer"] = DateTime.UtcNow.Date;

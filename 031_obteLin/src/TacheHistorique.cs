@@ -9,6 +9,7 @@ using System.Data;
 using System.Text;
 using TemplateObjet;
 using norroZo.Utilitaire;
+using Constantes = RepCommon.Constantes;
 
 namespace obteLin
 {

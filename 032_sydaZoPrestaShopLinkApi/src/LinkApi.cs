@@ -1,27 +1,19 @@
 using LoadResources;
 using logger;
 using Microsoft.Win32;
+using HttpClient = System.Net.Http.HttpClient;
 using NetworkLayer.Utilitaires;
 using torbeZo;
-using norteRo.Liste;
-using norteRo.QueVeuxTu;
+using static norteRo.QueVeuxTu;
 using sydaZo.PrestaShop.Utilitaires;
-using norroZo.Entities.Suivi;
-using norroZo.QueVeuxTu.Plugins.ManageTemplatesProduit.ManageGestionStockIteratorProduct;
 using norroZo.Utilitaire;
-using ralrifen_Ventes;
-using ralrifen_Ventes.Exportation;
+using piu_Ventes;
 using RepCommon;
 using RepCommon.Constantes;
-using RepCommon.QueVeuxTu.ProgressTraitment;
-using RepCommon.QueVeuxTu.UserParameters;
 using RepGestionBase;
-using RepGestionBase.BDD.Background;
 using RepGestionBase.Replication;
-using RepGestionBase.Trace.NF525;
 using RepGestionSQL;
 using RepMetier;
-using RepMetier.QueVeuxTu.UserParameters;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -41,8 +33,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using TemplateObjet;
 using TemplateObjet.API;
-using TemplateObjet.ProgressTraitment;
-using static ralrifen_Ventes.MetierDebit;
+using static TemplateObjet.ProgressTraitment;
+using static piu_Ventes.MetierDebit;
 
 namespace sydaZo.PrestaShop.LinkApi
 {

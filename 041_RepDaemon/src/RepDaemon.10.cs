@@ -368,6 +368,15 @@ namespace RepDaemon
 		}
 
 		/// <summary>
+		/// The service runs on a BELLEVIO installation (the licence names that specific); some
+		/// upgrade steps only run there.
+		/// </summary>
+		public bool IsBELLEVIO
+		{
+			get { return Licence.ContainsAllSpecifics("bellevio"); }
+		}
+
+		/// <summary>
 		/// The tills are in school mode.
 		/// </summary>
 		public bool ModeEcoleCaisse
@@ -441,7 +450,7 @@ namespace RepDaemon
 		public VNWSlot[] IsNURConnected(int nur)
 		{
 			var slots = Slots.Where(s => s != null && s.Online && s.ContextData is RepSessionData data
-				&& data.Service != null && data.Service.RemoteNUR == nur).ToArray();
+				&& data.bIsLoggued && data.Service != null && data.Service.RemoteNUR == nur).ToArray();
 			return slots.Length > 0 ? slots : null;
 		}
 

@@ -511,9 +511,7 @@ namespace RepDaemon
 								// map are rebuilt, because both depend on the upgraded schema.
 								Utilitaires.MiseAJour.ConversionTable.ConversionBase(this, Args.ConnectionTraitment, Args.SqlConnection);
 								PrepareSegmentationCache(ctx);
-								// AutoUpdateDefinitions (the built-in report definitions) is left out of the build with
-								// its report engine (ManagedReports), which was not shipped.
-								// Utilitaires.MiseAJour.AutoUpdateDefinitions.AutoUpdate(ctx);
+								Utilitaires.MiseAJour.AutoUpdateDefinitions.AutoUpdate(ctx);
 								SetInternalValue(ctx, InternalDataTypes.BuildDate, GetCurrentPolarisBuildDate());
 								if (Caches.Inconsistent) {
 									ReloadPrefetchCache(ctx);

@@ -180,6 +180,14 @@ namespace RepGestionSQL
         }
 
         /// <summary>
+        /// Exécute une requête qui ne lit rien, sur la connexion directe.
+        /// </summary>
+        public static void QuickSql(ProgressTraitment Traitment, SqlDirectConnection Connection, string Query)
+        {
+            new SQLDirectReader(Connection.SqlConnection, TypeQuery.NonQuery, Query).Execute(Traitment);
+        }
+
+        /// <summary>
         /// Lit le réglage geqo_threshold de la session dans Geqo_threshold.
         /// </summary>
         public static void GetGeqo(ProgressTraitment Traitment, DbConnection SqlConnection)

@@ -383,23 +383,22 @@ namespace RepGestionBase
         }
 
         /// <summary>
-        /// Appelle Row pour chaque ligne, le lecteur placé sur elle.
+        /// Appelle Row pour chaque ligne, le lecteur placé sur elle. The rows are read first, so
+        /// that Row can read or write on the context (its connection is free by then).
         /// </summary>
         public void SQLReader(string Sql, Action<SQLReaderResult> Row)
         {
-            Run(Sql, null, command =>
+            SQLBufferedReader rows = Run(Sql, null, command =>
             {
                 using (DbDataReader reader = command.ExecuteReader())
-                {
-                    var result = new SQLReaderResult(new SQLDataReader(reader), null);
-                    while (reader.Read())
-                    {
-                        ProgressTraitment.CancelCheck();
-                        Row(result);
-                    }
-                }
-                return 0;
+                    return SQLBufferedReader.Load(reader);
             });
+            var result = new SQLReaderResult(new SQLDataReader(rows), null);
+            while (rows.Read())
+            {
+                ProgressTraitment.CancelCheck();
+                Row(result);
+            }
         }
 
         /// <summary>

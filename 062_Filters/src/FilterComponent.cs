@@ -155,6 +155,16 @@ namespace Filters
 		}
 
 		/// <summary>
+		/// Fait passer le numéro, in the form that also names the category and the item for a
+		/// filter editor (Mailing_4_13_2: Include("Client", "Client", "Client", no_membre)); the
+		/// filters keep numbers only, so the names are not kept.
+		/// </summary>
+		public void Include(string CategoryId, string Categorie, string Libelle, string No)
+		{
+			Include(CategoryId, No);
+		}
+
+		/// <summary>
 		/// Écarte le numéro ; on a category without a filter, it starts one that lets all the
 		/// others.
 		/// </summary>

@@ -45,6 +45,7 @@ namespace RepCommon.Constantes
 		MustSucceed = Default,
 		Server = Default,
 		jobtypes_category_createupdate = Default,
+		JOB_UPDATEDB = Default,
 
 		/// <summary>
 		/// Opération locale : elle ne remonte pas au parent et ne descend pas aux enfants

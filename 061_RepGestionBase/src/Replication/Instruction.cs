@@ -21,6 +21,8 @@ namespace RepGestionBase.Replication
     [XmlInclude(typeof(InstructionDelete)), XmlInclude(typeof(InstructionDeleteWithCondition)), XmlInclude(typeof(InstructionDeleteMasse))]
     [XmlInclude(typeof(InstructionQuarantaine)), XmlInclude(typeof(InstQuanrantaineWithCondition))]
     [XmlInclude(typeof(InstBlockLienMagic)), XmlInclude(typeof(InstGeneralResync)), XmlInclude(typeof(InstrCleanRep))]
+    [XmlInclude(typeof(InsertPhoto)), XmlInclude(typeof(InstPublishCritmod))]
+    [XmlInclude(typeof(InsRevEntite)), XmlInclude(typeof(InsRevUser)), XmlInclude(typeof(InsRevReglement))]
     public abstract class Instruction
     {
         private Instructions _Instructions;

@@ -221,6 +221,16 @@ namespace RepGestionBase.Replication
         }
 
         /// <summary>
+        /// Colonnes de la table, en minuscules ; none for a table not found.
+        /// </summary>
+        public IEnumerable<string> ColumnsOf(string Table)
+        {
+            HasColumn(Table, "");
+            HashSet<string> columns;
+            return _Columns.TryGetValue(Connection.Database + "/" + Table.ToLowerInvariant(), out columns) ? columns : new HashSet<string>();
+        }
+
+        /// <summary>
         /// Oublie les colonnes connues des tables.
         /// </summary>
         public static void ClearColumns()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Linq;
 using System.Text;
 using LoadResources;
 using RepCommon.Constantes;
@@ -376,7 +377,7 @@ namespace RepDaemon.Threads.RepUtils
 
             // Each cache is placed at the index equal to its enum value. This assumes
             // RepPriorities values run contiguously from 0.
-            var arr = Enum.GetValues(typeof (RepPriorities));
+            var arr = Enum.GetValues(typeof (RepPriorities)).Cast<RepPriorities>().Distinct().ToArray();
             _Caches = new RepJobPCache[arr.Length];
             foreach (RepPriorities v in arr)
             {

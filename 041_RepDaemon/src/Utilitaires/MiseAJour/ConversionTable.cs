@@ -552,7 +552,9 @@ namespace RepDaemon.Utilitaires.MiseAJour
 
 						if (exists)
 						{
-							new SQLDirectReader(_SqlConnection, String.Format("UPDATE tableversion SET version = '{1}' WHERE nomtable = '{0}'", this.Table.ToLower(), StringSQL.FormatSQLDecimal(Version))).Execute(ConversionTraitment);
+							// A step whose version is below the recorded one (a delayed step that ran
+							// after the later steps of its table) leaves the recorded version as it is.
+							new SQLDirectReader(_SqlConnection, String.Format("UPDATE tableversion SET version = '{1}' WHERE nomtable = '{0}' AND version < '{1}'", this.Table.ToLower(), StringSQL.FormatSQLDecimal(Version))).Execute(ConversionTraitment);
 						}
 						else
 						{

@@ -106,6 +106,7 @@ CREATE TABLE profil (
 	startprog VARCHAR(255) NOT NULL DEFAULT '',
 	icon TEXT NOT NULL DEFAULT '',
 	no_magasin BIGINT,
+	no_sequencephoto BIGINT,
 	flag INTEGER NOT NULL DEFAULT 0,
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );
@@ -209,7 +210,9 @@ CREATE TABLE monnaies (
 	nom VARCHAR(50) NOT NULL DEFAULT '',
 	symbole VARCHAR(5) NOT NULL DEFAULT '',
 	code_int VARCHAR(3) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	code_int_a VARCHAR(3) NOT NULL DEFAULT '',
+	flag INTEGER NOT NULL DEFAULT 0,
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE fournisseur (
@@ -221,36 +224,38 @@ CREATE TABLE fournisseur (
 	adresse1 VARCHAR(30) NOT NULL DEFAULT '',
 	adresse2 VARCHAR(30) NOT NULL DEFAULT '',
 	adresse3 VARCHAR(30) NOT NULL DEFAULT '',
+	code_postal VARCHAR(10) NOT NULL DEFAULT '',
+	ville VARCHAR(64) NOT NULL DEFAULT '',
 	mail_sc VARCHAR(100) NOT NULL DEFAULT '',
 	mail_sl VARCHAR(100) NOT NULL DEFAULT '',
 	mail_su VARCHAR(100) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Contacts of suppliers and brands.
-CREATE TABLE contactfournisseur (no_contactfournisseur BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE contactfournisseur (no_contactfournisseur BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 
 -- Taxes: a tax of a tax group in a country (its rates are in tauxtaxe).
-CREATE TABLE groupe_taxe (no_groupe_taxe BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE taxe (no_taxe BIGINT NOT NULL PRIMARY KEY, no_groupe_taxe BIGINT, no_pays BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', ordre SMALLINT NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE groupe_taxe (no_groupe_taxe BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE taxe (no_taxe BIGINT NOT NULL PRIMARY KEY, no_groupe_taxe BIGINT, no_pays BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', ordre SMALLINT NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
 
-CREATE TABLE marque (no_marque BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', mail_sc VARCHAR(100) NOT NULL DEFAULT '', mail_sl VARCHAR(100) NOT NULL DEFAULT '', mail_su VARCHAR(100) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE contactmarque (no_contactmarque BIGINT NOT NULL PRIMARY KEY, no_marque BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE collection (no_collection BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE saison (no_saison BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE rayon (no_rayon BIGINT NOT NULL PRIMARY KEY, code_rayon VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE famille (no_famille BIGINT NOT NULL PRIMARY KEY, no_rayon BIGINT REFERENCES rayon (no_rayon) ON UPDATE CASCADE ON DELETE RESTRICT, code_rf VARCHAR(10) NOT NULL DEFAULT '', code_famille VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE sous_famille (no_sous_famille BIGINT NOT NULL PRIMARY KEY, no_famille BIGINT REFERENCES famille (no_famille) ON UPDATE CASCADE ON DELETE RESTRICT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_etiquette BIGINT, no_saison BIGINT, code_rfs VARCHAR(10) NOT NULL DEFAULT '', code_sous_famille VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE grille_taille (no_grille_taille BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaire SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE libtaille (no_libtaille BIGINT NOT NULL PRIMARY KEY, no_grille_taille BIGINT, libelle VARCHAR(20) NOT NULL DEFAULT '', ordre INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE categorie1 (no_categorie1 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE categorie2 (no_categorie2 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE categorie3 (no_categorie3 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE categorie4 (no_categorie4 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE niveau1 (no_niveau1 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE niveau2 (no_niveau2 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE niveau3 (no_niveau3 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE niveau4 (no_niveau4 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE marque (no_marque BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail_sc VARCHAR(100) NOT NULL DEFAULT '', mail_sl VARCHAR(100) NOT NULL DEFAULT '', mail_su VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE contactmarque (no_contactmarque BIGINT NOT NULL PRIMARY KEY, no_marque BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE collection (no_collection BIGINT NOT NULL PRIMARY KEY, no_saison BIGINT, date_debut DATE, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE saison (no_saison BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE rayon (no_rayon BIGINT NOT NULL PRIMARY KEY, code_rayon VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE famille (no_famille BIGINT NOT NULL PRIMARY KEY, no_rayon BIGINT REFERENCES rayon (no_rayon) ON UPDATE CASCADE ON DELETE RESTRICT, code_rf VARCHAR(10) NOT NULL DEFAULT '', code_famille VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE sous_famille (no_sous_famille BIGINT NOT NULL PRIMARY KEY, no_famille BIGINT REFERENCES famille (no_famille) ON UPDATE CASCADE ON DELETE RESTRICT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_etiquette BIGINT, no_saison BIGINT, code_rfs VARCHAR(10) NOT NULL DEFAULT '', code_sous_famille VARCHAR(10) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE grille_taille (no_grille_taille BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaire INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE libtaille (no_libtaille BIGINT NOT NULL PRIMARY KEY, no_grille_taille BIGINT, libelle VARCHAR(20) NOT NULL DEFAULT '', ordre INTEGER NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE categorie1 (no_categorie1 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE categorie2 (no_categorie2 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE categorie3 (no_categorie3 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE categorie4 (no_categorie4 BIGINT NOT NULL PRIMARY KEY, no_etiquette BIGINT, no_gamme_prix BIGINT, no_grille_taille BIGINT, no_groupe_taxe BIGINT, no_saison BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE niveau1 (no_niveau1 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE niveau2 (no_niveau2 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE niveau3 (no_niveau3 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE niveau4 (no_niveau4 BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE modele (
 	no_modele BIGINT NOT NULL PRIMARY KEY,
@@ -265,7 +270,7 @@ CREATE TABLE modele (
 	no_categorie2 BIGINT,
 	no_categorie3 BIGINT,
 	no_categorie4 BIGINT,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE critmod (
@@ -278,10 +283,11 @@ CREATE TABLE critmod (
 	no_niveau3 BIGINT,
 	no_niveau4 BIGINT,
 	no_collection BIGINT,
+	no_saison BIGINT,
 	no_sequencephoto BIGINT,
 	premiere_date_liv DATE,
 	derniere_date_liv DATE,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Model and criteria labels kept together for searches.
@@ -328,7 +334,8 @@ CREATE TABLE code (
 	no_code BIGINT NOT NULL PRIMARY KEY,
 	no_article BIGINT,
 	code VARCHAR(20),
-	type INTEGER NOT NULL DEFAULT 0
+	type INTEGER NOT NULL DEFAULT 0,
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Codes read by the handheld terminals for transfers, receptions and movements.
@@ -344,7 +351,7 @@ CREATE TABLE tauxtaxe (
 	date_fin DATE NOT NULL DEFAULT '9999-01-01',
 	taux NUMERIC(8,4) NOT NULL DEFAULT 0,
 	ptr INTEGER NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Payment kinds. The first rows were written by position (Reglement_1_1): number, currency,
@@ -354,13 +361,13 @@ CREATE TABLE reglement (
 	no_monnaies BIGINT,
 	type_reg VARCHAR(5) NOT NULL DEFAULT '',
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	libellecourt VARCHAR(20) NOT NULL DEFAULT '',
+	libellecourt VARCHAR(50) NOT NULL DEFAULT '',
 	flag INTEGER NOT NULL DEFAULT 0,
 	manuel BOOLEAN NOT NULL DEFAULT false,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
-CREATE TABLE familleclient (no_familleclient BIGINT NOT NULL PRIMARY KEY, no_adresses BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE familleclient (no_familleclient BIGINT NOT NULL PRIMARY KEY, no_adresses BIGINT, no_magasin BIGINT, flag INTEGER NOT NULL DEFAULT 0, date_create DATE, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE membre (
 	no_membre BIGINT NOT NULL PRIMARY KEY,
@@ -373,13 +380,29 @@ CREATE TABLE membre (
 	mail VARCHAR(255) NOT NULL DEFAULT '',
 	tel1 VARCHAR(20) NOT NULL DEFAULT '',
 	tel2 VARCHAR(20) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	no_typecarte BIGINT,
+	no_sequencephoto BIGINT,
+	sexe SMALLINT NOT NULL DEFAULT 0,
+	memo TEXT NOT NULL DEFAULT '',
+	flag INTEGER NOT NULL DEFAULT 0,
+	jj1 SMALLINT NOT NULL DEFAULT 0, mm1 SMALLINT NOT NULL DEFAULT 0, aa1 SMALLINT NOT NULL DEFAULT 0,
+	jj2 SMALLINT NOT NULL DEFAULT 0, mm2 SMALLINT NOT NULL DEFAULT 0, aa2 SMALLINT NOT NULL DEFAULT 0,
+	jj3 SMALLINT NOT NULL DEFAULT 0, mm3 SMALLINT NOT NULL DEFAULT 0, aa3 SMALLINT NOT NULL DEFAULT 0,
+	crit1 SMALLINT NOT NULL DEFAULT 0, crit2 SMALLINT NOT NULL DEFAULT 0, crit3 SMALLINT NOT NULL DEFAULT 0,
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE adresses (
 	no_adresses BIGINT NOT NULL PRIMARY KEY,
 	no_membre BIGINT,
+	no_pays BIGINT,
+	libelle VARCHAR(50) NOT NULL DEFAULT '',
 	raisonsociale VARCHAR(30) NOT NULL DEFAULT '',
+	siret VARCHAR(20) NOT NULL DEFAULT '',
+	code_naf VARCHAR(10) NOT NULL DEFAULT '',
+	tva_intra VARCHAR(20) NOT NULL DEFAULT '',
+	fax VARCHAR(20) NOT NULL DEFAULT '',
+	memo TEXT NOT NULL DEFAULT '',
 	adresse1 VARCHAR(38) NOT NULL DEFAULT '',
 	adresse2 VARCHAR(38) NOT NULL DEFAULT '',
 	adresse3 VARCHAR(38) NOT NULL DEFAULT '',
@@ -389,7 +412,7 @@ CREATE TABLE adresses (
 );
 
 -- Loyalty cards: the kind of card, and per card its visits, articles and points.
-CREATE TABLE typecarte (no_typecarte BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE typecarte (no_typecarte BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', validite INTEGER NOT NULL DEFAULT 0, duree INTEGER NOT NULL DEFAULT 0, date_fixe DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE carte (
 	no_carte BIGINT NOT NULL PRIMARY KEY,
 	no_membre BIGINT,
@@ -402,10 +425,16 @@ CREATE TABLE carte (
 	total_passage INTEGER NOT NULL DEFAULT 0,
 	n_point INTEGER NOT NULL DEFAULT 0,
 	p_rem NUMERIC(8,4) NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	date_validite DATE,
+	vente NUMERIC(16,4) NOT NULL DEFAULT 0,
+	montant_cadeaux NUMERIC(16,4) NOT NULL DEFAULT 0,
+	total_vente NUMERIC(16,4) NOT NULL DEFAULT 0,
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
+-- Barcodes of a card.
+CREATE TABLE codecarte (no_codecarte BIGINT NOT NULL PRIMARY KEY, no_carte BIGINT, no_code BIGINT);
 
-CREATE TABLE vendeur (no_vendeur BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, code_vendeur SMALLINT NOT NULL DEFAULT 0, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE vendeur (no_vendeur BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, no_pays BIGINT, no_code BIGINT, code_vendeur SMALLINT NOT NULL DEFAULT 0, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', tel1 VARCHAR(20) NOT NULL DEFAULT '', tel2 VARCHAR(20) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', info TEXT NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE entvte (
 	no_entvte BIGINT NOT NULL PRIMARY KEY,
@@ -422,6 +451,8 @@ CREATE TABLE ligvte (
 	no_entvte BIGINT NOT NULL,
 	no_carte BIGINT,
 	tag VARCHAR(50) NOT NULL DEFAULT '',
+	libelle VARCHAR(50) NOT NULL DEFAULT '',
+	n_debit BIGINT NOT NULL DEFAULT 0,
 	no_membre BIGINT,
 	no_vendeur BIGINT
 );
@@ -439,7 +470,8 @@ CREATE TABLE detvte (
 	remise NUMERIC(16,4) NOT NULL DEFAULT 0,
 	pamp NUMERIC(16,4) NOT NULL DEFAULT 0,
 	maj INTEGER NOT NULL DEFAULT 0,
-	statuvte toption NOT NULL DEFAULT 0
+	statuvte toption NOT NULL DEFAULT 0,
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE modreg (
@@ -448,7 +480,8 @@ CREATE TABLE modreg (
 	no_reglement BIGINT,
 	no_bon BIGINT,
 	date_dif DATE,
-	rg NUMERIC(16,4) NOT NULL DEFAULT 0
+	rg NUMERIC(16,4) NOT NULL DEFAULT 0,
+	devise NUMERIC(16,4)
 );
 
 CREATE TABLE compte (
@@ -463,7 +496,7 @@ CREATE TABLE compte (
 CREATE TABLE achats (no_achats BIGINT NOT NULL PRIMARY KEY, no_membre BIGINT, no_detvte BIGINT, date_vte DATE);
 -- Vouchers: gift vouchers, credit notes and deposits (type_bon), the times one came back, and
 -- its barcode.
-CREATE TABLE bon (no_bon BIGINT NOT NULL PRIMARY KEY, no_ligvte BIGINT, no_modreg BIGINT, no_membre BIGINT, no_monnaies BIGINT, no_code BIGINT, type_bon INTEGER NOT NULL DEFAULT 0, n_retour INTEGER NOT NULL DEFAULT 0, date_emis DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
+CREATE TABLE bon (no_bon BIGINT NOT NULL PRIMARY KEY, no_ligvte BIGINT, no_modreg BIGINT, no_membre BIGINT, no_monnaies BIGINT, no_code BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', type_bon INTEGER NOT NULL DEFAULT 0, n_retour INTEGER NOT NULL DEFAULT 0, date_emis DATE, date_retour DATE, date_validite DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE entcde (no_entcde BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, no_fournisseur BIGINT, no_collection BIGINT, code_ent BIGINT NOT NULL DEFAULT 0, entmulti BIGINT NOT NULL DEFAULT 0, date_ent DATE NOT NULL DEFAULT CURRENT_DATE, flag_type SMALLINT NOT NULL DEFAULT 0, maj INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE ligcde (
@@ -558,7 +591,7 @@ CREATE TABLE dettra (
 	taxed1 INTEGER NOT NULL DEFAULT 0
 );
 
-CREATE TABLE invent (no_invent BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', date_inv DATE NOT NULL DEFAULT CURRENT_DATE, no_entmvt BIGINT, quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE invent (no_invent BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', date_inv DATE NOT NULL DEFAULT CURRENT_DATE, no_entmvt BIGINT, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE invarticle (no_invarticle BIGINT NOT NULL PRIMARY KEY, no_invent BIGINT NOT NULL, no_article BIGINT, qsr tqte NOT NULL DEFAULT 0, qsi tqte NOT NULL DEFAULT 0, pamp NUMERIC(16,4) NOT NULL DEFAULT 0);
 CREATE TABLE entinvbar (no_entinvbar BIGINT NOT NULL PRIMARY KEY, no_invent BIGINT, no_magasin BIGINT, maj INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE invcode (no_invcode BIGINT NOT NULL PRIMARY KEY, no_entinvbar BIGINT NOT NULL, code VARCHAR(20), qte_d tqte NOT NULL DEFAULT 0, qte_m tqte NOT NULL DEFAULT 0, maj INTEGER NOT NULL DEFAULT 0);
@@ -568,8 +601,8 @@ CREATE TABLE entrecbar (no_entrecbar BIGINT NOT NULL PRIMARY KEY, no_magasin BIG
 
 CREATE TABLE parites (no_parites BIGINT NOT NULL PRIMARY KEY, no_monnaies BIGINT, parite NUMERIC(16,6) NOT NULL DEFAULT 1, date_validite DATE, date_debut DATE, date_fin DATE);
 CREATE TABLE objectif (no_objectif BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, date_vte DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE entsol (no_entsol BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE tarification (no_tarification BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE entsol (no_entsol BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE tarification (no_tarification BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE prix_tarification (no_prix_tarification BIGINT NOT NULL PRIMARY KEY, no_tarification BIGINT, no_article BIGINT, pv NUMERIC(16,4) NOT NULL DEFAULT 0);
 
 CREATE TABLE entmail (no_entmail BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', n_cli_ret INTEGER NOT NULL DEFAULT 0, date_old_mail DATE);
@@ -599,7 +632,8 @@ CREATE TABLE crontab (
 	nextexecution TIMESTAMP
 );
 
-CREATE TABLE etiquette (no_etiquette BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '');
+-- Label layouts.
+CREATE TABLE etiquette (no_etiquette BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', xml_def TEXT, reduction INTEGER NOT NULL DEFAULT 0, debut_edition INTEGER NOT NULL DEFAULT 0, decalage INTEGER NOT NULL DEFAULT 0);
 
 -- External applications, by their old number (app_access_10_01, app_externe_10_01).
 CREATE TABLE app_access (no_app_access BIGINT NOT NULL PRIMARY KEY, app_id INTEGER NOT NULL DEFAULT 0);
@@ -620,20 +654,21 @@ CREATE TABLE code_postal (
 	bureau VARCHAR(64) NOT NULL DEFAULT '',
 	lieudit VARCHAR(64) NOT NULL DEFAULT '',
 	flag INTEGER NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE prix_solde (no_prix_solde BIGINT NOT NULL PRIMARY KEY, no_entsol BIGINT, no_article BIGINT, pvs NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE remisebanque (no_remisebanque BIGINT NOT NULL PRIMARY KEY, no_modreg BIGINT, no_comptebanque BIGINT, date_remise DATE, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE remisebanque (no_remisebanque BIGINT NOT NULL PRIMARY KEY, no_modreg BIGINT, no_comptebanque BIGINT, date_remise DATE, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE remiseaveugle (no_remiseaveugle BIGINT NOT NULL PRIMARY KEY, no_entvte BIGINT, no_reglement BIGINT, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE critcode (no_critcode BIGINT NOT NULL PRIMARY KEY, no_critmod BIGINT, code VARCHAR(20));
+CREATE TABLE critcode (no_critcode BIGINT NOT NULL PRIMARY KEY, no_critmod BIGINT, no_code BIGINT, no_libtaille BIGINT, code VARCHAR(20));
 CREATE TABLE dettar (no_dettar BIGINT NOT NULL PRIMARY KEY, no_article BIGINT);
 
--- Saved reports and report elements of the report manager (definitions_4_04 and Conversion_5_02
--- move them into definitions; MRElement_3_04 deletes one element by its uid).
+-- Saved reports, filters and report elements of the report manager (definitions_4_04 and
+-- Conversion_5_02 move them into definitions; MRElement_3_04 deletes one element by its uid).
 CREATE TABLE mr_report (no_mr_report BIGINT NOT NULL PRIMARY KEY, no_profil BIGINT, uid_export VARCHAR(255), options INTEGER NOT NULL DEFAULT 0, xml_def TEXT);
-CREATE TABLE mr_element (no_mr_element BIGINT NOT NULL PRIMARY KEY, uid VARCHAR(255), type_element INTEGER NOT NULL DEFAULT 0, xml_def TEXT, quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE mr_filtre (no_mr_filtre BIGINT NOT NULL PRIMARY KEY, no_profil BIGINT NOT NULL, nom VARCHAR(255) NOT NULL DEFAULT '', concerned_tables TEXT, xml_def TEXT);
+CREATE TABLE mr_element (no_mr_element BIGINT NOT NULL PRIMARY KEY, uid VARCHAR(255), type_element INTEGER NOT NULL DEFAULT 0, xml_def TEXT, quarantaine INTEGER NOT NULL DEFAULT 0);
 
 -- Till sessions, promotion groups and automatic-order settings, as their first steps find them.
-CREATE TABLE gestioncaisse (no_gestioncaisse BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, caisse INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE promogroup (no_promogroup BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE paramchauto (no_paramchauto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE gestioncaisse (no_gestioncaisse BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, caisse INTEGER NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE promogroup (no_promogroup BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE paramchauto (no_paramchauto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);

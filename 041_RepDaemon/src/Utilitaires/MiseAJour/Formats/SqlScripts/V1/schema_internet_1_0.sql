@@ -13,7 +13,7 @@ CREATE TABLE si_site (
 	no_typecarte BIGINT,
 	caisse INTEGER NOT NULL DEFAULT 0,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE si_modele (

@@ -13,7 +13,7 @@ CREATE TABLE cpt_compte (
 	lien INTEGER NOT NULL DEFAULT 0,
 	sens INTEGER NOT NULL DEFAULT 0,
 	compte VARCHAR(20) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Accounting account of a sub-family, per company or store (rfs_8_02 later links it to a

@@ -1,12 +1,13 @@
 -- Web shop publication (SiteInternet_1_6): the shop tables that CritMod_4_00 finds at 3.49
 -- (carriers and their shipping-cost grids, price ranges, order payments, parcel details,
--- address redirections, criteria and ratings published, themes and their models), and on every published table an ipsrev column, the revision the
+-- address redirections, departments, families, sub-families, criteria and ratings published,
+-- themes and their models), and on every published table an ipsrev column, the revision the
 -- shop last received, which goes back to 0 when the row must be sent again.
 CREATE TABLE si_transporteur (
 	no_si_transporteur BIGINT NOT NULL PRIMARY KEY,
 	no_sous_famille BIGINT,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE si_grille_fports (
 	no_si_grille_fports BIGINT NOT NULL PRIMARY KEY,
@@ -42,7 +43,7 @@ CREATE TABLE si_alias_redirection (
 	url_source VARCHAR(255) NOT NULL DEFAULT '',
 	url_destination VARCHAR(255) NOT NULL DEFAULT '',
 	date_redirection DATE,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE si_critmod (
 	no_si_critmod BIGINT NOT NULL PRIMARY KEY,
@@ -59,8 +60,11 @@ CREATE TABLE si_userrating (
 	no_membre BIGINT,
 	note INTEGER NOT NULL DEFAULT 0
 );
-CREATE TABLE groupetheme (no_groupetheme BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE theme (no_theme BIGINT NOT NULL PRIMARY KEY, no_groupetheme BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine SMALLINT NOT NULL DEFAULT 0);
+CREATE TABLE si_rayon (no_si_rayon BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_rayon BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE si_famille (no_si_famille BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_famille BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE si_sous_famille (no_si_sous_famille BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_sous_famille BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE groupetheme (no_groupetheme BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE theme (no_theme BIGINT NOT NULL PRIMARY KEY, no_groupetheme BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE thememodele (no_thememodele BIGINT NOT NULL PRIMARY KEY, no_theme BIGINT NOT NULL, no_modele BIGINT NOT NULL);
 
 ALTER TABLE pays ADD COLUMN ipsrev INTEGER NOT NULL DEFAULT 0;

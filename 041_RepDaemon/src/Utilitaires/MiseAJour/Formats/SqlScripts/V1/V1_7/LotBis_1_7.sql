@@ -5,7 +5,7 @@ CREATE TABLE lotplan (
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
 	date_debut DATE,
 	date_fin DATE,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE lotplanmagasin (

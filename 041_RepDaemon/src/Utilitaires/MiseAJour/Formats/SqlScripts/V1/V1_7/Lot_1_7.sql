@@ -4,7 +4,7 @@ CREATE TABLE lot (
 	no_lot BIGINT NOT NULL PRIMARY KEY,
 	no_critmod BIGINT,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE lotprix (

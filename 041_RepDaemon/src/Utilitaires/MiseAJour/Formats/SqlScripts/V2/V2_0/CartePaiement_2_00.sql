@@ -5,7 +5,7 @@ CREATE TABLE cp_param (
 	no_cp_param BIGINT NOT NULL PRIMARY KEY,
 	no_critmod BIGINT REFERENCES critmod (no_critmod) ON UPDATE CASCADE ON DELETE CASCADE,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE cp_magasin (
@@ -20,7 +20,7 @@ CREATE TABLE cp_carte (
 	no_code BIGINT,
 	no_membre BIGINT,
 	solde NUMERIC(16,4) NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 ALTER TABLE modreg ADD CONSTRAINT modreg_no_cp_carte_fkey FOREIGN KEY (no_cp_carte) REFERENCES cp_carte (no_cp_carte) ON UPDATE CASCADE ON DELETE RESTRICT;

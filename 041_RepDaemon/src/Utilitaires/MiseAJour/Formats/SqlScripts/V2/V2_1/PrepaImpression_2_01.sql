@@ -4,5 +4,5 @@ CREATE TABLE prepaimpression (
 	no_prepaimpression BIGINT NOT NULL PRIMARY KEY,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
 	dateimpression TIMESTAMP,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );

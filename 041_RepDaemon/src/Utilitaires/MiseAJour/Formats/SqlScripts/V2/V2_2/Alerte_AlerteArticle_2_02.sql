@@ -2,7 +2,7 @@
 CREATE TABLE alerte (
 	no_alerte BIGINT NOT NULL PRIMARY KEY,
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE alerte_article (

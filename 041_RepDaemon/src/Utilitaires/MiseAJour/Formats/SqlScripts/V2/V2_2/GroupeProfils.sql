@@ -4,7 +4,7 @@ CREATE TABLE groupe_profils (
 	no_groupe_profils BIGINT NOT NULL PRIMARY KEY,
 	groupname VARCHAR(50) NOT NULL DEFAULT '',
 	rights TEXT NOT NULL DEFAULT '',
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE groupe_profils_composition (

@@ -14,3 +14,8 @@ CREATE TABLE IF NOT EXISTS ressource_data (
 	data BYTEA,
 	PRIMARY KEY (no_ressource, "position")
 );
+-- piece_jointe_4_05 (4.0512) reads each attachment's type (its file extension), md5 and
+-- quarantaine, which the attachment table of 2.04 lacks.
+ALTER TABLE piece_jointe ADD COLUMN IF NOT EXISTS type VARCHAR(255) NOT NULL DEFAULT '';
+ALTER TABLE piece_jointe ADD COLUMN IF NOT EXISTS md5 VARCHAR(32) NOT NULL DEFAULT '';
+ALTER TABLE piece_jointe ADD COLUMN IF NOT EXISTS quarantaine INTEGER NOT NULL DEFAULT 0;
