@@ -3,22 +3,18 @@ using System.Data;
 using System.Text;
 using System.Collections.Generic;
 
-using Miroro.Modules;
-using RepCommon.API;
 using TemplateObjet;
 using TemplateObjet.API;
 using LoadResources;
 using logger;
-using logger.API;
 using RepGestionBase;
 using RepGestionBase.Replication;
-using RepGestionBase.Mouchard;
 using RepGestionSQL;
 using EditionsSpec.Etiquettes;
 using LienSGBDM;
 using RepCommon;
 using Port;
-using ParamIDirect;
+using ImpressionDirect.ParamIDirect;
 using norteRo.Metier.Mouvement;
 using Filters;
 using Parametre;
@@ -772,7 +768,7 @@ namespace ImpressionDirect.Eltron
                     magicRfid },
                 new AutoCalCul[] { new AutoCode("serialrfid", "gtin", "nur", "") });
 
-            NoReturns useless = ctx.SendToReplicateur(ins, Constantes.RepPriorities.Normale, Constantes.JobTypes.Standard, null, false);
+            NoReturns useless = ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Normale, RepCommon.Constantes.JobTypes.Standard, null, false);
 
             // Without a returned magic value no serial can be built, so the label is abandoned
             // instead of printing a tag with no number.

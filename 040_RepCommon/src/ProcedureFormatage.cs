@@ -63,6 +63,24 @@ namespace RepCommon
 		}
 
 		/// <summary>
+		/// Prix d'achat codé, from { prix as digits }, so that it can be printed where customers
+		/// read it: each digit becomes the letter of that rank in the profile's code word
+		/// (parameter ParamsCodePrixAchat, ten letters for 0 to 9); "BRAVOCHIEN" makes "125"
+		/// "RAO". Without a ten-letter code word the digits stay as they are.
+		/// </summary>
+		public static string PrixAchatCode(IParamsValues UserParams, IDonneeTransform DonneeTransform, params object[] Reader)
+		{
+			string prix = _Text(Reader, 0).Trim();
+			string code = UserParams == null ? null : UserParams.GetString("ParamsCodePrixAchat");
+			if (code == null || code.Length != 10)
+				return prix;
+			StringBuilder texte = new StringBuilder();
+			foreach (char c in prix)
+				texte.Append(c >= '0' && c <= '9' ? code[c - '0'] : c);
+			return texte.ToString();
+		}
+
+		/// <summary>
 		/// Jour de la semaine d'une date { date }, named in the profile's culture: a Monday gives
 		/// "lundi" in French.
 		/// </summary>

@@ -29,6 +29,17 @@ namespace norteRo.Metier.Mouvement
             MutationSortiePartielle = 0x40,
             MutationEntreePartielle = 0x80,
             Consommation = 0xC0,
+            /// <summary>
+            /// Documents whose lines the label printing (017 EltronBon) reads, from another
+            /// version of this list; no movement is stored with them: invoices, receptions,
+            /// credits and supplier receptions (entmvt, ligmvt, detmvt) and purchase orders
+            /// (entcde, ligcde, detcde).
+            /// </summary>
+            facture = 0x100,
+            reception = 0x101,
+            avoir = 0x102,
+            receptionf = 0x103,
+            commande_achat = 0x104,
         }
 
         /// <summary>

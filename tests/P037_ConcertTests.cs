@@ -1,0 +1,63 @@
+using System;
+using System.Threading;
+using LoadResources;
+using Port;
+using ProtConcert;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// J30: a card payment run by CommunicationTpe with the stand-in Concert terminal on the line
+    /// (stubs/Concert), without a calling window.
+    /// </summary>
+    public class P037_ConcertTests
+    {
+        private static EventArgsTPE Paiement(TerminalConcert Terminal, decimal Montant)
+        {
+            EventArgsTPE result = null;
+            using (var recu = new ManualResetEventSlim())
+            using (var tpe = new CommunicationTpe(Terminal, null))
+            {
+                tpe.EvReponceTPE += (sender, e) => { result = e; recu.Set(); };
+                tpe.Run(Montant, 7, 978);
+                Assert.True(recu.Wait(TimeSpan.FromSeconds(30)));
+                tpe.CloseFrom();
+            }
+            return result;
+        }
+
+        [Fact]
+        public void PaymentRunsTheConcertExchangeAndReportsTheTerminalsStatus()
+        {
+            var terminal = new TerminalConcert();
+            EventArgsTPE result = Paiement(terminal, 12.50m);
+
+            // Till 7, 12.50 in hundredths, "100", the currency and 10 spaces.
+            Assert.Equal(new[] { "0700001250100978          " }, terminal.Trames);
+            Assert.Equal(StatTpe.Transaction_acceptee, result.CodeTpe);
+            Assert.Equal(LoadPack.StringFormat("Transaction acceptée : {0:n}", 12.50m), result.MessageTpe);
+        }
+
+        [Fact]
+        public void AFrameRefusedThreeTimesEndsThePaymentAsNotCompleted()
+        {
+            var terminal = new TerminalConcert { Parasites = 3 };
+            EventArgsTPE result = Paiement(terminal, 12.50m);
+
+            Assert.Empty(terminal.Trames);
+            Assert.Equal(StatTpe.Transaction_non_aboutie, result.CodeTpe);
+            Assert.Equal(LoadPack.Translate("Trop d'erreur sur la ligne"), result.MessageTpe);
+        }
+
+        [Fact]
+        public void ATerminalThatNeverAnswersTimesOut()
+        {
+            var terminal = new TerminalConcert { EnService = false };
+            EventArgsTPE result = Paiement(terminal, 12.50m);
+
+            Assert.Equal(StatTpe.Transaction_non_aboutie, result.CodeTpe);
+            Assert.Equal(LoadPack.StringFormat("Erreur sur le TPE\n{0}", new TimeoutException().Message), result.MessageTpe);
+        }
+    }
+}
