@@ -2,16 +2,20 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using IOLicence;
 using LoadResources;
 using NetworkLayer.Utilitaires;
 using Npgsql;
 using RepClient;
+using RepClient.RepMessaging;
+using RepClient.Utilitaires;
 using RepCommon;
 using RepDaemon.Utilitaires;
 using RepGestionBase;
 using RepGestionSQL;
+using Stubs.LicenceServer;
 using Stubs.UpdateServer;
 using Xunit;
 
@@ -184,8 +188,13 @@ namespace RepDaemon.Tests
             Assert.Equal(1L, Scalar(_Target, "SELECT COUNT(*) FROM pg_tables WHERE tablename = 'tableversion'"));
         }
 
+        /// <summary>
+        /// The service's update search (command SEARCHFORUPDATE, cron SearchUpdate) against the
+        /// release server's stand-in: the newest release of the branch, its notes, and its package
+        /// downloaded into the zone's updates folder, where the installer takes it.
+        /// </summary>
         [Fact]
-        public void TheUpdateCheckFindsTheNewestReleaseOfTheBranchWithItsNotes()
+        public void TheUpdateSearchStagesTheNewestReleaseOfTheBranchWithItsNotes()
         {
             var packages = Path.Combine(_Zone, "releases");
             Directory.CreateDirectory(packages);
@@ -193,6 +202,9 @@ namespace RepDaemon.Tests
                 File.WriteAllText(Path.Combine(packages, "polaris_" + version + ".zip"), version);
             File.WriteAllText(Path.Combine(packages, "polaris_0.10.1.zip.ChangeLog"),
                 new PolarisUpdateDescription { Version = "0.10.1", Title = "Sauvegardes", Fix = new[] { new PolarisUpdateFix { NoFix = "412" } } }.ToXml());
+            var daemon = Daemon(_Source, Path.Combine(_Zone, "svc"));
+            // The zone folder that the service's start makes.
+            Directory.CreateDirectory(daemon.Config.ZonePath + "updates");
 
             var saved = UpdateGrabber.ServerURL;
             using (var server = new UpdateServerStandIn(packages))
@@ -200,13 +212,10 @@ namespace RepDaemon.Tests
                 UpdateGrabber.ServerURL = server.Url;
                 try
                 {
-                    var tt = new TemplateObjet.ProgressTraitment(LString.From("test"), null, logger.ULog.AppLog);
-                    var grabber = new UpdateGrabber(tt, tt.Logs, new IOLicence.IOLicence());
-                    var file = grabber.CheckUpdate(null);
-                    Assert.Equal("polaris_0.10.1.zip", file);
-                    var update = Assert.Single(grabber.GetUpdateInfo(null, new RepConfig(), file).Updates);
+                    var update = Assert.Single(daemon.SearchUpdates(daemon.CreateTraitment(LString.From("test")), true).Updates);
                     Assert.Equal("Sauvegardes", update.Title);
                     Assert.Equal("412", update.Fix.Single().NoFix);
+                    Assert.Equal("0.10.1", File.ReadAllText(daemon.Config.ZonePath + "updates" + Path.DirectorySeparatorChar + "polaris_0.10.1.zip"));
                 }
                 finally
                 {
@@ -220,6 +229,93 @@ namespace RepDaemon.Tests
             foreach (var name in new[] { _Source, _Target })
                 Execute("postgres", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)");
             Directory.Delete(_Zone, true);
+        }
+    }
+    /// <summary>
+    /// J15 and J18 over a running service: the base a child service downloads (BddSyncBuilder),
+    /// the licence usage signal.
+    /// </summary>
+    [Collection("RepDaemon service")]
+    public class P041_ServiceUtilitairesTests : IClassFixture<P041_CommandsTests.Service>
+    {
+        private readonly P041_CommandsTests.Service _Service;
+
+        public P041_ServiceUtilitairesTests(P041_CommandsTests.Service service)
+        {
+            _Service = service;
+        }
+
+        /// <summary>
+        /// Two stores, each with its child service filtered by store and its group, and a stock
+        /// table below magasin: the archive of the first child holds the stock of store 1 only.
+        /// </summary>
+        [Fact]
+        public void TheArchiveOfAChildHoldsOnlyTheStockOfItsStores()
+        {
+            // The tables the slicing names that later upgrade steps make.
+            var tables = new[] { "groupe_magasins", "si_site", "paramchautomagasin", "cartemagasin", "magasinphoto", "priomagasin", "rev_entite", "si_magasin", "si_entcdecli", "mailingmembre",
+                "re_client", "si_ligcdecli", "si_detcdecli", "si_colis", "si_colisdet", "si_modreg", "ligvtecdecli", "si_lienvte", "si_entcde_adr_liv", "piece_jointe_data" };
+            string filtered = new RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
+            _Service.Scalar(string.Join(";", tables.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY)"))
+                + ";CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER)"
+                + ";INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (2, 2, 'Outlet'); INSERT INTO stock VALUES (101, 1, 11), (102, 2, 22)"
+                + ";INSERT INTO magasin_groupe (no_magasin_groupe, no_groupe_magasins, no_magasin) VALUES (51, 41, 1), (52, 42, 2)"
+                + ";INSERT INTO rep_replicateur (no_rep_replicateur, no_replicateur_maitre, no_magasin, repconf, no_groupe_magasins, no_groupe_magasins_cli) VALUES (32773, 16389, 1, '"
+                + filtered + "', 41, 41), (49157, 16389, 2, '" + filtered + "', 42, 42)");
+            var daemon = _Service.Daemon;
+            daemon.Config.BddSaveUtilities = "/usr/lib/postgresql/15/bin/";
+            var builder = new BddSyncBuilder(daemon);
+            string file = null;
+            using (var ctx = daemon.CreateContext(daemon.CreateTraitment(LString.From("test")), null))
+            {
+                daemon.SqlPool.ReloadSchema(ctx.SqlConnection);
+                Assert.Null(builder.GetArchiveFilename(ctx, 32773, true).Result);
+                Assert.True(SpinWait.SpinUntil(() => (file = builder.GetArchiveFilename(ctx, 32773).Result) != null, 120000));
+            }
+            using (var zip = new ZipFile(file))
+            {
+                var names = zip.Cast<ZipEntry>().Select(e => e.Name).ToList();
+                Assert.DoesNotContain(names, n => n.EndsWith("-stock-42.sql"));
+                using (var reader = new StreamReader(zip.GetInputStream(zip.GetEntry(names.Single(n => n.EndsWith("-stock-41.sql"))))))
+                {
+                    var stock = reader.ReadToEnd();
+                    Assert.Contains("101\t1\t11", stock);
+                    Assert.DoesNotContain("102\t2\t22", stock);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The licence server (its stand-in, which always refuses) answers the usage signal with
+        /// Disallow: the service marks its licence disallowed and goes on answering its links.
+        /// </summary>
+        [Fact]
+        public void TheRefusedLicenceSignalIsRecordedAndTheServiceGoesOn()
+        {
+            var url = typeof(RepDaemon).Assembly.GetType("RepDaemon.Utilitaires.MagLicenceExchanger").GetField("ServerURL");
+            var saved = url.GetValue(null);
+            using (var server = new LicenceServerStandIn())
+            {
+                url.SetValue(null, server.Url);
+                try
+                {
+                    _Service.Daemon.SignalUsing(new TemplateObjet.ProgressTraitment());
+                    Assert.True(server.Calls > 0);
+                    Assert.True(_Service.Daemon.LicenceDisallowed);
+                    // The service still answers: it refuses logins (code 500) while disallowed.
+                    using (var link = new P041_CommandsTests.Link(_Service))
+                    {
+                        link.Q("HELLO", "3");
+                        link.Q("USER", "admin");
+                        Assert.Equal(RepProtocol.EXCEPTION_RAISED, link.Q("PASS", "with_enable_maintenance_mode plaintext secret").AnswerCode);
+                    }
+                }
+                finally
+                {
+                    url.SetValue(null, saved);
+                    _Service.Daemon.LicenceDisallowed = false;
+                }
+            }
         }
     }
 }

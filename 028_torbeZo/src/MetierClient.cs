@@ -487,7 +487,6 @@ namespace torbeZo
                         new Field("crit1", data.DataReader.GetString(21)), // 21
                         new Field("crit2", data.DataReader.GetString(22)), // 22
                         new Field("crit3", data.DataReader.GetString(23)), // 23
-                        new Field("motdepasse", data.DataReader.GetString(24)), // 24
                         new UField("comptedepart", data.DataReader.GetDecimal(26), "+"), // 26
                         new Field("tva_intra", data.DataReader.GetString(27)), // 27
                         new Field("code_naf", data.DataReader.GetString(28)), // 28

@@ -311,7 +311,6 @@ namespace sydaZo.PrestaShop.LinkApi
                     ctx.ProgressTraitment.CancelCheck();
                     try
                     {
-                        nbTry--;
                         var ct = ctx.ProgressTraitment.CancellationToken;
 
                         Task<HttpResponseMessage> task;
@@ -358,7 +357,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     {
                         ctx.ProgressTraitment.CancelCheck();
 
-                        if (nbTry > 0)
+                        if (nbTry <= nbTries)
                         {
                             ctx.Logs.Warning(ex, "erreur lors de l'envoi des informations au serveur, réessai");
                             ctx.ProgressTraitment.CancelableSleep(QueueIterationCount);

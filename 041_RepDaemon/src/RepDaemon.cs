@@ -353,7 +353,7 @@ namespace RepDaemon
 
 				try
 				{
-					wc.Download(tt, "https://updates.example/download.php?v=" + Uri.EscapeDataString(FileToDownload), Config.ZonePath + UpdateDir, true, 10);
+					wc.Download(tt, Utilitaires.GestionMiseAJour.DownloadURL + "?v=" + Uri.EscapeDataString(FileToDownload), Config.ZonePath + UpdateDir, true, 10);
 					// Access rights are adjusted so the updater can later read the downloaded
 					// archive.
 					Utilitaires.GestionMiseAJour.PrepareACLForUpdate(Config.ZonePath + UpdateDir + Path.DirectorySeparatorChar + FileToDownload);
@@ -429,7 +429,7 @@ namespace RepDaemon
 
 						try
 						{
-							string postdata = "https://updates.example/next.php?licence=" + Licence.LicenceID + "&pass=" + Licence.Passphrase;
+							string postdata = Utilitaires.GestionMiseAJour.NextURL + "?licence=" + Licence.LicenceID + "&pass=" + Licence.Passphrase;
 							if (_TestingMode)
 							{
 								postdata += "&cur=" + LoadPack.ProductVersion.ToString(4);

@@ -23,14 +23,14 @@ namespace IOLicence
         /// <summary>Handed over to another replication service.</summary>
         Transferred = 0x4,
 
-        /// <summary>The session works with this token.</summary>
-        IsActive = 0x10,
+        /// <summary>The session works with this token (given: Used).</summary>
+        IsActive = Used,
 
         /// <summary>The session waits for a token of its own kind and works with this one meanwhile.</summary>
         IsNotEnough = 0x20,
 
-        /// <summary>The session gave the token back.</summary>
-        IsUnused = 0x40,
+        /// <summary>The session gave the token back (free again).</summary>
+        IsUnused = Free,
 
         /// <summary>Given in place of a token of the kind the session asked for.</summary>
         Substituted = 0x80,

@@ -116,6 +116,9 @@ namespace piu_Ventes
         {
             if (IsCreation())
                 throw new LException("La journée de vente n'est pas enregistrée");
+            // A day saved without reload (as the shop link saves a new one) has its number read back.
+            if (GetEntVteNoEntVte() == 0)
+                Load(Contexte, Contexte.SqlGet<long>("SELECT no_entvte FROM entvte WHERE no_magasin = {0} AND date_vte = {1} AND caisse = {2} ORDER BY no_entvte LIMIT 1", GetEntVteNoMagasin(), ((DateTime)_EntVte["date_vte"]).Date, Convert.ToInt32(_EntVte["caisse"])));
             long compteur = Contexte.SqlGet<long>("SELECT COALESCE(MAX(n_debit >> 14), 0) FROM ligvte WHERE no_entvte = {0} AND (n_debit & 16383) = {1}", GetEntVteNoEntVte(), Contexte.NUR);
             return MetierDebit.Create(Contexte, this, NoVendeur, ((compteur + 1) << 14) | Contexte.NUR, ModeEcole, InfoTicketVC);
         }

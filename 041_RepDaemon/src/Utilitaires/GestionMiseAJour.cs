@@ -19,6 +19,17 @@ namespace RepDaemon.Utilitaires
 {
     public class GestionMiseAJour
     {
+        /// <summary>
+        /// Adresse du contrôle des versions.
+        /// </summary>
+        public static string CheckURL = "https://updates.example/check.php";
+
+        /// <summary>
+        /// Adresses du téléchargement d'une version et de la suivante (RepDaemon.DownloadUpdate,
+        /// AutoDownloadUpdates).
+        /// </summary>
+        public static string DownloadURL = "https://updates.example/download.php", NextURL = "https://updates.example/next.php";
+
         public class InfoMiseAJour
         {
             public bool IsMaj = false;
@@ -53,7 +64,7 @@ namespace RepDaemon.Utilitaires
                 {
                     // A network or server failure is logged and treated as "no version offered",
                     // so the scheduled setting still gets checked.
-                    result.VersionToInstall = System.Text.Encoding.UTF8.GetString(wc.UploadValues("https://updates.example/check.php", "POST", reqparm));
+                    result.VersionToInstall = System.Text.Encoding.UTF8.GetString(wc.UploadValues(CheckURL, "POST", reqparm));
                 }
                 catch (Exception e)
                 {

@@ -180,7 +180,11 @@ namespace RepDaemon.Utilitaires
                                     Service.Notify(ptt, "MSGCRON", task.Libelle, SessionType.SessionSystem);
                                 string output;
                                 using (var ctx = Service.CreateContext(ptt, task.NoProfil))
+                                {
+                                    // The task runs with the rights of its profile.
+                                    ctx.RepEnvironment.Rights = norroZo.Right.MetierParametreRight.GetCacheRights(ctx, task.NoProfil);
                                     output = task.Run(ctx, LoadPack.StringFormat("le service de réplication «{0}»", Service.Config.HostName));
+                                }
                                 // Empty output is replaced so the log line never ends blank.
                                 if (output == "")
                                     output = "(" + LoadPack.Translate("Aucune sortie") + ")";

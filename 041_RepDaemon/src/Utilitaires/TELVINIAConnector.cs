@@ -27,7 +27,7 @@ namespace RepDaemon.Utilitaires
 {
   public class TELVINIAConnector
   {
-    private const string TELVINIA_URL = "https://telvinia.example/";
+    public static string TELVINIA_URL = "https://telvinia.example/";
 
     private HttpClient? _HttpClient;
     private bool _SendError;
