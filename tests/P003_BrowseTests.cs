@@ -14,12 +14,19 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     [Collection("WinForms")]
-    public class P003_BrowseTests
+    public class P003_BrowseTests : IClassFixture<P030_033_BusinessCoreTests.Database>
     {
+        private readonly P030_033_BusinessCoreTests.Database _Db;
+
+        public P003_BrowseTests(P030_033_BusinessCoreTests.Database db)
+        {
+            _Db = db;
+        }
+
         /// <summary>
         /// User parameters given by key, numbers included.
         /// </summary>
-        class FormatParams : IParamsValues
+        internal class FormatParams : IParamsValues
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
             public FormatParams() { LocalComportement = new LocalComportement(this); }
@@ -51,7 +58,7 @@ namespace RepDaemon.Tests
             public IOLicence.TokenKind? ProfilToken { get { return null; } }
         }
 
-        static void WithParams(FormatParams user, Action test)
+        internal static void WithParams(FormatParams user, Action test)
         {
             var before = CurrentUser.Params;
             CurrentUser.Params = user;
@@ -120,6 +127,69 @@ namespace RepDaemon.Tests
                     form.Close();
                 }
             });
+        }
+
+        [Fact]
+        public void PhotoBrowseUrlCarriesTheSessionAndTheRequest()
+        {
+            var before = LienSGBDM.SGBDM.Replicateur;
+            LienSGBDM.SGBDM.Replicateur = new LienSGBDM.LienReplicateur { Host = "::1", WebAPI = new RepClient.WebAPI("127.0.0.1", 8080, "S1") };
+            try
+            {
+                var demande = new global::RepDaemon.WebService2.ConnecteurWebFrom.ComAPIBrowser { Guid = "g-1", SQLWhere = "m.no_modele = 5", Page = 2 };
+                var uri = new Uri(AppelApi.UriBrowse(demande));
+                Assert.Equal("http://127.0.0.1:8080/fichephoto", uri.GetLeftPart(UriPartial.Path));
+                Func<string, string, string> champ = (texte, nom) => Uri.UnescapeDataString(texte.TrimStart('?').Split('&')
+                    .Single(c => c.StartsWith(nom + "=")).Substring(nom.Length + 1).Replace('+', ' '));
+                Assert.Equal("S1", champ(uri.Query, "sessionId"));
+                var lue = global::RepDaemon.WebService2.ConnecteurWebFrom.ComAPIBrowser.LoadFromJSON(champ(uri.Query, "comapi"));
+                Assert.Equal("m.no_modele = 5", lue.SQLWhere);
+                Assert.Equal(2, lue.Page);
+                // The browser carries the session for the service's host, an IPv6 one in brackets.
+                Assert.Equal("S1", Gecko.CookieManager.Get("[::1]", "/", "SESSION_ID"));
+
+                // The other form posts the request instead.
+                string post;
+                Assert.Equal("http://127.0.0.1:8080/fichephoto?sessionId=S1", AppelApi.UriConnect(demande, out post));
+                Assert.Equal(demande.ToJSON(), champ(post, "comapi"));
+            }
+            finally { LienSGBDM.SGBDM.Replicateur = before; }
+        }
+
+        [Fact]
+        public void BrowseReadsItsRowsThroughTheFrontEndLink()
+        {
+            var before = LienSGBDM.SGBDM.ListeConnexions;
+            LienSGBDM.SGBDM.ListeConnexions = _Db.Daemon.SqlPool;
+            try
+            {
+                WithParams(new FormatParams(), () =>
+                {
+                    using (var form = new Form { ClientSize = new Size(400, 200) })
+                    using (var list = new Browse.Browse { Dock = DockStyle.Fill, SqlAddTable = "magasin", SqlChampDeReference = "no_magasin", SqlAddColSelect = "code_magasin", SqlAddWhere = "no_magasin > 1000" })
+                    {
+                        var nom = new BrowseColumnHeader { ChampSQL = "nom, mail1", Width = 200 };
+                        list.Columns.Add(nom);
+                        form.Controls.Add(list);
+                        form.Show();
+                        AvForm.WindowsManager.Manager.MainWindow = form;
+                        BListViewItemCollection shown = null;
+                        // The host picks the row to select while the rows are read.
+                        list.AppelTraitement += (DesignProgress.Traitment t, TemplateObjet.ProgressStats s, ref BListViewItem selection, BListViewItemCollection rows) =>
+                            selection = rows.Single(r => Equals(r.ChampDeReference, 1002L));
+                        list.ApresConstructionListe += (sender, e) => shown = e.Items;
+                        list.Trier(nom);
+                        UiTest.PumpUntil(() => shown != null);
+
+                        Assert.Equal(new[] { "Lyon", "Metz", "Nice" }, list.Items.Select(i => list.TexteCellule(i, nom)));
+                        Assert.Equal(1002L, list.ChampDeReference);
+                        Assert.Equal(2, list.GetCustomData(list.SelectedItem, 0));
+                        Assert.Equal(new object[] { "Lyon", "lyon@mode.test" }, (object[])list.Items[0].data[0].donnee);
+                        form.Close();
+                    }
+                });
+            }
+            finally { LienSGBDM.SGBDM.ListeConnexions = before; }
         }
 
         [Fact]

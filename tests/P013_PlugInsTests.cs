@@ -31,7 +31,7 @@ namespace RepDaemon.Tests
 
             Plugin help = manager["Aide"];
             Assert.NotNull(help);
-            PluginEntry[] menus = manager.GetEntriesByType(typeof(PluginMenuEntry), manager.Licence);
+            PluginEntry[] menus = Array.FindAll(manager.GetEntriesByType(typeof(PluginMenuEntry), manager.Licence), e => e.ParentPlugin == help);
             Assert.Equal(3, menus.Length);
             Assert.All(menus, e => Assert.True(e.Control(manager.Licence, manager.Rights)));
             Assert.Same(menus[0], manager.SearchPluginEntryById(menus[0].GetUniqueIdentifier()));

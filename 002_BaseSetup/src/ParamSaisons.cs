@@ -10,8 +10,6 @@ using IOLicence;
 using RepClient;
 using System.Data.SqlClient;
 using Listes;
-using ExtractionWindow;
-using RepGestionBase.Client;
 
 namespace BaseSetup
 {

@@ -31,7 +31,7 @@ namespace Browse
             return new Uri(LienSGBDM.SGBDM.Replicateur.WebAPI.WebServiceURI + String.Format("/fichephoto?sessionId={0}&comapi={1}", LienSGBDM.SGBDM.Replicateur.WebAPI.SessionID, HttpUtility.UrlEncode(ComAPIBrowser.ToJSON())), UriKind.Absolute).AbsoluteUri;
         }
 
-        public static String[] InfoBrowse(RepGestionBase.ContexteMetier ContexteMetier, ComAPIBrowser ComAPIBrowser)
+        public static String[] InfoBrowse(LienSGBDM.ContexteFrontEnd ContexteMetier, ComAPIBrowser ComAPIBrowser)
         {
             try
             {

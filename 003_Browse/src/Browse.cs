@@ -4,7 +4,9 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Text;
 using System.Windows.Forms;
+using DesignProgress;
 using LienSGBDM;
+using TemplateObjet;
 using Listes;
 
 namespace Browse
@@ -22,6 +24,31 @@ namespace Browse
         /// Raised before the query is built, so the host can set its conditions.
         /// </summary>
         public event EventHandler EventAvantGesliste;
+
+        public delegate void PAppelTraitement(Traitment Source, ProgressStats Stats, ref BListViewItem IndexDeSelection, BListViewItemCollection Items);
+
+        /// <summary>
+        /// Raised in the background once the rows are read, before they are shown: the handlers
+        /// may change them, and the row to select (the one of the reference selected before, if
+        /// read again).
+        /// </summary>
+        public event PAppelTraitement AppelTraitement;
+
+        /// <summary>
+        /// Raised once the rows read are shown.
+        /// </summary>
+        public event EventBrowse ApresConstructionListe;
+
+        /// <summary>
+        /// Right the changes of the rows need, for the host to check.
+        /// </summary>
+        public IOLicence.CSTRights Rights { get; set; }
+
+        /// <summary>
+        /// True when the icons of the rows are kept with the user's layout of the list.
+        /// </summary>
+        [DefaultValue(false)]
+        public bool SauveIcone { get; set; }
 
         /// <summary>
         /// Tables read, as after FROM ("entmvt AS e LEFT JOIN collection AS c ON ...").
@@ -93,27 +120,34 @@ namespace Browse
             if (SqlAddTable.Trim() == "")
                 return;
             string sql = ConstruireRequete();
+            object reference = ChampDeReference;
             var lues = new List<BListViewItem>();
+            BListViewItemCollection rows = null;
+            BListViewItem selection = null;
             EnLecture = true;
             SGBDM.Action(FindForm(),
-                c => c.SQLReader(sql, r => lues.Add(LireLigne(r.DataReader))),
-                t => Afficher(lues));
+                c =>
+                {
+                    c.SQLReader(sql, r => lues.Add(LireLigne(r.DataReader)));
+                    rows = new BListViewItemCollection(lues);
+                    selection = reference == null ? null : lues.Find(i => Equals(i.ChampDeReference, reference));
+                    AppelTraitement?.Invoke((Traitment)c.ProgressTraitment, ((Traitment)c.ProgressTraitment).Stats, ref selection, rows);
+                },
+                t => Afficher(rows, selection));
         }
 
         private bool _Relire;
 
-        void Afficher(List<BListViewItem> Lues)
+        void Afficher(BListViewItemCollection Lues, BListViewItem Selection)
         {
             EnLecture = false;
             if (IsDisposed)
                 return;
-            object reference = ChampDeReference;
+            var lues = new List<BListViewItem>(Lues);
             Items.Clear();
-            Items.AddRange(Lues);
-            int index = -1;
-            if (reference != null)
-                index = Lues.FindIndex(i => Equals(i.ChampDeReference, reference));
-            SelectedIndex = index;
+            Items.AddRange(lues);
+            SelectedIndex = Selection == null ? -1 : lues.IndexOf(Selection);
+            ApresConstructionListe?.Invoke(this, new EventBrowseArgs(Items));
             if (_Relire)
             {
                 _Relire = false;
@@ -177,7 +211,7 @@ namespace Browse
                 var values = new object[n];
                 for (int k = 0; k < n; k++)
                     values[k] = Valeur(Reader, f++);
-                item.data[i].donnee = values[0];
+                item.data[i].donnee = n > 1 ? values : values[0];
                 item.data[i].Donnees = values;
             }
             if (SqlAddColSelect.Trim() != "")
@@ -226,6 +260,15 @@ namespace Browse
             if (last != "" || list.Count > 0)
                 list.Add(last);
             return list;
+        }
+
+        /// <summary>
+        /// Reads the rows again, the columns having changed.
+        /// </summary>
+        public override void RefreshColumns()
+        {
+            base.RefreshColumns();
+            GeneListe();
         }
 
         /// <summary>

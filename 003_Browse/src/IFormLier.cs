@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 namespace Browse
 {
@@ -9,5 +10,17 @@ namespace Browse
     public interface IFormLier : IDisposable
     {
         bool IsDisposed { get; }
+
+        /// <summary>
+        /// Data the list's host hands on to the form (BrowseEventDataArgs.BrowseContext), before
+        /// it opens.
+        /// </summary>
+        void SetBrowseContext(object Data);
+
+        /// <summary>
+        /// Opens the form over Owner: on the row of that reference, or for a new row when it is
+        /// null.
+        /// </summary>
+        void Ouvrir(Form Owner, object ChampDeReference);
     }
 }

@@ -145,7 +145,7 @@ namespace CronDesigner.LocalControls
             avComboBoxEnum1.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             avComboBoxEnum1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             avComboBoxEnum1.DropDownWidth = 299;
-            avComboBoxEnum1.Enumeration = "RepGestionBase.Utilitaire.TacheCron.SendWorkMethods, RepGestionBase";
+            avComboBoxEnum1.Enumeration = "RepGestionBase.Utilitaire.TacheCron.SendWorkMethods, RepDaemon";
             avComboBoxEnum1.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
             avComboBoxEnum1.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
             avComboBoxEnum1.FormattingEnabled = true;

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using RepGestionBase.Utilitaire;
+using TacheCron = RepGestionBase.Utilitaire.TacheCron;
 using TemplateObjet.API;
 using MelnoBex;
 using AvForm;
 using LoadResources;
-using LienSGBDM.SGBDM;
+using static LienSGBDM.SGBDM;
 using DesignProgress;
 using LienSGBDM;
 using RepGestionSQL;
@@ -222,7 +223,7 @@ namespace CronDesigner.LocalControls
             {
                 // The quote doubling keeps a profile number containing ' inside the SQL literal; a
                 // null number is queried as ''.
-                SQLReader Reader = new SQLReader(TypeQuery.SCALAR_QUERY, "SELECT email FROM profil WHERE no_profil = '" + (NoProfil ?? "").Replace("'", "''") + "'");
+                SQLReader Reader = new SQLReader(TypeQuery.EasyScalar, "SELECT email FROM profil WHERE no_profil = '" + (NoProfil ?? "").Replace("'", "''") + "'");
                 Reader.DatasReady += EmailFromProfil_DatasReady;
                 Reader.BeginExecute(this.FindForm());
             }

@@ -160,12 +160,8 @@ namespace Echeancier
                 }
             );
 
-            // The link to the parent schedule is only written once the schedule has a number, so
-            // an instalment saved before its schedule carries no no_entech.
-            if (_EcheancierParent.NoEcheancier != "")
-            {
-                champs.Add(new Field("no_entech", _EcheancierParent.NoEcheancier));
-            }
+            // The link to the parent schedule: empty for a new schedule: the insert of the schedule fills it with its number.
+            champs.Add(new Field("no_entech", _EcheancierParent.NoEcheancier));
 
 
             // An empty number means the row has never been saved, so an insert is built; otherwise

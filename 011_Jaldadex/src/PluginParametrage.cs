@@ -14,7 +14,7 @@ namespace Jaldadex
     {
         #region AUTRE
 
-        public override void SetParamsList(ParamsControl.ParamsSet Params)
+        public override void SetParamsList(TemplateObjet.ParamsControl.ParamsSet Params)
         {
             base.SetParamsList(Params);
         }

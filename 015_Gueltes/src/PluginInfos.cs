@@ -2,7 +2,6 @@ using ManagedReports;
 using Filters;
 using PlugIns;
 using AvForm;
-using TemplateRecord;
 using LoadResources;
 
 namespace Gueltes

@@ -3,8 +3,6 @@ using AvForm;
 using FicheStock;
 using LoadResources;
 using IOLicence;
-using GestionStock;
-using FilterForm;
 using Parametre;
 
 namespace Inventaires

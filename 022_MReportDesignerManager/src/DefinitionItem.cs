@@ -2,8 +2,7 @@ namespace MReportDesigner.Manager
 {
     using System;
     using TemplateObjet.Interfaces;
-    using norteRo.Metier.BaseSetup.MetierDefinitions;
-    using norteRo.Serialization;
+    using static norteRo.Metier.BaseSetup.MetierDefinitions;
     using IOLicence;
 
     /// <summary>
@@ -120,7 +119,7 @@ namespace MReportDesigner.Manager
 
         public bool IsEditable => false;
 
-        public bool IsEnabled(IOLicence.Rights Rights)
+        public bool IsEnabled(Rights Rights)
         {
             return true;
         }

@@ -106,7 +106,7 @@ namespace Referencier.Utilitaires
             this.avTypeMedia.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             this.avTypeMedia.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.avTypeMedia.DropDownWidth = 191;
-            this.avTypeMedia.Enumeration = "RepCommon.TypeMedia, RepCommon";
+            this.avTypeMedia.Enumeration = "norroZo.Utilitaire.TypeMedia, RepDaemon";
             this.avTypeMedia.ForeColor_ligne1 = System.Drawing.SystemColors.WindowText;
             this.avTypeMedia.ForeColor_ligne2 = System.Drawing.SystemColors.WindowText;
             this.avTypeMedia.FormattingEnabled = true;

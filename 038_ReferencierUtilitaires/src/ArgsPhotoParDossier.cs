@@ -2,7 +2,7 @@ using RepCommon;
 using RepGestionBase.Utilitaire.TacheCron;
 using System.Windows.Forms;
 using AvForm;
-using AvForm.VirtualForms;
+using norroZo.Utilitaire;
 using TemplateObjet;
 using MelnoBex;
 using piu_Referencier.TacheCron;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using AvControl;
 using AvForm;
-using AvForm.VirtualForms;
 using Browse;
 using Filters;
 using piu_Splio;

@@ -112,9 +112,16 @@ namespace RepGestionBase
             set { _IsTLR = value; }
         }
 
+        private SqlConnectionsPool _Pool;
+
+        /// <summary>
+        /// Pool des connexions : the one given (a front end's link to its base), else the
+        /// service's.
+        /// </summary>
         public SqlConnectionsPool Pool
         {
-            get { return Daemon?.SqlPool; }
+            get { return _Pool ?? Daemon?.SqlPool; }
+            set { _Pool = value; }
         }
 
         public IOLicence.IOLicence Licence

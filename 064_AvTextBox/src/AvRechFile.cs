@@ -11,7 +11,7 @@ namespace AvTextBox
     /// user. DataChanged is raised on every change of the text; DataValidated when the user
     /// validates it (Enter, or leaving the box after a change).
     /// </summary>
-    public class AvRechFile : VUserControl
+    public partial class AvRechFile : VUserControl
     {
         /// <summary>
         /// Tables in which a code is looked up. The extra names are those other versions of the

@@ -126,6 +126,12 @@ namespace Listes
         public int PosIndex { get; set; } = -1;
 
         /// <summary>
+        /// True when a click on the column's header sorts the rows by it.
+        /// </summary>
+        [DefaultValue(true)]
+        public bool AutoTrie { get; set; } = true;
+
+        /// <summary>
         /// True when the user may edit the column's cells.
         /// </summary>
         [DefaultValue(true)]
@@ -235,6 +241,8 @@ namespace Listes
 
         string Ecrire(object Valeur, IParamsValues User)
         {
+            if (Valeur is object[])
+                Valeur = ((object[])Valeur).Length > 0 ? ((object[])Valeur)[0] : null;
             if (Valeur == null || Valeur is DBNull)
                 return "";
             CultureInfo culture = User != null && User.ProfilCulture != null ? User.ProfilCulture : CultureInfo.CurrentCulture;

@@ -41,6 +41,7 @@ namespace Listes
         private int _TailleHeader = 20;
         private bool _HeaderVisible = true;
         private readonly Dictionary<string, IListBouton> _Boutons = new Dictionary<string, IListBouton>();
+        private readonly HashSet<BListViewItem> _Multi = new HashSet<BListViewItem>();
 
         public BListView()
         {
@@ -217,13 +218,27 @@ namespace Listes
         }
 
         /// <summary>
-        /// Asks for the selected row to be deleted: raises EventSuppression; nothing without a
-        /// selection.
+        /// Question asked before one row, or several ({0}: how many), are deleted; "" to ask
+        /// nothing.
+        /// </summary>
+        [DefaultValue("")]
+        public string ChaineMessage { get; set; } = "";
+        [DefaultValue("")]
+        public string ChaineMessageMulti { get; set; } = "";
+
+        /// <summary>
+        /// Asks for the selected row to be deleted: raises EventSuppression once the user agreed
+        /// to the question, if any; nothing without a selection.
         /// </summary>
         public void Supprimer()
         {
-            if (SelectValide())
-                EventSuppression?.Invoke(this, new BrowseEventDataArgs(false, ChampDeReference));
+            if (!SelectValide())
+                return;
+            int n = GetMultiSelect().Count;
+            string question = n > 1 ? string.Format(ChaineMessageMulti, n) : ChaineMessage;
+            if (question != "" && MessageBox.Show(FindForm(), question, LoadPack.Translate("Suppression"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                return;
+            EventSuppression?.Invoke(this, new BrowseEventDataArgs(false, ChampDeReference));
         }
 
         #endregion
@@ -249,6 +264,52 @@ namespace Listes
                 Invalidate();
                 SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// Place of the selected row, -1 for none (as SelectedIndex).
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public int Selected
+        {
+            get { return SelectedIndex; }
+            set { SelectedIndex = value; }
+        }
+
+        /// <summary>
+        /// True when the user may select several rows, adding or removing one with Ctrl+click.
+        /// </summary>
+        [DefaultValue(false)]
+        public bool MultiSelect { get; set; }
+
+        /// <summary>
+        /// Rows selected, in the list's order: those chosen with Ctrl+click, else the selected
+        /// row; none without a selection.
+        /// </summary>
+        public List<BListViewItem> GetMultiSelect()
+        {
+            var list = new List<BListViewItem>();
+            foreach (BListViewItem item in Items)
+                if ((MultiSelect && _Multi.Contains(item)) || item == SelectedItem)
+                    list.Add(item);
+            return list;
+        }
+
+        /// <summary>
+        /// Extra value of a row (a Browse's SqlAddColSelect field of that place), null when none.
+        /// </summary>
+        public object GetCustomData(BListViewItem Item, int Index)
+        {
+            return Item != null && Item.CustomData != null && Index < Item.CustomData.Length ? Item.CustomData[Index] : null;
+        }
+
+        /// <summary>
+        /// Shows the columns again after they changed.
+        /// </summary>
+        public virtual void RefreshColumns()
+        {
+            Invalidate();
         }
 
         [Browsable(false)]
@@ -280,6 +341,14 @@ namespace Listes
         public virtual object GetChampDeReference(BListViewItem Item)
         {
             return Item == null ? null : Item.ChampDeReference;
+        }
+
+        /// <summary>
+        /// Reference of the row at that place, null for none.
+        /// </summary>
+        public object GetChampDeReference(int Index)
+        {
+            return Index >= 0 && Index < Items.Count ? GetChampDeReference(Items[Index]) : null;
         }
 
         #endregion
@@ -391,6 +460,7 @@ namespace Listes
 
         internal void ItemsChanged()
         {
+            _Multi.RemoveWhere(i => i.Index < 0 || i.Index >= Items.Count || Items[i.Index] != i);
             if (_SelectedIndex >= Items.Count)
             {
                 _SelectedIndex = -1;
@@ -467,7 +537,7 @@ namespace Listes
         void DessineLigne(Graphics g, BListViewItem Item, int Index, List<BColumnHeader> Colonnes, int Y, int Hauteur, int Largeur)
         {
             bool pair = Index % 2 == 0;
-            bool selection = Index == _SelectedIndex;
+            bool selection = Index == _SelectedIndex || (MultiSelect && _Multi.Contains(Item));
             Color fond = selection ? ColorSelectFond : Index == _HotIndex ? ColorPreSelectFond : pair ? BackColor_ligne1 : BackColor_ligne2;
             Color texte = Enabled ? (pair ? ForeColor_ligne1 : ForeColor_ligne2) : ColorDisable;
             var ligne = new Rectangle(0, Y, Largeur, Hauteur);
@@ -554,13 +624,24 @@ namespace Listes
             if (HeaderVisible && e.Y < TailleHeader)
             {
                 BColumnHeader colonne = ColonneA(e.X);
-                if (colonne != null && DoitOnTrier())
+                if (colonne != null && colonne.AutoTrie && DoitOnTrier())
                     Trier(colonne);
                 return;
             }
             int index = LigneA(e.Location);
-            if (index >= 0)
-                SelectedIndex = index;
+            if (index < 0)
+                return;
+            if (MultiSelect && (ModifierKeys & Keys.Control) != 0)
+            {
+                if (SelectedItem != null)
+                    _Multi.Add(SelectedItem);
+                if (!_Multi.Remove(Items[index]))
+                    _Multi.Add(Items[index]);
+            }
+            else
+                _Multi.Clear();
+            SelectedIndex = index;
+            Invalidate();
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)

@@ -7,7 +7,7 @@ namespace Listes
     public class BListViewItem
     {
         /// <summary>
-        /// The cells, one a column.
+        /// The cells, one a column, then one more for the host (data[Columns.Count]).
         /// </summary>
         public BListViewSubItem[] data;
 
@@ -32,8 +32,8 @@ namespace Listes
 
         public BListViewItem(int NbColonnes)
         {
-            data = new BListViewSubItem[NbColonnes];
-            for (int i = 0; i < NbColonnes; i++)
+            data = new BListViewSubItem[NbColonnes + 1];
+            for (int i = 0; i < data.Length; i++)
                 data[i] = new BListViewSubItem();
         }
 

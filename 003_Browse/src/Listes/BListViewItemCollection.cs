@@ -17,6 +17,14 @@ namespace Listes
             _Owner = Owner;
         }
 
+        /// <summary>
+        /// Rows not shown by any list (those a Browse has just read).
+        /// </summary>
+        public BListViewItemCollection(IEnumerable<BListViewItem> Items) : this((BListView)null)
+        {
+            AddRange(Items);
+        }
+
         public int Count
         {
             get { return _Items.Count; }
@@ -31,7 +39,7 @@ namespace Listes
         {
             _Items.Add(Item);
             Item.Index = _Items.Count - 1;
-            _Owner.ItemsChanged();
+            _Owner?.ItemsChanged();
             return Item.Index;
         }
 
@@ -42,7 +50,7 @@ namespace Listes
                 _Items.Add(item);
                 item.Index = _Items.Count - 1;
             }
-            _Owner.ItemsChanged();
+            _Owner?.ItemsChanged();
         }
 
         public void Insert(int Index, BListViewItem Item)
@@ -75,7 +83,7 @@ namespace Listes
             foreach (BListViewItem item in _Items)
                 item.Index = -1;
             _Items.Clear();
-            _Owner.ItemsChanged();
+            _Owner?.ItemsChanged();
         }
 
         /// <summary>
@@ -110,7 +118,7 @@ namespace Listes
         {
             for (int i = 0; i < _Items.Count; i++)
                 _Items[i].Index = i;
-            _Owner.ItemsChanged();
+            _Owner?.ItemsChanged();
         }
 
         public IEnumerator<BListViewItem> GetEnumerator()

@@ -54,6 +54,26 @@ namespace Listes
             SelectedIndex = selected == null ? -1 : rows.FindIndex(r => Equals(r.ChampDeReference, selected));
         }
 
+        /// <summary>
+        /// Builds the rows again from Liste at once, in the calling thread (as GeneListe).
+        /// </summary>
+        public void GeneListeNonThread()
+        {
+            GeneListe();
+        }
+
+        /// <summary>
+        /// Fills a row again from its object (after the object changed), then repaints; nothing
+        /// for no row.
+        /// </summary>
+        public void OnAppelLigneParLigne(List<T> Liste, T DonneeDansListe, BListViewItem Ligne)
+        {
+            if (Ligne == null)
+                return;
+            AppelLigneParLigne?.Invoke(Liste, DonneeDansListe, Ligne);
+            Invalidate();
+        }
+
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);

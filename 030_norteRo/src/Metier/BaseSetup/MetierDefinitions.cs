@@ -38,6 +38,7 @@ namespace norteRo.Metier.BaseSetup
         public class FileDescriptor
         {
             public string UID = "";
+            public string NoInterne = "";
             public string Libelle = "";
             public Category Category;
             public string Path = "";

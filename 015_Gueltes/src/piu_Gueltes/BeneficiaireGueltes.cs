@@ -1,0 +1,11 @@
+namespace piu_Gueltes
+{
+    /// <summary>
+    /// Who the incentive results are computed for.
+    /// </summary>
+    public enum BeneficiaireGueltes
+    {
+        Vendeur,
+        Magasin,
+    }
+}
