@@ -146,7 +146,7 @@ namespace RepDaemon.Tests
             public Link(Service service)
             {
                 Client.Open(new OpenConfig(VNWURL.FromString("null://127.0.0.1:" + service.Port)));
-                foreach (string head in new[] { "PLANIFIED_CLOSE", "KICKED", "FREEMSG" })
+                foreach (string head in new[] { "PLANIFIED_CLOSE", "KICKED", "FREEMSG", "TBL_CHANGED" })
                     Client.InterceptNotice(head, (c, h, d) => { lock (Notices) Notices.Add(h + " " + d); return true; });
             }
 
@@ -163,7 +163,8 @@ namespace RepDaemon.Tests
             {
                 Q("HELLO", "3");
                 Q("USER", "admin");
-                Assert.Equal(RepProtocol.CommandOk, Q("PASS", "with_enable_maintenance_mode plaintext secret").AnswerCode);
+                var pass = Q("PASS", "with_enable_maintenance_mode plaintext secret");
+                Assert.True(pass.AnswerCode == RepProtocol.CommandOk, pass.AnswerCode + " " + pass.StrErr);
                 return this;
             }
 
@@ -369,6 +370,44 @@ namespace RepDaemon.Tests
                 Assert.Equal(RepProtocol.CommandOk, admin.Q("SERVICESTOP", "3600").AnswerCode);
                 SpinWait.SpinUntil(() => { lock (admin.Notices) return admin.Notices.Contains("PLANIFIED_CLOSE 3600"); }, 5000);
                 Assert.Contains("PLANIFIED_CLOSE 3600", admin.Notices);
+            }
+        }
+
+        [Fact]
+        public void WhoInterceptAndTheControlCommandsAnswer()
+        {
+            using (var admin = new Link(_Service).Admin())
+            using (var other = new Link(_Service).Admin())
+            {
+                // the list of the links goes crypted only: a DES key is agreed first, as RepStream does
+                Assert.Equal(RepProtocol.EXCEPTION_RAISED, admin.Q("WHO").AnswerCode);
+                // the certificate the service start loads from its zone (none is shipped here)
+                using (var pem = new StreamReader(typeof(VNWDaemon).Assembly.GetManifestResourceStream("logger.Keys.logs.key")))
+                    _Service.Daemon.ServiceCertificate = logger.Chiffrement.PEMUtils.LoadPEMCertificate(pem);
+                byte[] key;
+                using (var des = System.Security.Cryptography.DES.Create())
+                    key = des.Key;
+                var deskey = VNWPacket.BuildQuery("DESKEY", Convert.ToBase64String(((System.Security.Cryptography.RSACryptoServiceProvider)_Service.Daemon.ServiceCertificate.PublicKey.Key).Encrypt(key, false)));
+                deskey.SetEncryption(VNWCrypting.ClearOnly);
+                admin.Client.EndPointCaps.SetCryptingMethod(VNWCryptingMethod.Des, key);
+                Assert.Equal(RepProtocol.CommandOk, new RepMessage(admin.Client.Query(null, deskey)).AnswerCode);
+                var who = admin.Q("WHO");
+                Assert.True(RepProtocol.CmdTerminatedOK == who.AnswerCode, who.StrErr);
+                Assert.Contains(who.StringDatas, d => d.Contains("<Name>admin</Name>"));
+
+                // a link that intercepts a table hears of its changes
+                Assert.Equal(RepProtocol.GENERIC_OK, admin.Q("INTERCEPT", "ON essai").AnswerCode);
+                Assert.Equal(RepProtocol.INVALID_CMM_PARAMETERS, admin.Q("INTERCEPT", "essai").AnswerCode);
+                other.Q("SQL", "INSERT INTO essai (no_essai, code) VALUES (950, 'I1')");
+                SpinWait.SpinUntil(() => { lock (admin.Notices) return admin.Notices.Contains("TBL_CHANGED essai"); }, 10000);
+                Assert.Contains("TBL_CHANGED essai", admin.Notices);
+
+                Assert.Equal(IOLicence.Md5Hash.HexaHash(System.Text.Encoding.ASCII.GetBytes("abc")), admin.Q("BANDWIDTHTEST", "receivecontrol abc").StrErr);
+                Assert.Equal(RepProtocol.OK, admin.Q("CTRLBASE").AnswerCode);
+                Assert.Equal(RepProtocol.OK, admin.Q("EXECUTENOW", "fianetsac").AnswerCode);
+                Assert.Equal(RepProtocol.RESOURCENOTREACHABLE, admin.Q("EXECUTENOW", "autre").AnswerCode);
+                // the supervising service holds the reference base: it has no parent to resync from
+                Assert.Equal(500, (int)admin.Q("LOCALRESYNC", "check").AnswerCode);
             }
         }
 

@@ -91,4 +91,87 @@ namespace RepDaemon.Tests
             Assert.Equal(0, _Service.Daemon.NbConnexionsREP);
         }
     }
+
+    /// <summary>
+    /// J10 on a master of its own, so that the child's links leave no trace on the other tests.
+    /// </summary>
+    [Collection("RepDaemon service")]
+    public class P041_ChildReplicationTests : IClassFixture<P041_CommandsTests.Service>
+    {
+        private readonly P041_CommandsTests.Service _Service;
+
+        public P041_ChildReplicationTests(P041_CommandsTests.Service service)
+        {
+            _Service = service;
+        }
+
+        /// <summary>
+        /// J10: a child daemon (NUR 9) on its own base, its parent the master on loopback; its
+        /// replication thread logs in and carries the operations both ways.
+        /// </summary>
+        [Fact]
+        public void AChildDaemonReplicatesWithItsMaster()
+        {
+            X509Certificate2 certificate;
+            using (var pem = new StreamReader(typeof(VNWDaemon).Assembly.GetManifestResourceStream("logger.Keys.logs.key")))
+                certificate = PEMUtils.LoadPEMCertificate(pem);
+            string db = "repdaemon_child_" + Guid.NewGuid().ToString("N");
+            string zone = Path.Combine(Path.GetTempPath(), "child-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string[] sql = P041_CommandsTests.Service.Resource(typeof(P041_CommandsTests).Assembly, "P041_Commands.sql").Split(new[] { "-- @@" }, StringSplitOptions.None);
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _Service.Scalar("INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin, pem_certificate) VALUES (16393, '127.0.0.1', " + port + ", 16389, 1, '" + Convert.ToBase64String(certificate.Export(X509ContentType.Cert)) + "')");
+            P041_CommandsTests.Service.Execute("postgres", "CREATE DATABASE " + db);
+            RepDaemon child = null;
+            try
+            {
+                P041_CommandsTests.Service.Execute(db, P041_CommandsTests.Service.Resource(typeof(RepGestionSQL.SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
+                P041_CommandsTests.Service.Execute(db, "INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '9'), ('Tag', 'base-test'); INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
+                    + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin) VALUES (16384, 'admin', 'secret', 1);" + sql[0] + sql[1]
+                    + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin) VALUES (16389, '127.0.0.1', " + _Service.Port + ", NULL, 1), (16393, '127.0.0.1', " + port + ", 16389, 1)");
+                Directory.CreateDirectory(zone);
+                var config = new RepClient.RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)port, ZonePath = zone, LicencePath = zone, IsMasterRep = false, MasterAddresses = "127.0.0.1:" + _Service.Port, SQLServerURL = P041_CommandsTests.Service.Url(db), SQLServerROURL = P041_CommandsTests.Service.Url(db) };
+                config.RemoteConfiguration.NoMagasin = "1";
+                new RepClient.RepConfigsCollection { RepServices = { config } }.SaveToHumanXmlFile(zone + "repdconf.xml");
+                child = new RepDaemon(zone + "repdconf.xml", config);
+                child.SqlPool.DbURL = config.SQLServerURL;
+                Assert.True(child.Start());
+                // what a loaded licence and the service start leave: keeper of NUR 9, installed,
+                // its certificate; then the first connection boots the base
+                typeof(RepGestionBase.ReplicationDaemon).GetField("_environment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(child, new IOLicence.IOLicenceKeeper(child.Licence, 9));
+                typeof(RepGestionBase.ReplicationDaemon).GetField("_Installed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(child, true);
+                child.LicenceAuthorized = true;
+                child.ServiceCertificate = certificate;
+                child.InitPersistentData();
+                var tt = new TemplateObjet.ProgressTraitment();
+                child.SqlPool.CloseConnections(tt);
+                child.SqlPool.Delock(child.SqlPool.GetConnection(tt));
+
+                // the master's certificate, as its start loads it from its zone; the child accepts
+                // its parent's certificate on first sight
+                _Service.Daemon.ServiceCertificate = certificate;
+                child.AutoAcceptCertificateValidating = true;
+                child.Synchronoton.AssureStarted(child.CoreTraitment);
+                Assert.True(SpinWait.SpinUntil(() => child.Synchronoton.Connected, 30000), child.Synchronoton.LastConnectError);
+
+                // written on the child, applied on the master
+                using (var ctx = child.CreateContext(tt))
+                    new Operation(new RepJob(new InsInsertMagic("essai", new Field("code", "E9")))).TraitementOperation(ctx);
+                Assert.True(SpinWait.SpinUntil(() => Convert.ToInt64(_Service.Scalar("SELECT count(*) FROM essai WHERE code = 'E9'")) == 1, 30000));
+                // written on the master, applied on the child
+                using (var ctx = _Service.Daemon.CreateContext(tt))
+                    new Operation(new RepJob(new InsInsertMagic("essai", new Field("code", "M5")))).TraitementOperation(ctx);
+                Assert.True(SpinWait.SpinUntil(() => Convert.ToInt64(P041_CommandsTests.Service.Execute(db, "SELECT count(*) FROM essai WHERE code = 'M5'")) == 1, 30000));
+            }
+            finally
+            {
+                child?.Stop();
+                P041_CommandsTests.Service.Execute("postgres", "DROP DATABASE " + db + " WITH (FORCE)");
+                if (Directory.Exists(zone))
+                    Directory.Delete(zone, true);
+            }
+        }
+    }
 }

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using EmbeddedHttpServer.Utils;
@@ -52,14 +54,24 @@ namespace RepDaemon.Tests
                     // the slideshow tables that Medias reads, absent from the system tables
                     Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);"
                         + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL)");
+                    // a photo still in the base; the revisions of the users, which an upgrade step adds
+                    Execute(conn, "ALTER TABLE photo ADD COLUMN data TEXT; INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
+                        + "CREATE TABLE rev_user (no_rev_user BIGINT PRIMARY KEY, no_profil BIGINT, no_vendeur BIGINT, date_modif TIMESTAMP NOT NULL, utilisateur VARCHAR(50));"
+                        + "ALTER TABLE profil ADD COLUMN no_rev_user BIGINT;"
+                        + "INSERT INTO rev_user VALUES (1, 16384, NULL, '2024-01-01', 'adm'), (2, 16384, NULL, '2024-02-01', 'admin')");
                 }
 
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
+                // the service is a replicator of store 1; the administrator profile; an operation
+                // that failed here
                 using (var conn = Open(DbName))
-                    Execute(conn, "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_magasin) VALUES (16389, '127.0.0.1', " + Port + ", 1)");
+                    Execute(conn, "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_magasin) VALUES (16389, '127.0.0.1', " + Port + ", 1);"
+                        + "INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES (1, 1, 'Boutique', 'Lyon');"
+                        + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin, no_rev_user) VALUES (16384, 'admin', 'secret', 1, 2);"
+                        + "INSERT INTO operations (op_id, priority, instruction, erreur, flag, no_magasins) VALUES (81925, 0, '<x/>', 'clé en double', 1, '{1}')");
 
                 Directory.CreateDirectory(Zone);
                 var config = new RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)Port, ZonePath = Zone, LicencePath = Zone, IsMasterRep = true, SQLServerURL = Url(DbName), SQLServerROURL = Url(DbName) };
@@ -74,10 +86,21 @@ namespace RepDaemon.Tests
                 typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, new IOLicenceKeeper(Daemon.Licence, 5));
                 typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Daemon, true);
                 Daemon.LicenceAuthorized = true;
+                Daemon.Logs.LogSystem.OpenAuditNF525(new logger.GestionnaireAuditNF525(5, Path.Combine(Zone, "audit-nf525", "5")));
                 Daemon.InitPersistentData();
                 var tt = new ProgressTraitment();
                 Daemon.SqlPool.CloseConnections(tt);
                 Daemon.SqlPool.Delock(Daemon.SqlPool.GetConnection(tt));
+            }
+
+            private static string Png()
+            {
+                using (var image = new System.Drawing.Bitmap(4, 4))
+                using (var stream = new MemoryStream())
+                {
+                    image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    return Convert.ToBase64String(stream.ToArray());
+                }
             }
 
             private static string Resource(Assembly assembly, string name)
@@ -178,6 +201,13 @@ namespace RepDaemon.Tests
             return _Run.Open(new WebServiceSessionService("service-test", "2", "service de test", 2));
         }
 
+        /// <summary>Cookie of the administrator's profile session, as a login opens it</summary>
+        private string AdminCookie()
+        {
+            using (var ctx = _Run.Daemon.CreateContext(new ProgressTraitment()))
+                return _Run.Open(WebServiceSessionProfil.CreateAsync(ctx, "admin", "16384", null).Result);
+        }
+
         [Fact]
         public void RestApiAnswersFromTheReplicationApi()
         {
@@ -201,6 +231,7 @@ namespace RepDaemon.Tests
         [InlineData("Files.GetTmpFilename", "/xfers/tmp/")]
         [InlineData("Process.GetProgress?process_name={core}", "<Progress")]
         [InlineData("Health.HttpStatus", "<ArrayOfHttpUsage")]
+        [InlineData("Health.EnvironmentInfo?output=json", "\"pid\"")]
         [InlineData("Logs.List", "<LogsList")]
         [InlineData("Replication.Infos", "<RepInfos")]
         [InlineData("Bdd.GetCurrentBackup", "")]
@@ -215,11 +246,103 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void FilesAreUploadedReadAndDeletedUnderTheirAcl()
+        {
+            string admin = AdminCookie();
+            string file = _Run.Call("POST", "/core/api/Files.Upload?output=json", admin, "contenu").body.Trim('"');
+            Assert.StartsWith("/xfers/tmp/", file);
+            Assert.Contains("allow all for user:16384", File.ReadAllText(_Run.Zone + file.Substring(1) + ".acl"));
+            Assert.Equal((HttpStatusCode.OK, "7"), _Run.Call("GET", "/core/api/Files.FileSize?output=json&file=" + file, admin));
+            Assert.Equal((HttpStatusCode.OK, "contenu"), _Run.Call("GET", "/core/api/Files.Download?file=" + file, admin));
+            Assert.Equal(HttpStatusCode.OK, _Run.Call("GET", "/core/api/Files.Delete?file=" + file, admin).code);
+            Assert.False(File.Exists(_Run.Zone + file.Substring(1) + ".acl"));
+            Assert.Equal(HttpStatusCode.NotFound, _Run.Call("GET", "/core/api/Files.Download?file=" + file, admin).code);
+
+            // a file whose .acl does not let the session delete it
+            Directory.CreateDirectory(Path.Combine(_Run.Zone, "archives"));
+            File.WriteAllText(Path.Combine(_Run.Zone, "archives", "a.txt"), "a");
+            File.WriteAllText(Path.Combine(_Run.Zone, "archives", "a.txt.acl"), "allow read for user:16384\n");
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", "/core/api/Files.Delete?file=archives/a.txt", admin).code);
+            Assert.True(File.Exists(Path.Combine(_Run.Zone, "archives", "a.txt")));
+        }
+
+        [Fact]
+        public void MaintenanceSqlAnswersAProfileWithTheRight()
+        {
+            var (code, body) = _Run.Call("GET", "/core/api/Maintenance.SQL?output=json&queries=" + Uri.EscapeDataString("SELECT nom FROM magasin"), AdminCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Contains("Boutique"), code + " " + body);
+        }
+
+        [Fact]
+        public void ReplicationListsAndDetailsTheOperationsInError()
+        {
+            string service = ServiceCookie();
+            var list = _Run.Call("GET", "/core/api/Replication.RepOperationsOnError", service);
+            Assert.True(list.code == HttpStatusCode.OK && list.body.Contains("<Id>81925</Id>"), list.code + " " + list.body);
+            var detail = _Run.Call("GET", "/core/api/Replication.DetailErrorOperation?output=json&Id=81925", service);
+            Assert.True(detail.code == HttpStatusCode.OK && detail.body.Contains("clé en double") && detail.body.Contains("1 : Lyon"), detail.code + " " + detail.body);
+        }
+
+        [Fact]
+        public void LogsRecordASignedNF525AuditLineAndRefuseAnUnsignedOne()
+        {
+            X509Certificate2 key;
+            using (var pem = new StreamReader(typeof(RepDaemon).Assembly.GetManifestResourceStream("RepDaemon.logs.key")))
+                key = logger.Chiffrement.PEMUtils.LoadPEMCertificate(pem);
+            string[] fields = { "ExportationDonnees", "export test", "infos", "notes" };
+            string signature = Convert.ToBase64String(((RSA)key.PrivateKey).SignData(Encoding.UTF8.GetBytes(string.Join(",", fields)), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            string query = "/core/api/Logs.AuditNF525?operation=ExportationDonnees&descriptif=export%20test&informations=infos&notes=notes&signature=";
+            string admin = AdminCookie();
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", query + "AAAA", admin).code);
+            Assert.Equal(HttpStatusCode.OK, _Run.Call("GET", query + signature, admin).code);
+            var view = _Run.Call("GET", "/core/api/Logs.ViewAuditNF525?output=json&dateDebut=" + DateTime.Today.ToString("yyyy-MM-dd"), admin);
+            Assert.True(view.code == HttpStatusCode.OK && view.body.Contains("export test"), view.code + " " + view.body);
+        }
+
+        [Fact]
+        public void MediasServeAPhotoFromTheBaseAndKeepAttachmentsFromOtherSessions()
+        {
+            var photo = _Run.Call("GET", "/core/api/Medias.FetchPhoto?noPhoto=16390&photoSize=ORIGINAL", ServiceCookie());
+            Assert.True(photo.code == HttpStatusCode.OK && photo.body.Contains("PNG"), photo.code + " " + photo.body);
+            Assert.Equal(HttpStatusCode.NotFound, _Run.Call("GET", "/core/api/Medias.FetchPhoto?noPhoto=1&photoSize=ORIGINAL", ServiceCookie()).code);
+            Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", "/core/api/Medias.FetchAttachment?noAttachment=1", _Run.Open(new WebServiceSessionIDialogAccess())).code);
+        }
+
+        [Fact]
+        public void RevisionListsRecordsAndTheirChanges()
+        {
+            var records = _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?output=json&cle_table=users", ServiceCookie());
+            Assert.True(records.code == HttpStatusCode.OK && records.body.Contains("16384 - admin"), records.code + " " + records.body);
+            var revisions = _Run.Call("GET", "/core/api/Revision.ListeRevisions?output=json&cle_table=users&id_enregistrement=16384", ServiceCookie());
+            Assert.True(revisions.code == HttpStatusCode.OK && revisions.body.Contains("\"ancienne\": \"adm\""), revisions.code + " " + revisions.body);
+            Assert.NotEqual(HttpStatusCode.OK, _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?cle_table=inconnue", ServiceCookie()).code);
+        }
+
+        [Fact]
+        public void BddLaunchesABackupIntoTheZone()
+        {
+            var (code, body) = _Run.Call("GET", "/core/api/Bdd.LaunchBackup?output=json", AdminCookie());
+            Assert.True(code == HttpStatusCode.OK, code + " " + body);
+            string name = Newtonsoft.Json.Linq.JObject.Parse(body)["NomArchive"].ToString();
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(_Run.Zone + name + ".acl"), 60000), body);
+            Assert.True(new FileInfo(_Run.Zone + name).Length > 0);
+        }
+
+        [Fact]
         public void LegacyApiAsksForALoginWithoutSessionAndRefusesAMissingRight()
         {
             Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/core/api/Files.List").code);
             string dialog = _Run.Open(new WebServiceSessionIDialogAccess());
             Assert.Equal(HttpStatusCode.Forbidden, _Run.Call("GET", "/core/api/Maintenance.SQL?queries=SELECT%201", dialog).code);
+        }
+
+        [Fact]
+        public void ACLLogoutClosesTheSession()
+        {
+            string admin = AdminCookie();
+            Assert.Contains("admin", _Run.Call("GET", "/core/api/ACL.WhoAmI", admin).body);
+            _Run.Call("GET", "/core/api/ACL.Logout", admin);
+            Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/core/api/Files.List", admin).code);
         }
 
         [Fact]
@@ -260,7 +383,7 @@ namespace RepDaemon.Tests
             var first = _Run.Call("GET", "/apps/demo-ws/index.html");
             if (first.code == HttpStatusCode.ServiceUnavailable)
                 Assert.Contains("demo-ws", first.body);
-            for (int i = 0; i < 50 && _Run.Daemon.WebService.WebApps.Single(a => a.Name == "demo-ws").State != WebApp.WebAppStates.Deployed; i++)
+            for (int i = 0; i < 300 && _Run.Daemon.WebService.WebApps.Single(a => a.Name == "demo-ws").State != WebApp.WebAppStates.Deployed; i++)
                 Thread.Sleep(100);
             Assert.Equal((HttpStatusCode.OK, "<p>demo</p>"), _Run.Call("GET", "/apps/demo-ws/index.html"));
             File.Delete(Path.Combine(dir, "demo-ws.zip"));

@@ -756,7 +756,7 @@ namespace RepDaemon
                         while (SqlDataResult.DataReader.Read())
                         {
                             string SQLString = SqlDataResult.DataReader.GetString(0);
-                            if (SQLString.Length > 0)
+                            if (!string.IsNullOrEmpty(SQLString))
                             {
                                 using (StringReader SR = new StringReader(SQLString))
                                 {
