@@ -1,4 +1,4 @@
-using norteRo.Metier.BaseSetup.MetierClassification;
+using static norteRo.Metier.BaseSetup.MetierClassification;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

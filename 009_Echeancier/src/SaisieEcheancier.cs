@@ -1438,12 +1438,9 @@ namespace Echeancier
 				// Si pas de modifs particulières, instr == null
 				if(instr == null) return;
 
-				RepMessage Reponse = LienSGBDM.SGBDM.SendToReplicateur(Source, instr);
-
-				// Any answer other than ready is thrown, so TraitmentComplete receives an Error
+				// A refused operation is thrown, so TraitmentComplete receives an Error
 				// and the form stays open for another try.
-				if(Reponse.AnswerCode != RepMessage.EAnswerCode.AnswerReplicateurIsReady)
-					throw new RepException(Reponse);
+				using(var contexte = new LienSGBDM.ContexteFrontEnd(Source)) contexte.SendToReplicateur(instr);
 			}
 
 			void TraitmentEcheancier_TraitmentComplete(Traitment Source, Exception Error, ref bool ExceptionHandled)

@@ -20,6 +20,11 @@ namespace PlugIns
             [TypeParamConvertorAttribute("Client", "membre", new string[] { "{b8b91ec6-eebd-4601-833f-88c88be8daa0}" }, "SelectionUniversel", "SelectionUniversel.SelectionAction.ClientAction")]
             [Description("Travaux sur liste de clients")]
             ListClient,
+
+            /// <summary>
+            /// A list given as a filter component, not as an entry of the list menus.
+            /// </summary>
+            TP_DATATABLE,
         };
 
         public class TypeParamConvertorAttribute : Attribute

@@ -2,7 +2,6 @@
 
 using AvForm;
 using AvControl;
-using AvForm.FormFlottante;
 using Browse;
 using DesignProgress;
 using Listes;
@@ -27,7 +26,6 @@ using System.Windows.Forms;
 using Templates;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
-using TemplateRecord;
 using MelnoBex;
 using WebView;
 
@@ -205,7 +203,7 @@ namespace IMailer
             {
                 if ((int)browseListMsg.GetCustomData(li, 0) == 0)
                 {
-                    if ((int)browseListMsg.GetCustomData(li, 1) == 0)
+                    if (Convert.ToInt32(browseListMsg.GetCustomData(li, 1)) == 0)
                         li.data[1].Apparence = _IndexStyleMargeBold;
                     else
                         li.data[1].Apparence = _IndexStyleMargeBoldPJ;
@@ -214,7 +212,7 @@ namespace IMailer
                 }
                 else
                 {
-                    if ((int)browseListMsg.GetCustomData(li, 1) == 0)
+                    if (Convert.ToInt32(browseListMsg.GetCustomData(li, 1)) == 0)
                         li.data[1].Apparence = _IndexStyleMarge;
                     else
                         li.data[1].Apparence = _IndexStyleMargePJ;
@@ -513,7 +511,7 @@ namespace IMailer
             for (int i = 2; i < Item.data.Length; i++)
                 Item.data[i].Apparence = _IndexStyleMarge;
             tchangeStyle = false;
-            if ((int)browseListMsg.GetCustomData(browseListMsg.SelectedItem, 1) != 0)
+            if (Convert.ToInt32(browseListMsg.GetCustomData(browseListMsg.SelectedItem, 1)) != 0)
                 tchangeStyle = true;
             if (tchangeStyle)
                 Item.data[1].Apparence = _IndexStyleMargePJ;
@@ -712,7 +710,7 @@ namespace IMailer
         {
             foreach (BListViewItem li in e.Items)
             {
-                switch (((object[])li.data[browseColumnHeaderPrio.Index].donnee)[0].ToString())
+                switch (((object[])li.data[browseColumnHeaderPrio.Index].Donnees)[0].ToString())
                 {
                     case "0":
                         li.data[browseColumnHeaderPrio.Index].Apparence = _IndexStylePrioLow;

@@ -11,7 +11,7 @@ namespace RepCommon
 	/// <summary>
 	/// Mise en forme des valeurs pour le texte SQL, et création des connexions.
 	/// </summary>
-	public static class StringSQL
+	public static partial class StringSQL
 	{
 		/// <summary>
 		/// Type de serveur de bases de données
@@ -150,6 +150,14 @@ namespace RepCommon
 		public static string EncodeSlash(this string Value)
 		{
 			return Value?.Replace("\\", "\\\\");
+		}
+
+		/// <summary>
+		/// Undoes EncodeSlash: "a\\b" gives "a\b".
+		/// </summary>
+		public static string DecoSlash(this string Value)
+		{
+			return Value?.Replace("\\\\", "\\");
 		}
 
 		/// <summary>

@@ -296,7 +296,7 @@ namespace SelectionUniversel
         /// upper-cased, then the four level labels. Each value is cast to string, so changing Champ
         /// means changing this method too.
         /// </summary>
-        private string _Transform(ParamsControl.IParamsValues UserParams, IDonneeTransform IDonneeTransform, object[] Reader)
+        private string _Transform(IParamsValues UserParams, IDonneeTransform IDonneeTransform, object[] Reader)
         {
             // Styles
             return TemplateObjet.API.FormatString.SansChaineVide(new string[] { ((string)Reader[0]).ToUpper(),

@@ -11,7 +11,7 @@ namespace AvForm
     /// back where the user left it and tells its derived windows when its saved settings are read
     /// and about to be written.
     /// </summary>
-    public class VForm : ThemeForm
+    public partial class VForm : ThemeForm
     {
         /// <summary>
         /// Tooltips of the window's controls.

@@ -17,7 +17,7 @@ namespace Listes
     /// </summary>
     [ToolboxItem(false)]
     [DesignTimeVisible(false)]
-    public class BColumnHeader : Component, IDonneeTransform
+    public partial class BColumnHeader : Component, IDonneeTransform
     {
         private bool _NonVisible;
         private bool _Cache;

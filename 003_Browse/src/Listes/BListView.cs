@@ -16,7 +16,7 @@ namespace Listes
     /// deletes rows through the buttons given to BCreer, BModifier and BSupprimer (or Insert,
     /// Enter and Delete), which raise EventCreation, EventModification and EventSuppression.
     /// </summary>
-    public class BListView : Control
+    public partial class BListView : Control
     {
         public delegate void PSelectedIndexChanged(object sender, EventArgs e);
 
@@ -50,7 +50,7 @@ namespace Listes
             Items = new BListViewItemCollection(this);
             // Styles 0 and 1 are the row's own look and the disabled look; a host's styles start
             // at 2.
-            StyleCase = new List<BStyle> { new BStyle(), new BStyle { ForeColor = SystemColors.GrayText } };
+            StyleCase = new BStyleCollection { new BStyle(), new BStyle { ForeColor = SystemColors.GrayText } };
             BackColor = SystemColors.Window;
             _Scroll.Dock = DockStyle.Right;
             _Scroll.Visible = false;
@@ -73,7 +73,7 @@ namespace Listes
         /// </summary>
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public List<BStyle> StyleCase { get; private set; }
+        public BStyleCollection StyleCase { get; private set; }
 
         #endregion
 

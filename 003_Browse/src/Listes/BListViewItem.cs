@@ -4,7 +4,7 @@ namespace Listes
     /// Ligne d'une liste : one cell a column, in the order of the list's Columns, and the
     /// reference of the row it stands for.
     /// </summary>
-    public class BListViewItem
+    public partial class BListViewItem
     {
         /// <summary>
         /// The cells, one a column, then one more for the host (data[Columns.Count]).

@@ -7,7 +7,7 @@ namespace Listes
     /// StyleCase: colours, font and an image drawn at the left of the cell. Empty colours and a
     /// null font keep the row's own.
     /// </summary>
-    public class BStyle
+    public partial class BStyle
     {
         public Color BackColor = Color.Empty;
         public Color ForeColor = Color.Empty;

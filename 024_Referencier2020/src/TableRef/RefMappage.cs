@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using AvControls;
 using TemplateObjet;
 using LoadResources;
 using Browse;
@@ -8,7 +7,6 @@ using Listes;
 using norteRo.Metier.Import;
 using IOLicence;
 using Filters;
-using Logger;
 using Parametre;
 using AvTextBox;
 
@@ -35,16 +33,17 @@ namespace Referencier2020.TableRef
             // is skipped.
             if (Parametre.Params.DesignMode)
                 return;
-            base.UpdateIU(UserConfort);
             // This must run before the SQL lines below, because they read TypeMapping.
             SetHandledCategorySpecifics();
             // The enum name is used both as the table name and as the column suffix. For example,
             // MARQUE joins "MARQUE AS c ON (r.no_MARQUE = c.no_MARQUE)".
-            this.browse.SqlAddTable = string.Format("ref_mapping AS r LEFT JOIN param_referencier AS pr ON(r.no_param_referencier = pr.no_param_referencier) LEFT JOIN fournisseur AS f ON(f.no_fournisseur = pr.no_fournisseur) LEFT JOIN {0} AS c ON(r.no_{0} = c.no_{0})", this.TypeMapping.ToString());
+            this.browse.SqlAddTable = string.Format("ref_mapping AS r LEFT JOIN param_referencier AS pr ON(r.no_param_referencier = pr.no_param_referencier) LEFT JOIN fournisseur AS f ON(f.no_fournisseur = pr.no_fournisseur) LEFT JOIN {0} AS c ON(r.no_lien = c.no_{0})", this.TypeMapping.ToString());
             this.browse.SqlChampDeReference = "no_ref_mapping";
             this.bChamp.ChampSQL = "code_mapping";
             // Limits the rows to the current mapping kind, using the enum's integer value.
-            this.browse.SqlAddWhere = string.Format("r.typemapping = {0}", (int)this.TypeMapping);
+            this.browse.SqlAddWhere = string.Format("r.typemapping = {0}", (int)this.TypeMapping) + (this._No_Param_Referencier != "" ? string.Format(" AND r.no_param_referencier = '{0}'", this._No_Param_Referencier.Replace("'", "''")) : "");
+            // The list is read once its query is set.
+            base.UpdateIU(UserConfort);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using AvControls;
 using TemplateObjet;
 using LoadResources;
 using Browse;
@@ -8,7 +7,6 @@ using Listes;
 using norteRo.Metier.Import;
 using IOLicence;
 using Filters;
-using Logger;
 using Parametre;
 using AvTextBox;
 

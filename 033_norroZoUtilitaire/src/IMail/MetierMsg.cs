@@ -14,7 +14,7 @@ namespace norroZo.IMail
     /// the Append* calls (or given as MessageBody), profiles as recipients, attachments; Send
     /// writes it (see UMessage) in each recipient's TargetDirectory.
     /// </summary>
-    public class MetierMsg
+    public partial class MetierMsg
     {
         public const string DirectoryINBOX = "INBOX";
         public const string DirectorySENT = "SENT";

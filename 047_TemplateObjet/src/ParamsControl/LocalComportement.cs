@@ -130,6 +130,12 @@ namespace TemplateObjet.ParamsControl
         public bool GenerationRefCode { get { return ParamsValues != null && ParamsValues.GetBool("ParamsGenerationRefCode"); } }
 
         /// <summary>
+        /// Lists of models are read beforehand so that the pickers can step through them
+        /// (ParamsPreChargementListe).
+        /// </summary>
+        public bool PreChargementListe { get { return ParamsValues != null && ParamsValues.GetBool("ParamsPreChargementListe"); } }
+
+        /// <summary>
         /// Options de la vente
         /// </summary>
         public OptionVente OptionVente { get { return new OptionVente(ParamsValues); } }
@@ -145,6 +151,11 @@ namespace TemplateObjet.ParamsControl
         /// </summary>
         public string PaysDefaut { get { return Text("ParamsPaysDefaut"); } }
         public string MonnaieDefaut { get { return Text("ParamsMonnaieDefaut"); } }
+
+        /// <summary>
+        /// Web site given by default (ParamsNoWebsiteDefaut), as its number; "" for none.
+        /// </summary>
+        public string NoWebsiteDefaut { get { return Text("ParamsNoWebsiteDefaut"); } }
 
         /// <summary>
         /// Largest side, in pixels, of a photo inserted in a slideshow

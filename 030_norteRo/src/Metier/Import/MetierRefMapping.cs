@@ -54,9 +54,43 @@ namespace norteRo.Metier.Import
             return new[] { _RefMapping };
         }
 
+        /// <summary>
+        /// Erreurs de CheckData: an empty supplier code, a code already given to another link of
+        /// the same kind in the same setting, no setting, no reference of the base.
+        /// </summary>
+        public enum CheckDataEnError
+        {
+            CodeVide = 1,
+            CodeDejaExistant = 2,
+            LienReferencierNull = 3,
+            LienTableauReferenceNull = 4,
+        }
+
+        /// <summary>
+        /// La correspondance de ce numéro; an unknown number leaves it in creation.
+        /// </summary>
+        public static MetierRefMapping LoadFromRefMapping(ContexteMetier Contexte, string No_RefMapping)
+        {
+            var mapping = new MetierRefMapping(default(TypeRefMapping));
+            long no;
+            if (long.TryParse(No_RefMapping, out no))
+                mapping.Load(Contexte, no);
+            return mapping;
+        }
+
         public override List<int> ListCheckData(ContexteMetier ContexteMetier)
         {
-            return new List<int>();
+            var erreurs = new List<int>();
+            if (CodeMapping == "")
+                erreurs.Add((int)CheckDataEnError.CodeVide);
+            else if (ContexteMetier.SqlList<long>("SELECT no_ref_mapping FROM ref_mapping WHERE quarantaine = 0 AND typemapping = {0} AND no_param_referencier = {1} AND code_mapping = {2} AND no_ref_mapping <> {3}",
+                         Convert.ToInt32(_RefMapping["typemapping"]), NoParamReferencier, CodeMapping, Convert.ToInt64(_RefMapping["no_ref_mapping"] ?? 0L)).Count > 0)
+                erreurs.Add((int)CheckDataEnError.CodeDejaExistant);
+            if (_RefMapping["no_param_referencier"] == null)
+                erreurs.Add((int)CheckDataEnError.LienReferencierNull);
+            if (_RefMapping["no_lien"] == null)
+                erreurs.Add((int)CheckDataEnError.LienTableauReferenceNull);
+            return erreurs;
         }
 
         public long NoParamReferencier

@@ -5,7 +5,7 @@ namespace RepGestionBase.Utilitaire.IMessage
     /// <summary>
     /// Pièce jointe d'un message interne, read when it is made.
     /// </summary>
-    public class MetierMsgAttachement : UMessageAttachment
+    public partial class MetierMsgAttachement : UMessageAttachment
     {
         /// <summary>
         /// Pièce jointe du contenu d'un fichier, sous ce nom ; with Delete the file is deleted once read.

@@ -1,0 +1,28 @@
+using norteRo.Metier.Import;
+using piu_Referencier2020.Common;
+using piu_Referencier2020.Utilitaire;
+using TemplateObjet.ParamsControl;
+
+namespace piu_Referencier2020.Importateur
+{
+    /// <summary>
+    /// Importation des catégories 1 d'un fournisseur.
+    /// </summary>
+    public class ICategorie1 : ExtracteurReference
+    {
+        public ICategorie1(IEClient Client, IParamsValues UserParams, OptionImp OptionImp, string NoReferencier)
+            : base(Client, UserParams, OptionImp, NoReferencier)
+        {
+        }
+
+        public override TImp TypeImport
+        {
+            get { return TImp.CAT_1; }
+        }
+
+        protected override MetierRefMapping.TypeRefMapping TypeMapping
+        {
+            get { return MetierRefMapping.TypeRefMapping.CATEGORIE1; }
+        }
+    }
+}
