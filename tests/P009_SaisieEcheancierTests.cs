@@ -18,7 +18,7 @@ namespace RepDaemon.Tests
 
         public P009_SaisieEcheancierTests(P009_EcheancierTests.Database db)
         {
-            _Pool = db.CreatePool(4);
+            _Pool = db.CreatePool(10);
             SGBDM.ListeConnexions = _Pool;
         }
 
@@ -80,7 +80,7 @@ namespace RepDaemon.Tests
 
         public P009_ListeEcheanciersTests(P009_EcheancierTests.Database db)
         {
-            _Pool = db.CreatePool(4);
+            _Pool = db.CreatePool(10);
             SGBDM.ListeConnexions = _Pool;
         }
 
