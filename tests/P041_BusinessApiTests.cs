@@ -50,12 +50,6 @@ namespace RepDaemon.Tests
             Execute("postgres", "CREATE DATABASE " + DbName);
             using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
                 Execute(DbName, reader.ReadToEnd());
-            // Beyond baseSOS.sql, what later upgrade steps add and the boot reads, made only when missing (P041_Business.sql adds after the boot what the business classes read).
-            if (typeof(RepDaemon).Assembly.GetType("RepDaemon.Utilitaires.MiseAJour.Formats.BDD_0_9") == null)
-            {
-                Execute(DbName, P041_CommandsTests.Service.Resource(typeof(BusinessBase).Assembly, "P041_Commands.sql").Split(new[] { "-- @@" }, StringSplitOptions.None)[0]);
-                Execute(DbName, P041_CommandsTests.Service.Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V1.V1_4.Trigger_IDetvte_1_4.sql"));
-            }
             // Before the boot: the service's store (the daemon reads its row) and the rows numbered 16384
             // the upgrade steps take as there (a store, a card type, a profile, empty categories and levels).
             Execute(DbName, @"INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '5');
@@ -88,7 +82,6 @@ namespace RepDaemon.Tests
             // The first pool connection boots the base; the steps put off to after the start are waited for.
             var conn = Daemon.SqlPool.GetConnection(tt);
             ((Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Join();
-            Scalar(P041_CommandsTests.Service.Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V12.V12_02.re_client_12_02.sql"));
             Scalar(P041_CommandsTests.Service.Resource(typeof(BusinessBase).Assembly, "P041_Business.sql"));
             Daemon.SqlPool.ReloadSchema(conn);
             Daemon.SqlPool.Delock(conn);
@@ -105,7 +98,7 @@ namespace RepDaemon.Tests
                 INSERT INTO libtaille (no_libtaille, libelle, ordre) VALUES (16396, 'S', 1), (32780, 'M', 2);
                 INSERT INTO code (no_code, code, type) VALUES (16397, '3000000000017', 0), (32781, '3000000000024', 0);
                 INSERT INTO critcode (no_critcode, no_critmod, no_libtaille, no_code) VALUES (16398, 16395, 16396, 16397), (32782, 16395, 32780, 32781);
-                INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, stock, pa, pva) VALUES
+                INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, std, pa, pva) VALUES
                     (16399, 16395, 16384, 16396, 5, 20, 49.90), (32783, 16395, 16384, 32780, 3, 20, 49.90), (49167, 16395, 32768, 16396, 0, 20, 49.90)");
         }
 
@@ -343,10 +336,10 @@ namespace RepDaemon.Tests
                 // The web site of store 1, the model published on it (its criterion in a season, a classification and the levels).
                 _Base.Scalar("INSERT INTO si_site (no_si_site, no_magasin, no_typecarte, caisse, config) VALUES (16405, 16384, 16384, 9, '{\"URL\":\"" + shop.Url + "\",\"APIKey\":\"KEY\",\"NoVendeur\":16391,\"NoReglementDefaut\":16392}');" +
                     "INSERT INTO saison (no_saison, libelle) VALUES (16407, 'hiver'); INSERT INTO classification (no_classification, libelle) VALUES (16408, 'pulls');" +
-                    "INSERT INTO groupe_taxe (no_groupe_taxe, libelle) VALUES (16409, 'tva'); INSERT INTO taxe (no_taxe, no_groupe_taxe, no_pays, libelle, ordre) VALUES (16410, 16409, 1949696, 'tva', 1);" +
+                    "INSERT INTO groupe_taxe (no_groupe_taxe, libelle, code_tva) VALUES (16409, 'tva', 1); INSERT INTO taxe (no_taxe, no_groupe_taxe, no_pays, ordre) VALUES (16410, 16409, 1949696, 1);" +
                     "INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, date_debut, date_fin, taux) VALUES (16411, 16410, '2000-01-01', '2100-01-01', 0.2);" +
                     "INSERT INTO marque (no_marque, libelle, nom) VALUES (16412, 'laine', 'laine');" +
-                    "UPDATE modele SET no_marque = 16412, no_groupe_taxe = 16409, no_classification = 16408, no_categorie1 = 16384, no_categorie2 = 16384, no_categorie3 = 16384, no_categorie4 = 16384 WHERE no_modele = 16394;" +
+                    "UPDATE modele SET no_marque = 16412, no_groupe_taxe = 16409, ecotaxeht = 0, no_classification = 16408, no_categorie1 = 16384, no_categorie2 = 16384, no_categorie3 = 16384, no_categorie4 = 16384 WHERE no_modele = 16394;" +
                     "UPDATE critmod SET no_saison = 16407, no_niveau1 = 16384, no_niveau2 = 16384, no_niveau3 = 16384, no_niveau4 = 16384 WHERE no_critmod = 16395;" +
                     "INSERT INTO si_critmod (no_si_critmod, no_si_site, no_critmod, published) VALUES (16406, 16405, 16395, 1)");
                 var (code, body) = _Base.Call("POST", "/core/api/Client.PutClient?CodeMagasin=1&output=json", _Base.ProfileCookie(), "{\"Nom\":\"Roux\",\"Prenom\":\"Marc\",\"Email\":\"marc@mode.test\"}");

@@ -55,7 +55,8 @@ namespace RepDaemon.Tests
                 // a salesman without rights.
                 Execute(DbName, "INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '5');"
                     + "INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
-                    + "INSERT INTO profil (no_profil, utilisateur, password, rights, no_magasin, flag) VALUES (16384, 'admin', 'secret', '', 1, 1), (2, 'vendeur', 'vente', '', 1, 0)");
+                    + "INSERT INTO profil (no_profil, utilisateur, password, rights, no_magasin, flag) VALUES (16384, 'admin', 'secret', '', 1, 1), (2, 'vendeur', 'vente', '', 1, 0);"
+                    + BootRows);
                 string[] sql = Resource(typeof(Service).Assembly, "P041_Commands.sql").Split(new[] { "-- @@" }, StringSplitOptions.None);
                 if (typeof(RepDaemon).Assembly.GetType("RepDaemon.Utilitaires.MiseAJour.Formats.BDD_0_9") == null)
                     Execute(DbName, sql[0]);
@@ -88,6 +89,14 @@ namespace RepDaemon.Tests
                 Daemon.SqlPool.ReloadSchema(conn);
                 Daemon.SqlPool.Delock(conn);
             }
+
+            /// <summary>
+            /// The first rows of an installed base that the upgrade steps of a master take for
+            /// granted (currency, store and card type 16384, the empty categories and levels).
+            /// </summary>
+            public static readonly string BootRows = "INSERT INTO monnaies (no_monnaies, nom, symbole, code_int) VALUES (16384, 'Euro', 'EUR', 'EUR');"
+                + "INSERT INTO magasin (no_magasin, code_magasin) VALUES (16384, 16384); INSERT INTO typecarte (no_typecarte) VALUES (16384);"
+                + string.Concat(new[] { "categorie1", "categorie2", "categorie3", "categorie4", "niveau1", "niveau2", "niveau3", "niveau4" }.Select(t => "INSERT INTO " + t + " (no_" + t + ", libelle) VALUES (16384, '');"));
 
             IVNWQuery[] Array(string field)
             {

@@ -129,7 +129,7 @@ namespace RepDaemon.Tests
             {
                 P041_CommandsTests.Service.Execute(db, P041_CommandsTests.Service.Resource(typeof(RepGestionSQL.SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
                 P041_CommandsTests.Service.Execute(db, "INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '9'), ('Tag', 'base-test'); INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
-                    + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin) VALUES (16384, 'admin', 'secret', 1);" + sql[0] + sql[1]
+                    + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin) VALUES (16384, 'admin', 'secret', 1);" + P041_CommandsTests.Service.BootRows
                     + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin) VALUES (16389, '127.0.0.1', " + _Service.Port + ", NULL, 1), (16393, '127.0.0.1', " + port + ", 16389, 1)");
                 Directory.CreateDirectory(zone);
                 var config = new RepClient.RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)port, ZonePath = zone, LicencePath = zone, IsMasterRep = false, MasterAddresses = "127.0.0.1:" + _Service.Port, SQLServerURL = P041_CommandsTests.Service.Url(db), SQLServerROURL = P041_CommandsTests.Service.Url(db) };
@@ -147,7 +147,11 @@ namespace RepDaemon.Tests
                 child.InitPersistentData();
                 var tt = new TemplateObjet.ProgressTraitment();
                 child.SqlPool.CloseConnections(tt);
-                child.SqlPool.Delock(child.SqlPool.GetConnection(tt));
+                var booted = child.SqlPool.GetConnection(tt);
+                // the rows its own boot wrote stay here, as on a child whose base came from its master
+                P041_CommandsTests.Service.Execute(db, sql[0] + sql[1] + "DELETE FROM operations;");
+                child.SqlPool.ReloadSchema(booted);
+                child.SqlPool.Delock(booted);
 
                 // the master's certificate, as its start loads it from its zone; the child accepts
                 // its parent's certificate on first sight

@@ -252,13 +252,13 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheArchiveOfAChildHoldsOnlyTheStockOfItsStores()
         {
-            // The tables the slicing names that later upgrade steps make.
-            var tables = new[] { "groupe_magasins", "si_site", "paramchautomagasin", "cartemagasin", "magasinphoto", "priomagasin", "rev_entite", "si_magasin", "si_entcdecli", "mailingmembre",
-                "re_client", "si_ligcdecli", "si_detcdecli", "si_colis", "si_colisdet", "si_modreg", "ligvtecdecli", "si_lienvte", "si_entcde_adr_liv", "piece_jointe_data" };
+            // The tables the slicing names that the upgrade steps do not make.
+            var tables = new[] { "paramchautomagasin", "magasinphoto", "si_magasin", "si_entcde_adr_liv" };
             string filtered = new RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
             _Service.Scalar(string.Join(";", tables.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY)"))
                 + ";CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER)"
                 + ";INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (2, 2, 'Outlet'); INSERT INTO stock VALUES (101, 1, 11), (102, 2, 22)"
+                + ";INSERT INTO groupe_magasins (no_groupe_magasins, libelle) VALUES (41, 'Boutique'), (42, 'Outlet')"
                 + ";INSERT INTO magasin_groupe (no_magasin_groupe, no_groupe_magasins, no_magasin) VALUES (51, 41, 1), (52, 42, 2)"
                 + ";INSERT INTO rep_replicateur (no_rep_replicateur, no_replicateur_maitre, no_magasin, repconf, no_groupe_magasins, no_groupe_magasins_cli) VALUES (32773, 16389, 1, '"
                 + filtered + "', 41, 41), (49157, 16389, 2, '" + filtered + "', 42, 42)");

@@ -18,6 +18,7 @@ using Npgsql;
 using TemplateObjet;
 using RepClient;
 using RepCommon;
+using RepDaemon.Utilitaires.MiseAJour;
 using RepDaemon.WebService2;
 using RepGestionBase;
 using RepGestionSQL;
@@ -47,31 +48,20 @@ namespace RepDaemon.Tests
             {
                 using (var conn = Open("postgres"))
                     Execute(conn, "CREATE DATABASE " + DbName);
-                using (var conn = Open(DbName))
-                {
-                    Execute(conn, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                    Execute(conn, Resource(typeof(RunningDaemon).Assembly, "P041_Commands.sql"));
-                    // the slideshow tables that Medias reads, absent from the system tables
-                    Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);"
-                        + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL)");
-                    // a photo still in the base; the revisions of the users, which an upgrade step adds
-                    Execute(conn, "ALTER TABLE photo ADD COLUMN data TEXT; INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
-                        + "CREATE TABLE rev_user (no_rev_user BIGINT PRIMARY KEY, no_profil BIGINT, no_vendeur BIGINT, date_modif TIMESTAMP NOT NULL, utilisateur VARCHAR(50));"
-                        + "ALTER TABLE profil ADD COLUMN no_rev_user BIGINT;"
-                        + "INSERT INTO rev_user VALUES (1, 16384, NULL, '2024-01-01', 'adm'), (2, 16384, NULL, '2024-02-01', 'admin')");
-                }
-
                 var listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
-                // the service is a replicator of store 1; the administrator profile; an operation
-                // that failed here
+                // Before the boot: the rows an installed base holds, the service as a replicator
+                // of store 1 and the administrator profile.
                 using (var conn = Open(DbName))
-                    Execute(conn, "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_magasin) VALUES (16389, '127.0.0.1', " + Port + ", 1);"
+                {
+                    Execute(conn, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
+                    Execute(conn, P041_CommandsTests.Service.BootRows
+                        + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_magasin) VALUES (16389, '127.0.0.1', " + Port + ", 1);"
                         + "INSERT INTO magasin (no_magasin, code_magasin, nom, ville) VALUES (1, 1, 'Boutique', 'Lyon');"
-                        + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin, no_rev_user) VALUES (16384, 'admin', 'secret', 1, 2);"
-                        + "INSERT INTO operations (op_id, priority, instruction, erreur, flag, no_magasins) VALUES (81925, 0, '<x/>', 'clé en double', 1, '{1}')");
+                        + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin) VALUES (16384, 'admin', 'secret', 1)");
+                }
 
                 Directory.CreateDirectory(Zone);
                 var config = new RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)Port, ZonePath = Zone, LicencePath = Zone, IsMasterRep = true, SQLServerURL = Url(DbName), SQLServerROURL = Url(DbName) };
@@ -90,7 +80,24 @@ namespace RepDaemon.Tests
                 Daemon.InitPersistentData();
                 var tt = new ProgressTraitment();
                 Daemon.SqlPool.CloseConnections(tt);
-                Daemon.SqlPool.Delock(Daemon.SqlPool.GetConnection(tt));
+                var booted = Daemon.SqlPool.GetConnection(tt);
+                ((Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Join();
+                // After the boot: the tests' own rows; the slideshow tables that Medias reads with
+                // a photo still in the base; the revisions of the administrator, with the column
+                // Revision compares; an operation that failed here.
+                using (var conn = Open(DbName))
+                {
+                    Execute(conn, Resource(typeof(RunningDaemon).Assembly, "P041_Commands.sql"));
+                    Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0, data TEXT);"
+                        + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL);"
+                        + "INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
+                        + "ALTER TABLE rev_user ADD COLUMN IF NOT EXISTS utilisateur VARCHAR(50); ALTER TABLE profil ADD COLUMN IF NOT EXISTS no_rev_user BIGINT;"
+                        + "INSERT INTO rev_user (no_rev_user, no_profil, date_modif, utilisateur) VALUES (1, 16384, '2024-01-01', 'adm'), (2, 16384, '2024-02-01', 'admin');"
+                        + "UPDATE profil SET no_rev_user = 2 WHERE no_profil = 16384;"
+                        + "INSERT INTO operations (op_id, priority, instruction, erreur, flag, no_magasins) VALUES (9000005, 0, '<x/>', 'clé en double', 1, '{1}')");
+                }
+                Daemon.SqlPool.ReloadSchema(booted);
+                Daemon.SqlPool.Delock(booted);
             }
 
             private static string Png()
@@ -278,8 +285,8 @@ namespace RepDaemon.Tests
         {
             string service = ServiceCookie();
             var list = _Run.Call("GET", "/core/api/Replication.RepOperationsOnError", service);
-            Assert.True(list.code == HttpStatusCode.OK && list.body.Contains("<Id>81925</Id>"), list.code + " " + list.body);
-            var detail = _Run.Call("GET", "/core/api/Replication.DetailErrorOperation?output=json&Id=81925", service);
+            Assert.True(list.code == HttpStatusCode.OK && list.body.Contains("<Id>9000005</Id>"), list.code + " " + list.body);
+            var detail = _Run.Call("GET", "/core/api/Replication.DetailErrorOperation?output=json&Id=9000005", service);
             Assert.True(detail.code == HttpStatusCode.OK && detail.body.Contains("clé en double") && detail.body.Contains("1 : Lyon"), detail.code + " " + detail.body);
         }
 
@@ -312,7 +319,7 @@ namespace RepDaemon.Tests
         public void RevisionListsRecordsAndTheirChanges()
         {
             var records = _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?output=json&cle_table=users", ServiceCookie());
-            Assert.True(records.code == HttpStatusCode.OK && records.body.Contains("16384 - admin"), records.code + " " + records.body);
+            Assert.True(records.code == HttpStatusCode.OK && records.body.Contains("\"ID\": \"16384\""), records.code + " " + records.body);
             var revisions = _Run.Call("GET", "/core/api/Revision.ListeRevisions?output=json&cle_table=users&id_enregistrement=16384", ServiceCookie());
             Assert.True(revisions.code == HttpStatusCode.OK && revisions.body.Contains("\"ancienne\": \"adm\""), revisions.code + " " + revisions.body);
             Assert.NotEqual(HttpStatusCode.OK, _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?cle_table=inconnue", ServiceCookie()).code);

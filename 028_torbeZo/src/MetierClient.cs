@@ -456,7 +456,7 @@ namespace torbeZo
                 $"COALESCE (NULLIF((SELECT crit3 FROM membre WHERE no_membre = {no_membreConserver}), 0), crit3), " + // 23
                 $"COALESCE (NULLIF((SELECT motdepasse FROM membre WHERE no_membre = {no_membreConserver}), ''), motdepasse), " + // 24
                 $"motdepasse, " + // 25
-                $"(SELECT comptedepart FROM membre WHERE no_membre = {no_membreAFusionner}), " + // 26
+                $"COALESCE((SELECT comptedepart FROM membre WHERE no_membre = {no_membreAFusionner}), 0), " + // 26
                 $"COALESCE (NULLIF((SELECT tva_intra FROM membre WHERE no_membre = {no_membreConserver}), ''),tva_intra), " + // 27
                 $"COALESCE (NULLIF((SELECT code_naf FROM membre WHERE no_membre = {no_membreConserver}), ''),code_naf), " + // 28
                 $"COALESCE (NULLIF((SELECT raisonsociale FROM membre WHERE no_membre = {no_membreConserver}), ''),raisonsociale), " + // 29

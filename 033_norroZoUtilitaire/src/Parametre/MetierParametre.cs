@@ -34,12 +34,12 @@ namespace norroZo.Parametre
         /// <summary>
         /// Valeurs des tables plus précises que celle écrite (store-profile over profile)
         /// </summary>
-        private readonly Dictionary<string, string> _Dessus = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> _Dessus = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Valeurs des tables moins précises (store, base), the first one holding a key giving it
         /// </summary>
-        private readonly Dictionary<string, string> _Dessous = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> _Dessous = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         private ParamsSet _Set;
         private IOLicence.IOLicence _Licence;
@@ -205,7 +205,7 @@ namespace norroZo.Parametre
         {
             foreach (TClassTable ligne in _Params)
             {
-                if ((string)ligne["params_key"] == Params_Key)
+                if (string.Equals((string)ligne["params_key"], Params_Key, StringComparison.OrdinalIgnoreCase))
                 {
                     return ligne;
                 }

@@ -454,7 +454,8 @@ CREATE TABLE ligvte (
 	libelle VARCHAR(50) NOT NULL DEFAULT '',
 	n_debit BIGINT NOT NULL DEFAULT 0,
 	no_membre BIGINT,
-	no_vendeur BIGINT
+	no_vendeur BIGINT,
+	flag INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE detvte (
@@ -471,6 +472,7 @@ CREATE TABLE detvte (
 	pamp NUMERIC(16,4) NOT NULL DEFAULT 0,
 	maj INTEGER NOT NULL DEFAULT 0,
 	statuvte toption NOT NULL DEFAULT 0,
+	flag INTEGER NOT NULL DEFAULT 0,
 	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 

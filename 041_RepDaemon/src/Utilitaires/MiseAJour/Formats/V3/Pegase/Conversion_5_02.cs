@@ -464,6 +464,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             {
                 GestionMiseAJour.PrepareACLForUpdate(f);
             }
+            // The zone has no next-update folder until an update is staged there.
+            if (Directory.Exists(_RepDaemon.Config.ZonePath + "next-update"))
             foreach (var f in Directory.GetFiles(_RepDaemon.Config.ZonePath + "next-update", "polaris_5*.zip"))
             {
                 GestionMiseAJour.PrepareACLForUpdate(f);

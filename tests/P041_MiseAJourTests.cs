@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using IOLicence;
+using NetworkLayer.Utilitaires;
+using Npgsql;
+using RepClient;
+using RepCommon;
+using RepDaemon.Utilitaires.MiseAJour;
+using RepGestionBase;
+using RepGestionSQL;
+using TemplateObjet;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// Database boot and schema upgrade (J9): the daemon's first pool connection over a base made
+    /// from the shipped baseSOS.sql runs every upgrade step, then the views, grants, indexes and
+    /// scheduled tasks; ConversionTable.ConversionBase is then called again as the boot calls it.
+    /// </summary>
+    public class P041_MiseAJourTests : IClassFixture<P041_MiseAJourTests.BootedBase>
+    {
+        /// <summary>
+        /// A base of its own holding what baseSOS.sql makes, the first rows of an installed base
+        /// and the row of the service (a master),
+        /// booted by a daemon in the state a loaded licence leaves it in (the licence check
+        /// refuses here). The upgrade steps that run in the background are waited for.
+        /// </summary>
+        public class BootedBase : IDisposable
+        {
+            public readonly string DbName = "repdaemon_maj_" + Guid.NewGuid().ToString("N");
+            public readonly string Zone = Path.Combine(Path.GetTempPath(), "maj-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            public readonly RepDaemon Daemon;
+
+            public BootedBase()
+            {
+                int port = FreePort();
+                Execute("postgres", "CREATE DATABASE " + DbName);
+                using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
+                    Execute(DbName, reader.ReadToEnd());
+                // The rows an installed base holds and the steps take for granted, the
+                // administrator, and the row of the service.
+                Execute(DbName, P041_CommandsTests.Service.BootRows + "INSERT INTO profil (no_profil, utilisateur) VALUES (16384, 'admin');"
+                    + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port) VALUES (16389, '127.0.0.1', " + port + ")");
+
+                Daemon = StartDaemon(DbName, Zone, port);
+                var tt = new ProgressTraitment();
+                Daemon.SqlPool.Delock(Daemon.SqlPool.GetConnection(tt));
+                WaitDelayedSteps();
+            }
+
+            public static int FreePort()
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+            }
+
+            /// <summary>
+            /// A master daemon over the base, in the state a loaded licence leaves it in; its first
+            /// pool connection boots the base.
+            /// </summary>
+            public static RepDaemon StartDaemon(string DbName, string Zone, int port)
+            {
+                Directory.CreateDirectory(Zone);
+                var config = new RepConfig { Active = true, HostName = "127.0.0.1", ListenAddress = "127.0.0.1", ListenPort = (ushort)port, ZonePath = Zone, LicencePath = Zone, IsMasterRep = true, SQLServerURL = Url(DbName), SQLServerROURL = Url(DbName) };
+                new RepConfigsCollection { RepServices = { config } }.SaveToHumanXmlFile(Zone + "repdconf.xml");
+                var daemon = new RepDaemon(Zone + "repdconf.xml", config);
+                daemon.SqlPool.DbURL = Url(DbName);
+                Assert.True(daemon.Start());
+                typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(daemon, new IOLicenceKeeper(daemon.Licence, 5));
+                typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(daemon, true);
+                daemon.LicenceAuthorized = true;
+                daemon.InitPersistentData();
+                daemon.SqlPool.CloseConnections(new ProgressTraitment());
+                return daemon;
+            }
+
+            /// <summary>Waits for the thread of the steps put off to after the start.</summary>
+            public void WaitDelayedSteps()
+            {
+                var thread = (Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                thread?.Join();
+            }
+
+            /// <summary>Runs the upgrade as the boot does, on a connection of the pool.</summary>
+            public bool Convert()
+            {
+                var tt = new ProgressTraitment();
+                DbConnection conn = Daemon.SqlPool.GetConnection(tt);
+                try
+                {
+                    return ConversionTable.ConversionBase(Daemon, tt, conn);
+                }
+                finally
+                {
+                    Daemon.SqlPool.Delock(conn);
+                    WaitDelayedSteps();
+                }
+            }
+
+            public static VNWURL Url(string database)
+            {
+                var url = new VNWURL();
+                url.Protocol = "postgres";
+                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
+                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
+                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
+                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
+                url.Path = database;
+                return url;
+            }
+
+            public static object Execute(string database, string sql)
+            {
+                using (var conn = StringSQL.CreateConnection(Url(database)))
+                {
+                    conn.Open();
+                    using (var command = new NpgsqlCommand(sql, conn))
+                        return command.ExecuteScalar();
+                }
+            }
+
+            public object Scalar(string sql)
+            {
+                return Execute(DbName, sql);
+            }
+
+            /// <summary>Version recorded for each table</summary>
+            public Dictionary<string, decimal> Versions()
+            {
+                var versions = new Dictionary<string, decimal>();
+                using (var conn = StringSQL.CreateConnection(Url(DbName)))
+                {
+                    conn.Open();
+                    using (var command = new NpgsqlCommand("SELECT nomtable, version FROM tableversion", conn))
+                    using (var reader = command.ExecuteReader())
+                        while (reader.Read())
+                            versions.Add(reader.GetString(0), reader.GetDecimal(1));
+                }
+                return versions;
+            }
+
+            public void Dispose()
+            {
+                Daemon.Stop();
+                NpgsqlConnection.ClearAllPools();
+                Execute("postgres", "DROP DATABASE IF EXISTS " + DbName + " WITH (FORCE)");
+                Directory.Delete(Zone, true);
+            }
+        }
+
+        private readonly BootedBase _Base;
+
+        public P041_MiseAJourTests(BootedBase Base)
+        {
+            _Base = Base;
+        }
+
+        /// <summary>
+        /// Last version of each table, as the upgrade steps of the start declare them (the steps put
+        /// off to after the start may stay behind: some wait until the base is old enough).
+        /// </summary>
+        private static Dictionary<string, decimal> LastVersions()
+        {
+            PropertyInfo table = typeof(ConversionTable).GetProperty("Table", BindingFlags.NonPublic | BindingFlags.Instance);
+            PropertyInfo version = typeof(ConversionTable).GetProperty("Version", BindingFlags.NonPublic | BindingFlags.Instance);
+            return typeof(ConversionTable).Assembly.GetTypes()
+                .Where(t => t.FullName.StartsWith("RepDaemon.Utilitaires.MiseAJour.Formats.") && typeof(ConversionTable).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => (ConversionTable)Activator.CreateInstance(t, true))
+                .Where(s => !s.DoDelayed())
+                .GroupBy(s => ((string)table.GetValue(s)).ToLower())
+                .ToDictionary(g => g.Key, g => g.Max(s => (decimal)version.GetValue(s)));
+        }
+
+        [Fact]
+        public void Boot_TakesTheBaseToTheLastVersion_ThenRunsOnlyWhatIsBehind()
+        {
+            // The boot has run every step: each table is recorded at its last version, and the two
+            // maintenance tasks of the service are scheduled.
+            Dictionary<string, decimal> expected = LastVersions();
+            Dictionary<string, decimal> recorded = _Base.Versions();
+            Assert.Empty(expected.Where(kv => !recorded.ContainsKey(kv.Key) || recorded[kv.Key] < kv.Value).Select(kv => kv.Key));
+            Assert.Equal(2L, _Base.Scalar("SELECT count(*) FROM crontab WHERE no_rep_replicateur = 16389 AND operation IN ('RepDaemon|RepDaemon.TachesCron.RepostOperations', 'RepDaemon|RepDaemon.TachesCron.BDDMaintenance')"));
+
+            // A second run does nothing.
+            Assert.False(_Base.Convert());
+            Assert.Equal(recorded, _Base.Versions());
+
+            // detcde's last step (DetCde_1_1, 1.1) adds detcde.qtegratuite; regech's (RegEch_2_0)
+            // adds regech.quarantaine. Both columns go, only detcde is put back one step: just
+            // that step runs.
+            _Base.Scalar("ALTER TABLE detcde DROP COLUMN qtegratuite; ALTER TABLE regech DROP COLUMN quarantaine; UPDATE tableversion SET version = 1.0 WHERE nomtable = 'detcde'");
+            Assert.True(_Base.Convert());
+            Assert.Equal(recorded, _Base.Versions());
+            Assert.Equal(1L, _Base.Scalar("SELECT count(*) FROM information_schema.columns WHERE table_name = 'detcde' AND column_name = 'qtegratuite'"));
+            Assert.Equal(0L, _Base.Scalar("SELECT count(*) FROM information_schema.columns WHERE table_name = 'regech' AND column_name = 'quarantaine'"));
+        }
+
+        [Fact]
+        public void FailingStep_StopsTheUpgradeAndKeepsItsVersion()
+        {
+            // operations as it was at 2.0204 (before typeop and erreur). Operations_2_03 (2.0304,
+            // the first step to run: operations goes first) runs its script in a transaction;
+            // without the column oa it fails, the upgrade throws and operations stays at 2.0204.
+            _Base.Scalar("ALTER TABLE operations DROP COLUMN typeop, DROP COLUMN erreur; ALTER TABLE operations RENAME COLUMN oa TO oa_old; UPDATE tableversion SET version = 2.0204 WHERE nomtable = 'operations'");
+            Assert.ThrowsAny<Exception>(() => _Base.Convert());
+            Assert.Equal(2.0204m, _Base.Versions()["operations"]);
+
+            // Put back, the base goes up to the current version.
+            _Base.Scalar("ALTER TABLE operations RENAME COLUMN oa_old TO oa");
+            Assert.True(_Base.Convert());
+            Assert.Equal(2.0401m, _Base.Versions()["operations"]);
+            Assert.Equal(2L, _Base.Scalar("SELECT count(*) FROM information_schema.columns WHERE table_name = 'operations' AND column_name IN ('typeop', 'erreur')"));
+        }
+
+        [Fact]
+        public void EmptyBase_GetsTheSystemTablesAndWaitsForADownload()
+        {
+            string db = "repdaemon_sos_" + Guid.NewGuid().ToString("N");
+            string zone = Path.Combine(Path.GetTempPath(), "sos-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            BootedBase.Execute("postgres", "CREATE DATABASE " + db);
+            RepDaemon daemon = BootedBase.StartDaemon(db, zone, BootedBase.FreePort());
+            try
+            {
+                // The boot makes the base from baseSOS.sql, marks it to be downloaded and refuses it.
+                Assert.ThrowsAny<Exception>(() => daemon.SqlPool.GetConnection(new ProgressTraitment()));
+                Assert.Equal("need-download", BootedBase.Execute(db, "SELECT data_value FROM internaldatas WHERE data_name = 'TagBoot'"));
+                Assert.Equal(2.0401m, BootedBase.Execute(db, "SELECT version FROM tableversion WHERE nomtable = 'operations'"));
+            }
+            finally
+            {
+                daemon.Stop();
+                NpgsqlConnection.ClearAllPools();
+                BootedBase.Execute("postgres", "DROP DATABASE IF EXISTS " + db + " WITH (FORCE)");
+                Directory.Delete(zone, true);
+            }
+        }
+    }
+}
