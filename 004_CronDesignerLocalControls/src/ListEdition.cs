@@ -4,7 +4,7 @@ using System.Drawing.Printing;
 using System.Globalization;
 using System.Linq;
 using ImpressionDirect;
-using ImpressionDirect.PlanchesEtiquettes;
+using static ImpressionDirect.PlanchesEtiquettes;
 using LienSGBDM;
 using Listes;
 using LoadResources;
@@ -204,7 +204,7 @@ public class ListEdition : AvForm.VForm
                 throw new Exception(LoadPack.Translate("Aucune étiquette à imprimer pour cette sélection de bon !"));
             // In this thermal mode each sheet goes straight to the port, and the completion
             // delegate skips the report path. In preparation mode nothing is printed.
-            if (!tee.modePrepa && ParamIDirect.OptionIDirect.EltronBon)
+            if (!tee.modePrepa && ImpressionDirect.ParamIDirect.OptionIDirect.EltronBon)
             {
                 PlanchesEtiquettes.PlancheResult[] pes = tee.pes;
                 foreach (PlancheResult prf in pes)

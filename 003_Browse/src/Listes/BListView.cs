@@ -548,7 +548,7 @@ namespace Listes
             {
                 var cell = new Rectangle(x, Y, c.Width, Hauteur);
                 BListViewSubItem sub = Cellule(Item, Columns.IndexOf(c));
-                DessineCellule(g, c, sub, cell, fond, texte, selection);
+                DessineCellule(g, c, sub, DessineCoche(g, c, Item, cell), fond, texte, selection);
                 if (!Metro)
                     using (var pen = new Pen(ColorGrille))
                         g.DrawLine(pen, cell.Right - 1, cell.Top, cell.Right - 1, cell.Bottom - 1);
@@ -642,6 +642,7 @@ namespace Listes
                 _Multi.Clear();
             SelectedIndex = index;
             Invalidate();
+            SaisieClic(index, e.X);
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)

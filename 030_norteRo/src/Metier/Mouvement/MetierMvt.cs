@@ -40,6 +40,16 @@ namespace norteRo.Metier.Mouvement
             avoir = 0x102,
             receptionf = 0x103,
             commande_achat = 0x104,
+            /// <summary>
+            /// Names of the label print queue (004 ListEdition), from another version of this
+            /// list: a purchase order is commande_achat; transfers, productions and their label
+            /// and pallet sheets are store movements.
+            /// </summary>
+            Commande = commande_achat,
+            Transfert = 0x105,
+            Production = 0x106,
+            EtiquetteTransfert = 0x107,
+            EtiquettePalette = 0x108,
         }
 
         /// <summary>

@@ -325,7 +325,7 @@ namespace VReport.Gestion.Impression
         public void ExportToPDF(string FileName)
         {
             if (_Formater != null)
-                new VReport.Renderer.PDF(_Formater).Render(null, Parametre.CurrentUser.Params, FileName, "");
+                new global::VReport.Renderer.PDF(_Formater).Render(null, Parametre.CurrentUser.Params, FileName, "");
         }
 
         /// <summary>
