@@ -5,8 +5,9 @@ using System.Xml.Serialization;
 namespace RepGestionBase.Replication
 {
     /// <summary>
-    /// Champ dont la valeur est une expression SQL (jsonb_set(...) and the like), written as is.
-    /// With a magic number, "{0}" in the expression is the number the replication gave for it.
+    /// Champ dont la valeur est une expression SQL (jsonb_set(...) and the like), written as a
+    /// format text: "{{" and "}}" are braces, and with a magic number "{0}" is the number the
+    /// replication gave for it.
     /// </summary>
     [Serializable]
     public class FieldJSON : Field
@@ -40,7 +41,7 @@ namespace RepGestionBase.Replication
         internal override string InsertExpression(OperationExecution Execution, SqlText Sql)
         {
             if (MagicID == 0)
-                return Value;
+                return Value.Replace("{{", "{").Replace("}}", "}");
             // Once the number is known the expression keeps it, so a replay gives the same result.
             string number = Execution.MagicValue(MagicID, Champ);
             string oldValue = Value;
@@ -48,7 +49,7 @@ namespace RepGestionBase.Replication
             Value = Value.Replace("{0}", number.Replace("'", "''"));
             MagicID = 0;
             Execution.OnUndo(() => { Value = oldValue; MagicID = oldMagic; });
-            return Value;
+            return Value.Replace("{{", "{").Replace("}}", "}");
         }
     }
 }

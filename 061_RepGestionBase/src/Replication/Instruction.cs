@@ -21,7 +21,7 @@ namespace RepGestionBase.Replication
     [XmlInclude(typeof(InstructionDelete)), XmlInclude(typeof(InstructionDeleteWithCondition)), XmlInclude(typeof(InstructionDeleteMasse))]
     [XmlInclude(typeof(InstructionQuarantaine)), XmlInclude(typeof(InstQuanrantaineWithCondition))]
     [XmlInclude(typeof(InstBlockLienMagic)), XmlInclude(typeof(InstGeneralResync)), XmlInclude(typeof(InstrCleanRep))]
-    [XmlInclude(typeof(InsertPhoto)), XmlInclude(typeof(InstPublishCritmod))]
+    [XmlInclude(typeof(InsertPhoto)), XmlInclude(typeof(InstPublishCritmod)), XmlInclude(typeof(InstGencodMagic))]
     [XmlInclude(typeof(InsRevEntite)), XmlInclude(typeof(InsRevUser)), XmlInclude(typeof(InsRevReglement))]
     public abstract class Instruction
     {

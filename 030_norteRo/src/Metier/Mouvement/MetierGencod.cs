@@ -262,7 +262,7 @@ namespace norteRo.Metier.Mouvement
             long? noCritmod = null;
             foreach (TClassTable critcode in _CritCodes)
             {
-                noCritmod = critcode["no_critmod"];
+                noCritmod = (long?)critcode["no_critmod"];
                 if (noCritmod.HasValue && !listcritmod.Contains(noCritmod.Value))
                 {
                     listcritmod.Add(noCritmod.Value);
@@ -653,11 +653,11 @@ namespace norteRo.Metier.Mouvement
         }
 
         ////***************************************************
-        public Dictionary<uint, List<List<TypeGencod>>> GetGencod(bool limitSaisie)
+        public Dictionary<long, List<List<TypeGencod>>> GetGencod(bool limitSaisie)
         {
-            uint key;
-            Dictionary<uint, List<TypeGencod>> dicOrigine = new Dictionary<uint, List<TypeGencod>>();
-            Dictionary<uint, List<List<TypeGencod>>> gencod = new Dictionary<uint, List<List<TypeGencod>>>();
+            long key;
+            Dictionary<long, List<TypeGencod>> dicOrigine = new Dictionary<long, List<TypeGencod>>();
+            Dictionary<long, List<List<TypeGencod>>> gencod = new Dictionary<long, List<List<TypeGencod>>>();
 
             //Klasse les gencods par crit
             foreach (TClassTable _CodeBarre in (TClassTable)_CritCodes)
@@ -675,7 +675,7 @@ namespace norteRo.Metier.Mouvement
                     dicOrigine[key].Add(typeGencode);
                 }
             }
-            foreach (KeyValuePair<uint, List<TypeGencod>> _Gencod in dicOrigine)
+            foreach (KeyValuePair<long, List<TypeGencod>> _Gencod in dicOrigine)
             {
                 gencod.Add(_Gencod.Key, _ReturnMultiList(_MetierModele.GetCritMod(MagicNumber.CreateMagic(_Gencod.Key)), _Gencod.Value, limitSaisie));
             }
@@ -802,7 +802,7 @@ namespace norteRo.Metier.Mouvement
                         {
                             // The comparison goes by magic number, so critmods that are not saved
                             // yet still match.
-                            uint magiccomare = code.Critmod._CritMod.MagicNumber.Magic;
+                            long magiccomare = code.Critmod._CritMod.MagicNumber.Magic;
                             if (magiccomare.Equals(CritMod._CritMod.MagicNumber.Magic))
                             {
                                 if (code.Taille.No_LibTaille == No_libtaille)

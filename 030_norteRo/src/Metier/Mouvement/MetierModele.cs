@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using RepCommon.Constantes;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -12,16 +13,140 @@ namespace norteRo.Metier.Mouvement
     /// <summary>
     /// Modèles (table modele), their criteria (critmod) and their codes (code, linked to an
     /// article's criterion and size by critcode). An instance is one model, with its free
-    /// properties (propriete1..60), saved through the replication.
+    /// properties (propriete1..60) and its criteria, saved through the replication.
     /// </summary>
     public class MetierModele : CMetier
     {
         private TClassTable _Modele;
+        private TClassTables _CritMods;
+        private readonly Dictionary<TClassTable, CritMod> _DicCritMod = new Dictionary<TClassTable, CritMod>();
+
+        /// <summary>
+        /// Tailles du modèle en saisie, in their order (see GetTailles)
+        /// </summary>
+        internal readonly List<Taille> _EncoursListeTaille = new List<Taille>();
 
         protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)
         {
-            _Modele = new TClassTable(Parent, new TRefTable("modele") { TypeRW = TypeRW.Read }, ContexteCMetier);
+            var modele = new TRefTable("modele") { TypeRW = TypeRW.Read };
+            modele.EvConstruction += (sender, e) =>
+            {
+                _CritMods = new TClassTables(e.Parent, new TRefTable("critmod") { TypeRW = TypeRW.Read });
+            };
+            _DicCritMod.Clear();
+            _EncoursListeTaille.Clear();
+            _Modele = new TClassTable(Parent, modele, ContexteCMetier);
             return new[] { _Modele };
+        }
+
+        /// <summary>
+        /// Modèle-critère (critmod) du modèle, with the sizes its articles have (read by
+        /// GetTailles).
+        /// </summary>
+        public class CritMod
+        {
+            internal readonly TClassTable _CritMod;
+            internal readonly HashSet<long> _TaillesArticles = new HashSet<long>();
+
+            internal CritMod(TClassTable CritMod)
+            {
+                _CritMod = CritMod;
+            }
+
+            public long? No_CritMod => (long?)_CritMod["no_critmod"];
+
+            public MagicNumber MagicCritMod => _CritMod.MagicNumber;
+
+            /// <summary>
+            /// Indique si le critère a un article de cette taille (in any store)
+            /// </summary>
+            public bool isArticleExiste(long No_LibTaille)
+            {
+                return _TaillesArticles.Contains(No_LibTaille);
+            }
+        }
+
+        /// <summary>
+        /// Taille (libtaille) d'un modèle. A size without a label ("" or ".") is an empty column of
+        /// its grid.
+        /// </summary>
+        public class Taille
+        {
+            internal Taille(long No_LibTaille, string Libelle, int OrdreTaille)
+            {
+                this.No_LibTaille = No_LibTaille;
+                this.OrdreTaille = OrdreTaille;
+                IsLibelle = Libelle.Trim() != "" && Libelle.Trim() != ".";
+            }
+
+            public long? No_LibTaille { get; }
+
+            public int OrdreTaille { get; }
+
+            public bool IsLibelle { get; }
+        }
+
+        /// <summary>
+        /// Critères du modèle, hors ceux à supprimer
+        /// </summary>
+        public IEnumerable<CritMod> GetCritMods()
+        {
+            foreach (TClassTable critmod in _CritMods.A_Afficher)
+            {
+                CritMod crit;
+                if (!_DicCritMod.TryGetValue(critmod, out crit))
+                {
+                    crit = new CritMod(critmod);
+                    _DicCritMod.Add(critmod, crit);
+                }
+                yield return crit;
+            }
+        }
+
+        public CritMod GetCritMod(long No_CritMod)
+        {
+            return GetCritMods().FirstOrDefault(c => c.No_CritMod == No_CritMod);
+        }
+
+        public CritMod GetCritMod(MagicNumber MagicCritMod)
+        {
+            return GetCritMods().FirstOrDefault(c => c.MagicCritMod.Magic == MagicCritMod.Magic);
+        }
+
+        public Taille GetTaille(long No_LibTaille)
+        {
+            return _EncoursListeTaille.FirstOrDefault(t => t.No_LibTaille == No_LibTaille);
+        }
+
+        /// <summary>
+        /// Lit les tailles du modèle (_EncoursListeTaille): those of its size grid (No_Grille_Taille,
+        /// else the model's) and those its criteria have articles in, with, when
+        /// TaillesDesCodes, the sizes codes are entered for; in-quarantine sizes only when
+        /// AvecQuarantaine. Each criterion learns which sizes it has articles in. Without Recharger,
+        /// sizes already read are kept.
+        /// </summary>
+        public void GetTailles(ContexteMetier Contexte, bool Recharger, bool TaillesDesCodes, bool AvecQuarantaine, long? No_Grille_Taille)
+        {
+            if (!Recharger && _EncoursListeTaille.Count > 0)
+            {
+                return;
+            }
+            long[] critmods = GetCritMods().Where(c => c.No_CritMod.HasValue).Select(c => c.No_CritMod.Value).ToArray();
+            long? grille = No_Grille_Taille ?? (_Modele["no_grille_taille"] == null ? (long?)null : Convert.ToInt64(_Modele["no_grille_taille"]));
+            _EncoursListeTaille.Clear();
+            Contexte.SqlForEach(@"SELECT no_libtaille, libelle, ordre FROM libtaille WHERE (no_grille_taille = {0}
+                    OR no_libtaille IN (SELECT no_libtaille FROM article WHERE no_critmod = ANY({1}))
+                    OR ({2} AND no_libtaille IN (SELECT no_libtaille FROM critcode WHERE no_critmod = ANY({1}))))
+                    AND (quarantaine = 0 OR {3}) ORDER BY ordre, no_libtaille",
+                r => _EncoursListeTaille.Add(new Taille(r.GetInt64(0), r.GetString(1), r.GetInt32(2))), grille, critmods, TaillesDesCodes, AvecQuarantaine);
+            foreach (CritMod crit in GetCritMods())
+            {
+                crit._TaillesArticles.Clear();
+            }
+            Contexte.SqlForEach("SELECT DISTINCT no_critmod, no_libtaille FROM article WHERE no_critmod = ANY({0}) AND no_libtaille IS NOT NULL", r =>
+            {
+                GetCritMod(r.GetInt64(0))?._TaillesArticles.Add(r.GetInt64(1));
+            }, critmods);
         }
 
         public override List<int> ListCheckData(ContexteMetier ContexteMetier)

@@ -1,5 +1,6 @@
 -- Stock and sales history per model, store and period (Historique_1_12), as 031 TacheHistorique
--- reads and writes it: sold, clearance-sold, delivered and stock quantities, and their values.
+-- reads and writes it: sold, clearance-sold, delivered and stock quantities, and their values
+-- (a row of the models outside the permanent season has no model and no model code).
 CREATE TABLE historique (
 	no_historique BIGINT NOT NULL PRIMARY KEY,
 	no_modele BIGINT,
@@ -11,7 +12,7 @@ CREATE TABLE historique (
 	no_marque BIGINT,
 	no_magasin BIGINT,
 	date DATE NOT NULL,
-	code_modele VARCHAR(20) NOT NULL DEFAULT '',
+	code_modele VARCHAR(20),
 	qt_vte INTEGER NOT NULL DEFAULT 0,
 	qt_vts INTEGER NOT NULL DEFAULT 0,
 	qt_liv INTEGER NOT NULL DEFAULT 0,

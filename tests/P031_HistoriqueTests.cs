@@ -1,0 +1,55 @@
+using norroZo.Utilitaire;
+using obteLin;
+using Xunit;
+
+namespace RepDaemon.Tests
+{
+    /// <summary>
+    /// J16/J23: the history task of 031 obteLin, made from its crontab operation and run as the
+    /// scheduler runs it, on the booted base of BusinessBase.
+    /// </summary>
+    [Collection("BusinessBase")]
+    public class P031_HistoriqueTests
+    {
+        private readonly BusinessBase _Base;
+
+        public P031_HistoriqueTests(BusinessBase b)
+        {
+            _Base = b;
+        }
+
+        [Fact]
+        public void TheDailyRunWritesTheDaysSalesAndTheStockBeforeThemForAPermanentModel()
+        {
+            // Columns the task reads that the upgrade steps do not make.
+            _Base.Scalar(@"ALTER TABLE entvte ADD COLUMN IF NOT EXISTS quarantaine INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP NOT NULL DEFAULT now();
+                ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS quarantaine INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP NOT NULL DEFAULT now();
+                ALTER TABLE detvte ADD COLUMN IF NOT EXISTS date_vte DATE, ADD COLUMN IF NOT EXISTS statutvte INTEGER NOT NULL DEFAULT 0;
+                ALTER TABLE detmvt ADD COLUMN IF NOT EXISTS t_flag_type INTEGER NOT NULL DEFAULT 0");
+            // A model of the permanent season (32768): its rows are kept apart from the others by
+            // its number. Two sizes in store 1, then two sold today at 25 each (30 in the price list).
+            _Base.Scalar(@"INSERT INTO saison (no_saison, libelle) VALUES (32768, 'permanent') ON CONFLICT DO NOTHING;
+                INSERT INTO modele (no_modele, code_modele, libelle) VALUES (13107200, 'JUPE', 'jupe');
+                INSERT INTO critmod (no_critmod, no_modele, code, libelle, no_saison) VALUES (13123584, 13107200, 'JUPE-N', 'noir', 32768);
+                INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, std, pamp, pva) VALUES
+                    (13139968, 13123584, 16384, 16396, 4, 10, 30), (13156352, 13123584, 16384, 32780, 6, 10, 30);
+                INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (13172736, 16384, CURRENT_DATE);
+                INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (13189120, 13172736);
+                INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte, pv, pvt, remise, pamp, maj, date_vte) VALUES
+                    (13205504, 13189120, 13139968, 13123584, 2, 30, 50, 0, 10, 2, CURRENT_DATE)");
+
+            CronTache task = CronTache.CreateFromOperation("RepDaemon|obteLin.TacheHistorique");
+            task.Config = new CronArgsHistorique { TypeDeRecolte = TypeDeRecolte.Jour, HPermanent = true }.ToXml();
+            string report;
+            using (var ctx = _Base.Context())
+                report = task.Run(ctx, "test");
+            Assert.True(report == "", report);
+
+            // Sold 2 for 50 (20 at cost, 60 at list price); the stock of the day is the one before
+            // the sales: 10 + 2, valued 100 + 20 at cost and 300 + 60 at list price.
+            Assert.Equal("JUPE 2:50.0000:20.0000:60.0000 12:120.0000:360.0000 0", _Base.Scalar(
+                "SELECT code_modele || ' ' || qt_vte || ':' || v_pv_r || ':' || v_pa || ':' || v_pv_t || ' ' || qt_st || ':' || s_pa || ':' || s_pv || ' ' || quarantaine FROM historique WHERE no_modele = 13107200 AND date = CURRENT_DATE"));
+            Assert.NotNull(_Base.Scalar("SELECT params_value FROM params_base WHERE params_key = 'histodate'"));
+        }
+    }
+}
