@@ -28,13 +28,11 @@ namespace RepDaemon.Tests
     {
         public class Database : P042_RepGestionSQLTests.Database
         {
-            // Columns the label queries read that the shipped schema lacks: marque.nom (also read
-            // by LorroTec and LinkApi), modele.no_etiquette, the coderef codes, serialrfid.serialrfid.
+            // Columns the label queries read that the scripts below do not make:
+            // modele.no_etiquette, the coderef codes.
             private const string Rows = @"
-ALTER TABLE marque ADD COLUMN nom VARCHAR(50) NOT NULL DEFAULT '';
 ALTER TABLE modele ADD COLUMN coderef INTEGER, ADD COLUMN no_etiquette BIGINT;
 ALTER TABLE critmod ADD COLUMN coderef INTEGER;
-ALTER TABLE serialrfid ADD COLUMN serialrfid BIGINT;
 -- What Classification_13_03 (not in the build yet) adds: the short label, and the [code, label]
 -- pairs of a classification and its parents, child first.
 ALTER TABLE classification ADD COLUMN libellecourt VARCHAR(50);

@@ -28,8 +28,6 @@ namespace RepDaemon.Tests
         internal static void WithDueRow(P041_CommandsTests.Service _Service, long no, string operation, string profil, string args, Action check)
         {
             var tt = new ProgressTraitment();
-            // Columns that later upgrade steps add.
-            _Service.Scalar("ALTER TABLE crontab ADD COLUMN IF NOT EXISTS quarantaine SMALLINT NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS send_report_to VARCHAR(255) NOT NULL DEFAULT ''");
             _Service.Daemon.CronTabExe.Start(tt).Wait();
             try
             {

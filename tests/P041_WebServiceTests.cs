@@ -91,7 +91,7 @@ namespace RepDaemon.Tests
                     Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0, data TEXT);"
                         + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL);"
                         + "INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
-                        + "ALTER TABLE rev_user ADD COLUMN IF NOT EXISTS utilisateur VARCHAR(50); ALTER TABLE profil ADD COLUMN IF NOT EXISTS no_rev_user BIGINT;"
+                        + "ALTER TABLE rev_user ADD COLUMN IF NOT EXISTS utilisateur VARCHAR(50);"
                         + "INSERT INTO rev_user (no_rev_user, no_profil, date_modif, utilisateur) VALUES (1, 16384, '2024-01-01', 'adm'), (2, 16384, '2024-02-01', 'admin');"
                         + "UPDATE profil SET no_rev_user = 2 WHERE no_profil = 16384;"
                         + "INSERT INTO operations (op_id, priority, instruction, erreur, flag, no_magasins) VALUES (9000005, 0, '<x/>', 'clé en double', 1, '{1}')");

@@ -5,9 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using DesignProgress.Design;
 using DesignProgress;
-using AvControls;
 using TemplateObjet;
 using Templates;
 using LoadResources;
@@ -17,20 +15,13 @@ using Parametre;
 using logger;
 using LienSGBDM;
 using RepCommon;
-using RepCommom;
 using RepMetier;
 using RepClient;
-using VSystem;
-using MFB;
 using MelnoBex;
-using PAE.Common;
 using System.Drawing.Drawing2D;
 using System.Xml.Serialization;
-using DesignForms;
 using AvForm;
 using Referencier2020.TableRef;
-using Referencier2020.Utilitaire;
-using Referencier2020.Utilitaires;
 using Browse;
 using MetierImport = norteRo.Metier.Import;
 using piu_Referencier2020.Common;
@@ -216,52 +207,52 @@ namespace Referencier2020.Importateur
             if (ListOpen.Count > 0)
                 switch (ListOpen[0])
                 {
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Categorie_1:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.CATEGORIE1:
                         oRefMappage = new RefCategorie1();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Categorie_2:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.CATEGORIE2:
                         oRefMappage = new RefCategorie2();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Categorie_3:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.CATEGORIE3:
                         oRefMappage = new RefCategorie3();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Categorie_4:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.CATEGORIE4:
                         oRefMappage = new RefCategorie4();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Niveau_1:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.NIVEAU1:
                         oRefMappage = new RefNiveau1();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Niveau_2:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.NIVEAU2:
                         oRefMappage = new RefNiveau2();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Niveau_3:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.NIVEAU3:
                         oRefMappage = new RefNiveau3();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Niveau_4:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.NIVEAU4:
                         oRefMappage = new RefNiveau4();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Collection:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.COLLECTION:
                         oRefMappage = new RefCollection();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Magasin:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.MAGASIN:
                         oRefMappage = new RefMagasin();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Marque:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.MARQUE:
                         oRefMappage = new RefMarque();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.GrilleTaille:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.GRILLETAILLE:
                         oRefMappage = new RefGrilleTaille();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Saison:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.SAISON:
                         oRefMappage = new RefSaison();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Rfs:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.RFS:
                         oRefMappage = new RefRFS();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Fournisseur:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.FOURNISSEUR:
                         oRefMappage = new RefFournisseur();
                         break;
-                    case MetierImport.MetierRefMapping.TypeRefMapping.Pays:
+                    case MetierImport.MetierRefMapping.TypeRefMapping.PAYS:
                         oRefMappage = new RefPays();
                         break;
                 }

@@ -61,49 +61,49 @@ namespace Referencier2020.TableRef
             // Mapping types with no case keep the label's current text.
             switch (_DataRef.TypeMapping)
             {
-                case MetierRefMapping.TypeRefMapping.Matiere:
+                case MetierRefMapping.TypeRefMapping.CATEGORIE1:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Categorie1);
                     break;
-                case MetierRefMapping.TypeRefMapping.Saison:
+                case MetierRefMapping.TypeRefMapping.CATEGORIE2:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Categorie2);
                     break;
-                case MetierRefMapping.TypeRefMapping.Univers:
+                case MetierRefMapping.TypeRefMapping.CATEGORIE3:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Categorie3);
                     break;
-                case MetierRefMapping.TypeRefMapping.Conseiller:
+                case MetierRefMapping.TypeRefMapping.CATEGORIE4:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Categorie4);
                     break;
-                case MetierRefMapping.TypeRefMapping.Libre1:
+                case MetierRefMapping.TypeRefMapping.NIVEAU1:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Niveau1);
                     break;
-                case MetierRefMapping.TypeRefMapping.Libre2:
+                case MetierRefMapping.TypeRefMapping.NIVEAU2:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Niveau2);
                     break;
-                case MetierRefMapping.TypeRefMapping.Niveau1:
+                case MetierRefMapping.TypeRefMapping.NIVEAU3:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Niveau3);
                     break;
-                case MetierRefMapping.TypeRefMapping.Niveau2:
+                case MetierRefMapping.TypeRefMapping.NIVEAU4:
                     vLabelRef.Text = FormatString.Style(CurrentUser.Params.LocalComportement.Niveau4);
                     break;
-                case MetierRefMapping.TypeRefMapping.Marque:
+                case MetierRefMapping.TypeRefMapping.MARQUE:
                     vLabelRef.Text = LoadPack.Translate("Marque");
                     break;
-                case MetierRefMapping.TypeRefMapping.Collection:
+                case MetierRefMapping.TypeRefMapping.COLLECTION:
                     vLabelRef.Text = LoadPack.Translate("Collection");
                     break;
-                case MetierRefMapping.TypeRefMapping.Magasin:
+                case MetierRefMapping.TypeRefMapping.MAGASIN:
                     vLabelRef.Text = LoadPack.Translate("Magasin");
                     break;
-                case MetierRefMapping.TypeRefMapping.Unite:
+                case MetierRefMapping.TypeRefMapping.SAISON:
                     vLabelRef.Text = LoadPack.Translate("Saison");
                     break;
-                case MetierRefMapping.TypeRefMapping.SousFamille:
+                case MetierRefMapping.TypeRefMapping.RFS:
                     vLabelRef.Text = LoadPack.Translate("classification/Sous-famille");
                     break;
-                case MetierRefMapping.TypeRefMapping.Fournisseur:
+                case MetierRefMapping.TypeRefMapping.FOURNISSEUR:
                     vLabelRef.Text = LoadPack.Translate("Fournisseur");
                     break;
-                case MetierRefMapping.TypeRefMapping.GrilleTaille:
+                case MetierRefMapping.TypeRefMapping.GRILLETAILLE:
                     vLabelRef.Text = LoadPack.Translate("Grille de tailles");
                     break;
             }

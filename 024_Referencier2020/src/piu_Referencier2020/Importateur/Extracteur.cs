@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using logger;
 using norteRo.Metier.Import;
@@ -55,6 +56,7 @@ namespace piu_Referencier2020.Importateur
             string separateur = Convert.ToString(_Info.Param("Separateur", ";"));
             bool entete = Convert.ToBoolean(_Info.Param("LigneEntete", false));
             string[] lignes = File.ReadAllLines(Fichier, Encoding.UTF8);
+            _Empreinte = Empreinte(Fichier);
             _Client.Log.Log(LogLevel.INFO, "Lecture de «{0}» : {1} ligne(s)", Path.GetFileName(Fichier), lignes.Length);
             for (int i = entete ? 1 : 0; i < lignes.Length; i++)
             {
@@ -67,6 +69,36 @@ namespace piu_Referencier2020.Importateur
                     return champ == null ? "" : champ.Extraire(colonnes);
                 });
             }
+        }
+
+        private string _Empreinte;
+
+        /// <summary>
+        /// Name under which an imported file is remembered (internaldatas): its import type and
+        /// the SHA-1 of its content, so the same content under another name counts as imported.
+        /// </summary>
+        private string Empreinte(string Fichier)
+        {
+            using (var sha = SHA1.Create())
+                return "ref_" + (int)TypeImport + "_" + BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(Fichier))).Replace("-", "").ToLower();
+        }
+
+        /// <summary>
+        /// True when this file was already imported for this type (FinEnregistrement went through).
+        /// </summary>
+        public bool ControleDuFichier(ContexteMetier Contexte, string Fichier)
+        {
+            return Contexte.SqlList<string>("SELECT data_name FROM internaldatas WHERE data_name = {0}", Empreinte(Fichier)).Count > 0;
+        }
+
+        /// <summary>
+        /// Remembers the file read by Importer as imported, with the date (see ControleDuFichier).
+        /// </summary>
+        protected void MarqueImporte(ContexteMetier Contexte)
+        {
+            if (_Empreinte != null)
+                Contexte.SqlExecute("INSERT INTO internaldatas (data_name, data_value) VALUES ({0}, {1}) ON CONFLICT (data_name) DO UPDATE SET data_value = EXCLUDED.data_value",
+                    _Empreinte, DateTime.Now.ToString("s"));
         }
 
         /// <summary>

@@ -56,6 +56,7 @@ namespace piu_Referencier2020.Importateur
             if (instructions.Count > 0)
                 Contexte.SendToReplicateur(instructions);
             _Client.Log.Log(LogLevel.INFO, "{0} libellé(s) de «{1}» mis à jour", instructions.Count, table);
+            MarqueImporte(Contexte);
         }
     }
 }

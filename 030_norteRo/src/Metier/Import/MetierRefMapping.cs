@@ -84,7 +84,7 @@ namespace norteRo.Metier.Import
             if (CodeMapping == "")
                 erreurs.Add((int)CheckDataEnError.CodeVide);
             else if (ContexteMetier.SqlList<long>("SELECT no_ref_mapping FROM ref_mapping WHERE quarantaine = 0 AND typemapping = {0} AND no_param_referencier = {1} AND code_mapping = {2} AND no_ref_mapping <> {3}",
-                         Convert.ToInt32(_RefMapping["typemapping"]), NoParamReferencier, CodeMapping, Convert.ToInt64(_RefMapping["no_ref_mapping"] ?? 0L)).Count > 0)
+                         Convert.ToInt32(_RefMapping["typemapping"]), NoParamReferencier ?? 0, CodeMapping, Convert.ToInt64(_RefMapping["no_ref_mapping"] ?? 0L)).Count > 0)
                 erreurs.Add((int)CheckDataEnError.CodeDejaExistant);
             if (_RefMapping["no_param_referencier"] == null)
                 erreurs.Add((int)CheckDataEnError.LienReferencierNull);
@@ -93,9 +93,9 @@ namespace norteRo.Metier.Import
             return erreurs;
         }
 
-        public long NoParamReferencier
+        public long? NoParamReferencier
         {
-            get { return Convert.ToInt64(_RefMapping["no_param_referencier"] ?? 0L); }
+            get { return _RefMapping["no_param_referencier"] == null ? (long?)null : Convert.ToInt64(_RefMapping["no_param_referencier"]); }
             set { _RefMapping["no_param_referencier"] = value; }
         }
 
@@ -105,9 +105,9 @@ namespace norteRo.Metier.Import
             set { _RefMapping["code_mapping"] = (value ?? "").Trim(); }
         }
 
-        public long NoLien
+        public long? NoLien
         {
-            get { return Convert.ToInt64(_RefMapping["no_lien"] ?? 0L); }
+            get { return _RefMapping["no_lien"] == null ? (long?)null : Convert.ToInt64(_RefMapping["no_lien"]); }
             set { _RefMapping["no_lien"] = value; }
         }
     }
