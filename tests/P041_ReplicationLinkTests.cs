@@ -128,7 +128,7 @@ namespace RepDaemon.Tests
             try
             {
                 P041_CommandsTests.Service.Execute(db, P041_CommandsTests.Service.Resource(typeof(RepGestionSQL.SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                P041_CommandsTests.Service.Execute(db, "INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '9'), ('Tag', 'base-test'); INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
+                P041_CommandsTests.Service.Execute(db, "INSERT INTO internaldatas (data_name, data_value) VALUES ('BDDNUR', '9'), ('TagBoot', 'base-test'); INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 1, 'Boutique');"
                     + "INSERT INTO profil (no_profil, utilisateur, password, no_magasin) VALUES (16384, 'admin', 'secret', 1);" + P041_CommandsTests.Service.BootRows
                     + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin) VALUES (16389, '127.0.0.1', " + _Service.Port + ", NULL, 1), (16393, '127.0.0.1', " + port + ", 16389, 1)");
                 Directory.CreateDirectory(zone);

@@ -1438,7 +1438,7 @@ namespace RepDaemon
 				{
 					// Reads the base tag through an emergency connection. An empty tag means there
 					// is no usable database, and login is refused.
-					Params.BDDTag = _RepParent.GetInternalValue(InternalDataTypes.Tag);
+					Params.BDDTag = _RepParent.GetInternalValue(InternalDataTypes.TagBoot);
                 }
                 finally
 				{
@@ -1734,7 +1734,7 @@ namespace RepDaemon
 					try
 					{
 						int profLocalCount = 0;
-						var conn = _RepParent.SqlPool.GetConnection(LoginTraitment);
+						var conn = _RepParent.SqlPool.GetEmergencyConnection(LoginTraitment);
 						try
 						{
 							new SQLDirectReader(conn, "SELECT * FROM profil")
@@ -1797,7 +1797,7 @@ namespace RepDaemon
                         {
                             // The tag is set before downloading, so an interrupted restore is
                             // detected as needing a download on the next start.
-                            _RepParent.SetInternalValue(emerComm, InternalDataTypes.Tag, "need-download");
+                            _RepParent.SetInternalValue(emerComm, InternalDataTypes.TagBoot, "need-download");
                         }
                     }
                     finally

@@ -116,7 +116,7 @@ namespace RepDaemon
 			}
 			// The boot tag is only written when none is stored yet, so an existing tag is never
 			// overwritten; the master uses the current time, a slave starts as "need-download".
-			if (GetInternalValue(InternalDataTypes.TagBoot, DefTag).Trim() == "") {
+			if (GetInternalValue(InternalDataTypes.TagBoot, "").Trim() == "") {
 				SetInternalValue(ctx, InternalDataTypes.TagBoot, DefTag);
 			}
 		}

@@ -111,7 +111,7 @@ namespace RepDaemon.Cmds
                             }
                         };
                     ServiceReader.Execute(OperationTraitment);
-                    myTag = localDaemon.GetInternalValue(InternalDataTypes.Tag_Base, null);
+                    myTag = localDaemon.GetInternalValue(InternalDataTypes.TagBoot, null);
                 }
                 catch (Exception e)
                 {

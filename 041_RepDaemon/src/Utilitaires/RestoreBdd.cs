@@ -413,13 +413,13 @@ namespace RepDaemon.Utilitaires
 
 						try
 						{
-							// The NUR checksum is blanked before the database is dropped, so a
+							// The base's NUR (BDDNUR) is blanked before the database is dropped, so a
 							// restore that stops halfway leaves a database without a valid tag.
 							// The final tag is written only at the end.
 							using (RestoreTraitment.Doing("Invalidation de la base actuelle..."))
 							{
 								using (ContexteReplicateur ctxInv = new ContexteReplicateur(RestoreTraitment, Daemon.CreateEnvironment(), restoreConnection))
-									Daemon.SetInternalValue(ctxInv, InternalDataTypes.NURChecksum, "");
+									Daemon.SetInternalValue(ctxInv, InternalDataTypes.BDDNUR, "");
 							}
 						}
 						catch
@@ -515,7 +515,7 @@ namespace RepDaemon.Utilitaires
 
 										// Enfin un tag quand-même !
 										log.SetProgress("Tag de la base");
-										Daemon.SetInternalValue(ctx, InternalDataTypes.NURChecksum, Daemon.Environment.NUR.ToString());
+										Daemon.SetInternalValue(ctx, InternalDataTypes.BDDNUR, Daemon.Environment.NUR.ToString());
 										// une sauvegarde de maintenance active immédiatement le mode maintenance SQL
 										if (null != backupInfo) {
 											if (backupInfo.Kind == SauvegardeBdd.DumpDBReasons.Maintenance) {

@@ -132,7 +132,7 @@ namespace RepDaemon.Replication.Client
         public void Init(Uri host)
         {
             Close();
-            this._BaseUrl = host;
+            this._BaseUrl = new Uri(host, GetRootPath());
             _Serializer = new JsonSerializer();
             _Serializer.DateFormatHandling = DateFormatHandling.IsoDateFormat;
             // Ne jamais changer cela
