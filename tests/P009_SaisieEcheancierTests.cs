@@ -40,14 +40,17 @@ namespace RepDaemon.Tests
             return (T)parent.Controls.Find(name, true)[0];
         }
 
-        [Fact(Skip = "On a fresh checkout the reception never reaches the screen within the wait; to be found")]
+        [Fact]
         public void TheEntryScreenTakesTheReceptionGivenAndRefusesASaveWithoutPaymentMode()
         {
             P003_BrowseTests.WithParams(new P003_BrowseTests.FormatParams(), () =>
             {
                 var main = AvForm.WindowsManager.Manager.MainWindow;
-                // The screen is opened by itself here, with no main window behind it.
-                AvForm.WindowsManager.Manager.MainWindow = null;
+                // As in the program, a main window is open behind the screen: the background reads
+                // that end after the screen's window is made but before it shows end on it.
+                var behind = new Form();
+                behind.Show();
+                AvForm.WindowsManager.Manager.MainWindow = behind;
                 var fiche = new SaisieEcheancier();
                 fiche.SetBrowseContext(new object[] { "", null, new List<string> { "16391" } });
                 fiche.Ouvrir(null, null);
@@ -66,6 +69,7 @@ namespace RepDaemon.Tests
                 finally
                 {
                     window.Dispose();
+                    behind.Dispose();
                     AvForm.WindowsManager.Manager.MainWindow = main;
                 }
             });

@@ -85,7 +85,7 @@ namespace IMailer
             Traitment traitment = new Traitment(LoadPack.Translate("Chargement des listes de diffusion système"));
             traitment.TraitmentProc += (Source, Stats) =>
             {
-                ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
 
                 PMGroupProfil pm = new PMGroupProfilGroupeDeDiffusion();
                 List<PluginMetier> plugins = new List<PluginMetier>() { pm };
@@ -188,7 +188,7 @@ namespace IMailer
             Traitment t = new Traitment(LoadPack.Translate("Enregistrement de l'abonnement"));
             t.TraitmentProc += (Source, Stats) =>
             {
-                ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                 PMGroupProfil.GroupeProfilsComposition groupe = (PMGroupProfil.GroupeProfilsComposition)it.Tag;
                 groupe.Actif = !groupe.Actif;
                 _CurrentProfil.Sauvegarde(ctx, false);
@@ -573,7 +573,7 @@ namespace IMailer
                 bool test = listeBox.SelectValide() && currentFolder == MetierMsg.DirectoryTRASH;
                 traitment.TraitmentProc += (Source, Stats) =>
                 {
-                    ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                    using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                     List<string> argsMsg = new List<string>();
                     foreach (BListViewItem item in selectItems)
                     {
@@ -600,7 +600,7 @@ namespace IMailer
                 Traitment traitment = new Traitment(LoadPack.Translate("Nettoyage de la corbeille"));
                 traitment.TraitmentProc += (Source, Stats) =>
                 {
-                    MetierMsg.EmptyTrash(new ContexteFrontEnd((ProgressTraitment)Source), SGBDM.Replicateur.CurrentUser.No_Profil);
+                    using (var ctx = new ContexteFrontEnd((ProgressTraitment)Source)) MetierMsg.EmptyTrash(ctx, SGBDM.Replicateur.CurrentUser.No_Profil);
                 };
                 traitment.TraitmentComplete += (Traitment Source, Exception Error, ref bool ExceptionHandled) =>
                 {
@@ -653,7 +653,7 @@ namespace IMailer
                 {
                     foreach (BListViewItem item in Args.DroppedItems)
                     {
-                        ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                        using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                         MetierMsg msg = new MetierMsg();
                         string no_profil = SGBDM.Replicateur.CurrentUser.No_Profil;
                         msg.Load(ctx, browseListMsg.GetChampDeReference(item).ToString());
@@ -687,7 +687,7 @@ namespace IMailer
                     List<BListViewItem> selectItems = new List<BListViewItem>(browseListMsg.GetMultiSelect());
                     traitment.TraitmentProc += (Source, Stats) =>
                     {
-                        ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                        using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                         List<string> argsMsg = new List<string>();
                         foreach (BListViewItem item in selectItems)
                         {

@@ -332,7 +332,7 @@ namespace SelectionUniversel
         {
             // The stock form is created from its type name at run time. It receives the current
             // filter component, so it opens on the same filtered selection.
-            VForm Fiche = Activator.CreateInstance(Type.GetType("FicheStock.FSMere, FicheStock")) as VForm;
+            VForm Fiche = Activator.CreateInstance(Type.GetType("FicheStock.FSMere, RepDaemon")) as VForm;
             Fiche.ParamPlug = new object[] { PluginSelectList.TypeParam.TP_DATATABLE, filtreBouton1.FilterComponent, null };
             ((IFormLierFiche)(object)Fiche).ActiveSelectModele();
             // EvAvantOpenFicheStock is raised before the form is shown, with the form as sender,

@@ -83,7 +83,7 @@ namespace IMailer
             Traitment traitment = new Traitment(LoadPack.Translate("Enregistrement de la liste de diffusion"));
             traitment.TraitmentProc += (Source, Stats) =>
             {
-                ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                 if (ajout)
                     ctx.SendToReplicateur(new InsInsertMagic("groupe_profils_composition", new MagicField("no_groupe_profils_composition"), new Field("no_groupe_profils", groupe), new Field("no_profil", profil)));
                 else

@@ -76,7 +76,7 @@ namespace IMailer
             Traitment traitment = new Traitment(LoadPack.Translate("Envoi du message"));
             traitment.TraitmentProc += (Source, Stats) =>
             {
-                ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                 List<string> nos = new List<string>();
                 foreach (string name in destinataires.Split(';'))
                     nos.AddRange(ctx.SqlList<string>("SELECT no_profil::text FROM profil WHERE utilisateur = {0}", name));

@@ -92,7 +92,7 @@ namespace IMailer
             Traitment traitment = new Traitment(LoadPack.Translate("Déplacement du(des) message(s)"));
             traitment.TraitmentProc += (Source, Stats) =>
             {
-                ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                 if (_Message != null)
                     _Message.MoveTo(ctx, destination, CurrentFolder);
                 else
