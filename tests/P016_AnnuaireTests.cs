@@ -19,7 +19,6 @@ namespace RepDaemon.Tests
             public Database()
             {
                 Execute(@"
-ALTER TABLE profil ADD COLUMN tel VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN poste VARCHAR(20) NOT NULL DEFAULT '';
 ALTER TABLE fournisseur ADD COLUMN tel1 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN tel2 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN fax VARCHAR(20) NOT NULL DEFAULT '';
 ALTER TABLE contactfournisseur ADD COLUMN tel1 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN tel2 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN fax VARCHAR(20) NOT NULL DEFAULT '';
 INSERT INTO membre (no_membre, nom, prenom, mail, tel1) VALUES (16400, 'Dupont', 'Jean', 'jean.dupont@example.org', '0102030405');

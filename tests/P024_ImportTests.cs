@@ -22,15 +22,14 @@ namespace RepDaemon.Tests
         public P024_ImportTests(BusinessBase db)
         {
             _Db = db;
-            if (Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM pg_tables WHERE tablename = 'lienfourmarque'")) > 0)
+            if (Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM param_referencier WHERE no_param_referencier = 61")) > 0)
                 return;
             // Models: the code in column 1, the label in column 2, a header line.
             var options = new OptionImp();
             options[TImp.MODELE].InfoChamps.Add(new InfoChamp { Nom = "code_modele", Colonne = 1 });
             options[TImp.MODELE].InfoChamps.Add(new InfoChamp { Nom = "libelle", Colonne = 2 });
             options[TImp.MODELE].InfoParams.Add(new InfoParam { OptionImportion = "LigneEntete", Donnee = true });
-            _Db.Scalar("CREATE TABLE lienfourmarque (no_fournisseur BIGINT NOT NULL, no_marque BIGINT NOT NULL, PRIMARY KEY (no_fournisseur, no_marque));" +
-                       "INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk');" +
+            _Db.Scalar("INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk');" +
                        "INSERT INTO lienfourmarque VALUES (40, 55);" +
                        "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle, donneexml) VALUES (61, 40, 'Catalogue', '" + options.ToXml().Replace("'", "''") + "')");
             _Db.Daemon.SqlPool.ReloadSchema(30000);

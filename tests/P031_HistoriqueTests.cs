@@ -21,11 +21,6 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheDailyRunWritesTheDaysSalesAndTheStockBeforeThemForAPermanentModel()
         {
-            // Columns the task reads that the upgrade steps do not make.
-            _Base.Scalar(@"ALTER TABLE entvte ADD COLUMN IF NOT EXISTS quarantaine INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP NOT NULL DEFAULT now();
-                ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS quarantaine INTEGER NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS t_lastmodif TIMESTAMP NOT NULL DEFAULT now();
-                ALTER TABLE detvte ADD COLUMN IF NOT EXISTS date_vte DATE, ADD COLUMN IF NOT EXISTS statutvte INTEGER NOT NULL DEFAULT 0;
-                ALTER TABLE detmvt ADD COLUMN IF NOT EXISTS t_flag_type INTEGER NOT NULL DEFAULT 0");
             // A model of the permanent season (32768): its rows are kept apart from the others by
             // its number. Two sizes in store 1, then two sold today at 25 each (30 in the price list).
             _Base.Scalar(@"INSERT INTO saison (no_saison, libelle) VALUES (32768, 'permanent') ON CONFLICT DO NOTHING;

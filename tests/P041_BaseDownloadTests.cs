@@ -44,9 +44,8 @@ namespace RepDaemon.Tests
             listener.Stop();
             _Service.Daemon.Config.BddSaveUtilities = PgBin;
             _Service.Daemon.ServiceCertificate = certificate;
-            // the tables the sliced archive and the restore name that no upgrade step makes
-            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto", "si_magasin", "si_entcde_adr_liv" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);"))
-                + "CREATE TABLE IF NOT EXISTS maxcodebarre (type VARCHAR(20) NOT NULL, max_code VARCHAR(20) NOT NULL)");
+            // the tables the sliced archive names that no upgrade step makes
+            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);")));
             _Service.Daemon.SqlPool.ReloadSchema(10000);
             _Service.Scalar("INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin, repconf, pem_certificate) VALUES (16395, '127.0.0.1', " + port + ", 16389, 1, '"
                 + new RepClient.Utilitaires.RepRemoteConfig().ToXml().Replace("'", "''") + "', '" + Convert.ToBase64String(certificate.Export(X509ContentType.Cert)) + "'); INSERT INTO essai (no_essai, code) VALUES (16395, 'D11')");
@@ -76,9 +75,10 @@ namespace RepDaemon.Tests
                 child.Synchronoton.AssureStarted(child.CoreTraitment);
                 Assert.True(SpinWait.SpinUntil(() => "D11".Equals(Try(db, "SELECT code FROM essai WHERE code = 'D11'")), 180000), child.Synchronoton.LastConnectError);
                 // the child's base is now the master's, its tag (the date of the master's boot) with it
-                Assert.NotNull(_Service.Scalar(TagBoot));
-                Assert.Equal(_Service.Scalar(TagBoot), P041_CommandsTests.Service.Execute(db, TagBoot));
-                // and it is tagged as this service's, so the pool opens it again
+                // (the restore tags the base last, as this service's: the pool then opens it again)
+                object masterTag = _Service.Scalar(TagBoot);
+                Assert.NotNull(masterTag);
+                Assert.True(SpinWait.SpinUntil(() => masterTag.Equals(Try(db, TagBoot)) && "11".Equals(Try(db, "SELECT data_value FROM internaldatas WHERE data_name = 'BDDNUR'")), 60000));
                 child.SqlPool.Delock(child.SqlPool.GetConnection(new TemplateObjet.ProgressTraitment()));
             }
             finally
@@ -100,7 +100,7 @@ namespace RepDaemon.Tests
         {
             _Service.Daemon.Config.BddSaveUtilities = PgBin;
             string filtered = new RepClient.Utilitaires.RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
-            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto", "si_magasin", "si_entcde_adr_liv" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);"))
+            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);"))
                 + "CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER);"
                 + "INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (2, 2, 'Outlet'); INSERT INTO stock VALUES (101, 1, 11), (102, 2, 22);"
                 + "INSERT INTO groupe_magasins (no_groupe_magasins, libelle) VALUES (41, 'Boutique'), (42, 'Outlet');"

@@ -1,18 +1,5 @@
--- What the service's commands read beyond the base that the boot makes: first the columns no
--- upgrade step makes, made only when missing (run before the boot too when the build holds no
--- upgrade step, since the boot reads some of them), then, once the boot is done, the tests' own
--- rows.
-ALTER TABLE profil
-	ADD COLUMN IF NOT EXISTS work VARCHAR(1) NOT NULL DEFAULT '1',
-	ADD COLUMN IF NOT EXISTS workhourstart TIME NOT NULL DEFAULT '00:00:00',
-	ADD COLUMN IF NOT EXISTS workhourend TIME NOT NULL DEFAULT '23:59:59',
-	ADD COLUMN IF NOT EXISTS workstrdays VARCHAR(20) NOT NULL DEFAULT ',0,1,2,3,4,5,6,',
-	ADD COLUMN IF NOT EXISTS workstrmonths VARCHAR(40) NOT NULL DEFAULT ',1,2,3,4,5,6,7,8,9,10,11,12,',
-	ADD COLUMN IF NOT EXISTS sqlpoint TEXT NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS datafilters TEXT NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS tel VARCHAR(20) NOT NULL DEFAULT '',
-	ADD COLUMN IF NOT EXISTS poste VARCHAR(20) NOT NULL DEFAULT '';
-
+-- Run in two parts around the marker below: before the boot (nothing is needed there now:
+-- baseSOS.sql and the upgrade steps make what the commands read), then the tests' own rows.
 -- @@
 -- The tests' own rows, once the boot is done: a table for the writes, and till 2 of store 1
 -- closed on 29 Feb (perpetual total 100), open on 1 Mar with a sale of 30 (two lines, rates 1.2

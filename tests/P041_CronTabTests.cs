@@ -78,7 +78,7 @@ namespace RepDaemon.Tests
         [Fact]
         public void AGeneralResyncAskedOnAMasterAloneIsFinishedByItsPeriodicJob()
         {
-            _Service.Scalar("CREATE TABLE IF NOT EXISTS maxcodebarre (type VARCHAR(20) NOT NULL, max_code VARCHAR(20) NOT NULL); INSERT INTO rep_sync (no_rep_sync, no_rep_replicateur) VALUES (81928, 16389)");
+            _Service.Scalar("INSERT INTO rep_sync (no_rep_sync, no_rep_replicateur) VALUES (81928, 16389)");
             Assert.True(SpinWait.SpinUntil(() => Convert.ToInt64(_Service.Scalar("SELECT count(*) FROM rep_sync")) == 0, 90000));
             Assert.NotEqual("", _Service.Daemon.GetInternalValue(RepGestionBase.InternalDataTypes.DateDernierRepliement, ""));
         }

@@ -41,7 +41,6 @@ namespace RepDaemon.Tests
                 Execute("postgres", "CREATE DATABASE " + name);
                 using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
                     Execute(name, reader.ReadToEnd());
-                Execute(name, "CREATE TABLE maxcodebarre (type VARCHAR(20) NOT NULL, max_code VARCHAR(20) NOT NULL)");
             }
             Execute(_Source, "DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT PRIMARY KEY, libelle VARCHAR(50)); INSERT INTO article VALUES (16385, 'veste'), (32769, 'pantalon')");
         }
@@ -253,7 +252,7 @@ namespace RepDaemon.Tests
         public void TheArchiveOfAChildHoldsOnlyTheStockOfItsStores()
         {
             // The tables the slicing names that the upgrade steps do not make.
-            var tables = new[] { "paramchautomagasin", "magasinphoto", "si_magasin", "si_entcde_adr_liv" };
+            var tables = new[] { "paramchautomagasin", "magasinphoto" };
             string filtered = new RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
             _Service.Scalar(string.Join(";", tables.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY)"))
                 + ";CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER)"

@@ -82,15 +82,13 @@ namespace RepDaemon.Tests
                 Daemon.SqlPool.CloseConnections(tt);
                 var booted = Daemon.SqlPool.GetConnection(tt);
                 ((Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Join();
-                // After the boot: the tests' own rows; the slideshow tables that Medias reads with
-                // a photo still in the base; the revisions of the administrator, with the column
-                // Revision compares; an operation that failed here.
+                // After the boot: the tests' own rows; a photo still in the base; the revisions of
+                // the administrator, with the column Revision compares; an operation that failed
+                // here.
                 using (var conn = Open(DbName))
                 {
                     Execute(conn, Resource(typeof(RunningDaemon).Assembly, "P041_Commands.sql"));
-                    Execute(conn, "DROP TABLE IF EXISTS photo, listesequencephoto CASCADE; CREATE TABLE photo (no_photo BIGINT PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0, data TEXT);"
-                        + "CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, index INTEGER NOT NULL, no_photo BIGINT NOT NULL);"
-                        + "INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
+                    Execute(conn, "INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
                         + "ALTER TABLE rev_user ADD COLUMN IF NOT EXISTS utilisateur VARCHAR(50);"
                         + "INSERT INTO rev_user (no_rev_user, no_profil, date_modif, utilisateur) VALUES (1, 16384, '2024-01-01', 'adm'), (2, 16384, '2024-02-01', 'admin');"
                         + "UPDATE profil SET no_rev_user = 2 WHERE no_profil = 16384;"

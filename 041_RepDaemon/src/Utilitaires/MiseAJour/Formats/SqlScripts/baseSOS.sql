@@ -21,6 +21,12 @@ CREATE TABLE maxtable (
 	max_no_interne BIGINT NOT NULL DEFAULT 0
 );
 
+-- The last barcode given, by type (a restore saves and puts back the rows, as for maxtable).
+CREATE TABLE maxcodebarre (
+	type VARCHAR(20) NOT NULL PRIMARY KEY,
+	max_code VARCHAR(20) NOT NULL
+);
+
 CREATE TABLE mappage (
 	nomtable VARCHAR(50) NOT NULL,
 	vno_interne BIGINT NOT NULL,
@@ -96,6 +102,8 @@ CREATE TABLE magasin (
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );
 
+-- A profile connects while work is 1, within its hours, days and months (the connection
+-- checks read them); its own SQL, data filters and phone (the address book, the schema import).
 CREATE TABLE profil (
 	no_profil BIGINT NOT NULL PRIMARY KEY,
 	utilisateur VARCHAR(50) NOT NULL UNIQUE,
@@ -108,7 +116,16 @@ CREATE TABLE profil (
 	no_magasin BIGINT,
 	no_sequencephoto BIGINT,
 	flag INTEGER NOT NULL DEFAULT 0,
-	quarantaine SMALLINT NOT NULL DEFAULT 0
+	quarantaine SMALLINT NOT NULL DEFAULT 0,
+	work VARCHAR(1) NOT NULL DEFAULT '1',
+	workhourstart TIME NOT NULL DEFAULT '00:00:00',
+	workhourend TIME NOT NULL DEFAULT '23:59:59',
+	workstrdays VARCHAR(20) NOT NULL DEFAULT ',0,1,2,3,4,5,6,',
+	workstrmonths VARCHAR(40) NOT NULL DEFAULT ',1,2,3,4,5,6,7,8,9,10,11,12,',
+	sqlpoint TEXT NOT NULL DEFAULT '',
+	datafilters TEXT NOT NULL DEFAULT '',
+	tel VARCHAR(20) NOT NULL DEFAULT '',
+	poste VARCHAR(20) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE rep_replicateur (
@@ -240,6 +257,8 @@ CREATE TABLE groupe_taxe (no_groupe_taxe BIGINT NOT NULL PRIMARY KEY, libelle VA
 CREATE TABLE taxe (no_taxe BIGINT NOT NULL PRIMARY KEY, no_groupe_taxe BIGINT, no_pays BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', ordre SMALLINT NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE marque (no_marque BIGINT NOT NULL PRIMARY KEY, nom VARCHAR(50) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail_sc VARCHAR(100) NOT NULL DEFAULT '', mail_sl VARCHAR(100) NOT NULL DEFAULT '', mail_su VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+-- The brands of a supplier (CorrectionDelete_5_10 puts back its key and its two references).
+CREATE TABLE lienfourmarque (no_fournisseur BIGINT NOT NULL, no_marque BIGINT NOT NULL, PRIMARY KEY (no_fournisseur, no_marque));
 CREATE TABLE contactmarque (no_contactmarque BIGINT NOT NULL PRIMARY KEY, no_marque BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE collection (no_collection BIGINT NOT NULL PRIMARY KEY, no_saison BIGINT, date_debut DATE, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE saison (no_saison BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
@@ -270,7 +289,8 @@ CREATE TABLE modele (
 	no_categorie2 BIGINT,
 	no_categorie3 BIGINT,
 	no_categorie4 BIGINT,
-	quarantaine INTEGER NOT NULL DEFAULT 0
+	quarantaine INTEGER NOT NULL DEFAULT 0,
+	flag INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE critmod (
@@ -367,7 +387,8 @@ CREATE TABLE reglement (
 	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
-CREATE TABLE familleclient (no_familleclient BIGINT NOT NULL PRIMARY KEY, no_adresses BIGINT, no_magasin BIGINT, flag INTEGER NOT NULL DEFAULT 0, date_create DATE, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+-- code_barre and n_point: the card a new member of the family is given (MetierClient).
+CREATE TABLE familleclient (no_familleclient BIGINT NOT NULL PRIMARY KEY, no_adresses BIGINT, no_magasin BIGINT, flag INTEGER NOT NULL DEFAULT 0, date_create DATE, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0, code_barre VARCHAR(50), n_point INTEGER);
 
 CREATE TABLE membre (
 	no_membre BIGINT NOT NULL PRIMARY KEY,
@@ -613,6 +634,7 @@ CREATE TABLE climailing (no_climailing BIGINT NOT NULL PRIMARY KEY, no_entmail B
 CREATE TABLE photo (no_photo BIGINT NOT NULL PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, data TEXT);
 CREATE TABLE sequencephoto (no_sequencephoto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '');
 CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, no_photo BIGINT NOT NULL, index INTEGER NOT NULL DEFAULT 0, PRIMARY KEY (no_sequencephoto, index));
+-- The photos of a store, by type (CorrectionDelete_5_10 puts back its key and references).
 
 -- Scheduled tasks of a replicator: the plan (minutes to day of week), the task class, its
 -- arguments and option flags, and its last and next runs, as 061 CronTache writes them.

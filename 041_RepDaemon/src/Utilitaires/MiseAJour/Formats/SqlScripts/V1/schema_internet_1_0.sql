@@ -1,6 +1,7 @@
--- Web shop (SiteInternet_1_0): sites with their store, templates, models and brands shown,
--- customer orders (header, lines by model, details by size with the quantities ordered,
--- shipped and cancelled) and their parcels.
+-- Web shop (SiteInternet_1_0): sites with their store, templates, models and brands shown
+-- (with the name, texts and photos the site gives them), customer orders (header, lines by
+-- model, details by size with the quantities ordered, shipped and cancelled), their delivery
+-- addresses and their parcels.
 CREATE TABLE si_template (
 	no_si_template BIGINT NOT NULL PRIMARY KEY,
 	libelle VARCHAR(50) NOT NULL DEFAULT ''
@@ -19,13 +20,18 @@ CREATE TABLE si_site (
 CREATE TABLE si_modele (
 	no_si_modele BIGINT NOT NULL PRIMARY KEY,
 	no_si_site BIGINT NOT NULL,
-	no_modele BIGINT NOT NULL
+	no_modele BIGINT NOT NULL,
+	libelle VARCHAR(255),
+	description TEXT,
+	summary TEXT
 );
 
 CREATE TABLE si_marque (
 	no_si_marque BIGINT NOT NULL PRIMARY KEY,
 	no_si_site BIGINT,
 	no_marque BIGINT,
+	no_sequencephoto BIGINT,
+	libelle VARCHAR(255),
 	description VARCHAR(255)
 );
 
@@ -35,6 +41,11 @@ CREATE TABLE si_entcdecli (
 	no_membre BIGINT,
 	date_cde DATE NOT NULL DEFAULT CURRENT_DATE,
 	etat INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_entcde_adr_liv (
+	no_si_entcde_adr_liv BIGINT NOT NULL PRIMARY KEY,
+	no_adresses BIGINT
 );
 
 CREATE TABLE si_ligcdecli (

@@ -1,7 +1,7 @@
 -- Web shop publication (SiteInternet_1_6): the shop tables that CritMod_4_00 finds at 3.49
 -- (carriers and their shipping-cost grids, price ranges, order payments, parcel details,
--- address redirections, departments, families, sub-families, criteria and ratings published,
--- themes and their models), and on every published table an ipsrev column, the revision the
+-- address redirections, departments, families, sub-families, the four categories, stores,
+-- criteria and ratings published, themes and their models), and on every published table an ipsrev column, the revision the
 -- shop last received, which goes back to 0 when the row must be sent again.
 CREATE TABLE si_transporteur (
 	no_si_transporteur BIGINT NOT NULL PRIMARY KEY,
@@ -51,7 +51,10 @@ CREATE TABLE si_critmod (
 	no_critmod BIGINT NOT NULL,
 	published INTEGER NOT NULL DEFAULT 0,
 	libelle VARCHAR(255),
-	description TEXT
+	description TEXT,
+	flags INTEGER NOT NULL DEFAULT 0,
+	new_until DATE,
+	date_first_publish DATE
 );
 CREATE TABLE si_userrating (
 	no_si_userrating BIGINT NOT NULL PRIMARY KEY,
@@ -63,9 +66,15 @@ CREATE TABLE si_userrating (
 CREATE TABLE si_rayon (no_si_rayon BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_rayon BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE si_famille (no_si_famille BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_famille BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE si_sous_famille (no_si_sous_famille BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_sous_famille BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, smart_url VARCHAR(255), summary TEXT, ordre INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE si_categorie1 (no_si_categorie1 BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_categorie1 BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, summary TEXT);
+CREATE TABLE si_categorie2 (no_si_categorie2 BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_categorie2 BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, summary TEXT);
+CREATE TABLE si_categorie3 (no_si_categorie3 BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_categorie3 BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, summary TEXT);
+CREATE TABLE si_categorie4 (no_si_categorie4 BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_categorie4 BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT, summary TEXT);
+CREATE TABLE si_magasin (no_si_magasin BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_magasin BIGINT NOT NULL, no_sequencephoto BIGINT, libelle VARCHAR(255), description TEXT);
 CREATE TABLE groupetheme (no_groupetheme BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE theme (no_theme BIGINT NOT NULL PRIMARY KEY, no_groupetheme BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE thememodele (no_thememodele BIGINT NOT NULL PRIMARY KEY, no_theme BIGINT NOT NULL, no_modele BIGINT NOT NULL);
+CREATE TABLE si_theme (no_si_theme BIGINT NOT NULL PRIMARY KEY, no_si_site BIGINT NOT NULL, no_theme BIGINT, no_sequencephoto BIGINT, libelle VARCHAR(255));
 
 ALTER TABLE pays ADD COLUMN ipsrev INTEGER NOT NULL DEFAULT 0;
 ALTER TABLE categorie1 ADD COLUMN ipsrev INTEGER NOT NULL DEFAULT 0;

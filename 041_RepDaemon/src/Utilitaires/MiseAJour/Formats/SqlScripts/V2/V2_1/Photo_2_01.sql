@@ -1,2 +1,3 @@
--- Photos at 2.0101 (Photo_2_01, which then merges duplicate photos itself).
--- Nothing in the code shows what this script made, so it makes nothing.
+-- Photos at 2.0101 (Photo_2_01, which then merges duplicate photos itself): a photo can be put in
+-- quarantine (the media API and the photo sequences read photo.quarantaine).
+ALTER TABLE photo ADD COLUMN quarantaine INTEGER NOT NULL DEFAULT 0;
