@@ -11,6 +11,12 @@ namespace Listes
         public bool CheckBox { get; set; }
 
         /// <summary>
+        /// Editor of the column's cells: its key in the list's ControlSaisies (0: a text).
+        /// </summary>
+        [DefaultValue(0)]
+        public int TypeSaisie { get; set; }
+
+        /// <summary>
         /// Shows again a column hidden by Cacher.
         /// </summary>
         public void Montrer()

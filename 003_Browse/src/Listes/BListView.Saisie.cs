@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -21,7 +22,32 @@ namespace Listes
         /// </summary>
         public event PEdit ValideEdit;
 
-        private TextBox _Saisie;
+        /// <summary>
+        /// Raised just before a cell's editor opens, so that the host may choose the column's
+        /// editor for that row (BColumnHeader.TypeSaisie).
+        /// </summary>
+        public event PEdit CanEditLine;
+
+        /// <summary>
+        /// Editors of the cells, by the columns' TypeSaisie: 0 a text, 1 a whole number; a host
+        /// adds its own.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public Dictionary<int, ControlSaisie> ControlSaisies { get; } = new Dictionary<int, ControlSaisie>
+        {
+            { 0, new ControlSaisie(typeof(string)) },
+            { 1, new ControlSaisie(typeof(int)) },
+        };
+
+        /// <summary>
+        /// Column of the cell edited last, -1 for none.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public int ColSelect { get; set; } = -1;
+
+        private ControlSaisie _Saisie;
         private int _SaisieLigne = -1;
         private int _SaisieColonne = -1;
 
@@ -69,6 +95,8 @@ namespace Listes
             BColumnHeader colonne = Columns[Colonne];
             if (!colonne.ColonneEdit || colonne.CheckBox || !colonne.Affichee)
                 return;
+            CanEditLine?.Invoke(this, new EventArgsEdit(Ligne, Colonne, null));
+            ColSelect = Colonne;
             int x = 0;
             foreach (BColumnHeader c in ColonnesAffichees())
             {
@@ -78,17 +106,11 @@ namespace Listes
             }
             _SaisieLigne = Ligne;
             _SaisieColonne = Colonne;
-            _Saisie = new TextBox { BorderStyle = BorderStyle.FixedSingle, Font = Font };
+            ControlSaisie editeur;
+            _Saisie = ControlSaisies.TryGetValue(colonne.TypeSaisie, out editeur) ? editeur : ControlSaisies[0];
+            _Saisie.Font = Font;
             _Saisie.Text = TexteCellule(Items[Ligne], colonne);
             _Saisie.Bounds = new Rectangle(x, HauteurHeader + (Ligne - Premiere) * Tailleligne, colonne.Width, Tailleligne);
-            _Saisie.KeyDown += (s, e) =>
-            {
-                if (e.KeyCode == Keys.Enter)
-                    FermerSaisie(true);
-                else if (e.KeyCode == Keys.Escape)
-                    FermerSaisie(false);
-            };
-            _Saisie.Leave += (s, e) => FermerSaisie(true);
             Controls.Add(_Saisie);
             _Saisie.Focus();
         }
@@ -98,14 +120,27 @@ namespace Listes
         /// </summary>
         public void FermerSaisie(bool Valider)
         {
-            TextBox saisie = _Saisie;
+            ControlSaisie saisie = _Saisie;
             if (saisie == null)
                 return;
             _Saisie = null;
             Controls.Remove(saisie);
+            object valeur;
             if (Valider && saisie.Text != TexteCellule(Items[_SaisieLigne], Columns[_SaisieColonne]))
-                ValiderSaisie(_SaisieLigne, _SaisieColonne, saisie.Text);
-            saisie.Dispose();
+            {
+                // A text that is not a value of the editor's type is dropped.
+                try { valeur = saisie.Donnee; }
+                catch (FormatException) { return; }
+                ValiderSaisie(_SaisieLigne, _SaisieColonne, valeur);
+            }
+        }
+
+        /// <summary>
+        /// Closes the open editor, if any, dropping what was typed.
+        /// </summary>
+        public void AnnuleSaisie()
+        {
+            FermerSaisie(false);
         }
 
         /// <summary>

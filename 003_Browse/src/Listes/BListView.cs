@@ -744,7 +744,11 @@ namespace Listes
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 CurrentUser.EventLoad -= CurrentUser_EventLoad;
+                foreach (ControlSaisie saisie in ControlSaisies.Values)
+                    saisie.Dispose();
+            }
             base.Dispose(disposing);
         }
     }

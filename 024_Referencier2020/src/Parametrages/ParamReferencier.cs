@@ -14,6 +14,7 @@ using AvForm;
 using AvTextBox;
 using Listes;
 using piu_Referencier2020.Common;
+using piu_Referencier2020.Utilitaire;
 using Referencier2020.Objects;
 using norteRo.Metier.Import;
 using TemplateObjet.ParamsControl;
@@ -166,8 +167,8 @@ namespace Referencier2020.Parametrages
                 if (avRechReferencier.NextGenChoix == null)
                 {
                     avRechReferencier.CheckMustExist(true);
+                    return false;
                 }
-                return false;
             }
 
             return _MetierReferencier.CheckData(new ContexteFrontEnd(new ProgressTraitment(null, null, null)), delegate(object sender, CMetier.CheckDataEventArgs e)
