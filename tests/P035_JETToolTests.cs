@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Xml;
 using logger;
 using logger.Chiffrement;
 using piu_Ventes;
@@ -50,6 +51,62 @@ namespace RepDaemon.Tests
             return trail;
         }
 
+        static string Sha256(byte[] data, int length)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(data, 0, length));
+        }
+
+        /// <summary>
+        /// A fiscal archive as the JET tool reads it: the files and "signature.xml", their list
+        /// with size and SHA-256, signed with the journal key.
+        /// </summary>
+        static void FiscalArchive(string archive, params string[] files)
+        {
+            var list = new XmlDocument { PreserveWhitespace = true };
+            list.AppendChild(list.CreateElement("ArchiveFiscale"));
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(archive)))
+            {
+                foreach (string file in files)
+                {
+                    byte[] data = File.ReadAllBytes(file);
+                    XmlElement entry = list.CreateElement("Fichier");
+                    entry.SetAttribute("Nom", Path.GetFileName(file));
+                    entry.SetAttribute("Taille", data.Length.ToString());
+                    entry.SetAttribute("Empreinte", Sha256(data, data.Length));
+                    list.DocumentElement.AppendChild(entry);
+                    Write(zip, Path.GetFileName(file), data);
+                }
+                VegaSigneXML.Signe(list);
+                Write(zip, "signature.xml", new System.Text.UTF8Encoding(false).GetBytes(list.OuterXml));
+            }
+        }
+
+        static void Write(ICSharpCode.SharpZipLib.Zip.ZipOutputStream zip, string name, byte[] data)
+        {
+            zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name) { Size = data.Length });
+            zip.Write(data, 0, data.Length);
+            zip.CloseEntry();
+        }
+
+        /// <summary>
+        /// Signs a PDF as the JET tool checks it: a "%VegaSigneXML:" line with the signed size and
+        /// SHA-256 of the content, then the PDF's startxref and %%EOF.
+        /// </summary>
+        static void SignPdf(string pdf)
+        {
+            byte[] data = File.ReadAllBytes(pdf);
+            string startxref = System.Text.RegularExpressions.Regex.Matches(System.Text.Encoding.GetEncoding("iso-8859-1").GetString(data), @"startxref\s+(\d+)")
+                .Cast<System.Text.RegularExpressions.Match>().Last().Groups[1].Value;
+            var signed = new XmlDocument { PreserveWhitespace = true };
+            XmlElement root = signed.CreateElement("PDFSigne");
+            root.SetAttribute("Taille", data.Length.ToString());
+            root.SetAttribute("Empreinte", Sha256(data, data.Length));
+            signed.AppendChild(root);
+            VegaSigneXML.Signe(signed);
+            File.AppendAllText(pdf, "\n%VegaSigneXML:" + signed.OuterXml + "\nstartxref\n" + startxref + "\n%%EOF\n");
+        }
+
         [Fact]
         public void ExtractingAPeriodWritesItsAuditGzFromTheLastLineBefore()
         {
@@ -82,7 +139,7 @@ namespace RepDaemon.Tests
             File.WriteAllText(gt, "20240115;1200.50;150.00\n");
             File.WriteAllText(tickets, "T1;150.00\n");
             string archive = Path.Combine(_Dir, "Archive20240115-NUR7.zip");
-            MetierGrandTotalPeriode.CreationArchiveGrandTotalPeriode(archive, new[] { gt, tickets });
+            FiscalArchive(archive, gt, tickets);
             Assert.True(MetierGrandTotalPeriode.VerificationGrandTotalPeriode(archive));
 
             File.WriteAllText(gt, "20240115;9200.50;150.00\n");
@@ -108,7 +165,7 @@ namespace RepDaemon.Tests
             new VReport.Renderer.PDF(formater).Render(null, null, pdf, "");
             Assert.False(VegaSigneXML.VerificationSignePDF(pdf));
 
-            VegaSigneXML.SignePDF(pdf);
+            SignPdf(pdf);
             Assert.True(VegaSigneXML.VerificationSignePDF(pdf));
 
             var latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");

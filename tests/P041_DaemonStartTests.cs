@@ -156,5 +156,16 @@ namespace RepDaemon.Tests
             var noBase = Assert.Throws<WebException>(() => new WebClient().DownloadString(api + "Test?priority=Normal"));
             Assert.Equal(HttpStatusCode.ServiceUnavailable, ((HttpWebResponse)noBase.Response).StatusCode);
         }
+
+        [Fact]
+        public void TheRestApiDocumentationServesSwaggerUi()
+        {
+            string doc = $"http://127.0.0.1:{_Service.Port}/api/Replication/";
+            using (var web = new WebClient())
+            {
+                Assert.Contains("swagger-ui-bundle.js", web.DownloadString(doc));
+                Assert.Contains("SwaggerUIBundle", web.DownloadString(doc + "swagger-ui-bundle.js"));
+            }
+        }
     }
 }

@@ -24,41 +24,6 @@ namespace piu_Ventes
         internal const string FichierSignature = "signature.xml";
 
         /// <summary>
-        /// Écrit l'archive fiscale des fichiers donnés, chacun sous son seul nom de fichier, et sa
-        /// liste signée.
-        /// </summary>
-        /// <param name="archive">Zip à écrire, remplacé s'il existe</param>
-        /// <param name="fichiers">Fichiers de la période</param>
-        public static void CreationArchiveGrandTotalPeriode(string archive, IEnumerable<string> fichiers)
-        {
-            XmlDocument liste = new XmlDocument();
-            liste.PreserveWhitespace = true;
-            XmlElement racine = liste.CreateElement("ArchiveFiscale");
-            racine.SetAttribute("Horodatage", DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture));
-            liste.AppendChild(racine);
-
-            using (ZipOutputStream zip = new ZipOutputStream(File.Open(archive, FileMode.Create, FileAccess.Write, FileShare.None)))
-            {
-                HashSet<string> noms = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { FichierSignature };
-                foreach (string fichier in fichiers)
-                {
-                    string nom = Path.GetFileName(fichier);
-                    if (!noms.Add(nom))
-                        throw new ArgumentException(string.Format("Deux fichiers de l'archive fiscale portent le nom {0}", nom), "fichiers");
-                    byte[] contenu = File.ReadAllBytes(fichier);
-                    XmlElement element = liste.CreateElement("Fichier");
-                    element.SetAttribute("Nom", nom);
-                    element.SetAttribute("Taille", contenu.Length.ToString(CultureInfo.InvariantCulture));
-                    element.SetAttribute("Empreinte", Empreinte(contenu));
-                    racine.AppendChild(element);
-                    Ecrit(zip, nom, contenu, File.GetLastWriteTime(fichier));
-                }
-                VegaSigneXML.Signe(liste);
-                Ecrit(zip, FichierSignature, new System.Text.UTF8Encoding(false).GetBytes(liste.OuterXml), DateTime.Now);
-            }
-        }
-
-        /// <summary>
         /// Vrai si l'archive fiscale est intègre : sa liste est signée par la clé des journaux et
         /// l'archive contient exactement les fichiers listés, avec leurs tailles et leurs
         /// empreintes. Une archive illisible lève son exception.
@@ -108,16 +73,6 @@ namespace piu_Ventes
                     return false;
             }
             return verifies.Count == contenus.Count;
-        }
-
-        static void Ecrit(ZipOutputStream zip, string nom, byte[] contenu, DateTime date)
-        {
-            ZipEntry entree = new ZipEntry(nom);
-            entree.DateTime = date;
-            entree.Size = contenu.Length;
-            zip.PutNextEntry(entree);
-            zip.Write(contenu, 0, contenu.Length);
-            zip.CloseEntry();
         }
 
         static string Empreinte(byte[] contenu)

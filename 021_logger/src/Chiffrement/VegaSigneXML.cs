@@ -90,37 +90,6 @@ namespace logger.Chiffrement
         }
 
         /// <summary>
-        /// Signe un PDF sur place : ajoute à sa fin la ligne de signature, puis le startxref du
-        /// PDF et un %%EOF.
-        /// </summary>
-        public static void SignePDF(string fichier)
-        {
-            byte[] contenu = File.ReadAllBytes(fichier);
-            string texte = Latin1.GetString(contenu);
-            if (!texte.StartsWith("%PDF-"))
-                throw new InvalidDataException("Le fichier n'est pas un PDF");
-            MatchCollection startxref = Regex.Matches(texte, @"startxref\s+(\d+)");
-            if (startxref.Count == 0)
-                throw new InvalidDataException("Le PDF n'a pas de table de références (startxref)");
-
-            XmlDocument document = new XmlDocument();
-            document.PreserveWhitespace = true;
-            XmlElement racine = document.CreateElement("PDFSigne");
-            racine.SetAttribute("Taille", contenu.Length.ToString(CultureInfo.InvariantCulture));
-            racine.SetAttribute("Empreinte", Empreinte(contenu, contenu.Length));
-            racine.SetAttribute("Horodatage", DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture));
-            document.AppendChild(racine);
-            Signe(document);
-
-            using (FileStream flux = File.Open(fichier, FileMode.Append, FileAccess.Write, FileShare.None))
-            {
-                byte[] fin = Encoding.UTF8.GetBytes(MarqueurPDF + document.OuterXml + "\nstartxref\n"
-                    + startxref[startxref.Count - 1].Groups[1].Value + "\n%%EOF\n");
-                flux.Write(fin, 0, fin.Length);
-            }
-        }
-
-        /// <summary>
         /// Vrai si le PDF porte une signature valide de la clé des journaux et n'a pas changé
         /// depuis : même taille et même empreinte du contenu signé, rien d'ajouté après la
         /// signature. Faux aussi pour un PDF qui n'est pas signé.
