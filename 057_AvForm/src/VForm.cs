@@ -162,5 +162,29 @@ namespace AvForm
             }
             base.Dispose(disposing);
         }
+
+        /// <summary>
+        /// Menu entry of the plug-in that opened the window, null when it was opened otherwise;
+        /// the window posts its counters (CustomInfos) through it.
+        /// </summary>
+        public PlugIns.PluginEntry PluginEntry { get; set; }
+
+        /// <summary>
+        /// Parameters given by the window that opens this one (a plug-in's list type, its filter
+        /// component, ...), read by the window when it loads.
+        /// </summary>
+        public object[] ParamPlug { get; set; }
+
+        /// <summary>
+        /// Raised once the window is closed, when the window that opened it has the hand again;
+        /// the sender is this window, whose DialogResult tells how it was left.
+        /// </summary>
+        public event EventHandler ApresParentReactive;
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            ApresParentReactive?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace AvTextBox
     /// Zone de recherche dans une table : the code of a row of the table TableToUse, typed by the
     /// user. DataChanged is raised on every change of the text; DataValidated when the user
     /// validates it (Enter, or leaving the box after a change).
+    /// The row chosen in the lookup (its number), and the check that one is.
     /// </summary>
     public partial class AvRechFile : VUserControl
     {
@@ -238,5 +239,93 @@ namespace AvTextBox
             _Modifie = false;
             DataValidated?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>
+        /// Number of the row chosen in TableToUse ("" for none).
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string ChoixNo { get; set; } = "";
+
+        /// <summary>
+        /// Number of the row chosen, "" for none.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string Choix
+        {
+            get { return ChoixNo; }
+            set { ChoixNo = value ?? ""; }
+        }
+
+        /// <summary>
+        /// Number of the row chosen, null for none.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public long? NextGenChoix
+        {
+            get { long no; return long.TryParse(Choix, out no) ? no : (long?)null; }
+            set { Choix = value?.ToString() ?? ""; }
+        }
+
+        /// <summary>
+        /// Raised when a row is validated as the choice.
+        /// </summary>
+        public event EventHandler AvValidated;
+
+        /// <summary>
+        /// Raised when the choice is validated empty.
+        /// </summary>
+        public event EventHandler AvNonValidated;
+
+        /// <summary>
+        /// Empties the lookup.
+        /// </summary>
+        public void ResetObject()
+        {
+            Choix = "";
+            Text = "";
+        }
+
+        /// <summary>
+        /// Validates the current choice as if the user had: DataValidated, then AvValidated or
+        /// AvNonValidated.
+        /// </summary>
+        public void OnDataChanged()
+        {
+            Valider();
+            if (Choix != "")
+                AvValidated?.Invoke(this, EventArgs.Empty);
+            else
+                AvNonValidated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// False when no row is chosen; Show marks the lookup with "Ce champ doit être renseigné".
+        /// </summary>
+        public bool CheckMustExist(bool Show = true)
+        {
+            if (Choix != "")
+                return true;
+            if (Show)
+                new AvForm.VCtrlHotSpot(this, 150994945);
+            return false;
+        }
+
+        /// <summary>
+        /// Row the lookup is limited to the links of (the supplier whose brands are looked up);
+        /// "" for none.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string Filtre { get; set; } = "";
+
+        /// <summary>
+        /// SQL condition ("AND ...") added to the lookup's query; "" for none.
+        /// </summary>
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string SQLAddCondition { get; set; } = "";
     }
 }

@@ -306,5 +306,20 @@ namespace Listes
         {
             ListView?.ColumnsChanged();
         }
+
+        /// <summary>
+        /// Place of the column in its list, which is the place of its cells in a row's data; -1
+        /// when it is in none.
+        /// </summary>
+        public int Index
+        {
+            get { return ListView == null ? -1 : ListView.Columns.IndexOf(this); }
+        }
+
+        /// <summary>
+        /// Alignment of the cells that a designer gives; the list draws them as Alignement says.
+        /// </summary>
+        [DefaultValue(ContentAlignment.MiddleLeft)]
+        public ContentAlignment ColAlign { get; set; } = ContentAlignment.MiddleLeft;
     }
 }

@@ -41,5 +41,13 @@ namespace Listes
         /// Place of the row in its list, -1 when it is in none.
         /// </summary>
         public int Index { get; internal set; } = -1;
+
+        /// <summary>
+        /// Row of these cells.
+        /// </summary>
+        public BListViewItem(BListViewSubItem[] Cellules)
+        {
+            data = Cellules;
+        }
     }
 }
