@@ -1,10 +1,32 @@
 using System.Collections.Generic;
 using NetworkLayer.Comm;
+using RepClient;
 
 namespace LienSGBDM
 {
+    /// <summary>
+    /// Service de réplication auquel le poste est lié : its host (name or address, an IPv6
+    /// address without brackets), its web API with the session opened on it, and the licence it
+    /// runs under.
+    /// The user logged on the linked service, and the rights of its profile.
+    /// </summary>
     public partial class LienReplicateur
     {
+        /// <summary>
+        /// Host of the service, "" until linked.
+        /// </summary>
+        public string Host { get; set; } = "";
+
+        /// <summary>
+        /// Web API of the service, carrying the session.
+        /// </summary>
+        public WebAPI WebAPI { get; set; }
+
+        /// <summary>
+        /// Licence of the service.
+        /// </summary>
+        public IOLicence.IOLicence CurrentLicence { get; set; }
+
         private readonly Dictionary<string, List<VNWClient.NoticeInterceptor>> _Notices = new Dictionary<string, List<VNWClient.NoticeInterceptor>>();
         private VNWClient _NoticeClient;
 
@@ -64,5 +86,25 @@ namespace LienSGBDM
                 return handled;
             });
         }
+
+        public class Utilisateur
+        {
+            /// <summary>
+            /// Profile number (profil.no_profil).
+            /// </summary>
+            public string No_Profil = "";
+
+            /// <summary>
+            /// Name the user logs on with; recipients of internal messages are given by it.
+            /// </summary>
+            public string Name = "";
+        }
+
+        /// <summary>
+        /// Null until a user has logged on.
+        /// </summary>
+        public Utilisateur CurrentUser { get; set; }
+
+        public IOLicence.Rights CurrentRights { get; set; }
     }
 }
