@@ -27,13 +27,15 @@ namespace RepDaemon.Tests
         readonly ReplicationDaemon _Daemon;
 
         /// <summary>
-        /// A base made from baseSOS.sql and P041_Reports.sql with the sales of two stores,
+        /// A base made from baseSOS.sql (with the UPPER functions the service adds on boot) and
+        /// P041_Reports.sql with the sales of two stores,
         /// and a service of NUR 5 over it.
         /// </summary>
         public P041_MReportTests()
         {
             Execute("postgres", "CREATE DATABASE " + _Name);
             Execute(_Name, Resource("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql", typeof(SqlConnectionsPool).Assembly));
+            Execute(_Name, Resource("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.BaseModifs.UPPERs.sql", typeof(SqlConnectionsPool).Assembly));
             Execute(_Name, Resource("P041_Reports.sql", typeof(P041_MReportTests).Assembly));
             Execute(_Name, "INSERT INTO entvte (no_entvte, no_magasin) VALUES (16389, 1001), (32773, 1002); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (16389, 16389), (32773, 16389), (49157, 32773)");
             _Daemon = new ReplicationDaemon(null);
@@ -49,11 +51,11 @@ namespace RepDaemon.Tests
             return new ContexteReplicateur(_Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(_Daemon) { NUR = 5 });
         }
 
-        CronTache Task(string noEdition)
+        CronTache Task(string noEdition, bool exportPDF = false, string filters = "")
         {
             var task = CronTache.CreateFromOperation("RepDaemon|RepDaemon.TachesCron.MReport");
             task.Libelle = "Ventes";
-            var args = new CronArgsMReport { NoEdition = noEdition, ExportPDF = false, ExportCSV = true };
+            var args = new CronArgsMReport { NoEdition = noEdition, ExportPDF = exportPDF, ExportCSV = true, Filters = filters };
             args.MsgOut.Subject = "Ventes du jour";
             args.MsgOut.Destinataires.Add("3001");
             args.MsgOut.AttachmentName = "ventes";
@@ -61,8 +63,10 @@ namespace RepDaemon.Tests
             return task;
         }
 
-        [Fact]
-        public void AnalysisIsMailedAsCsv()
+        /// <summary>
+        /// The analysis «Tickets par magasin», stored; its number.
+        /// </summary>
+        string ImportAnalysis()
         {
             using (var ctx = Context())
                 MetierDefinitions.Import(ctx, new EMEdition
@@ -75,12 +79,52 @@ namespace RepDaemon.Tests
                     GroupBy = "e.no_magasin",
                     OrderBy = "e.no_magasin",
                 });
+            return Execute(_Name, "SELECT no_definitions FROM definitions").ToString();
+        }
+
+        string Attachment(string name)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String((string)Execute(_Name, "SELECT string_agg(data, '' ORDER BY ordre) FROM piece_jointe_data JOIN piece_jointe USING (no_piece_jointe) WHERE name = '" + name + "'")));
+        }
+
+        [Fact]
+        public void AnalysisIsMailedAsCsv()
+        {
+            string noEdition = ImportAnalysis();
             using (var ctx = Context())
-                Assert.Equal("", Task(Execute(_Name, "SELECT no_definitions FROM definitions").ToString()).Run(ctx, "test"));
+                Assert.Equal("", Task(noEdition).Run(ctx, "test"));
 
             Assert.Equal("Ventes du jour|3001|ventes.csv", Execute(_Name, "SELECT m.subject || '|' || p.no_profil || '|' || j.name FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe)"));
-            string csv = Encoding.UTF8.GetString(Convert.FromBase64String((string)Execute(_Name, "SELECT string_agg(data, '' ORDER BY ordre) FROM piece_jointe_data")));
+            string csv = Attachment("ventes.csv");
             Assert.Equal("Magasin,Tickets\n1001,2\n1002,1\n", csv.Replace("\r\n", "\n").TrimStart('\uFEFF'));
+        }
+
+        /// <summary>
+        /// The stores of the filter use two currencies: the analysis is mailed once per currency,
+        /// each file with the rows of that currency's store.
+        /// </summary>
+        [Fact]
+        public void AnalysisOverTwoCurrenciesIsMailedOncePerCurrency()
+        {
+            Execute(_Name, "INSERT INTO monnaies (no_monnaies, nom, symbole, code_int, code_int_a) VALUES (2001, 'euro', 'E', '978', 'EUR'), (2002, 'dollar', '$', '840', 'USD');"
+                + " INSERT INTO magasin (no_magasin, code_magasin, no_monnaies, nom) VALUES (1001, 1, 2001, 'Lyon'), (1002, 2, 2002, 'Boston')");
+            var filter = new Filters.UserFilterComponent(null, null);
+            filter.Include("Magasin", "1001");
+            filter.Include("Magasin", "1002");
+            string noEdition = ImportAnalysis();
+            using (var ctx = Context())
+                Assert.Equal("", Task(noEdition, true, filter.XMLFilter).Run(ctx, "test"));
+
+            Assert.Equal("ventes, en Dollar.csv|ventes, en Dollar.pdf|ventes, en Euro.csv|ventes, en Euro.pdf", Execute(_Name, "SELECT string_agg(name, '|' ORDER BY name) FROM piece_jointe"));
+            foreach (var store in new[] { new[] { "Euro", "1001", "1002" }, new[] { "Dollar", "1002", "1001" } })
+            {
+                string csv = Attachment("ventes, en " + store[0] + ".csv").Replace("\r\n", "\n");
+                Assert.Contains("\n" + store[1] + ",", csv);
+                Assert.DoesNotContain(store[2], csv);
+                string pdf = Attachment("ventes, en " + store[0] + ".pdf");
+                Assert.Contains("(" + store[1] + ") Tj", pdf);
+                Assert.DoesNotContain("(" + store[2] + ") Tj", pdf);
+            }
         }
 
         [Fact]

@@ -21,8 +21,9 @@ namespace ManagedReports
     /// <summary>
     /// Analyse calculée. With comparative filters each value column is followed by the same value
     /// computed with them («… (comparaison)»), on the rows of the same keys. The stand-in does not
-    /// convert currencies: it never raises MultiMoneyReportException, and a currency given in
-    /// the arguments restricts the filter to the stores of that currency.
+    /// convert currencies: without a currency in the arguments, a filter whose stores use several
+    /// raises MultiMoneyReportException; a currency given in the arguments restricts the filter to
+    /// the stores of that currency.
     /// </summary>
     public class ManagedReport
     {
@@ -163,8 +164,11 @@ namespace ManagedReports
         private List<KeyValuePair<object[], object[]>> Query(ContexteReplicateur ctx, string XmlFilter, InfosMonnaie Monnaie, DataSet Data, bool Define)
         {
             UserFilterComponent filter = ctx.CreateFilter(XmlFilter);
+            InfosMagasins magasins = InfosMagasin.CreateFromBase(ctx.ProgressTraitment, ctx.Pool, filter);
             if (Monnaie != null)
-                InfosMagasin.CreateFromBase(ctx.ProgressTraitment, ctx.Pool, filter).RestrictToMoney(filter, Monnaie);
+                magasins.RestrictToMoney(filter, Monnaie);
+            else if (magasins.IsMultiMonnaie(filter))
+                throw new MultiMoneyReportException();
             filter.FilterQuery(Parametres.From);
             string where = filter.SQLFilter;
             string sql = "SELECT " + Parametres.Select + " " + Parametres.From

@@ -6,7 +6,8 @@ namespace ManagedReports
 {
     /// <summary>
     /// Raised when an analysis would add up amounts of several currencies: it must be computed
-    /// once per currency. The stand-in engine, which does not convert currencies, never raises it.
+    /// once per currency. The stand-in engine, which does not convert currencies, raises it when
+    /// the stores of the filter use several and no currency is given.
     /// </summary>
     public class MultiMoneyReportException : Exception
     {
