@@ -61,6 +61,10 @@ namespace RepDaemon.Tests
                         window.OnSelect += (s, e) => choisi = e.ChampDeReference;
                         window.Show();
                         UiTest.PumpUntil(() => window.Liste.Items.Count == 3);
+                        // Each button of the list shows the label of its template; Select closes with OK.
+                        Assert.Equal(new[] { "&Créer", "&Modifier", "&Supprimer", "&Sélectionner" },
+                            new[] { "vButtonCreate", "vButtonModify", "vButtonDelete", "vButtonSelect" }.Select(n => window.Bouton(n).Text));
+                        Assert.Equal(DialogResult.OK, window.Bouton("vButtonSelect").DialogResult);
                         Assert.False(window.Bouton("vButtonModify").Enabled);
 
                         // A creation opens the entry form with what the list's handler gave.

@@ -60,6 +60,18 @@ namespace MelnoBex.Templates
                 case VButtonTemplateType.Assistant:
                     Set("A&ssistant", "Assistant", DialogResult.None, new Size(75, 23));
                     break;
+                case VButtonTemplateType.Create:
+                    Set("&Créer", null, DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Modify:
+                    Set("&Modifier", "Modifier", DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Delete:
+                    Set("&Supprimer", "Supprimer", DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Select:
+                    Set("&Sélectionner", "Ok", DialogResult.OK, new Size(90, 23));
+                    break;
             }
         }
 
