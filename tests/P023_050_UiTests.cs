@@ -38,15 +38,10 @@ namespace RepDaemon.Tests
                 Assert.Equal("https://127.0.0.1:8443/api", Find<Label>(window, "vLabelURL").Text);
                 Assert.Equal("482 913", Find<Label>(window, "vLabelPinCode").Text);
                 Assert.Equal("AB : CD : EF", Find<Label>(window, "vLabelCFP").Text);
-                Image qr = Find<PictureBox>(window, "pictureBoxQrCode").Image;
-                Assert.NotNull(qr);
-                Assert.Equal(qr.Width, qr.Height);
-                Assert.InRange(qr.Height, 29, 60);
-                // The quiet zone is white, the finder pattern's corner black.
-                var bitmap = (Bitmap)qr;
-                int module = qr.Width / 29 > 0 ? qr.Width / 29 : 1;
-                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(0, 0).ToArgb());
-                Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(4 * module, 4 * module).ToArgb());
+                // A QR reader decodes the URL from the picture, which fits in its box.
+                var qr = (Bitmap)Find<PictureBox>(window, "pictureBoxQrCode").Image;
+                Assert.True(qr.Width <= 180 && qr.Height <= 180, qr.Width + "x" + qr.Height);
+                Assert.Equal("https://127.0.0.1:8443/api", new ZXing.BarcodeReader().Decode(qr)?.Text);
                 Assert.True(Find<Button>(window, "vButtonBind").Visible);
                 window.Close();
             }
