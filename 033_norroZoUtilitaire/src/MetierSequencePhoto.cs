@@ -63,6 +63,14 @@ namespace norroZo.Utilitaire
             {
                 get { return _Photo.Image; }
             }
+            /// <summary>
+            /// Gives the photo the image read from the service when its data has moved to the
+            /// service's files.
+            /// </summary>
+            internal void InjectImage(Image img)
+            {
+                _Photo.InjectImage(img);
+            }
             public ImageFormat ImageFormat
             {
                 get { return _Photo.ImageFormat; }

@@ -3,9 +3,10 @@ namespace RepMetier
     /// <summary>
     /// Instruction qu'une table écrit (see TClassTable.ConstructionWrite). The other names the
     /// business tables use stand for one of them: Write, Metier, MetierUI and AUTO are Normal;
-    /// SelectWrite (link rows) is Lien; Manual and INSERT_WITH_ID_REPLACE are Manuel (the table
-    /// makes its instruction in OnCreateInstructionForManual);
-    /// INSERT_WITH_ID_FROM_TABLE_WITH_COND_AND_UPDATE is InsertToUpdate. NotWrite writes nothing.
+    /// SelectWrite and INSERT_WITH_ID_FROM_TABLE_WITH_COND_AND_UPDATE (link rows, without an id
+    /// of their own: found by their link columns) are Lien; Manual and INSERT_WITH_ID_REPLACE
+    /// are Manuel (the table makes its instruction in OnCreateInstructionForManual). NotWrite
+    /// writes nothing.
     /// </summary>
     public enum TypeInsWrite
     {
@@ -24,6 +25,6 @@ namespace RepMetier
         SelectWrite = Lien,
         Manual = Manuel,
         INSERT_WITH_ID_REPLACE = Manuel,
-        INSERT_WITH_ID_FROM_TABLE_WITH_COND_AND_UPDATE = InsertToUpdate
+        INSERT_WITH_ID_FROM_TABLE_WITH_COND_AND_UPDATE = Lien
     }
 }

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using LienSGBDM;
 using LoadResources;
 using norroZo.Utilitaire;
+using RepCommon;
 using RepCommon.Constantes;
 
 namespace SqlPhotosCollection
@@ -128,12 +129,34 @@ namespace SqlPhotosCollection
                     return;
                 }
                 MetierSequencePhoto lue = null;
-                SGBDM.Action(FindForm(), c => lue = MetierSequencePhoto.LoadFromSequencePhoto(c, value), t =>
+                SGBDM.Action(FindForm(), c =>
+                {
+                    lue = MetierSequencePhoto.LoadFromSequencePhoto(c, value);
+                    // The service moves the data of a photo saved to its files: such a photo is
+                    // read from its media API, as the service's own pages show it.
+                    foreach (MetierSequencePhoto.Photo photo in lue.GetPhotos())
+                        if (photo.Image == null)
+                            photo.InjectImage(LirePhoto(c, photo.No_Photo, lue.PhotoSize));
+                }, t =>
                 {
                     if (_NoDiaporama == value)
                         Montrer(lue);
                 });
             }
+        }
+
+        /// <summary>
+        /// The photo of this number, at this size, from the media API of the service the front
+        /// end is linked to (Medias.FetchPhoto).
+        /// </summary>
+        private static Image LirePhoto(ContexteFrontEnd Contexte, long NoPhoto, PhotoSize Taille)
+        {
+            var copie = new MemoryStream();
+            using (var reponse = Contexte.WebAPI.Get(Contexte.ProgressTraitment, string.Format("Medias.FetchPhoto?noPhoto={0}&photoSize={1}", NoPhoto, Taille)))
+            using (Stream flux = reponse.GetResponseStream())
+                flux.CopyTo(copie);
+            copie.Position = 0;
+            return Image.FromStream(copie);
         }
 
         /// <summary>

@@ -633,7 +633,7 @@ CREATE TABLE climailing (no_climailing BIGINT NOT NULL PRIMARY KEY, no_entmail B
 
 CREATE TABLE photo (no_photo BIGINT NOT NULL PRIMARY KEY, md5 VARCHAR(32) NOT NULL DEFAULT '', size INTEGER NOT NULL DEFAULT 0, data TEXT);
 CREATE TABLE sequencephoto (no_sequencephoto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '');
-CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, no_photo BIGINT NOT NULL, index INTEGER NOT NULL DEFAULT 0, PRIMARY KEY (no_sequencephoto, index));
+CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, no_photo BIGINT NOT NULL, index BIGINT NOT NULL DEFAULT 0, PRIMARY KEY (no_sequencephoto, index));
 -- The photos of a store, by type (CorrectionDelete_5_10 puts back its key and references).
 
 -- Scheduled tasks of a replicator: the plan (minutes to day of week), the task class, its
