@@ -68,7 +68,7 @@ namespace RepDaemon.Tests
                     using (var form = new Form { ClientSize = new Size(200, 150) })
                     {
                         WindowsManager.Manager.MainWindow = form;
-                        var diaporama = new Diaporama { Dock = DockStyle.Fill, Modifiable = DiaporamaModifiableState.Modifiable, TitleDiaporamaByDefault = "Veste", PhotosSizeMax = 32 };
+                        var diaporama = new Diaporama { Dock = DockStyle.Fill, Modifiable = DiaporamaModifiableState.Modifiable, TitleDiaporamaByDefault = "Veste", PhotosSizeMax = 64 };
                         form.Controls.Add(diaporama);
                         form.Show();
                         long lie = 0;
