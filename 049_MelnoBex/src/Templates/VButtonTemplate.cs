@@ -33,8 +33,8 @@ namespace MelnoBex.Templates
 
         private void ApplyTemplate()
         {
-            // A small square button only shows a minus sign; the others are 75 x 23 with the
-            // icon on the left of the text.
+            // A small square button only shows a minus sign; the others are 75 x 23 (Select,
+            // whose label is longer, 90 x 23) with the icon on the left of the text.
             if (_ButtonTemplate == VButtonTemplateType.BTN_MOINS)
             {
                 Set("-", null, DialogResult.None, new Size(23, 23));
