@@ -63,6 +63,14 @@ namespace norroZo.Utilitaire
             {
                 get { return _Photo.Image; }
             }
+            /// <summary>
+            /// Donne à la photo l'image lue auprès du service quand ses données sont passées dans
+            /// les fichiers du service.
+            /// </summary>
+            internal void InjectImage(Image img)
+            {
+                _Photo.InjectImage(img);
+            }
             public ImageFormat ImageFormat
             {
                 get { return _Photo.ImageFormat; }

@@ -33,8 +33,8 @@ namespace MelnoBex.Templates
 
         private void ApplyTemplate()
         {
-            // A small square button only shows a minus sign; the others are 75 x 23 with the
-            // icon on the left of the text.
+            // A small square button only shows a minus sign; the others are 75 x 23 (Select,
+            // whose label is longer, 90 x 23) with the icon on the left of the text.
             if (_ButtonTemplate == VButtonTemplateType.BTN_MOINS)
             {
                 Set("-", null, DialogResult.None, new Size(23, 23));
@@ -59,6 +59,18 @@ namespace MelnoBex.Templates
                     break;
                 case VButtonTemplateType.Assistant:
                     Set("A&ssistant", "Assistant", DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Create:
+                    Set("&Créer", null, DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Modify:
+                    Set("&Modifier", "Modifier", DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Delete:
+                    Set("&Supprimer", "Supprimer", DialogResult.None, new Size(75, 23));
+                    break;
+                case VButtonTemplateType.Select:
+                    Set("&Sélectionner", "Ok", DialogResult.OK, new Size(90, 23));
                     break;
             }
         }
