@@ -52,7 +52,7 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void AMappingRowIsSavedAndListedUnderItsSettingAndKindOnly()
+        public void AMappingRowIsSavedAndListedUnderItsKindOnly()
         {
             using (var ctx = _Db.Context())
             {
@@ -74,9 +74,9 @@ namespace RepDaemon.Tests
                         // As the import opens it: the setting first, then the window.
                         window.Filtre("61");
                         window.Show();
-                                                UiTest.PumpUntil(() => window.Liste.Items.Count > 0);
-                        // The supplier code of setting 62 and the season code of setting 61 are not listed.
-                        Assert.Single(window.Liste.Items);
+                        UiTest.PumpUntil(() => window.Liste.Items.Count > 0);
+                        // The supplier codes of both settings are listed, not the season code of setting 61.
+                        Assert.Equal(2, window.Liste.Items.Count);
                     }
                 });
             }

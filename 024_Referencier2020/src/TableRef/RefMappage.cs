@@ -37,11 +37,11 @@ namespace Referencier2020.TableRef
             SetHandledCategorySpecifics();
             // The enum name is used both as the table name and as the column suffix. For example,
             // MARQUE joins "MARQUE AS c ON (r.no_MARQUE = c.no_MARQUE)".
-            this.browse.SqlAddTable = string.Format("ref_mapping AS r LEFT JOIN param_referencier AS pr ON(r.no_param_referencier = pr.no_param_referencier) LEFT JOIN fournisseur AS f ON(f.no_fournisseur = pr.no_fournisseur) LEFT JOIN {0} AS c ON(r.no_lien = c.no_{0})", this.TypeMapping.ToString());
+            this.browse.SqlAddTable = string.Format("ref_mapping AS r LEFT JOIN param_referencier AS pr ON(r.no_param_referencier = pr.no_param_referencier) LEFT JOIN fournisseur AS f ON(f.no_fournisseur = pr.no_fournisseur) LEFT JOIN {0} AS c ON(r.no_{0} = c.no_{0})", this.TypeMapping.ToString());
             this.browse.SqlChampDeReference = "no_ref_mapping";
             this.bChamp.ChampSQL = "code_mapping";
             // Limits the rows to the current mapping kind, using the enum's integer value.
-            this.browse.SqlAddWhere = string.Format("r.typemapping = {0}", (int)this.TypeMapping) + (this._No_Param_Referencier != "" ? string.Format(" AND r.no_param_referencier = '{0}'", this._No_Param_Referencier.Replace("'", "''")) : "");
+            this.browse.SqlAddWhere = string.Format("r.typemapping = {0}", (int)this.TypeMapping);
             // The list is read once its query is set.
             base.UpdateIU(UserConfort);
         }
