@@ -91,10 +91,12 @@ namespace norteRo.Metier.Import
         }
 
         /// <summary>
-        /// Référencier dont les correspondances de codes servent à celui-ci; param_referencier
-        /// has no column for it in the shipped schema, so it stays with the object and is not
-        /// saved.
+        /// Référencier dont les correspondances de codes servent à celui-ci; null: les siennes.
         /// </summary>
-        public long? NoMappageReferencier { get; set; }
+        public long? NoMappageReferencier
+        {
+            get { return _Referencier["no_mappage_referencier"] == null ? (long?)null : Convert.ToInt64(_Referencier["no_mappage_referencier"]); }
+            set { _Referencier["no_mappage_referencier"] = value; }
+        }
     }
 }
