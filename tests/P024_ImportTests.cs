@@ -24,13 +24,16 @@ namespace RepDaemon.Tests
             _Db = db;
             if (Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM param_referencier WHERE no_param_referencier = 61")) > 0)
                 return;
-            // Models: the code in column 1, the label in column 2, a header line.
+            // Models: the code in column 1, the label in column 2, the supplier's category code in
+            // column 3 (MA mapped to category 70), a header line.
             var options = new OptionImp();
             options[TImp.MODELE].InfoChamps.Add(new InfoChamp { Nom = "code_modele", Colonne = 1 });
             options[TImp.MODELE].InfoChamps.Add(new InfoChamp { Nom = "libelle", Colonne = 2 });
+            options[TImp.MODELE].InfoChamps.Add(new InfoChamp { Nom = "no_categorie1", Colonne = 3 });
             options[TImp.MODELE].InfoParams.Add(new InfoParam { OptionImportion = "LigneEntete", Donnee = true });
             _Db.Scalar("INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk');" +
-                       "INSERT INTO lienfourmarque VALUES (40, 55);" +
+                       "INSERT INTO lienfourmarque VALUES (40, 55); INSERT INTO saison (no_saison, libelle) VALUES (80, 'Hiver 24');" +
+                       "INSERT INTO categorie1 (no_categorie1, libelle) VALUES (70, 'maille'); INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien) VALUES (90, 61, 0, 'MA', 70);" +
                        "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle, donneexml) VALUES (61, 40, 'Catalogue', '" + options.ToXml().Replace("'", "''") + "')");
             _Db.Daemon.SqlPool.ReloadSchema(30000);
         }
@@ -88,7 +91,51 @@ namespace RepDaemon.Tests
                 File.Delete(fichier);
             }
         }
-            [Fact]
+        [Fact]
+        public void ModelsImportedWithACollectionAndASeasonCarryThemAndTheirCategoryCodesMapped()
+        {
+            string fichier = Path.GetTempFileName();
+            File.WriteAllText(fichier, "code;libelle;categorie\nGILET;gilet;MA\nCAPE;cape;ZZ\n");
+            var before = LienSGBDM.SGBDM.ListeConnexions;
+            LienSGBDM.SGBDM.ListeConnexions = _Db.Daemon.SqlPool;
+            try
+            {
+                P003_BrowseTests.WithParams(new P003_BrowseTests.FormatParams(), () =>
+                {
+                    using (var window = new InterfaceImportation())
+                    {
+                        AvForm.WindowsManager.Manager.MainWindow = window;
+                        window.Show();
+                        var referencier = Champ<AvTextBox.AvRechFile>(window, "avReferencier");
+                        referencier.Choix = "61";
+                        referencier.Valider();
+                        var importer = Champ<Button>(window, "vImporter");
+                        UiTest.PumpUntil(() => importer.Enabled);
+                        Champ<AvTextBox.AvRechFile>(window, "avCollection").Choix = "16393";
+                        Champ<AvTextBox.AvRechFile>(window, "avSaison").Choix = "80";
+                        Champ<AvControl.AvFichier>(window, "avFichier1").Fichier = fichier;
+                        importer.PerformClick();
+                        // ZZ has no mapping: the category mapping screen opens before anything is written.
+                        UiTest.PumpUntil(() => Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Any());
+                        Assert.Equal(0L, Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")));
+                        Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Single().Close();
+                        UiTest.PumpUntil(() => Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")) == 2);
+                        Assert.Equal("70:55:16393:80", _Db.Scalar("SELECT m.no_categorie1 || ':' || m.no_marque || ':' || c.no_collection || ':' || c.no_saison FROM modele AS m JOIN critmod AS c ON (c.no_modele = m.no_modele) WHERE m.code_modele = 'GILET'"));
+                        // Still unmapped, CAPE's code is left out.
+                        Assert.Equal(16384L, Convert.ToInt64(_Db.Scalar("SELECT no_categorie1 FROM modele WHERE code_modele = 'CAPE'")));
+                        foreach (Form journal in Application.OpenForms.Cast<Form>().Where(f => f.Owner == window).ToList())
+                            journal.Dispose();
+                    }
+                });
+            }
+            finally
+            {
+                LienSGBDM.SGBDM.ListeConnexions = before;
+                File.Delete(fichier);
+            }
+        }
+
+        [Fact]
         public void AMappingRowIsSavedFromTheEntryScreenTheImportsMappingWindowOpens()
         {
             var before = LienSGBDM.SGBDM.ListeConnexions;

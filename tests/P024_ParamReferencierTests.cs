@@ -14,7 +14,7 @@ namespace RepDaemon.Tests
 {
     /// <summary>
     /// Import-settings screen (024 ParamReferencier) on the supplier setting 61 that
-    /// P024_ImportTests writes (models: code in column 1, label in column 2).
+    /// P024_ImportTests writes (models: code in column 1, label in column 2, category code in column 3).
     /// </summary>
     [Collection("WinForms")]
     public class P024_ParamReferencierTests : IClassFixture<BusinessBase>
@@ -49,7 +49,7 @@ namespace RepDaemon.Tests
                         host.Show();
                         var fiche = new ParamReferencier();
                         fiche.Ouvrir(host, 61L);
-                        UiTest.PumpUntil(() => Champ<BInfoChamp>(fiche, "vBChamps").Items.Count == 2);
+                        UiTest.PumpUntil(() => Champ<BInfoChamp>(fiche, "vBChamps").Items.Count == 3);
                         Action(fiche, fiche.FindForm());
                         fiche.FindForm()?.Dispose();
                     }
@@ -105,6 +105,12 @@ namespace RepDaemon.Tests
                 UiTest.PumpUntil(() => fenetre.IsDisposed);
             });
             Assert.Equal("Catalogue 2", _Db.Scalar("SELECT libelle FROM param_referencier WHERE no_param_referencier = 61"));
+            // Reopened, the setting shows its mapping setting.
+            Fiche((fiche, fenetre) =>
+            {
+                Assert.True(Champ<CheckBox>(fiche, "vChekRefMapping").Checked);
+                Assert.Equal("61", Champ<AvTextBox.AvRechFile>(fiche, "avRechReferencier").Choix);
+            });
         }
     }
 }

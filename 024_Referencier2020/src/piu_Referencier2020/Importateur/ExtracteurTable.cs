@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using logger;
+using norteRo.Metier.Import;
 using piu_Referencier2020.Utilitaire;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -14,7 +15,9 @@ namespace piu_Referencier2020.Importateur
     /// (InfoChamp.Nom) is the table's column of that name; the values the import screen gives
     /// (store, brand, date, ...) are added to every line. A line whose key columns (Cles) are
     /// those of a row already there updates it, any other line adds a row; all lines go through
-    /// the replication in one operation.
+    /// the replication in one operation. A column named after a kind of reference as the mapping
+    /// screens join it (no_categorie1, no_marque, ...: "no_" and the TypeRefMapping's name) holds
+    /// the supplier's code, written as its mapped reference.
     /// </summary>
     public abstract class ExtracteurTable : Extracteur
     {
@@ -65,15 +68,62 @@ namespace piu_Referencier2020.Importateur
             }
             foreach (var fixe in _Fixes)
                 ligne[fixe.Key] = fixe.Value;
+            // The codes are looked up now, so that the mapping screens open for those with no
+            // mapping before the lines are written.
+            foreach (var code in ligne.Where(v => TypeCode(v.Key) != null && !_Fixes.ContainsKey(v.Key) && (string)v.Value != ""))
+                Mappe(Contexte, TypeCode(code.Key).Value, (string)code.Value);
             _Lignes.Add(ligne);
+        }
+
+        /// <summary>
+        /// Sorte de référence dont la colonne tient les codes; null for another column.
+        /// </summary>
+        private static MetierRefMapping.TypeRefMapping? TypeCode(string Colonne)
+        {
+            foreach (MetierRefMapping.TypeRefMapping type in Enum.GetValues(typeof(MetierRefMapping.TypeRefMapping)))
+                if (Colonne == "no_" + type.ToString().ToLower())
+                    return type;
+            return null;
+        }
+
+        /// <summary>
+        /// Champs écrits pour une ligne: a supplier code takes its mapped reference; an empty code,
+        /// or one still without mapping (with a warning in the journal), leaves its column out.
+        /// </summary>
+        private List<Field> Champs(ContexteMetier Contexte, Dictionary<string, object> Ligne)
+        {
+            var champs = new List<Field>();
+            foreach (var valeur in Ligne)
+            {
+                MetierRefMapping.TypeRefMapping? type = _Fixes.ContainsKey(valeur.Key) ? null : TypeCode(valeur.Key);
+                if (type == null)
+                    champs.Add(new Field(valeur.Key, valeur.Value));
+                else if ((string)valeur.Value != "")
+                {
+                    long? lien = Mappe(Contexte, type.Value, (string)valeur.Value);
+                    if (lien == null)
+                        _Client.Log.Log(LogLevel.WARN, "Code «{0}» de «{1}» sans mappage : ignoré", valeur.Value, valeur.Key);
+                    else
+                        champs.Add(new Field(valeur.Key, lien.Value));
+                }
+            }
+            return champs;
+        }
+
+        /// <summary>
+        /// Instructions qui écrivent une ligne: its row of Table.
+        /// </summary>
+        protected virtual IEnumerable<Instruction> Instructions(List<Field> Champs)
+        {
+            yield return new InstInsToUpdate(Table, Cles, Champs);
         }
 
         public override void FinEnregistrement(ContexteMetier Contexte)
         {
-            var instructions = _Lignes.Select(l => (Instruction)new InstInsToUpdate(Table, Cles, l.Select(v => new Field(v.Key, v.Value)))).ToList();
+            var instructions = _Lignes.SelectMany(l => Instructions(Champs(Contexte, l))).ToList();
             if (instructions.Count > 0)
                 Contexte.SendToReplicateur(instructions);
-            _Client.Log.Log(LogLevel.INFO, "{0} ligne(s) importée(s) dans «{1}»", instructions.Count, Table);
+            _Client.Log.Log(LogLevel.INFO, "{0} ligne(s) importée(s) dans «{1}»", _Lignes.Count, Table);
             MarqueImporte(Contexte);
         }
     }
