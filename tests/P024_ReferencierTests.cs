@@ -11,31 +11,24 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// Supplier code mapping (024 Referencier2020 with 030's MetierRefMapping) on the base of
-    /// P030_033_BusinessCoreTests, with ref_mapping from its shipped upgrade script.
+    /// Supplier code mapping (024 Referencier2020 with 030's MetierRefMapping) on a booted base:
+    /// settings 61 and 62 of supplier 40, setting 63 taking 61's mappings.
     /// </summary>
     [Collection("WinForms")]
-    public class P024_ReferencierTests : IClassFixture<P030_033_BusinessCoreTests.Database>
+    public class P024_ReferencierTests : IClassFixture<BusinessBase>
     {
-        private static readonly System.Collections.Generic.HashSet<string> _Prepared = new System.Collections.Generic.HashSet<string>();
-        private readonly P030_033_BusinessCoreTests.Database _Db;
+        private readonly BusinessBase _Db;
 
-        public P024_ReferencierTests(P030_033_BusinessCoreTests.Database db)
+        public P024_ReferencierTests(BusinessBase db)
         {
             _Db = db;
             RepMetier.Comportement.SchemaPool = db.Daemon.SqlPool;
-            lock (_Prepared)
-            {
-                if (!_Prepared.Add(db.Name))
-                    return;
-                using (var reader = new StreamReader(typeof(ReplicationDaemon).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V8.V8_06.ref_mapping_8_06.sql")))
-                    db.Scalar(reader.ReadToEnd());
-                db.Scalar("CREATE TABLE IF NOT EXISTS param_referencier (no_param_referencier BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, libelle VARCHAR(50) NOT NULL DEFAULT '', donneexml TEXT NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);" +
-                          "INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'), (50, 'Nordik'), (51, 'Sud'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk'), (56, 'zz');" +
-                          "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle) VALUES (61, 40, 'Catalogue été'), (62, 40, 'Catalogue hiver');" +
-                          "INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien) VALUES (71, 62, 14, 'NK', 50), (72, 61, 12, 'E24', 1), (73, 61, 10, 'NK', 55)");
-                db.Daemon.SqlPool.ReloadSchema(30000);
-            }
+            if (Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM param_referencier WHERE no_param_referencier = 61")) > 0)
+                return;
+            db.Scalar("INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'), (50, 'Nordik'), (51, 'Sud'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk'), (56, 'zz');" +
+                      "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle, donneexml, no_mappage_referencier) VALUES (61, 40, 'Catalogue été', '', NULL), (62, 40, 'Catalogue hiver', '', NULL), (63, 40, 'Catalogue outlet', '', 61);" +
+                      "INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien) VALUES (71, 62, 14, 'NK', 50), (72, 61, 12, 'E24', 1), (73, 61, 10, 'NK', 55)");
+            db.Daemon.SqlPool.ReloadSchema(30000);
         }
 
         private static MetierRefMapping Mapping(long referencier, string code, long? lien)
@@ -105,7 +98,7 @@ namespace RepDaemon.Tests
         /// Brand settings: the code in column 1, the label in characters 1 to 12 of column 2, a
         /// header line.
         /// </summary>
-        private static IMarque Marques(string fichier, string contenu)
+        private static IMarque Marques(string fichier, string contenu, string referencier = "61")
         {
             File.WriteAllText(fichier, contenu);
             var options = new OptionImp();
@@ -113,7 +106,7 @@ namespace RepDaemon.Tests
             options[TImp.MARQUE].InfoChamps.Add(new InfoChamp { Nom = "Libelle", Colonne = 2, Debut = 1, Fin = 12 });
             options[TImp.MARQUE].InfoParams.Add(new InfoParam { OptionImportion = "LigneEntete", Donnee = true });
             OptionImp lue = TemplateObjet.SerializableXml<OptionImp>.LoadFromXML(options.ToXml());
-            return new IMarque(new IEClient("Catalogue été"), null, lue, "61");
+            return new IMarque(new IEClient("Catalogue été"), null, lue, referencier);
         }
 
         [Fact]
@@ -137,6 +130,22 @@ namespace RepDaemon.Tests
                 }
                 Assert.Equal("Nordik Sport|Zazou", _Db.Scalar("SELECT string_agg(libelle, '|' ORDER BY no_marque) FROM marque WHERE no_marque IN (55, 56)"));
                 Assert.False(import.IExtracteur.GetULogInfo().HasWarning);
+            }
+            finally { File.Delete(fichier); }
+        }
+
+        [Fact]
+        public void ASettingThatNamesAMappingSettingReadsThatOnesMappings()
+        {
+            string fichier = Path.GetTempFileName();
+            try
+            {
+                IMarque import = Marques(fichier, "code;libelle\nNK;Nordik\n", "63");
+                using (var ctx = _Db.Context())
+                    import.Importer(fichier, ctx);
+                Assert.Empty(import.GetOpens());
+                // The mapping screens are opened on setting 61.
+                Assert.Equal("61", import.NoMappageReferencier);
             }
             finally { File.Delete(fichier); }
         }

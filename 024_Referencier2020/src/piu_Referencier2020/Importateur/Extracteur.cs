@@ -18,7 +18,8 @@ namespace piu_Referencier2020.Importateur
     /// type (option "Separateur", ";" by default; option "LigneEntete": the first line names the
     /// columns and is skipped), turns the supplier's codes into the base's references through
     /// the setting's mappings (ref_mapping), and keeps the codes with no mapping so that their
-    /// mapping screens open (GetOpens) before FinEnregistrement writes the result.
+    /// mapping screens open (GetOpens) before FinEnregistrement writes the result. A setting that
+    /// names a mapping setting (MetierReferencier.NoMappageReferencier) takes that one's mappings.
     /// </summary>
     public abstract class Extracteur
     {
@@ -31,11 +32,16 @@ namespace piu_Referencier2020.Importateur
         {
             _Client = Client;
             _UserParams = UserParams;
-            NoMappageReferencier = NoReferencier ?? "";
+            NoMappageReferencier = _NoReferencier = NoReferencier ?? "";
             _Info = (OptionImp ?? new OptionImp())[TypeImport];
         }
 
         public abstract TImp TypeImport { get; }
+
+        /// <summary>
+        /// Référencier de l'importation
+        /// </summary>
+        private readonly string _NoReferencier;
 
         /// <summary>
         /// Référencier whose mappings translate the codes.
@@ -53,6 +59,8 @@ namespace piu_Referencier2020.Importateur
         /// </summary>
         public void Importer(string Fichier, ContexteMetier Contexte)
         {
+            NoMappageReferencier = Contexte.SqlList<long>("SELECT no_mappage_referencier FROM param_referencier WHERE no_mappage_referencier IS NOT NULL AND no_param_referencier = {0}",
+                Convert.ToInt64(_NoReferencier)).Select(n => n.ToString()).DefaultIfEmpty(_NoReferencier).First();
             string separateur = Convert.ToString(_Info.Param("Separateur", ";"));
             bool entete = Convert.ToBoolean(_Info.Param("LigneEntete", false));
             string[] lignes = File.ReadAllLines(Fichier, Encoding.UTF8);
