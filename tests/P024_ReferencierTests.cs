@@ -53,7 +53,8 @@ namespace RepDaemon.Tests
                 Assert.True(mapping.CheckData(ctx, (s, e) => { }));
                 mapping.Sauvegarde(ctx);
             }
-            Assert.Equal("61:14:NK:50", _Db.Scalar("SELECT no_param_referencier || ':' || typemapping || ':' || code_mapping || ':' || no_lien FROM ref_mapping WHERE typemapping = 14 AND no_param_referencier = 61"));
+            // The link is also the supplier column the mapping screen joins on.
+            Assert.Equal("61:14:NK:50:50", _Db.Scalar("SELECT no_param_referencier || ':' || typemapping || ':' || code_mapping || ':' || no_lien || ':' || no_fournisseur FROM ref_mapping WHERE typemapping = 14 AND no_param_referencier = 61"));
 
             var before = LienSGBDM.SGBDM.ListeConnexions;
             LienSGBDM.SGBDM.ListeConnexions = _Db.Daemon.SqlPool;

@@ -108,7 +108,12 @@ namespace norteRo.Metier.Import
         public long? NoLien
         {
             get { return _RefMapping["no_lien"] == null ? (long?)null : Convert.ToInt64(_RefMapping["no_lien"]); }
-            set { _RefMapping["no_lien"] = value; }
+            set
+            {
+                _RefMapping["no_lien"] = value;
+                // The mapping screens join the kind's table on the kind's own column (no_marque, ...).
+                _RefMapping["no_" + ((TypeRefMapping)Convert.ToInt32(_RefMapping["typemapping"])).ToString().ToLower()] = value;
+            }
         }
     }
 }
