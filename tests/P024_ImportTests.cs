@@ -33,7 +33,7 @@ namespace RepDaemon.Tests
             options[TImp.MODELE].InfoParams.Add(new InfoParam { OptionImportion = "LigneEntete", Donnee = true });
             _Db.Scalar("INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk');" +
                        "INSERT INTO lienfourmarque VALUES (40, 55); INSERT INTO saison (no_saison, libelle) VALUES (80, 'Hiver 24');" +
-                       "INSERT INTO categorie1 (no_categorie1, libelle) VALUES (70, 'maille'); INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien) VALUES (90, 61, 0, 'MA', 70);" +
+                       "INSERT INTO categorie1 (no_categorie1, libelle) VALUES (70, 'maille'); INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien, no_categorie1) VALUES (90, 61, 0, 'MA', 70, 70);" +
                        "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle, donneexml) VALUES (61, 40, 'Catalogue', '" + options.ToXml().Replace("'", "''") + "')");
             _Db.Daemon.SqlPool.ReloadSchema(30000);
         }

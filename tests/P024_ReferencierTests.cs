@@ -27,7 +27,7 @@ namespace RepDaemon.Tests
                 return;
             db.Scalar("INSERT INTO fournisseur (no_fournisseur, nom) VALUES (40, 'Tissages'), (50, 'Nordik'), (51, 'Sud'); INSERT INTO marque (no_marque, libelle) VALUES (55, 'nk'), (56, 'zz');" +
                       "INSERT INTO param_referencier (no_param_referencier, no_fournisseur, libelle, donneexml, no_mappage_referencier) VALUES (61, 40, 'Catalogue été', '', NULL), (62, 40, 'Catalogue hiver', '', NULL), (63, 40, 'Catalogue outlet', '', 61);" +
-                      "INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien) VALUES (71, 62, 14, 'NK', 50), (72, 61, 12, 'E24', 1), (73, 61, 10, 'NK', 55)");
+                      "INSERT INTO ref_mapping (no_ref_mapping, no_param_referencier, typemapping, code_mapping, no_lien, no_fournisseur, no_saison, no_marque) VALUES (71, 62, 14, 'NK', 50, 50, NULL, NULL), (72, 61, 12, 'E24', 1, NULL, 1, NULL), (73, 61, 10, 'NK', 55, NULL, NULL, 55)");
             db.Daemon.SqlPool.ReloadSchema(30000);
         }
 
