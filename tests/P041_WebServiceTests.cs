@@ -16,6 +16,7 @@ using NetworkLayer.Utilitaires;
 using norroZo.Core;
 using Npgsql;
 using TemplateObjet;
+using TemplateObjet.ParamsControl;
 using RepClient;
 using RepCommon;
 using RepDaemon.Utilitaires.MiseAJour;
@@ -126,14 +127,14 @@ namespace RepDaemon.Tests
                 return url;
             }
 
-            private static NpgsqlConnection Open(string database)
+            public static NpgsqlConnection Open(string database)
             {
                 var conn = StringSQL.CreateConnection(Url(database));
                 conn.Open();
                 return conn;
             }
 
-            private static void Execute(NpgsqlConnection conn, string sql)
+            public static void Execute(NpgsqlConnection conn, string sql)
             {
                 using (var command = new NpgsqlCommand(sql, conn))
                     command.ExecuteNonQuery();
@@ -351,10 +352,51 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void LoginTokenIsRefusedWhateverThePasswordWhenNoLicenceIsInstalled()
+        public void WithNoLicenceTheInterfaceDialogLoginTakesAnyPassword()
         {
-            var (code, _) = _Run.Call("GET", "/core/api/ACL.Login?user=!id-only!&password=anything");
-            Assert.Equal(HttpStatusCode.Unauthorized, code);
+            // the keeper the service runs with when no licence is loaded
+            FieldInfo environment = typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance);
+            object keeper = environment.GetValue(_Run.Daemon);
+            environment.SetValue(_Run.Daemon, new IOLicenceKeeper());
+            try
+            {
+                Assert.Equal((HttpStatusCode.OK, "OK"), _Run.Call("GET", "/core/api/ACL.Login?user=!id-only!&password=anything"));
+            }
+            finally
+            {
+                environment.SetValue(_Run.Daemon, keeper);
+            }
+        }
+
+        [Fact]
+        public void AMaintenanceLoginAsksTheMaintenanceAccessServerAndJournalsItsRefusal()
+        {
+            _Run.Daemon.ParamsSet.AddParam(new Param("Test", "ParamsRemoteMaintenance", "", ParamType.Bool, false, ParamLocation.RepMagasin, ""));
+            using (var conn = RunningDaemon.Open(_Run.DbName))
+                RunningDaemon.Execute(conn, "INSERT INTO params_base (no_params_base, params_key, params_value) VALUES (16391, 'ParamsRemoteMaintenance', 'True')");
+            Assert.True(SpinWait.SpinUntil(() => _Run.Daemon.CurrentGlobalParams.GetBool("ParamsRemoteMaintenance"), 30000));
+            FieldInfo url = typeof(RepDaemon).Assembly.GetType("RepDaemon.Cmds.CmdPASS").GetField("MaintenanceAccessURL");
+            object address = url.GetValue(null);
+            using (var server = new MaintenanceAccess.MaintenanceAccessServer())
+            {
+                url.SetValue(null, server.Url);
+                try
+                {
+                    Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/core/api/ACL.Login?user={maintenance}admin&password=code").code);
+                }
+                finally
+                {
+                    url.SetValue(null, address);
+                }
+            }
+            _Run.Daemon.Logs.LogSystem.Flush();
+            Assert.Contains(Directory.EnumerateFiles(Path.Combine(_Run.Zone, "logs"), "*.log", SearchOption.AllDirectories), f => Journal(f).Contains("«{maintenance}admin» rejetée avec le motif suivant : accès maintenance refusé"));
+        }
+
+        private static string Journal(string file)
+        {
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                return reader.ReadToEnd();
         }
 
         [Fact]

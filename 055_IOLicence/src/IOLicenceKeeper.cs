@@ -20,9 +20,9 @@ namespace IOLicence
         public int NUR { get; private set; }
 
         /// <summary>
-        /// Licence the keeper belongs to ("" : none).
+        /// Licence the keeper belongs to (null: none).
         /// </summary>
-        public string LicenceID { get; private set; } = "";
+        public string LicenceID { get; private set; }
 
         /// <summary>
         /// Machine the keeper was made on ("" : none).

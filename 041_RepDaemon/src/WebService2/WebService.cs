@@ -395,8 +395,7 @@ namespace RepDaemon.WebService2
 					string expectedPassword;
 					if (ParentDaemon.Environment.LicenceID == null)
 					{
-						// sans licence, aucun jeton ne peut être calculé : aucun mot de passe n'est accepté
-						expectedPassword = null;
+						expectedPassword = password;
 					}
 					else
 					{
@@ -409,7 +408,7 @@ namespace RepDaemon.WebService2
 						expectedPassword = builder.ToString().ToLower();
 					}
 
-					if (expectedPassword != null && password == expectedPassword)
+					if (password == expectedPassword)
 					{
 						response.Request.HttpServer.Guard.AddSuccess(response.Request.RemoteEndpoint.Address);
 						Logout(response.Request.Session);
@@ -441,7 +440,7 @@ namespace RepDaemon.WebService2
 									string check = Guid.NewGuid().ToString();
 									var url = new StringBuilder();
 
-									url.Append(@"https://licence.example/licence-validation/");
+									url.Append(Cmds.CmdPASS.MaintenanceAccessURL);
 									url.Append(@"?action=maintenance-access-start");
 									url.Append(@"&licence_id=");
 									url.Append(Uri.EscapeUriString(ctx.IOLicence.LicenceID.ToString()));
