@@ -512,16 +512,15 @@ namespace RepDaemon
         /// </summary>
         private void CreateDirectory(string directoryName)
         {
-            directoryName = directoryName.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-            // An absolute Unix path keeps its leading separator.
             var sub = directoryName.StartsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
             // Builds the path one level at a time, creating each missing directory. Empty parts
-            // left by doubled separators are skipped.
-            foreach (string subDir in directoryName.Split(Path.DirectorySeparatorChar))
+            // left by doubled or leading separators are skipped; an absolute Unix path keeps its
+            // leading separator.
+            foreach (string subDir in directoryName.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).Split(Path.DirectorySeparatorChar))
             {
                 if (subDir != "")
                 {
-                    if (sub != "" && !sub.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    if (sub != "" && sub != Path.DirectorySeparatorChar.ToString())
                         sub += Path.DirectorySeparatorChar;
                     sub += subDir;
                     if (!Directory.Exists(sub))
@@ -756,7 +755,7 @@ namespace RepDaemon
                         while (SqlDataResult.DataReader.Read())
                         {
                             string SQLString = SqlDataResult.DataReader.GetString(0);
-                            if (!string.IsNullOrEmpty(SQLString))
+                            if (SQLString.Length > 0)
                             {
                                 using (StringReader SR = new StringReader(SQLString))
                                 {
