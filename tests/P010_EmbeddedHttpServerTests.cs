@@ -39,7 +39,7 @@ namespace RepDaemon.Tests
             }
             finally
             {
-                await server.StopAsync(1);
+                await server.StopAsync();
             }
         }
 
@@ -66,7 +66,7 @@ namespace RepDaemon.Tests
             }
             finally
             {
-                await server.StopAsync(1);
+                await server.StopAsync();
             }
         }
     }

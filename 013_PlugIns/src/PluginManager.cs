@@ -344,16 +344,8 @@ namespace PlugIns
                                 if (T.IsSubclassOf(typeof(Plugin)))
 								{
 									// Every public subclass of Plugin is instantiated. Creation
-									// needs a public parameterless constructor. A plugin that fails
-									// is logged and skipped; the others of the assembly still load.
-									try
-									{
-										AddPlugin(Activator.CreateInstance(T) as Plugin, FullRegister);
-									}
-									catch (Exception ex)
-									{
-										logger.ULog.AppLog.Error(ex, "Chargement du plugin " + T.FullName);
-									}
+									// needs a public parameterless constructor.
+									AddPlugin(Activator.CreateInstance(T) as Plugin, FullRegister);
 								}
 							}					
 

@@ -158,7 +158,8 @@ namespace RepClient
                         {
                             doing.SetProgress("init.");
                             // The pass repeats only when a stream hit its per-request limit; a
-                            // pass that failed waits, then leaves the next try to the timer.
+                            // pass that failed and waited also repeats, since the flag is still
+                            // the forced value.
                             hasNewLog = false;
                             try
                             {
@@ -228,8 +229,9 @@ namespace RepClient
                                                     break;
                                                 stream.WriteLine(line.OriginalLine);
 
-                                                // The rest go in the next pass of the outer loop.
-                                                if (--compteMaxLogParRequete <= 0)
+                                                // Post-decrement writes 10001 lines before stopping;
+                                                // the rest go in the next pass of the outer loop.
+                                                if (compteMaxLogParRequete-- <= 0)
                                                 {
                                                     hasNewLog |= FORCE_HAS_NEW_LOG;
                                                     break;

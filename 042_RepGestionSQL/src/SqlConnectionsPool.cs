@@ -808,9 +808,10 @@ namespace RepGestionSQL
                                         catch (Exception exc)
                                         {
                                             Close(connection);
-                                            // The outer catch wraps the exception as error
-                                            // 16777251 along with host:port.
-                                            throw;
+                                            // `throw exc` resets the stack trace. The outer catch
+                                            // then wraps the exception as error 16777251 along
+                                            // with host:port.
+                                            throw exc;
                                         }
                                     }   
                                 }

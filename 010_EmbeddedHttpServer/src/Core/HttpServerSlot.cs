@@ -232,7 +232,6 @@ namespace EmbeddedHttpServer.Core
                 if (this._IsStopped) { return; }
                 await Task.Delay(1000).ConfigureAwait(false);
             }
-            if (this._IsStopped) { return; }
             throw new TimeoutException();
         }
 

@@ -132,8 +132,10 @@ namespace RepDaemon.Cmds
 
         public string SecureGetString(System.Data.IDataReader Reader, int index)
         {
-            if (Reader == null || Reader.IsDBNull(index))
+            if (Reader == null)
                 return "";
+            // GetString throws on DBNull, not returns null; the null check only covers providers
+            // that return null.
             object s = Reader.GetString(index);
             if (s == null) return "";
             return (s as string).Trim();

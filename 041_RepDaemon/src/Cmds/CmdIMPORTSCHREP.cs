@@ -580,6 +580,10 @@ namespace RepDaemon.Cmds
                                 daemon.SqlPool.Delock(connection1);
                             }
 
+                            // By this point both a success response and possibly an earlier 500
+                            // may already have been sent. The method returns null, so nothing
+                            // further is returned to the caller.
+                            slot.SendPacket(OperationTraitment, GetResponsePacket(slot, ReceivedPacket, RepProtocol.BdOperationSuccessfull));
                             // Administrative sessions are disconnected only after all writes are
                             // done. Connections are then recycled, so the token pass works on
                             // fresh connections.
@@ -744,9 +748,7 @@ namespace RepDaemon.Cmds
             {
                 return VNWPacket.BuildResponse(ReceivedPacket, 500, new RepError(ex).ToXml());
             }
-            // The final line, once the tokens too are given out (an earlier 500 may have ended
-            // the answer already).
-            return GetResponsePacket(slot, ReceivedPacket, RepProtocol.BdOperationSuccessfull);
+            return null;
         }
 
         public override string GetQueryCmd()

@@ -64,7 +64,7 @@ namespace RepDaemon.Cmds
                             user.Rights = session.UserRights.SaveToString();
                             user.BaseParams = ((RepDaemon)slot.ParentDaemon).Config.SQLServerROURL.ToString();
                         }
-                        else if (session.Service != null)
+                        else
                         {
 
                             user.NUR = session.Service.RemoteNUR;

@@ -691,7 +691,8 @@ namespace RepDaemon.Cmds
 
                 lock (RepDaemon._NbConnexionsTAMutex)
                 {
-                    // The counter goes up before the check; a refusal below lowers it again.
+                    // The counter goes up before the check and is not lowered when the check
+                    // refuses.
                     RepDaemon._NbConnexionsREP++;
                 }
 
@@ -700,8 +701,6 @@ namespace RepDaemon.Cmds
                 var result = RepDaemon.CanLogIn(SessionType.Replication);
                 if (result != null)
                 {
-                    lock (RepDaemon._NbConnexionsTAMutex)
-                        RepDaemon._NbConnexionsREP--;
                     SessionData.bIsLoggued = false;
                     SessionData.SessionMode = SessionType.GuestConnexion;
                     return GetResponsePacket(slot, ReceivedPacket, result);

@@ -398,7 +398,7 @@ namespace RepDaemon.WebService2.CoreAPI
             )
         {
             WebServiceSessionProfil s = webSession as WebServiceSessionProfil;
-            SQLScript script = new SQLScript(ctx, s != null && s.MaintenanceLevelAccess >= 3, reason, replicate);
+            SQLScript script = new SQLScript(ctx, s.MaintenanceLevelAccess >= 3, reason, replicate);
             script.NbOpsMax = nb_ops;
             script.Priority = priority;
             if (queries != null && queries != "")

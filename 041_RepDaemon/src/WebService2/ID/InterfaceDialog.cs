@@ -33,8 +33,8 @@ namespace RepDaemon.WebService2.ID
 
             server.AddResource(new HttpResourceFromCallback("/idialog", IDialog));
 
-            // A request for the root path is redirected to the admin home page.
-            server.AddResource(new HttpResourceRedirection("/", "/idialog", false));
+            // A request for the root path is redirected to /system.
+            server.AddResource(new HttpResourceRedirection("/", "/system", false));
 
         }
 
