@@ -106,7 +106,7 @@ namespace RepDaemon.Tests
             }
             finally
             {
-                await server.StopAsync(1);
+                await server.StopAsync();
             }
         }
 
@@ -124,11 +124,14 @@ namespace RepDaemon.Tests
                 var page = Get(server, "/api?doc=Tests");
                 Assert.Equal(HttpStatusCode.OK, page.code);
                 Assert.Contains("/Tests/P052_WebServiceCoreTests/Stock/Level", page.body);
+                // the markdown as an HttpClient reads it, by the charset the answer names
+                using (var client = new System.Net.Http.HttpClient())
+                    Assert.Contains("Stock/Level", await client.GetStringAsync($"http://127.0.0.1:{server.CurrentlyListenOn.Single().Port}/api?doc=Tests&format=md"));
                 Assert.Contains("\"/P052_WebServiceCoreTests/Stock/Level\"", Get(server, "/api/Tests/doc.json").body);
             }
             finally
             {
-                await server.StopAsync(1);
+                await server.StopAsync();
             }
         }
 
@@ -154,7 +157,7 @@ namespace RepDaemon.Tests
             }
             finally
             {
-                await server.StopAsync(1);
+                await server.StopAsync();
             }
         }
     }

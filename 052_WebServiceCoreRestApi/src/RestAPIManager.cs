@@ -846,7 +846,7 @@ namespace WebServiceCore.RestApi
             lnk.SetHeader("Access-Control-Expose-Headers", "*");
             lnk.SetHeader("Access-Control-Max-Age", "43200"); // 12h
             lnk.SetHeader("Permissions-Policy", "camera=(self), clipboard-read=(self), clipboard-write=(self)");
-            lnk.SetHeader("X-Content-Type-Options", "nosniff");
+            lnk.SetHeader("X-Content-Type-Options", "no-sniff");
         }
 
         private void ConfigureResponse(HttpResponse response, HttpStatusCode responseCode, ReturnDataCoding dataEncoding, object resultToSerialize)
