@@ -92,8 +92,8 @@ namespace AlleTra
 		protected override void OnStart(string[] args)
 		{
             // Request 10 minutes to complete the load
-            try { this.RequestAdditionalTime(600000); }
-            catch { }
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+                this.RequestAdditionalTime(600000);
 
             string configFileName = _ConfigurationFile;
 
