@@ -180,7 +180,7 @@ namespace RepMetier
                         pm.OnAvantLoad(ContexteMetier, this, Wheres, rd);
                     }
 
-                    ClassTable.Read(ContexteMetier.ProgressTraitment, ContexteMetier.SqlConnection, rd, Wheres);
+                    ClassTable.Read(ContexteMetier.ProgressTraitment, ContexteMetier.Pool, rd, Wheres);
                     ControleWhere(Wheres);
 
                     foreach (var pmA in _ContexteCMetier.PluginMetiers.Values)
