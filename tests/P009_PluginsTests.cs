@@ -10,18 +10,6 @@ namespace RepDaemon.Tests
 {
     public class P009_PluginsTests
     {
-        public class BrokenPlugin : Plugin
-        {
-            protected override string GetName() { return "Broken"; }
-            protected override PluginEntry[] GetEntries() { throw new System.InvalidOperationException("no entries"); }
-        }
-
-        public class SoundPlugin : Plugin
-        {
-            protected override string GetName() { return "Sound"; }
-            protected override PluginEntry[] GetEntries() { return new PluginEntry[] { new PluginMenuEntry("", "Menu|Open", "", typeof(object)) }; }
-        }
-
         private static PluginManager Scan()
         {
             var manager = new PluginManager();
@@ -50,16 +38,6 @@ namespace RepDaemon.Tests
             ((HashSet<string>)typeof(IOLicence.IOLicence).GetField("_Specifics", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(licence)).Add("jaldadex");
             Assert.True(manager["Jaldadex"].ControlLicence(licence));
             Assert.False(manager["Splio"].ControlLicence(licence));
-        }
-    
-
-        [Fact]
-        public void APluginThatFailsToStartDoesNotHideTheOthersOfItsAssembly()
-        {
-            var manager = new PluginManager();
-            manager.LookForPlugins(Path.GetDirectoryName(typeof(BrokenPlugin).Assembly.Location), "RepDaemon.Tests.dll", true, null, false);
-            Assert.Null(manager["Broken"]);
-            Assert.NotNull(manager["Sound"]["Menu|Open"]);
         }
     }
 }

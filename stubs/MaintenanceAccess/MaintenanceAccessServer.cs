@@ -1,7 +1,7 @@
 // Stand-in for the outside maintenance-access server (licensing.example, «licence-validation/
-// ?action=maintenance-access-start»), which the PASS command asks before it lets a maintenance
-// terminal log in. Like a licence server here, it refuses every request: no maintenance session
-// is ever granted. The service is pointed at it by CmdPASS.MaintenanceAccessURL.
+// ?action=maintenance-access-start»), which the PASS command and the web `{maintenance}` login ask
+// before they let a maintenance user in. Like a licence server here, it refuses every request: no
+// maintenance session is ever granted. The service is pointed at it by CmdPASS.MaintenanceAccessURL.
 namespace MaintenanceAccess
 {
     using System;
