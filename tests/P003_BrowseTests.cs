@@ -91,14 +91,14 @@ namespace RepDaemon.Tests
 
                     // 044's and 024's names for the same kinds.
                     AutoFormat.ForceFormat(cat, FormatHeaderType.Cat1, "c1");
-                    AutoFormat.ForceFormat(tarif, FormatHeaderType.TarificationC, "a");
+                    AutoFormat.ForceFormat(tarif, FormatHeaderType.TarificationC, "a", "m");
                     AutoFormat.ForceFormat(vendeur, FormatHeaderType.Vendeur, "v");
                     AutoFormat.ForceFormat(modele, FormatHeaderType.PtriHfe, "m", "n1", "n2", "n3", "n4", "c");
 
                     Assert.Equal("c1.libelle", cat.ChampSQL);
                     Assert.Equal("Matière", cat.Text);
                     Assert.True(cat.NonVisible);
-                    Assert.Equal("a.pvc, a.t_symbole", tarif.ChampSQL);
+                    Assert.Equal("a.pvc, m.t_symbole", tarif.ChampSQL);
                     Assert.Equal("v.code_vendeur, v.nom, v.prenom", vendeur.ChampSQL);
                     Assert.Equal("m.code_modele, n1.libelle, n2.libelle, n3.libelle, n4.libelle", modele.ChampSQL);
 

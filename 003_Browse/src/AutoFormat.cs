@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using Listes;
 using RepCommon.Formats;
+using RepDaemon;
 using norteRo.Metier.Mouvement;
 
 namespace Browse
@@ -657,14 +658,14 @@ namespace Browse
                     if (c != null)
                     {
                         // Every tariff kind selects its price column plus the currency symbol. The
-                        // second alias names the symbol table: "a" and "m" give "a.pva,
-                        // m.t_symbole"; with one alias the symbol is read from the same table.
+                        // prefixed forms need a second alias for the symbol table. For example,
+                        // "a" and "m" give "a.pva, m.t_symbole".
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pva, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pva" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     // The tariff title and visibility are both driven by the matching
                     // UTarification setting.
@@ -680,9 +681,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvb, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvb" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationB;
                     PDisplayTarificationB(Column, EventArgs.Empty);
@@ -696,9 +697,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvc, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvc" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationC;
                     PDisplayTarificationC(Column, EventArgs.Empty);
@@ -712,9 +713,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvd, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvd" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationD;
                     PDisplayTarificationD(Column, EventArgs.Empty);
@@ -728,9 +729,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pve, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pve" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationE;
                     PDisplayTarificationE(Column, EventArgs.Empty);
@@ -744,9 +745,9 @@ namespace Browse
                         if (alias.Length == 0 || alias[0].Length == 0)
                             c.ChampSQL = "pvf, t_symbole";
                         else if (alias[0][0] == '_')
-                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[1].Trim());
                         else
-                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[alias.Length > 1 ? 1 : 0].Trim());
+                            c.ChampSQL = alias[0].Trim() + ".pvf" + string.Format(", {0}.t_symbole", alias[1].Trim());
                     }
                     Column.Text = CurrentUser.Params.LocalComportement.TarificationF;
                     PDisplayTarificationF(Column, EventArgs.Empty);
@@ -889,19 +890,6 @@ namespace Browse
                     }
                     Column.FormatChamp = ColumnCasing.NPrix;
                     Column.procStyle = ProcedureFormatage.PPrix;
-                    break;
-                case FormatHeaderType.Entier:
-                    // Entier and Decimal only format the field the column already reads; the
-                    // alias is not read.
-                    Column.FormatChamp = ColumnCasing.Numeric;
-                    Column.procStyle = ProcedureFormatage.PCode;
-                    break;
-                case FormatHeaderType.Decimal:
-                    Column.FormatChamp = ColumnCasing.PRIX;
-                    Column.procStyle = ProcedureFormatage.PPrix;
-                    break;
-                case FormatHeaderType.Recherche:
-                    Column.FormatChamp = ColumnCasing.Recherche;
                     break;
             }
         }
