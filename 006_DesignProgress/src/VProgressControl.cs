@@ -548,8 +548,6 @@ namespace DesignProgress
                 {
                     components.Dispose();
                 }
-                // The render timer is not in components, and would tick on after the control.
-                vTimerRender.Dispose();
             }
             base.Dispose(disposing);
         }
