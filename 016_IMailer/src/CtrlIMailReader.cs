@@ -115,7 +115,7 @@ namespace IMailer
             Traitment myTrait = new Traitment(LoadResources.LoadPack.Translate("Déplacement du(des) message(s)"));
             myTrait.TraitmentProc += delegate(DesignProgress.Traitment Source, ProgressStats Stats)
             {
-                using ContexteFrontEnd MC = new ContexteFrontEnd(Source);
+                ContexteFrontEnd MC = new ContexteFrontEnd(Source);
                 if (Email.GetCurrentDirectory(LienSGBDM.SGBDM.Replicateur.CurrentUser.No_Profil) == MetierMsg.DirectoryTRASH)
                 {
                     Email.MoveTo(MC, MetierMsg.DirectoryINBOX, _Directory);
@@ -180,7 +180,7 @@ namespace IMailer
             traitement.Title = LoadResources.LoadPack.Translate("Chargement du message");
             traitement.TraitmentProc += delegate(DesignProgress.Traitment Source, ProgressStats Stats)
             {
-                using ContexteFrontEnd MC = new ContexteFrontEnd(Source);
+                ContexteFrontEnd MC = new ContexteFrontEnd(Source);
                 loadingMail = new MetierMsg();
                 loadingMail.Load(MC, NoMail); 
                 bool HaveToReload = loadingMail.MarkReaded(MC);
@@ -346,7 +346,7 @@ namespace IMailer
                                     traitement.OnDo(delegate(Traitment src, ProgressStats stats)
                                     {
                                         Email.AllCopiesToTrash();
-                                        using (var MC = new ContexteFrontEnd(src)) Email.Sauvegarde(MC, true);
+                                        Email.Sauvegarde(new ContexteFrontEnd(src), true);
                                     }
                                     ).OnEnd(delegate(Traitment Source, Exception Error, ref bool ExceptionHandled)
                                     {

@@ -220,7 +220,7 @@ namespace IMailer
         public static void SaveToFile(Form Parent, RepGestionBase.Utilitaire.IMessage.MetierMsgAttachement PJ, string Filename)
         {
             Traitment t = new Traitment(LoadPack.StringFormat("Enregistrement de la pièce jointe «{0}»", PJ.Name));
-            t.TraitmentProc += (Source, Stats) => { using (var ctx = new ContexteFrontEnd(Source)) norroZo.IMail.MetierMsg.DownloadAttachment(ctx, PJ, Filename); };
+            t.TraitmentProc += (Source, Stats) => norroZo.IMail.MetierMsg.DownloadAttachment(new ContexteFrontEnd(Source), PJ, Filename);
             t.TraitmentComplete += (Traitment Source, Exception Error, ref bool ExceptionHandled) =>
                 {
                     if (Error == null)
@@ -234,7 +234,7 @@ namespace IMailer
             destFilename = ListePJ.GetValidWritePath(destFilename);
 
             Traitment t = new Traitment(LoadPack.StringFormat("Enregistrement de la pièce jointe «{0}»", PJ.Name));
-            t.TraitmentProc += (Source, Stats) => { using (var ctx = new ContexteFrontEnd(Source)) norroZo.IMail.MetierMsg.DownloadAttachment(ctx, PJ, destFilename); };
+            t.TraitmentProc += (Source, Stats) => norroZo.IMail.MetierMsg.DownloadAttachment(new ContexteFrontEnd(Source), PJ, destFilename);
             t.TraitmentComplete += (Traitment Source, Exception Error, ref bool ExceptionHandled) =>
             {
                 if (Error == null)
@@ -378,7 +378,7 @@ namespace IMailer
                     foreach (AttachmentItem a in itemsToSave)
                     {
                         Source.Stats.ChangeToStep(i, 1);
-                        using (var ctx = new ContexteFrontEnd(Source)) norroZo.IMail.MetierMsg.DownloadAttachment(ctx, a.Attachment, a.ChosenPath);
+                        norroZo.IMail.MetierMsg.DownloadAttachment(new ContexteFrontEnd(Source), a.Attachment, a.ChosenPath);
                         i++;
                         Source.Stats.CurrentNbMade++;
                     }

@@ -2,6 +2,7 @@
 
 using AvForm;
 using AvControl;
+using AvForm.FormFlottante;
 using Browse;
 using DesignProgress;
 using Listes;
@@ -26,6 +27,7 @@ using System.Windows.Forms;
 using Templates;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
+using TemplateRecord;
 using MelnoBex;
 using WebView;
 
@@ -85,7 +87,7 @@ namespace IMailer
             Traitment traitment = new Traitment(LoadPack.Translate("Chargement des listes de diffusion système"));
             traitment.TraitmentProc += (Source, Stats) =>
             {
-                using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
 
                 PMGroupProfil pm = new PMGroupProfilGroupeDeDiffusion();
                 List<PluginMetier> plugins = new List<PluginMetier>() { pm };
@@ -188,7 +190,7 @@ namespace IMailer
             Traitment t = new Traitment(LoadPack.Translate("Enregistrement de l'abonnement"));
             t.TraitmentProc += (Source, Stats) =>
             {
-                using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                 PMGroupProfil.GroupeProfilsComposition groupe = (PMGroupProfil.GroupeProfilsComposition)it.Tag;
                 groupe.Actif = !groupe.Actif;
                 _CurrentProfil.Sauvegarde(ctx, false);
@@ -573,7 +575,7 @@ namespace IMailer
                 bool test = listeBox.SelectValide() && currentFolder == MetierMsg.DirectoryTRASH;
                 traitment.TraitmentProc += (Source, Stats) =>
                 {
-                    using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                    ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                     List<string> argsMsg = new List<string>();
                     foreach (BListViewItem item in selectItems)
                     {
@@ -600,7 +602,7 @@ namespace IMailer
                 Traitment traitment = new Traitment(LoadPack.Translate("Nettoyage de la corbeille"));
                 traitment.TraitmentProc += (Source, Stats) =>
                 {
-                    using (var ctx = new ContexteFrontEnd((ProgressTraitment)Source)) MetierMsg.EmptyTrash(ctx, SGBDM.Replicateur.CurrentUser.No_Profil);
+                    MetierMsg.EmptyTrash(new ContexteFrontEnd((ProgressTraitment)Source), SGBDM.Replicateur.CurrentUser.No_Profil);
                 };
                 traitment.TraitmentComplete += (Traitment Source, Exception Error, ref bool ExceptionHandled) =>
                 {
@@ -653,7 +655,7 @@ namespace IMailer
                 {
                     foreach (BListViewItem item in Args.DroppedItems)
                     {
-                        using ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                        ContexteMetier ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                         MetierMsg msg = new MetierMsg();
                         string no_profil = SGBDM.Replicateur.CurrentUser.No_Profil;
                         msg.Load(ctx, browseListMsg.GetChampDeReference(item).ToString());
@@ -687,7 +689,7 @@ namespace IMailer
                     List<BListViewItem> selectItems = new List<BListViewItem>(browseListMsg.GetMultiSelect());
                     traitment.TraitmentProc += (Source, Stats) =>
                     {
-                        using ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
+                        ContexteFrontEnd ctx = new ContexteFrontEnd((ProgressTraitment)Source);
                         List<string> argsMsg = new List<string>();
                         foreach (BListViewItem item in selectItems)
                         {
@@ -710,7 +712,7 @@ namespace IMailer
         {
             foreach (BListViewItem li in e.Items)
             {
-                switch (((object[])li.data[browseColumnHeaderPrio.Index].Donnees)[0].ToString())
+                switch (((object[])li.data[browseColumnHeaderPrio.Index].donnee)[0].ToString())
                 {
                     case "0":
                         li.data[browseColumnHeaderPrio.Index].Apparence = _IndexStylePrioLow;
