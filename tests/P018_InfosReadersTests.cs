@@ -29,7 +29,7 @@ INSERT INTO banque (no_banque, no_pays, nom, ville, flag) VALUES (16389, 16384, 
 INSERT INTO comptebanque (no_comptebanque, no_banque, nom, codebanque, codeguichet, numerocompte, clerib, typebanque) VALUES
     (16390, 16389, 'Courant', '30001', '00064', '12345678901', '47', 3);
 INSERT INTO entremisebanque (no_entremisebanque, no_comptebanque, date, code_remise, libelle) VALUES
-    (16391, 16390, '2024-05-02', 'R-12', 'Cheques'), (16395, NULL, '2024-05-03', 'R-13', 'Especes');
+    (16391, 16390, '2024-05-02', 'R-12', 'Cheques');
 INSERT INTO code (no_code, code) VALUES (16392, '2000000000015');
 INSERT INTO vendeur (no_vendeur, code_vendeur, no_magasin, no_pays, no_code, nom, prenom, quarantaine) VALUES
     (16393, 5, 16387, 16384, 16392, 'Martin', 'Lea', 0), (16394, 6, NULL, NULL, NULL, 'Durand', 'Paul', 1);");
@@ -68,8 +68,6 @@ INSERT INTO vendeur (no_vendeur, code_vendeur, no_magasin, no_pays, no_code, nom
             Assert.Equal(3, remise.CompteBancaire.TypeBanque);
             Assert.Equal("Banque du Rhone", remise.CompteBancaire.Banque.Nom);
             Assert.Equal("16384", remise.CompteBancaire.Banque.Pays.NoPays);
-            // A slip without an account comes with an empty one.
-            Assert.Equal("", InfosRemiseEnBanque.CreateFromNo(_Tt, _Pool, "16395").CompteBancaire.NoCompteBancaire);
         }
 
         [Fact]

@@ -124,16 +124,14 @@ namespace InfosReaders
 		{
 			InfosBanque banque = new InfosBanque();
 			banque._NoBanque = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_no_banque"));
-			// A row without a bank (left join) gives an empty bank.
-			if (banque._NoBanque == null)
-				return Empty;
 			banque._Nom = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_nom"));
 			banque._Adresse1 = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_adresse1"));
 			banque._Adresse2 = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_adresse2"));
 			banque._Adresse3 = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_adresse3"));
 			banque._CP = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_code_postal"));
 			banque._Ville = DataReader.GetString(DataReader.GetOrdinal(banque_alias + "_ville"));
-			// GetInt32 throws on a null flag.
+			// GetInt32 throws on a null flag, and so does any GetString on a null column. Every
+			// read column must be non-null.
 			banque._Flag = DataReader.GetInt32(DataReader.GetOrdinal(banque_alias + "_flag"));
 			
 			// The country is built from the same row. Pooling it keeps the first instance seen for

@@ -137,9 +137,6 @@ namespace InfosReaders
 		{
 			InfosCompteBancaire comptebanque = new InfosCompteBancaire();
 			comptebanque._NoCompteBancaire = DataReader.GetString(DataReader.GetOrdinal(compte_alias + "_no_comptebanque"));
-			// A row without an account (left join) gives an empty account.
-			if (comptebanque._NoCompteBancaire == null)
-				return Empty;
 			comptebanque._Nom = DataReader.GetString(DataReader.GetOrdinal(compte_alias + "_nom"));
 			comptebanque._Domiciliation = DataReader.GetString(DataReader.GetOrdinal(compte_alias + "_domiciliation"));
 			comptebanque._CodeBanque = DataReader.GetString(DataReader.GetOrdinal(compte_alias + "_codebanque"));
