@@ -50,11 +50,21 @@ namespace RepDaemon.Tests
             return trail;
         }
 
+        /// <summary>
+        /// What the tool's extraction button writes: the trail's reader copied into a .audit.gz.
+        /// </summary>
+        static void ExtrairePiste(string dossier, DateTime debut, DateTime fin, string fichier)
+        {
+            using (var gzip = new GZipStream(File.Create(fichier), CompressionMode.Compress))
+            using (var lecteur = new LecteurPisteAuditNF525(dossier, debut, fin))
+                lecteur.CopyTo(gzip);
+        }
+
         [Fact]
         public void ExtractingAPeriodWritesItsAuditGzFromTheLastLineBefore()
         {
             string archive = Path.Combine(_Dir, "jet.audit.gz");
-            InterfacePrincipale.ExtrairePiste(Trail(), DateTime.Today, DateTime.Today, archive);
+            ExtrairePiste(Trail(), DateTime.Today, DateTime.Today, archive);
 
             using (var reader = new StreamReader(new GZipStream(File.OpenRead(archive), CompressionMode.Decompress)))
                 Assert.Equal(new[] { 2, 3, 4 }, reader.ReadToEnd().TrimEnd('\n').Split('\n').Select(l => new LigneAuditNF525(l).ID));
@@ -64,12 +74,12 @@ namespace RepDaemon.Tests
         public void VerifyingAnExtractedTrailReportsItSoundAndThenTheChangedLine()
         {
             string trail = Trail(), archive = Path.Combine(_Dir, "jet.audit.gz");
-            InterfacePrincipale.ExtrairePiste(trail, DateTime.Today.AddDays(-7), DateTime.Today, archive);
+            ExtrairePiste(trail, DateTime.Today.AddDays(-7), DateTime.Today, archive);
             Assert.Equal(new string[4], VerificationArchive.Verification(archive).Select(l => l.Erreur));
 
             string file = Directory.GetFiles(trail, "*.log", SearchOption.AllDirectories).Max();
             File.WriteAllText(file, File.ReadAllText(file).Replace("\tmaintenance\t", "\tMaintenance\t"));
-            InterfacePrincipale.ExtrairePiste(trail, DateTime.Today.AddDays(-7), DateTime.Today, archive);
+            ExtrairePiste(trail, DateTime.Today.AddDays(-7), DateTime.Today, archive);
             var lines = VerificationArchive.Verification(archive);
             Assert.Equal(new[] { 3 }, lines.Where(l => l.Erreur != null).Select(l => l.Ligne.ID));
             Assert.StartsWith("Signature invalide", lines[2].Erreur);

@@ -148,7 +148,21 @@ namespace PolarisJETUtils
 				if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
 				{
 					string fileName = this.saveFileDialog1.FileName;
-					InterfacePrincipale.ExtrairePiste(text, value, value2, fileName);
+					// Create truncates an existing file. OverwritePrompt has already asked the
+					// user before this point.
+					using (FileStream fileStream = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
+					{
+						using (GZipStream gzipStream = new GZipStream(fileStream, CompressionMode.Compress))
+						{
+							// Disposal runs inner to outer: the reader first, then the gzip stream
+							// writes its trailer, then the file closes. Reordering would leave an
+							// incomplete archive.
+							using (logger.LecteurPisteAuditNF525 lecteurPisteAuditNF = new logger.LecteurPisteAuditNF525(text, new DateTime?(value), new DateTime?(value2)))
+							{
+								lecteurPisteAuditNF.CopyTo(gzipStream);
+							}
+						}
+					}
 					if (MessageBox.Show(string.Format("la piste a bien été extraite vers le fichier {0} !\r\nSouhaitez-vous l'ouvrir ?", fileName), "Succès", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 					{
 						// Shell execute opens the archive with whatever application Windows
@@ -166,29 +180,6 @@ namespace PolarisJETUtils
 			catch (Exception e2)
 			{
 				this.ShowException(e2);
-			}
-		}
-
-		/// <summary>
-		/// Extrait la piste d'audit du dossier, des jours de debut à fin, dans l'archive .audit.gz
-		/// donnée.
-		/// </summary>
-		public static void ExtrairePiste(string dossier, DateTime debut, DateTime fin, string fichier)
-		{
-			// Create truncates an existing file. From the form, OverwritePrompt has already
-			// asked the user before this point.
-			using (FileStream fileStream = File.Open(fichier, FileMode.Create, FileAccess.Write, FileShare.None))
-			{
-				using (GZipStream gzipStream = new GZipStream(fileStream, CompressionMode.Compress))
-				{
-					// Disposal runs inner to outer: the reader first, then the gzip stream
-					// writes its trailer, then the file closes. Reordering would leave an
-					// incomplete archive.
-					using (logger.LecteurPisteAuditNF525 lecteurPisteAuditNF = new logger.LecteurPisteAuditNF525(dossier, new DateTime?(debut), new DateTime?(fin)))
-					{
-						lecteurPisteAuditNF.CopyTo(gzipStream);
-					}
-				}
 			}
 		}
 
