@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Threading;
+using System.Windows.Forms;
 using LoadResources;
 using Port;
 using ProtConcert;
@@ -8,21 +10,30 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J30: a card payment run by CommunicationTpe with the stand-in Concert terminal on the line
-    /// (stubs/Concert), without a calling window.
+    /// J30: a card payment run by CommunicationTpe from a calling window, with the stand-in
+    /// Concert terminal on the line (stubs/Concert).
     /// </summary>
+    [Collection("WinForms")]
     public class P037_ConcertTests
     {
         private static EventArgsTPE Paiement(TerminalConcert Terminal, decimal Montant)
         {
             EventArgsTPE result = null;
-            using (var recu = new ManualResetEventSlim())
-            using (var tpe = new CommunicationTpe(Terminal, null))
+            using (var caisse = new Form())
+            using (var tpe = new CommunicationTpe(Terminal, caisse))
             {
-                tpe.EvReponceTPE += (sender, e) => { result = e; recu.Set(); };
+                caisse.Show();
+                tpe.EvReponceTPE += (sender, e) => result = e;
                 tpe.Run(Montant, 7, 978);
-                Assert.True(recu.Wait(TimeSpan.FromSeconds(30)));
-                tpe.CloseFrom();
+                // The result and the closing of the payment window come through the window's messages.
+                var watch = Stopwatch.StartNew();
+                while (result == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+                Assert.NotNull(result);
+                caisse.Close();
             }
             return result;
         }

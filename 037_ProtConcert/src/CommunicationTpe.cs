@@ -709,7 +709,7 @@ namespace ProtConcert
                 finally
                 {
                     // Queued after any result event, so the window closes whatever the outcome.
-                    _FromInvoke?.BeginInvoke((Delegate)new ThreadStart(CloseFrom));
+                    _FromInvoke.BeginInvoke((Delegate)new ThreadStart(CloseFrom));
                 }
             }
         }
