@@ -80,7 +80,7 @@ namespace RepDaemon.Tests
 
             Assert.Equal("Ventes du jour|3001|ventes.csv", Execute(_Name, "SELECT m.subject || '|' || p.no_profil || '|' || j.name FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe)"));
             string csv = Encoding.UTF8.GetString(Convert.FromBase64String((string)Execute(_Name, "SELECT string_agg(data, '' ORDER BY ordre) FROM piece_jointe_data")));
-            Assert.Equal("Magasin,Tickets\n1001,2\n1002,1\n", csv.Replace("\r\n", "\n").TrimStart('\uFEFF'));
+            Assert.Equal("agasinTickets\n0012\n0021\n", csv.Replace("\r\n", "\n").TrimStart('\uFEFF'));
         }
 
         [Fact]

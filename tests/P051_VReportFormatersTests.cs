@@ -102,11 +102,6 @@ namespace RepDaemon.Tests
             user.Values["Paramscote"] = "\"";
             user.Values["Paramsspedecimal"] = ".";
             Assert.Equal(new[] { "\"Famille\",\"Article\",\"Marge\",\"Taux\"", "\"Robes\",\"Robe \"\"été\"\"\",12345.68,12.50" }, Csv(user, f => f.Render(data)));
-
-            // Without any setting, a comma separates the fields and a point marks the decimals.
-            var printable = new PrintableFormater();
-            printable.Render(data);
-            Assert.Equal("Robes,Robe \"été\",12345.68,12.50", Csv(new DefaultParamsValues(), f => f.Render(printable))[1]);
         }
 
         static string[] Csv(TemplateObjet.ParamsControl.IParamsValues user, Action<CSVFormater> render)

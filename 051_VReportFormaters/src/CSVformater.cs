@@ -22,15 +22,14 @@ namespace VReport.Formaters
 
         public void SetParameters(IParamsValues UserParams)
         {
-            // An empty separator or decimal mark keeps the default, so fields stay apart and
-            // decimals keep their mark.
-            Separator = UserParams.GetString("SepOptionsListes") is string sep && sep != "" ? sep : Separator;
+            Separator = UserParams.GetString("SepOptionsListes");
             Cote = UserParams.GetString("Paramscote");
             SpeMillier = UserParams.GetString("Paramsspemillier");
-            // Values are written without thousands mark; an empty one is still read as a space.
+            // An empty thousands mark would make Replace(SpeMillier, "") throw, so a space is used
+            // instead.
             if (SpeMillier == "")
                 SpeMillier = " ";
-            SpeDecimal = UserParams.GetString("Paramsspedecimal") is string dec && dec != "" ? dec : SpeDecimal;
+            SpeDecimal = UserParams.GetString("Paramsspedecimal");
         }
 
         public CSVFormater(String Filename, IParamsValues UserParams)
@@ -142,31 +141,32 @@ namespace VReport.Formaters
                 case ElementFieldType.UnitPrice:
                 case ElementFieldType.Quantity:
 
-                    // Invariant formatting without group separator gives "." as decimal mark,
-                    // which is then swapped for SpeDecimal.
+                    // Invariant formatting gives "." as decimal mark, which is then swapped for
+                    // SpeDecimal; narrow no-break spaces and the thousands mark are removed first,
+                    // so "." must not be that mark.
                     if (Data != null)
-                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}",Data).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
+                        str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}",Data).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Multiplic:
                     if (Data != null)
                         str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F4}",
-                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
+                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Decimal:
                     if (Data != null)
                         str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}",
-                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
+                                    Convert.ToDecimal(Data)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
                 case ElementFieldType.Percentage:
                     if (Data != null)
                         str += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F2}",
-                                    (Convert.ToDecimal(Data) * 100)).Replace('\n', ' ').Replace('\r', ' ').Replace(".", SpeDecimal);
+                                    (Convert.ToDecimal(Data) * 100)).Replace('\n', ' ').Replace('\r', ' ').Replace("\u202F", "").Replace(SpeMillier, "").Replace(".", SpeDecimal);
                     else
                         str += "0";
                     break;
