@@ -14,28 +14,23 @@ namespace RepDaemon.Tests
     public class P009_EcheancierTests : IClassFixture<P009_EcheancierTests.Database>, IDisposable
     {
         /// <summary>
-        /// The system tables, with entech/ligech as 009 reads and writes them, and a reception of
-        /// 1000 (one line taxed 20 %) plus 20 of fees from a supplier.
+        /// A base booted by the program, with a reception of 1000 (one line taxed 20 %) plus 20 of
+        /// fees from a supplier.
         /// </summary>
-        public class Database : P042_RepGestionSQLTests.Database
+        public class Database : P041_MiseAJourTests.BootedBase
         {
             public Database()
             {
-                Execute(@"
-DROP TABLE entech, ligech CASCADE;
-CREATE TABLE entech (no_entech BIGINT PRIMARY KEY, no_fournisseur BIGINT, no_magasin BIGINT, no_societe BIGINT, facture VARCHAR(30) NOT NULL DEFAULT '',
-    date_facture DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0, frais NUMERIC(16,4) NOT NULL DEFAULT 0, avoir NUMERIC(16,4) NOT NULL DEFAULT 0,
-    tva BOOLEAN NOT NULL DEFAULT FALSE, montantttc NUMERIC(16,4) NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);
-CREATE TABLE ligech (no_ligech BIGINT PRIMARY KEY, no_entech BIGINT NOT NULL REFERENCES entech, no_regech BIGINT, date_ech DATE, somme NUMERIC(16,4) NOT NULL DEFAULT 0,
-    flag INTEGER NOT NULL DEFAULT 0, pourcentage NUMERIC(8,4) NOT NULL DEFAULT 0, quarantaine SMALLINT NOT NULL DEFAULT 0);
-ALTER TABLE entmvt ADD COLUMN frais NUMERIC(16,4) NOT NULL DEFAULT 0, ADD COLUMN no_entech BIGINT;
+                Scalar(@"
 INSERT INTO pays (no_pays, pays) VALUES (16384, 'France');
 INSERT INTO fournisseur (no_fournisseur, no_pays, nom) VALUES (16385, 16384, 'Tissus SA');
+INSERT INTO groupe_taxe (no_groupe_taxe, code_tva) VALUES (16387, 1);
 INSERT INTO modele (no_modele, code_modele, no_groupe_taxe) VALUES (16386, 'M1', 16387);
 INSERT INTO critmod (no_critmod, no_modele) VALUES (16388, 16386);
 INSERT INTO taxe (no_taxe, no_groupe_taxe, no_pays) VALUES (16389, 16387, 16384);
 INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, taux) VALUES (16390, 16389, 0.2);
-INSERT INTO entmvt (no_entmvt, no_fournisseur, date_ent, pa, frais) VALUES (16391, 16385, '2026-01-10', 1000, 20);
+INSERT INTO regech (no_regech) VALUES (1);
+INSERT INTO entmvt (no_entmvt, no_fournisseur, date_ent, datevaleur, frais) VALUES (16391, 16385, '2026-01-10', '2026-01-10', 20);
 INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, pa) VALUES (16392, 16391, 16388, 1000);");
             }
         }

@@ -109,9 +109,7 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheSchedulesListOpensTheEntryScreenOnTheScheduleChosen()
         {
-            // Orders tied to a schedule, as 009 reads them (not in the fixture's schema).
-            Scalar("ALTER TABLE entcde ADD COLUMN IF NOT EXISTS no_entech BIGINT");
-            Scalar("INSERT INTO entech (no_entech, no_fournisseur, facture, date_facture, montant) VALUES (16400, 16385, 'F-LISTE', '2026-02-01', 300) RETURNING no_entech");
+            Scalar("INSERT INTO entech (no_entech, no_fournisseur, facture, date_facture, montant, montantttc) VALUES (16400, 16385, 'F-LISTE', '2026-02-01', 300, 360) RETURNING no_entech");
             P003_BrowseTests.WithParams(new P003_BrowseTests.FormatParams(), () =>
             {
                 var main = AvForm.WindowsManager.Manager.MainWindow;

@@ -135,6 +135,12 @@ namespace RepDaemon.Tests
                 return Execute(DbName, sql);
             }
 
+            /// <summary>A pool of its own on the booted base, for the tests of a part's classes.</summary>
+            public SqlConnectionsPool CreatePool(int maxConnections = 1)
+            {
+                return new SqlConnectionsPool { DbURL = Url(DbName), MaxConcurrentConnect = maxConnections };
+            }
+
             /// <summary>Version recorded for each table</summary>
             public Dictionary<string, decimal> Versions()
             {

@@ -291,7 +291,7 @@ namespace RepDaemon.WebService2.CoreAPI
             // StringSQL.GenerationIN. The subquery collects "code : ville" for every store whose
             // number appears in no_magasins.
             ctx.SQLReader(string.Format("SELECT op_id, priority, date_insert, instruction, erreur, oa, typeop, \r\n" +
-                "                (SELECT array_agg(magasin.code_magasin || ' : ' || magasin.ville) \r\n" +
+                "                (SELECT ARRAY_ACCUM(magasin.code_magasin || ' : ' || magasin.ville) \r\n" +
                 "                FROM magasin WHERE ARRAY[no_magasin] <@ no_magasins), flag FROM operations WHERE flag&1 > 0 AND op_id IN ({0})",
                 StringSQL.GenerationIN(Id)),
                 result =>

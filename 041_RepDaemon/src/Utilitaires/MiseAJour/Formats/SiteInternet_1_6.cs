@@ -36,7 +36,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats
 
             // array_accum gathers values into an array, starting from an empty one; if the
             // aggregate already exists, the error is ignored.
-            SQLExecuteNoError("CREATE AGGREGATE array_accum (anyelement) (sfunc = array_append, stype = anyarray, initcond = '{}');");
+            SQLExecuteNoError("CREATE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');");
 
             // This script runs after the columns above, so it can rely on them.
             ExecuteSQLScript(ConversionTraitment, "V1.V1_4.addon_schema_internet_1_4.sql", false);

@@ -117,7 +117,7 @@ CREATE TABLE profil (
 	no_sequencephoto BIGINT,
 	flag INTEGER NOT NULL DEFAULT 0,
 	quarantaine SMALLINT NOT NULL DEFAULT 0,
-	work VARCHAR(1) NOT NULL DEFAULT '1',
+	work INTEGER NOT NULL DEFAULT 1,
 	workhourstart TIME NOT NULL DEFAULT '00:00:00',
 	workhourend TIME NOT NULL DEFAULT '23:59:59',
 	workstrdays VARCHAR(20) NOT NULL DEFAULT ',0,1,2,3,4,5,6,',
@@ -246,11 +246,14 @@ CREATE TABLE fournisseur (
 	mail_sc VARCHAR(100) NOT NULL DEFAULT '',
 	mail_sl VARCHAR(100) NOT NULL DEFAULT '',
 	mail_su VARCHAR(100) NOT NULL DEFAULT '',
+	tel1 VARCHAR(20) NOT NULL DEFAULT '',
+	tel2 VARCHAR(20) NOT NULL DEFAULT '',
+	fax VARCHAR(20) NOT NULL DEFAULT '',
 	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 
 -- Contacts of suppliers and brands.
-CREATE TABLE contactfournisseur (no_contactfournisseur BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE contactfournisseur (no_contactfournisseur BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, no_pays BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', adresse1 VARCHAR(30) NOT NULL DEFAULT '', adresse2 VARCHAR(30) NOT NULL DEFAULT '', adresse3 VARCHAR(30) NOT NULL DEFAULT '', code_postal VARCHAR(10) NOT NULL DEFAULT '', ville VARCHAR(64) NOT NULL DEFAULT '', mail1 VARCHAR(100) NOT NULL DEFAULT '', mail2 VARCHAR(100) NOT NULL DEFAULT '', tel1 VARCHAR(20) NOT NULL DEFAULT '', tel2 VARCHAR(20) NOT NULL DEFAULT '', fax VARCHAR(20) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 
 -- Taxes: a tax of a tax group in a country (its rates are in tauxtaxe).
 CREATE TABLE groupe_taxe (no_groupe_taxe BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
@@ -289,6 +292,7 @@ CREATE TABLE modele (
 	no_categorie2 BIGINT,
 	no_categorie3 BIGINT,
 	no_categorie4 BIGINT,
+	no_etiquette BIGINT,
 	quarantaine INTEGER NOT NULL DEFAULT 0,
 	flag INTEGER NOT NULL DEFAULT 0
 );
@@ -432,14 +436,15 @@ CREATE TABLE adresses (
 	tel1 VARCHAR(20) NOT NULL DEFAULT ''
 );
 
--- Loyalty cards: the kind of card, and per card its visits, articles and points.
+-- Loyalty cards: the kind of card, and per card its visits, articles and points; a card gets
+-- its dates when made (028 MetierClient merges two cards by them).
 CREATE TABLE typecarte (no_typecarte BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', validite INTEGER NOT NULL DEFAULT 0, duree INTEGER NOT NULL DEFAULT 0, date_fixe DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE carte (
 	no_carte BIGINT NOT NULL PRIMARY KEY,
 	no_membre BIGINT,
 	no_typecarte BIGINT,
-	date_emit DATE,
-	date_passage DATE,
+	date_emit DATE DEFAULT CURRENT_DATE,
+	date_passage DATE DEFAULT CURRENT_DATE,
 	n_article INTEGER NOT NULL DEFAULT 0,
 	n_passage INTEGER NOT NULL DEFAULT 0,
 	total_article INTEGER NOT NULL DEFAULT 0,
@@ -562,6 +567,7 @@ CREATE TABLE entmvt (
 	qt_liv tqte NOT NULL DEFAULT 0,
 	pa NUMERIC(16,4) NOT NULL DEFAULT 0,
 	pv NUMERIC(16,4) NOT NULL DEFAULT 0,
+	frais NUMERIC(16,4) NOT NULL DEFAULT 0,
 	lastmodif TIMESTAMP
 );
 CREATE TABLE ligmvt (
@@ -623,7 +629,7 @@ CREATE TABLE prixcode (no_reccode BIGINT NOT NULL PRIMARY KEY, no_entprixbar BIG
 CREATE TABLE entrecbar (no_entrecbar BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT NOT NULL, maj INTEGER NOT NULL DEFAULT 0);
 
 CREATE TABLE parites (no_parites BIGINT NOT NULL PRIMARY KEY, no_monnaies BIGINT, parite NUMERIC(16,6) NOT NULL DEFAULT 1, date_validite DATE, date_debut DATE, date_fin DATE);
-CREATE TABLE objectif (no_objectif BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, date_vte DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
+CREATE TABLE objectif (no_objectif BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT NOT NULL, date_vte DATE NOT NULL, ca_prev NUMERIC(12,2) NOT NULL DEFAULT 0);
 CREATE TABLE entsol (no_entsol BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE tarification (no_tarification BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', date_debut DATE, date_fin DATE, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE prix_tarification (no_prix_tarification BIGINT NOT NULL PRIMARY KEY, no_tarification BIGINT, no_article BIGINT, pv NUMERIC(16,4) NOT NULL DEFAULT 0);
@@ -635,6 +641,7 @@ CREATE TABLE photo (no_photo BIGINT NOT NULL PRIMARY KEY, md5 VARCHAR(32) NOT NU
 CREATE TABLE sequencephoto (no_sequencephoto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '');
 CREATE TABLE listesequencephoto (no_sequencephoto BIGINT NOT NULL, no_photo BIGINT NOT NULL, index INTEGER NOT NULL DEFAULT 0, PRIMARY KEY (no_sequencephoto, index));
 -- The photos of a store, by type (CorrectionDelete_5_10 puts back its key and references).
+CREATE TABLE magasinphoto (no_sequencephoto BIGINT NOT NULL, no_magasin BIGINT NOT NULL, type INTEGER NOT NULL DEFAULT 0);
 
 -- Scheduled tasks of a replicator: the plan (minutes to day of week), the task class, its
 -- arguments and option flags, and its last and next runs, as 061 CronTache writes them.
@@ -663,10 +670,11 @@ CREATE TABLE etiquette (no_etiquette BIGINT NOT NULL PRIMARY KEY, libelle VARCHA
 CREATE TABLE app_access (no_app_access BIGINT NOT NULL PRIMARY KEY, app_id INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE app_externe (no_app_externe BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '');
 
--- Payment schedules.
-CREATE TABLE entech (no_entech BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT NOT NULL, no_groupe_taxe BIGINT, tva NUMERIC(16,4) NOT NULL DEFAULT 0, montantttc NUMERIC(16,4) NOT NULL DEFAULT 0, avoir NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE ligech (no_ligech BIGINT NOT NULL PRIMARY KEY, no_entech BIGINT NOT NULL, type_ech INTEGER NOT NULL DEFAULT 0, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE regech (no_regech BIGINT NOT NULL PRIMARY KEY, no_entech BIGINT NOT NULL, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
+-- Payment schedules of supplier invoices (009 Echeancier): the invoice, its amounts and fees,
+-- its instalments (date, payment mode, sum, state and share) and the payment modes.
+CREATE TABLE entech (no_entech BIGINT NOT NULL PRIMARY KEY, no_fournisseur BIGINT, no_magasin BIGINT NOT NULL, no_societe BIGINT, no_groupe_taxe BIGINT, facture VARCHAR(30) NOT NULL DEFAULT '', date_facture DATE, montant NUMERIC(16,4) NOT NULL DEFAULT 0, frais NUMERIC(16,4) NOT NULL DEFAULT 0, tva NUMERIC(16,4) NOT NULL DEFAULT 0, montantttc NUMERIC(16,4) NOT NULL DEFAULT 0, avoir NUMERIC(16,4) NOT NULL DEFAULT 0);
+CREATE TABLE ligech (no_ligech BIGINT NOT NULL PRIMARY KEY, no_entech BIGINT NOT NULL, no_regech BIGINT, type_ech INTEGER NOT NULL DEFAULT 0, date_ech DATE, somme NUMERIC(16,4) NOT NULL DEFAULT 0, flag INTEGER NOT NULL DEFAULT 0, pourcentage NUMERIC(8,4) NOT NULL DEFAULT 0);
+CREATE TABLE regech (no_regech BIGINT NOT NULL PRIMARY KEY);
 
 CREATE TABLE cpt_journal (no_cpt_journal BIGINT NOT NULL PRIMARY KEY, no_societe BIGINT NOT NULL, libelle VARCHAR(50) NOT NULL DEFAULT '');
 -- Postal codes and towns (Code_Postal_2_02 and 2_03 add the position and the country, then load
@@ -681,9 +689,12 @@ CREATE TABLE code_postal (
 	quarantaine INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE prix_solde (no_prix_solde BIGINT NOT NULL PRIMARY KEY, no_entsol BIGINT, no_article BIGINT, pvs NUMERIC(16,4) NOT NULL DEFAULT 0);
+-- Bank accounts and the bank remittance slips (018 InfosCompteBancaire, InfosRemiseEnBanque).
+CREATE TABLE comptebanque (no_comptebanque BIGINT NOT NULL PRIMARY KEY, no_banque BIGINT, nom VARCHAR(50) NOT NULL DEFAULT '', domiciliation VARCHAR(50) NOT NULL DEFAULT '', codebanque VARCHAR(5) NOT NULL DEFAULT '', codeguichet VARCHAR(5) NOT NULL DEFAULT '', numerocompte VARCHAR(11) NOT NULL DEFAULT '', clerib VARCHAR(2) NOT NULL DEFAULT '', typebanque INTEGER NOT NULL DEFAULT 0, flag INTEGER NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE entremisebanque (no_entremisebanque BIGINT NOT NULL PRIMARY KEY, no_comptebanque BIGINT, date DATE NOT NULL DEFAULT CURRENT_DATE, code_remise VARCHAR(20) NOT NULL DEFAULT '', libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE remisebanque (no_remisebanque BIGINT NOT NULL PRIMARY KEY, no_modreg BIGINT, no_comptebanque BIGINT, date_remise DATE, nom VARCHAR(50) NOT NULL DEFAULT '', prenom VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE remiseaveugle (no_remiseaveugle BIGINT NOT NULL PRIMARY KEY, no_entvte BIGINT, no_reglement BIGINT, montant NUMERIC(16,4) NOT NULL DEFAULT 0);
-CREATE TABLE critcode (no_critcode BIGINT NOT NULL PRIMARY KEY, no_critmod BIGINT, no_code BIGINT, no_libtaille BIGINT, code VARCHAR(20));
+CREATE TABLE critcode (no_critcode BIGINT NOT NULL PRIMARY KEY, no_critmod BIGINT, no_code BIGINT, no_libtaille BIGINT);
 CREATE TABLE dettar (no_dettar BIGINT NOT NULL PRIMARY KEY, no_article BIGINT);
 
 -- Saved reports, filters and report elements of the report manager (definitions_4_04 and
@@ -696,3 +707,5 @@ CREATE TABLE mr_element (no_mr_element BIGINT NOT NULL PRIMARY KEY, uid VARCHAR(
 CREATE TABLE gestioncaisse (no_gestioncaisse BIGINT NOT NULL PRIMARY KEY, no_magasin BIGINT, caisse INTEGER NOT NULL DEFAULT 0, quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE promogroup (no_promogroup BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE paramchauto (no_paramchauto BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50) NOT NULL DEFAULT '', quarantaine INTEGER NOT NULL DEFAULT 0);
+-- The automatic-order settings of a store (CorrectionDelete_5_10 puts back its key and references).
+CREATE TABLE paramchautomagasin (no_paramchauto BIGINT NOT NULL, no_magasin BIGINT NOT NULL UNIQUE);

@@ -3,5 +3,3 @@
 -- no_colisgrille and codetaille, with array_accum).
 CREATE TABLE colisgrille (no_colisgrille BIGINT NOT NULL PRIMARY KEY, no_grille_taille BIGINT);
 CREATE TABLE colistaille (no_colistaille BIGINT NOT NULL PRIMARY KEY, no_colisgrille BIGINT NOT NULL, codetaille VARCHAR(20) NOT NULL DEFAULT '');
--- array_accum, the aggregate colis_5_09, rev_entite_5_16 and the client code use.
-CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (sfunc = array_append, stype = anycompatiblearray, initcond = '{}');
