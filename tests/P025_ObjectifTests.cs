@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using NetworkLayer.Utilitaires;
 using Npgsql;
 using Objectif;
 using RepCommon;
@@ -12,57 +10,31 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// Sales targets (J31) saved through the replication and read back, on a database of its own
-    /// (baseSOS.sql and P025_Objectif.sql) on the server named by PGHOST, PGPORT and PGUSER.
+    /// Sales targets (J31) saved through the replication and read back, on a base booted by the
+    /// program, with store 16384 and two salespeople.
     /// </summary>
-    public class P025_ObjectifTests : IDisposable
+    public class P025_ObjectifTests : IClassFixture<P041_MiseAJourTests.BootedBase>
     {
-        private readonly string _Name = "repdaemon_test_" + Guid.NewGuid().ToString("N");
+        private readonly P041_MiseAJourTests.BootedBase _Base;
 
-        public P025_ObjectifTests()
+        public P025_ObjectifTests(P041_MiseAJourTests.BootedBase Base)
         {
-            Execute("postgres", "CREATE DATABASE " + _Name);
-            Execute(_Name, Resource(typeof(ContexteMetier).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-            Execute(_Name, Resource(typeof(P025_ObjectifTests).Assembly, "P025_Objectif.sql"));
+            _Base = Base;
+            _Base.Scalar("INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (7, 7, 'Martin'), (8, 8, 'Durand')");
         }
 
-        private static string Resource(System.Reflection.Assembly assembly, string name)
+        private NpgsqlConnection Open()
         {
-            using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                return reader.ReadToEnd();
-        }
-
-        private static NpgsqlConnection Open(string database)
-        {
-            var url = new VNWURL();
-            url.Protocol = "postgres";
-            url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-            url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-            url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-            url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-            url.Path = database;
-            var conn = StringSQL.CreateConnection(url);
+            var conn = StringSQL.CreateConnection(P041_MiseAJourTests.BootedBase.Url(_Base.DbName));
             conn.Open();
             return conn;
-        }
-
-        private static void Execute(string database, string sql)
-        {
-            using (var conn = Open(database))
-            using (var command = new NpgsqlCommand(sql, conn))
-                command.ExecuteNonQuery();
-        }
-
-        public void Dispose()
-        {
-            Execute("postgres", "DROP DATABASE " + _Name + " WITH (FORCE)");
         }
 
         [Fact]
         public void AStoreTargetAndItsSalespersonTargetsAreSavedAndReadBack()
         {
             var day = new DateTime(2024, 3, 15);
-            using (var conn = Open(_Name))
+            using (var conn = Open())
             using (var ctx = new ContexteReplicateur(new ProgressTraitment(), new RepEnvironment(null) { NUR = 5 }, conn))
             {
                 var magasin = new ManageObjectifs(ManageObjectifs.TypesObjectif.Magasin);
