@@ -89,8 +89,7 @@ namespace RepDaemon.Tests
                 {
                     Execute(conn, Resource(typeof(RunningDaemon).Assembly, "P041_Commands.sql"));
                     Execute(conn, "INSERT INTO photo (no_photo, data) VALUES (16390, '" + Png() + "');"
-                        + "ALTER TABLE rev_user ADD COLUMN IF NOT EXISTS utilisateur VARCHAR(50);"
-                        + "INSERT INTO rev_user (no_rev_user, no_profil, date_modif, utilisateur) VALUES (1, 16384, '2024-01-01', 'adm'), (2, 16384, '2024-02-01', 'admin');"
+                        + "INSERT INTO rev_user (no_rev_user, no_profil, no_vendeur, date_modif) VALUES (1, 16384, 7, '2024-01-01'), (2, 16384, 8, '2024-02-01');"
                         + "UPDATE profil SET no_rev_user = 2 WHERE no_profil = 16384;"
                         + "INSERT INTO operations (op_id, priority, instruction, erreur, flag, no_magasins) VALUES (9000005, 0, '<x/>', 'clé en double', 1, '{1}')");
                 }
@@ -233,6 +232,7 @@ namespace RepDaemon.Tests
 
         [Theory]
         [InlineData("ACL.WhoAmI", "service de test")]
+        [InlineData("ACL.UsersList?output=json", "\"admin\"")]
         [InlineData("Files.GetTmpFilename", "/xfers/tmp/")]
         [InlineData("Process.GetProgress?process_name={core}", "<Progress")]
         [InlineData("Health.HttpStatus", "<ArrayOfHttpUsage")]
@@ -319,7 +319,7 @@ namespace RepDaemon.Tests
             var records = _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?output=json&cle_table=users", ServiceCookie());
             Assert.True(records.code == HttpStatusCode.OK && records.body.Contains("\"ID\": \"16384\""), records.code + " " + records.body);
             var revisions = _Run.Call("GET", "/core/api/Revision.ListeRevisions?output=json&cle_table=users&id_enregistrement=16384", ServiceCookie());
-            Assert.True(revisions.code == HttpStatusCode.OK && revisions.body.Contains("\"ancienne\": \"adm\""), revisions.code + " " + revisions.body);
+            Assert.True(revisions.code == HttpStatusCode.OK && revisions.body.Contains("\"ancienne\": \"7\""), revisions.code + " " + revisions.body);
             Assert.NotEqual(HttpStatusCode.OK, _Run.Call("GET", "/core/api/Revision.ListeEnregistrement?cle_table=inconnue", ServiceCookie()).code);
         }
 

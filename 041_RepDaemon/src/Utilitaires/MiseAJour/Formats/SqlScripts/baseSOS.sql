@@ -102,8 +102,9 @@ CREATE TABLE magasin (
 	quarantaine SMALLINT NOT NULL DEFAULT 0
 );
 
--- A profile connects while work is 1, within its hours, days and months (the connection
--- checks read them); its own SQL, data filters and phone (the address book, the schema import).
+-- A profile connects while work is 1, within its hours (times that the connection checks
+-- compare with OVERLAPS and ACL.UsersList reads as dates), days and months; its own SQL, data
+-- filters and phone (the address book, the schema import).
 CREATE TABLE profil (
 	no_profil BIGINT NOT NULL PRIMARY KEY,
 	utilisateur VARCHAR(50) NOT NULL UNIQUE,
@@ -118,8 +119,8 @@ CREATE TABLE profil (
 	flag INTEGER NOT NULL DEFAULT 0,
 	quarantaine SMALLINT NOT NULL DEFAULT 0,
 	work INTEGER NOT NULL DEFAULT 1,
-	workhourstart TIME NOT NULL DEFAULT '00:00:00',
-	workhourend TIME NOT NULL DEFAULT '23:59:59',
+	workhourstart TIME WITH TIME ZONE NOT NULL DEFAULT '00:00:00',
+	workhourend TIME WITH TIME ZONE NOT NULL DEFAULT '23:59:59',
 	workstrdays VARCHAR(20) NOT NULL DEFAULT ',0,1,2,3,4,5,6,',
 	workstrmonths VARCHAR(40) NOT NULL DEFAULT ',1,2,3,4,5,6,7,8,9,10,11,12,',
 	sqlpoint TEXT NOT NULL DEFAULT '',
