@@ -25,8 +25,7 @@ namespace RepDaemon.Tests
         {
             public Database()
             {
-                Execute(@"ALTER TABLE entcde ADD COLUMN print INTEGER NOT NULL DEFAULT 0;
-INSERT INTO entcde (no_entcde, no_magasin, code_ent) VALUES (1, 16387, 1);
+                Scalar(@"INSERT INTO entcde (no_entcde, no_magasin, code_ent, datevaleur) VALUES (1, 16387, 1, '2026-01-10');
 INSERT INTO ligcde (no_ligcde, no_entcde, no_critmod) VALUES (1, 1, 1);
 INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde, pa, pv) VALUES (1, 1, 10, 30, 21.40, 49.90);");
             }
@@ -66,7 +65,7 @@ INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde, pa, pv) VALUES (1,
 
         private int Print()
         {
-            using (var conn = StringSQL.CreateConnection(_Db.Url))
+            using (var conn = StringSQL.CreateConnection(P041_MiseAJourTests.BootedBase.Url(_Db.DbName)))
             {
                 conn.Open();
                 using (var command = new Npgsql.NpgsqlCommand("SELECT print FROM entcde WHERE no_entcde = 1", conn))

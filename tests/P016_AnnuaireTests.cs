@@ -11,16 +11,14 @@ namespace RepDaemon.Tests
     public class P016_AnnuaireTests : IClassFixture<P016_AnnuaireTests.Database>, IDisposable
     {
         /// <summary>
-        /// The system tables with the phone columns the address book reads, a customer and a
-        /// supplier contact.
+        /// The base of baseSOS.sql (with the phone columns the address book reads), a customer and
+        /// a supplier contact.
         /// </summary>
         public class Database : P042_RepGestionSQLTests.Database
         {
             public Database()
             {
                 Execute(@"
-ALTER TABLE fournisseur ADD COLUMN tel1 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN tel2 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN fax VARCHAR(20) NOT NULL DEFAULT '';
-ALTER TABLE contactfournisseur ADD COLUMN tel1 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN tel2 VARCHAR(20) NOT NULL DEFAULT '', ADD COLUMN fax VARCHAR(20) NOT NULL DEFAULT '';
 INSERT INTO membre (no_membre, nom, prenom, mail, tel1) VALUES (16400, 'Dupont', 'Jean', 'jean.dupont@example.org', '0102030405');
 INSERT INTO contactfournisseur (no_contactfournisseur, nom, prenom, mail1) VALUES (16401, 'Dupont', 'Marie', 'marie@tissus.example');");
             }

@@ -21,27 +21,15 @@ namespace RepDaemon.Tests
 {
     /// <summary>
     /// J29: labels of an article printed by EltronBon on the stand-in printer (stubs/Eltron), the
-    /// article read from a base made of the shipped schema (baseSOS.sql, the classification,
-    /// coderef, dispotaille and serialrfid scripts) and a few rows.
+    /// article read from a base booted by the program and a few rows.
     /// </summary>
     public class P017_EltronTests : IClassFixture<P017_EltronTests.Database>
     {
-        public class Database : P042_RepGestionSQLTests.Database
+        public class Database : P041_MiseAJourTests.BootedBase
         {
-            // Columns the label queries read that the scripts below do not make:
-            // modele.no_etiquette, the coderef codes.
-            private const string Rows = @"
-ALTER TABLE modele ADD COLUMN coderef INTEGER, ADD COLUMN no_etiquette BIGINT;
-ALTER TABLE critmod ADD COLUMN coderef INTEGER;
--- What Classification_13_03 (not in the build yet) adds: the short label, and the [code, label]
--- pairs of a classification and its parents, child first.
-ALTER TABLE classification ADD COLUMN libellecourt VARCHAR(50);
-CREATE FUNCTION getsclassificationcourt(no bigint) RETURNS varchar[] AS $$
-DECLARE r record;
-BEGIN
-	SELECT t_coderef, COALESCE(NULLIF(libellecourt, ''), libelle) AS lib, no_classificationlien INTO r FROM classification WHERE no_classification = no;
-	RETURN ARRAY[r.t_coderef, r.lib]::varchar[] || CASE WHEN r.no_classificationlien IS NULL THEN ARRAY[]::varchar[] ELSE getsclassificationcourt(r.no_classificationlien) END;
-END $$ LANGUAGE plpgsql STABLE;
+            public Database()
+            {
+                Scalar(@"
 INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (16387, 7, 'Lyon');
 INSERT INTO etiquette (no_etiquette, libelle) VALUES (1, 'Type 6'), (2, 'Octo+ 1');
 INSERT INTO marque (no_marque, nom) VALUES (1, 'solano');
@@ -54,21 +42,7 @@ INSERT INTO critmod (no_critmod, no_modele, libelle, no_niveau2, no_niveau3, no_
 INSERT INTO libtaille (no_libtaille, libelle, ordre) VALUES (1, 'm', 2);
 INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, pa, pva, no_dispotaille) VALUES (10, 1, 16387, 1, 21.40, 49.90, 100);
 INSERT INTO code (no_code, no_article, code, type) VALUES (1, 10, '2000000012346', 1), (2, 10, '3000000012343', 14);
-INSERT INTO critcode (no_critcode, no_critmod, no_code, no_libtaille, code) VALUES (1, 1, 1, 1, '2000000012346'), (2, 1, 2, 1, '3000000012343');";
-
-            public Database()
-            {
-                // Two tables the classification script alters and baseSOS.sql does not have.
-                Execute("CREATE TABLE cpt_liencomptarfs (); CREATE TABLE si_transporteur ();");
-                foreach (string script in new[] { "V8.V8_02.RFS_8_02.sql", "V8.V8_02.Article_8.02.sql", "V12.V12_02.coderef_12_02.sql", "V12.V12_02.serialrfid_12_02.sql" })
-                    Execute(Script(script));
-                Execute(Rows);
-            }
-
-            private static string Script(string Name)
-            {
-                using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts." + Name)))
-                    return reader.ReadToEnd();
+INSERT INTO critcode (no_critcode, no_critmod, no_code, no_libtaille) VALUES (1, 1, 1, 1), (2, 1, 2, 1);");
             }
         }
 

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using InfosReaders;
 using RepGestionSQL;
 using TemplateObjet;
@@ -11,20 +9,20 @@ namespace RepDaemon.Tests
     public class P018_InfosReadersTests : IClassFixture<P018_InfosReadersTests.Database>, IDisposable
     {
         /// <summary>
-        /// The system tables plus 018_InfosReaders/src/InfosReaders.sql, with two stores of one
-        /// company, their currency, a bank chain and two salespeople.
+        /// A base booted by the program, with its store and two more of one company, their
+        /// currency, a bank chain and two salespeople.
         /// </summary>
-        public class Database : P042_RepGestionSQLTests.Database
+        public class Database : P041_MiseAJourTests.BootedBase
         {
             public Database()
             {
-                Execute(File.ReadAllText(SourceFile("018_InfosReaders/src/InfosReaders.sql")));
-                Execute(@"
+                Scalar(@"
 INSERT INTO pays (no_pays, pays) VALUES (16384, 'France');
 INSERT INTO monnaies (no_monnaies, nom, symbole, code_int, code_int_a, flag) VALUES (16385, 'Euro', 'E', '978', 'EUR', 2);
 INSERT INTO societe (no_societe, no_pays, nom, ville, siret, date_exercice) VALUES (16386, 16384, 'Mode SA', 'Lyon', '12345678900011', '2024-04-01');
 INSERT INTO magasin (no_magasin, code_magasin, no_societe, no_pays, no_monnaies, nom, code_depot, quarantaine) VALUES
     (16387, 2, 16386, 16384, 16385, 'Lyon', NULL, 0), (16388, 1, 16386, 16384, 16385, 'Entrepot', 7, 1);
+UPDATE magasin SET no_societe = 16386, no_pays = 16384, no_monnaies = 16385 WHERE no_magasin = 16384;
 INSERT INTO banque (no_banque, no_pays, nom, ville, flag) VALUES (16389, 16384, 'Banque du Rhone', 'Lyon', 1);
 INSERT INTO comptebanque (no_comptebanque, no_banque, nom, codebanque, codeguichet, numerocompte, clerib, typebanque) VALUES
     (16390, 16389, 'Courant', '30001', '00064', '12345678901', '47', 3);
@@ -33,11 +31,6 @@ INSERT INTO entremisebanque (no_entremisebanque, no_comptebanque, date, code_rem
 INSERT INTO code (no_code, code) VALUES (16392, '2000000000015');
 INSERT INTO vendeur (no_vendeur, code_vendeur, no_magasin, no_pays, no_code, nom, prenom, quarantaine) VALUES
     (16393, 5, 16387, 16384, 16392, 'Martin', 'Lea', 0), (16394, 6, NULL, NULL, NULL, 'Durand', 'Paul', 1);");
-            }
-
-            private static string SourceFile(string relative, [CallerFilePath] string here = "")
-            {
-                return Path.Combine(Path.GetDirectoryName(here), "..", relative);
             }
         }
 

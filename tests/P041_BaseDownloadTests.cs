@@ -44,8 +44,7 @@ namespace RepDaemon.Tests
             listener.Stop();
             _Service.Daemon.Config.BddSaveUtilities = PgBin;
             _Service.Daemon.ServiceCertificate = certificate;
-            // the tables the sliced archive names that no upgrade step makes
-            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);")));
+            // the schema as the steps put off to after the start leave it
             _Service.Daemon.SqlPool.ReloadSchema(10000);
             _Service.Scalar("INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin, repconf, pem_certificate) VALUES (16395, '127.0.0.1', " + port + ", 16389, 1, '"
                 + new RepClient.Utilitaires.RepRemoteConfig().ToXml().Replace("'", "''") + "', '" + Convert.ToBase64String(certificate.Export(X509ContentType.Cert)) + "'); INSERT INTO essai (no_essai, code) VALUES (16395, 'D11')");
@@ -100,8 +99,7 @@ namespace RepDaemon.Tests
         {
             _Service.Daemon.Config.BddSaveUtilities = PgBin;
             string filtered = new RepClient.Utilitaires.RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
-            _Service.Scalar(string.Concat(new[] { "paramchautomagasin", "magasinphoto" }.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY);"))
-                + "CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER);"
+            _Service.Scalar("CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER);"
                 + "INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (2, 2, 'Outlet'); INSERT INTO stock VALUES (101, 1, 11), (102, 2, 22);"
                 + "INSERT INTO groupe_magasins (no_groupe_magasins, libelle) VALUES (41, 'Boutique'), (42, 'Outlet');"
                 + "INSERT INTO magasin_groupe (no_magasin_groupe, no_groupe_magasins, no_magasin) VALUES (51, 41, 1), (52, 42, 2);"

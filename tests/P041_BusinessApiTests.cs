@@ -82,7 +82,6 @@ namespace RepDaemon.Tests
             // The first pool connection boots the base; the steps put off to after the start are waited for.
             var conn = Daemon.SqlPool.GetConnection(tt);
             ((Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Join();
-            Scalar(P041_CommandsTests.Service.Resource(typeof(BusinessBase).Assembly, "P041_Business.sql"));
             Daemon.SqlPool.ReloadSchema(conn);
             Daemon.SqlPool.Delock(conn);
             Comportement.SchemaPool = Daemon.SqlPool;

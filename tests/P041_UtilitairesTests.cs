@@ -251,11 +251,8 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheArchiveOfAChildHoldsOnlyTheStockOfItsStores()
         {
-            // The tables the slicing names that the upgrade steps do not make.
-            var tables = new[] { "paramchautomagasin", "magasinphoto" };
             string filtered = new RepRemoteConfig { RepFiltreMagasin = true }.ToXml().Replace("'", "''");
-            _Service.Scalar(string.Join(";", tables.Select(t => "CREATE TABLE IF NOT EXISTS " + t + " (no_" + t + " BIGINT PRIMARY KEY)"))
-                + ";CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER)"
+            _Service.Scalar("CREATE TABLE stock (no_stock BIGINT PRIMARY KEY, no_magasin BIGINT NOT NULL REFERENCES magasin, qte INTEGER)"
                 + ";INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (2, 2, 'Outlet'); INSERT INTO stock VALUES (101, 1, 11), (102, 2, 22)"
                 + ";INSERT INTO groupe_magasins (no_groupe_magasins, libelle) VALUES (41, 'Boutique'), (42, 'Outlet')"
                 + ";INSERT INTO magasin_groupe (no_magasin_groupe, no_groupe_magasins, no_magasin) VALUES (51, 41, 1), (52, 42, 2)"
