@@ -44,8 +44,6 @@ namespace RepDaemon.Tests
             listener.Stop();
             _Service.Daemon.Config.BddSaveUtilities = PgBin;
             _Service.Daemon.ServiceCertificate = certificate;
-            // the schema as the steps put off to after the start leave it
-            _Service.Daemon.SqlPool.ReloadSchema(10000);
             _Service.Scalar("INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, no_magasin, repconf, pem_certificate) VALUES (16395, '127.0.0.1', " + port + ", 16389, 1, '"
                 + new RepClient.Utilitaires.RepRemoteConfig().ToXml().Replace("'", "''") + "', '" + Convert.ToBase64String(certificate.Export(X509ContentType.Cert)) + "'); INSERT INTO essai (no_essai, code) VALUES (16395, 'D11')");
             P041_CommandsTests.Service.Execute("postgres", "CREATE DATABASE " + db);

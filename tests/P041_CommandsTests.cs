@@ -14,6 +14,7 @@ using Npgsql;
 using RepClient;
 using RepClient.RepMessaging;
 using RepClient.Utilitaires;
+using RepDaemon.Utilitaires.MiseAJour;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -85,6 +86,8 @@ namespace RepDaemon.Tests
                 var tt = new ProgressTraitment();
                 Daemon.SqlPool.CloseConnections(tt);
                 var conn = Daemon.SqlPool.GetConnection(tt);
+                // The steps put off to after the start are waited for before the tests' rows.
+                ((Thread)typeof(ConversionTable).GetField("traidDelayed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Join();
                 Execute(DbName, sql[0] + sql[1]);
                 Daemon.SqlPool.ReloadSchema(conn);
                 Daemon.SqlPool.Delock(conn);

@@ -188,6 +188,13 @@ namespace RepDaemon.Tests
                 .ToDictionary(g => g.Key, g => g.Max(s => (decimal)version.GetValue(s)));
         }
 
+        /// <summary>Lines of a journal file that the service may still be writing.</summary>
+        private static IEnumerable<string> ReadLines(string file)
+        {
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split('\n');
+        }
+
         [Fact]
         public void Boot_TakesTheBaseToTheLastVersion_ThenRunsOnlyWhatIsBehind()
         {
@@ -197,6 +204,10 @@ namespace RepDaemon.Tests
             Dictionary<string, decimal> recorded = _Base.Versions();
             Assert.Empty(expected.Where(kv => !recorded.ContainsKey(kv.Key) || recorded[kv.Key] < kv.Value).Select(kv => kv.Key));
             Assert.Equal(2L, _Base.Scalar("SELECT count(*) FROM crontab WHERE no_rep_replicateur = 16389 AND operation IN ('RepDaemon|RepDaemon.TachesCron.RepostOperations', 'RepDaemon|RepDaemon.TachesCron.BDDMaintenance')"));
+            // Its journal has no error but the refusal of the connection tried before the
+            // licensed state was set.
+            Assert.Empty(Directory.GetFiles(_Base.Zone + "logs", "*.log", SearchOption.AllDirectories).SelectMany(ReadLines)
+                .Where(l => l.Contains("\tERR\t") && !l.Contains("le service n'est pas licencié")));
 
             // A second run does nothing.
             Assert.False(_Base.Convert());
