@@ -9,8 +9,8 @@ namespace RepDaemon.Tests
     public class P018_InfosReadersTests : IClassFixture<P018_InfosReadersTests.Database>, IDisposable
     {
         /// <summary>
-        /// A base booted by the program, with its store and two more of one company, their
-        /// currency, a bank chain and two salespeople.
+        /// A base booted by the program, with two stores of one company, their currency (the
+        /// boot's store takes it too), a bank chain and two salespeople.
         /// </summary>
         public class Database : P041_MiseAJourTests.BootedBase
         {
@@ -22,7 +22,7 @@ INSERT INTO monnaies (no_monnaies, nom, symbole, code_int, code_int_a, flag) VAL
 INSERT INTO societe (no_societe, no_pays, nom, ville, siret, date_exercice) VALUES (16386, 16384, 'Mode SA', 'Lyon', '12345678900011', '2024-04-01');
 INSERT INTO magasin (no_magasin, code_magasin, no_societe, no_pays, no_monnaies, nom, code_depot, quarantaine) VALUES
     (16387, 2, 16386, 16384, 16385, 'Lyon', NULL, 0), (16388, 1, 16386, 16384, 16385, 'Entrepot', 7, 1);
-UPDATE magasin SET no_societe = 16386, no_pays = 16384, no_monnaies = 16385 WHERE no_magasin = 16384;
+UPDATE magasin SET no_monnaies = 16385 WHERE no_magasin = 16384;
 INSERT INTO banque (no_banque, no_pays, nom, ville, flag) VALUES (16389, 16384, 'Banque du Rhone', 'Lyon', 1);
 INSERT INTO comptebanque (no_comptebanque, no_banque, nom, codebanque, codeguichet, numerocompte, clerib, typebanque) VALUES
     (16390, 16389, 'Courant', '30001', '00064', '12345678901', '47', 3);
