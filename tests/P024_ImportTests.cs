@@ -43,11 +43,14 @@ namespace RepDaemon.Tests
             return (T)typeof(InterfaceImportation).GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
         }
 
-        [Fact]
-        public void AModelFileIsImportedThroughTheScreenAndAModelAlreadyThereWaitsForTheManualImport()
+        /// <summary>
+        /// The import screen on setting 61, its import button enabled, the file of the given
+        /// content chosen; the journal windows it opens are closed after the test.
+        /// </summary>
+        private void ImportScreen(string contenu, Action<InterfaceImportation, Button> test)
         {
             string fichier = Path.GetTempFileName();
-            File.WriteAllText(fichier, "code;libelle\nVESTE;veste laine\nPULL;pull col roulé\n");
+            File.WriteAllText(fichier, contenu);
             var before = LienSGBDM.SGBDM.ListeConnexions;
             LienSGBDM.SGBDM.ListeConnexions = _Db.Daemon.SqlPool;
             try
@@ -63,23 +66,8 @@ namespace RepDaemon.Tests
                         referencier.Valider();
                         var importer = Champ<Button>(window, "vImporter");
                         UiTest.PumpUntil(() => importer.Enabled);
-                        // The supplier's only brand is chosen for the user.
-                        Assert.Equal("55", Champ<AvTextBox.AvRechFile>(window, "avMarque").Choix);
-
                         Champ<AvControl.AvFichier>(window, "avFichier1").Fichier = fichier;
-                        importer.PerformClick();
-                        UiTest.PumpUntil(() => Application.OpenForms.OfType<ImportManuel>().Any());
-                        Assert.Equal("veste laine:55", _Db.Scalar("SELECT libelle || ':' || no_marque FROM modele WHERE code_modele = 'VESTE'"));
-                        Assert.Equal("pull laine", _Db.Scalar("SELECT libelle FROM modele WHERE code_modele = 'PULL'"));
-
-                        // The user takes the file's values for PULL.
-                        ImportManuel manuel = Application.OpenForms.OfType<ImportManuel>().Single();
-                        CheckedListBox liste = manuel.Controls.OfType<CheckedListBox>().Single();
-                        Assert.Equal(new object[] { "PULL" }, liste.Items.Cast<object>().ToArray());
-                        liste.SetItemChecked(0, true);
-                        manuel.Controls.OfType<Button>().Single().PerformClick();
-                        UiTest.PumpUntil(() => manuel.IsDisposed);
-                        Assert.Equal("pull col roulé", _Db.Scalar("SELECT libelle FROM modele WHERE code_modele = 'PULL'"));
+                        test(window, importer);
                         foreach (Form journal in Application.OpenForms.Cast<Form>().Where(f => f.Owner == window).ToList())
                             journal.Dispose();
                     }
@@ -91,48 +79,48 @@ namespace RepDaemon.Tests
                 File.Delete(fichier);
             }
         }
+
+        [Fact]
+        public void AModelFileIsImportedThroughTheScreenAndAModelAlreadyThereWaitsForTheManualImport()
+        {
+            ImportScreen("code;libelle\nVESTE;veste laine\nPULL;pull col roulé\n", (window, importer) =>
+            {
+                // The supplier's only brand is chosen for the user.
+                Assert.Equal("55", Champ<AvTextBox.AvRechFile>(window, "avMarque").Choix);
+
+                importer.PerformClick();
+                UiTest.PumpUntil(() => Application.OpenForms.OfType<ImportManuel>().Any());
+                Assert.Equal("veste laine:55", _Db.Scalar("SELECT libelle || ':' || no_marque FROM modele WHERE code_modele = 'VESTE'"));
+                Assert.Equal("pull laine", _Db.Scalar("SELECT libelle FROM modele WHERE code_modele = 'PULL'"));
+
+                // The user takes the file's values for PULL.
+                ImportManuel manuel = Application.OpenForms.OfType<ImportManuel>().Single();
+                CheckedListBox liste = manuel.Controls.OfType<CheckedListBox>().Single();
+                Assert.Equal(new object[] { "PULL" }, liste.Items.Cast<object>().ToArray());
+                liste.SetItemChecked(0, true);
+                manuel.Controls.OfType<Button>().Single().PerformClick();
+                UiTest.PumpUntil(() => manuel.IsDisposed);
+                Assert.Equal("pull col roulé", _Db.Scalar("SELECT libelle FROM modele WHERE code_modele = 'PULL'"));
+            });
+        }
+
         [Fact]
         public void ModelsImportedWithACollectionAndASeasonCarryThemAndTheirCategoryCodesMapped()
         {
-            string fichier = Path.GetTempFileName();
-            File.WriteAllText(fichier, "code;libelle;categorie\nGILET;gilet;MA\nCAPE;cape;ZZ\n");
-            var before = LienSGBDM.SGBDM.ListeConnexions;
-            LienSGBDM.SGBDM.ListeConnexions = _Db.Daemon.SqlPool;
-            try
+            ImportScreen("code;libelle;categorie\nGILET;gilet;MA\nCAPE;cape;ZZ\n", (window, importer) =>
             {
-                P003_BrowseTests.WithParams(new P003_BrowseTests.FormatParams(), () =>
-                {
-                    using (var window = new InterfaceImportation())
-                    {
-                        AvForm.WindowsManager.Manager.MainWindow = window;
-                        window.Show();
-                        var referencier = Champ<AvTextBox.AvRechFile>(window, "avReferencier");
-                        referencier.Choix = "61";
-                        referencier.Valider();
-                        var importer = Champ<Button>(window, "vImporter");
-                        UiTest.PumpUntil(() => importer.Enabled);
-                        Champ<AvTextBox.AvRechFile>(window, "avCollection").Choix = "16393";
-                        Champ<AvTextBox.AvRechFile>(window, "avSaison").Choix = "80";
-                        Champ<AvControl.AvFichier>(window, "avFichier1").Fichier = fichier;
-                        importer.PerformClick();
-                        // ZZ has no mapping: the category mapping screen opens before anything is written.
-                        UiTest.PumpUntil(() => Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Any());
-                        Assert.Equal(0L, Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")));
-                        Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Single().Close();
-                        UiTest.PumpUntil(() => Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")) == 2);
-                        Assert.Equal("70:55:16393:80", _Db.Scalar("SELECT m.no_categorie1 || ':' || m.no_marque || ':' || c.no_collection || ':' || c.no_saison FROM modele AS m JOIN critmod AS c ON (c.no_modele = m.no_modele) WHERE m.code_modele = 'GILET'"));
-                        // Still unmapped, CAPE's code is left out.
-                        Assert.Equal(16384L, Convert.ToInt64(_Db.Scalar("SELECT no_categorie1 FROM modele WHERE code_modele = 'CAPE'")));
-                        foreach (Form journal in Application.OpenForms.Cast<Form>().Where(f => f.Owner == window).ToList())
-                            journal.Dispose();
-                    }
-                });
-            }
-            finally
-            {
-                LienSGBDM.SGBDM.ListeConnexions = before;
-                File.Delete(fichier);
-            }
+                Champ<AvTextBox.AvRechFile>(window, "avCollection").Choix = "16393";
+                Champ<AvTextBox.AvRechFile>(window, "avSaison").Choix = "80";
+                importer.PerformClick();
+                // ZZ has no mapping: the category mapping screen opens before anything is written.
+                UiTest.PumpUntil(() => Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Any());
+                Assert.Equal(0L, Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")));
+                Application.OpenForms.OfType<Referencier2020.TableRef.RefCategorie1>().Single().Close();
+                UiTest.PumpUntil(() => Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM modele WHERE code_modele IN ('GILET', 'CAPE')")) == 2);
+                Assert.Equal("70:55:16393:80", _Db.Scalar("SELECT m.no_categorie1 || ':' || m.no_marque || ':' || c.no_collection || ':' || c.no_saison FROM modele AS m JOIN critmod AS c ON (c.no_modele = m.no_modele) WHERE m.code_modele = 'GILET'"));
+                // Still unmapped, CAPE's code is left out.
+                Assert.Equal(16384L, Convert.ToInt64(_Db.Scalar("SELECT no_categorie1 FROM modele WHERE code_modele = 'CAPE'")));
+            });
         }
 
         [Fact]
