@@ -81,7 +81,7 @@ namespace RepDaemon.TachesCron
 						break;
 					case 1:
 						{
-							new CSVFormater(outfile, ctx.UserParams).Render(d);
+							new CSVFormater(outfile, ctx.UserParams).Render(pf);
 						}
 						break;
 				}
