@@ -135,7 +135,7 @@ CREATE TABLE rep_replicateur (
 	port INTEGER NOT NULL DEFAULT 0,
 	no_replicateur_maitre BIGINT,
 	no_magasin BIGINT,
-	repconf TEXT,
+	repconf TEXT DEFAULT '',
 	bddnur BIGINT,
 	action INTEGER NOT NULL DEFAULT 0,
 	pem_certificate TEXT NOT NULL DEFAULT '',
