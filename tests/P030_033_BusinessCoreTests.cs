@@ -19,76 +19,27 @@ namespace RepDaemon.Tests
 {
     /// <summary>
     /// The business classes the daemon core calls (030 norteRo, 033 norroZo, 063 piu_Ventes), on a
-    /// database of their own made from baseSOS.sql and P030_033_BusinessCore.sql, with a service
-    /// whose store is 1001.
+    /// base booted by the program, with a service whose store is 1001.
     /// </summary>
     [Collection("RepMetier")]
     public class P030_033_BusinessCoreTests : IClassFixture<P030_033_BusinessCoreTests.Database>
     {
-        public class Database : IDisposable
+        public class Database : P041_MiseAJourTests.BootedBase
         {
-            public readonly string Name = "repdaemon_test_" + Guid.NewGuid().ToString("N");
-            public readonly ReplicationDaemon Daemon;
-
             public Database()
             {
-                Execute("postgres", "CREATE DATABASE " + Name);
-                Execute(Name, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                Execute(Name, Resource(typeof(Database).Assembly, "P030_033_BusinessCore.sql"));
-                Execute(Name, "INSERT INTO pays (no_pays, pays, iso_3166n1, iso_3166a2, iso_3166a3) VALUES (7, 'France', 250, 'fr', 'fra');" +
-                              "INSERT INTO societe (no_societe, nom) VALUES (8, 'Mode SA');" +
-                              "INSERT INTO magasin (no_magasin, code_magasin, no_societe, no_pays, nom, mail1) VALUES (1001, 1, 8, 7, 'Lyon', 'lyon@mode.test'), (1002, 2, 8, 7, 'Nice', ''), (1003, 3, 8, 7, 'Metz', '');" +
-                              "INSERT INTO profil (no_profil, utilisateur, no_magasin) VALUES (3001, 'marie', 1002), (3002, 'paul', NULL)");
-                Daemon = new ReplicationDaemon(null);
-                Daemon.SqlPool.DbURL = Url(Name);
+                Scalar("INSERT INTO pays (no_pays, pays, iso_3166n1, iso_3166a2, iso_3166a3) VALUES (7, 'France', 250, 'fr', 'fra');" +
+                       "INSERT INTO societe (no_societe, nom) VALUES (8, 'Mode SA');" +
+                       "INSERT INTO magasin (no_magasin, code_magasin, no_societe, no_pays, nom, mail1) VALUES (1001, 1, 8, 7, 'Lyon', 'lyon@mode.test'), (1002, 2, 8, 7, 'Nice', ''), (1003, 3, 8, 7, 'Metz', '');" +
+                       "INSERT INTO profil (no_profil, utilisateur, no_magasin) VALUES (3001, 'marie', 1002), (3002, 'paul', NULL)");
                 Daemon.Config.RemoteConfiguration.NoMagasin = "1001";
                 // As the service sets its pool from its configuration.
                 Daemon.SqlPool.MaxConcurrentConnect = Daemon.Config.RemoteConfiguration.MaxSqlConnections;
-                Daemon.Start();
-            }
-
-            private static string Resource(System.Reflection.Assembly assembly, string name)
-            {
-                using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                    return reader.ReadToEnd();
-            }
-
-            private static VNWURL Url(string database)
-            {
-                var url = new VNWURL();
-                url.Protocol = "postgres";
-                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-                url.Path = database;
-                return url;
-            }
-
-            public static object Execute(string database, string sql)
-            {
-                using (var conn = StringSQL.CreateConnection(Url(database)))
-                {
-                    conn.Open();
-                    using (var command = new NpgsqlCommand(sql, conn))
-                        return command.ExecuteScalar();
-                }
-            }
-
-            public object Scalar(string sql)
-            {
-                return Execute(Name, sql);
             }
 
             public ContexteReplicateur Context()
             {
                 return new ContexteReplicateur(Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(Daemon) { NUR = 5 });
-            }
-
-            public void Dispose()
-            {
-                Daemon.Stop();
-                Execute("postgres", "DROP DATABASE " + Name + " WITH (FORCE)");
             }
         }
 
@@ -256,16 +207,17 @@ namespace RepDaemon.Tests
                 imp.Sauvegarde(ctx, false);
             }
             Assert.Equal(5, _Db.Scalar("SELECT revision FROM definitions WHERE uid = '{ed-ventes}' AND protected = 1"));
-            Assert.Equal(1L, _Db.Scalar("SELECT count(*) FROM definitions"));
+            Assert.Equal(1L, _Db.Scalar("SELECT count(*) FROM definitions WHERE uid = '{ed-ventes}'"));
         }
 
         [Fact]
         public void LeavingSchoolModeCancelsItsSalesByOppositeSalesAndItsInvoices()
         {
-            _Db.Scalar("INSERT INTO ligvte (no_ligvte, no_magasin, modeecole) VALUES (701, 1001, true);" +
-                       "INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pv, pvt) VALUES (711, 701, 90, 2, 10.50, 21.00);" +
-                       "INSERT INTO modreg (no_modreg, no_ligvte, type_reg, rg) VALUES (721, 701, 1, 21.00);" +
-                       "INSERT INTO facture (no_facture, modeecole) VALUES (731, true)");
+            _Db.Scalar("INSERT INTO entvte (no_entvte, no_magasin, datecreate, modeecole) VALUES (700, 1001, '2024-01-10', true);" +
+                       "INSERT INTO ligvte (no_ligvte, no_entvte, modeecole) VALUES (701, 700, true);" +
+                       "INSERT INTO detvte (no_detvte, no_ligvte, qt_vte, pv, pvt) VALUES (711, 701, 2, 10.50, 21.00);" +
+                       "INSERT INTO modreg (no_modreg, no_ligvte, rg) VALUES (721, 701, 21.00);" +
+                       "INSERT INTO facture (no_facture, type, modeecole) VALUES (731, 0, true)");
             using (var ctx = _Db.Context())
             {
                 // As RepDaemon.ModeEcoleDesactive does for each sale and invoice of the mode.
@@ -276,7 +228,7 @@ namespace RepDaemon.Tests
             }
 
             Assert.Equal(true, _Db.Scalar("SELECT annulation FROM ligvte WHERE no_ligvte = 701"));
-            Assert.Equal("true|Mode école|-2|-21.00|-21.00", _Db.Scalar("SELECT l.annulation || '|' || l.infovte || '|' || d.qt_vte || '|' || d.pvt || '|' || m.rg FROM ligvte AS l JOIN detvte AS d USING (no_ligvte) JOIN modreg AS m USING (no_ligvte) WHERE l.no_ligvteann = 701"));
+            Assert.Equal("true|Mode école|-2|-21.0000|-21.0000", _Db.Scalar("SELECT l.annulation || '|' || l.infovte || '|' || d.qt_vte || '|' || d.pvt || '|' || m.rg FROM ligvte AS l JOIN detvte AS d USING (no_ligvte) JOIN modreg AS m USING (no_ligvte) WHERE l.no_ligvteann = 701"));
             Assert.Equal(0L, _Db.Scalar("SELECT count(*) FROM ligvte WHERE annulation = false AND modeecole = true"));
             Assert.Equal(true, _Db.Scalar("SELECT t_annulation FROM facture WHERE no_facture = 731"));
         }
@@ -284,8 +236,10 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheTLRNumbersNewSalesAndStockDocumentsUntilNoneIsLeft()
         {
-            _Db.Scalar("INSERT INTO ligvte (no_ligvte, keytlr) VALUES (801, 40), (802, NULL), (803, NULL);" +
-                       "INSERT INTO entmvt (no_entmvt, keytlr) VALUES (811, NULL); INSERT INTO mvtmagasin (no_mvtmagasin, keytlr) VALUES (821, NULL)");
+            _Db.Scalar("INSERT INTO entvte (no_entvte, no_magasin, datecreate) VALUES (800, 1001, '2024-01-10');" +
+                       "INSERT INTO ligvte (no_ligvte, no_entvte, keytlr) VALUES (801, 800, 40), (802, 800, NULL), (803, 800, NULL);" +
+                       "INSERT INTO entmvt (no_entmvt, datevaleur, keytlr) VALUES (811, '2024-01-10', NULL); INSERT INTO mvtent (no_mvtent) VALUES (820);" +
+                       "INSERT INTO mvtmagasin (no_mvtmagasin, no_mvtent, keytlr) VALUES (821, 820, NULL)");
             long sales = Convert.ToInt64(_Db.Scalar("SELECT count(*) FROM ligvte WHERE keytlr IS NULL"));
             using (var ctx = _Db.Context())
             {
