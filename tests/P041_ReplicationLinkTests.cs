@@ -43,6 +43,9 @@ namespace RepDaemon.Tests
                 certificate = PEMUtils.LoadPEMCertificate(pem);
             string pemCertificate = Convert.ToBase64String(certificate.Export(X509ContentType.Cert));
             _Service.Scalar("INSERT INTO rep_replicateur (no_rep_replicateur, url, port, no_replicateur_maitre, pem_certificate) VALUES (32773, 'child.test', 7000, 16389, '" + pemCertificate + "')");
+            // The master takes its new child in (and drops the links of children it does not
+            // know) before the child logs in.
+            Assert.True(SpinWait.SpinUntil(() => _Service.Daemon.HaveChild, 30000));
             var login = new InterRepLoginParams { HostName = "child.test", Port = 7000, NUR = 7, LicenceSign = _Service.Daemon.Environment.LicenceID, LicenceMD5 = _Service.Daemon.Licence.LicenceMD5, Certificat = pemCertificate };
 
             var client = new VNWClient();
