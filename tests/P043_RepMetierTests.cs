@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using LoadResources;
-using NetworkLayer.Utilitaires;
-using Npgsql;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -22,68 +19,21 @@ namespace RepDaemon.Tests
     public class P043_RepMetierTests : IClassFixture<P043_RepMetierTests.Database>
     {
         /// <summary>
-        /// A database of its own on the server named by PGHOST, PGPORT and PGUSER, made from the
-        /// shipped baseSOS.sql and the customer tables of P043_RepMetier.sql, and a service on it.
+        /// A base booted by the program, with its customer tables, and the service on it.
         /// </summary>
-        public class Database : IDisposable
+        public class Database : P041_MiseAJourTests.BootedBase
         {
-            public readonly string Name = "repdaemon_test_" + Guid.NewGuid().ToString("N");
-            public readonly ReplicationDaemon Daemon;
-
             public Database()
             {
-                Execute("postgres", "CREATE DATABASE " + Name);
-                Execute(Name, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                Execute(Name, Resource(typeof(Database).Assembly, "P043_RepMetier.sql"));
-                Daemon = new ReplicationDaemon(null);
-                Daemon.SqlPool.DbURL = Url(Name);
-                Daemon.Start();
-                // As the service does: business objects take their tables' fields from its base.
+                // As the service does: business objects take their tables' fields from its base, as
+                // the steps put off to after the start leave it.
+                Daemon.SqlPool.ReloadSchema(30000);
                 Comportement.SchemaPool = Daemon.SqlPool;
-            }
-
-            private static string Resource(System.Reflection.Assembly assembly, string name)
-            {
-                using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                    return reader.ReadToEnd();
-            }
-
-            private static VNWURL Url(string database)
-            {
-                var url = new VNWURL();
-                url.Protocol = "postgres";
-                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-                url.Path = database;
-                return url;
-            }
-
-            public static object Execute(string database, string sql)
-            {
-                using (var conn = StringSQL.CreateConnection(Url(database)))
-                {
-                    conn.Open();
-                    using (var command = new NpgsqlCommand(sql, conn))
-                        return command.ExecuteScalar();
-                }
-            }
-
-            public object Scalar(string sql)
-            {
-                return Execute(Name, sql);
             }
 
             public ContexteMetier Context()
             {
                 return new ContexteReplicateur(Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(Daemon) { NUR = 5 });
-            }
-
-            public void Dispose()
-            {
-                Daemon.Stop();
-                Execute("postgres", "DROP DATABASE " + Name + " WITH (FORCE)");
             }
         }
 
