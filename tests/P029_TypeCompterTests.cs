@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using melnoZo.TypeCompter;
-using NetworkLayer.Utilitaires;
 using norteRo.Metier;
 using Npgsql;
 using RepCommon;
@@ -19,50 +18,20 @@ namespace RepDaemon.Tests
     public class P029_TypeCompterTests : IClassFixture<P029_TypeCompterTests.Database>
     {
         /// <summary>
-        /// A database of its own (baseSOS.sql and P029_TypeCompter.sql) on the server named by
-        /// PGHOST, PGPORT and PGUSER.
+        /// A base booted by the program, with the stores the samples count for.
         /// </summary>
-        public class Database : IDisposable
+        public class Database : P041_MiseAJourTests.BootedBase
         {
-            public readonly string Name = "repdaemon_test_" + Guid.NewGuid().ToString("N");
-
             public Database()
             {
-                Execute("postgres", "CREATE DATABASE " + Name);
-                Execute(Name, Resource(typeof(ContexteMetier).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                Execute(Name, Resource(typeof(Database).Assembly, "P029_TypeCompter.sql"));
+                Scalar("INSERT INTO magasin (no_magasin, code_magasin) SELECT n, n FROM generate_series(1, 20) n");
             }
 
-            private static string Resource(System.Reflection.Assembly assembly, string name)
+            public NpgsqlConnection Open()
             {
-                using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                    return reader.ReadToEnd();
-            }
-
-            public static NpgsqlConnection Open(string database)
-            {
-                var url = new VNWURL();
-                url.Protocol = "postgres";
-                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-                url.Path = database;
-                var conn = StringSQL.CreateConnection(url);
+                var conn = StringSQL.CreateConnection(Url(DbName));
                 conn.Open();
                 return conn;
-            }
-
-            public static object Execute(string database, string sql)
-            {
-                using (var conn = Open(database))
-                using (var command = new NpgsqlCommand(sql, conn))
-                    return command.ExecuteScalar();
-            }
-
-            public void Dispose()
-            {
-                Execute("postgres", "DROP DATABASE " + Name + " WITH (FORCE)");
             }
         }
 
@@ -86,7 +55,7 @@ namespace RepDaemon.Tests
             options.OptionsCapteurs.Add(new OptionCompter.OptionCapteur { Sens = MetierCompteurPassage.TSens.SORTIE });
             try
             {
-                using (var conn = Database.Open(_Db.Name))
+                using (var conn = _Db.Open())
                 using (var ctx = new ContexteReplicateur(new ProgressTraitment(), new RepEnvironment(null) { NUR = 5 }, conn))
                     ((ACompterFichier)Activator.CreateInstance(format, options, ctx)).Lecture(file);
             }
@@ -98,7 +67,7 @@ namespace RepDaemon.Tests
 
         private string Counts(long magasin)
         {
-            return Convert.ToString(Database.Execute(_Db.Name, $"SELECT count(*) || ' ' || coalesce(sum(passage), 0) FROM compterpassage WHERE no_magasin = {magasin}"));
+            return Convert.ToString(_Db.Scalar($"SELECT count(*) || ' ' || coalesce(sum(passage), 0) FROM compterpassage WHERE no_magasin = {magasin}"));
         }
 
         // Samples: "|" is a tab. Expected: rows, then the sum of the counts (exits negative,
