@@ -42,7 +42,7 @@ namespace RepDaemon.Tests
                 using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
                     Execute(name, reader.ReadToEnd());
             }
-            Execute(_Source, "DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT PRIMARY KEY, libelle VARCHAR(50)); INSERT INTO article VALUES (16385, 'veste'), (32769, 'pantalon')");
+            Execute(_Source, "CREATE TABLE essai (no_essai BIGINT PRIMARY KEY, libelle VARCHAR(50)); INSERT INTO essai VALUES (16385, 'veste'), (32769, 'pantalon')");
         }
 
         private static VNWURL Url(string database)
@@ -149,7 +149,7 @@ namespace RepDaemon.Tests
 
             var staged = Restore(Daemon(_Target, Path.Combine(_Zone, "dst")), file);
 
-            Assert.Equal("pantalon", Scalar(_Target, "SELECT libelle FROM article WHERE no_article = 32769"));
+            Assert.Equal("pantalon", Scalar(_Target, "SELECT libelle FROM essai WHERE no_essai = 32769"));
             Assert.False(File.Exists(staged));
         }
 
@@ -182,8 +182,8 @@ namespace RepDaemon.Tests
             var staged = Restore(Daemon(_Target, Path.Combine(_Zone, "dst")), altered);
 
             Assert.False(File.Exists(staged));
-            // The target keeps its own article table: the source's, with its libelle, never came in.
-            Assert.Equal(0L, Scalar(_Target, "SELECT COUNT(*) FROM information_schema.columns WHERE table_name = 'article' AND column_name = 'libelle'"));
+            // The target keeps its own tables: the source's essai never came in.
+            Assert.Equal(0L, Scalar(_Target, "SELECT COUNT(*) FROM pg_tables WHERE tablename = 'essai'"));
             Assert.Equal(1L, Scalar(_Target, "SELECT COUNT(*) FROM pg_tables WHERE tablename = 'tableversion'"));
         }
 
