@@ -31,7 +31,7 @@ namespace RepDaemon.Tests
                     Execute(conn, "CREATE DATABASE " + Name);
                 using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
                     Execute(reader.ReadToEnd());
-                Execute("DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50))");
+                Execute("CREATE TABLE essai (no_essai BIGINT NOT NULL PRIMARY KEY, libelle VARCHAR(50))");
             }
 
             public VNWURL Url
@@ -166,7 +166,7 @@ namespace RepDaemon.Tests
         {
             var received = new BlockingCollection<TableTriggerEventArgs>();
             var daemon = new TestDaemon(_Db.Url);
-            daemon.RegisterTableTrigger("article", args => received.Add(args));
+            daemon.RegisterTableTrigger("essai", args => received.Add(args));
             daemon.Start();
             try
             {
@@ -177,12 +177,12 @@ namespace RepDaemon.Tests
                 TableTriggerEventArgs args = null;
                 for (int no = 1; no <= 30 && args == null; no++)
                 {
-                    _Db.Execute($"INSERT INTO article (no_article, libelle) VALUES ({no}, 'pull {no}')");
+                    _Db.Execute($"INSERT INTO essai (no_essai, libelle) VALUES ({no}, 'pull {no}')");
                     received.TryTake(out args, 1000);
                 }
 
                 Assert.NotNull(args);
-                Assert.Equal("article", args.Table);
+                Assert.Equal("essai", args.Table);
                 Assert.Equal(Modification.INSERT, args.TypeModification);
                 // Rows written before the listener caught up come in one batch.
                 var rows = args.GetModifications();
