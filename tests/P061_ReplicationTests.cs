@@ -33,7 +33,7 @@ namespace RepDaemon.Tests
                     using (var conn = Open(name))
                     {
                         Execute(conn, schema);
-                        Execute(conn, "DROP TABLE IF EXISTS article CASCADE; CREATE TABLE article (no_article BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
+                        Execute(conn, "CREATE TABLE essai (no_essai BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
                         // The sellers' revisions, as upgrade step rev_user_5_16 makes them.
                         using (var reader = new StreamReader(typeof(Operation).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V5.V5_16.rev_user_5_16.sql")))
                             Execute(conn, "ALTER TABLE vendeur ADD COLUMN no_rev_user bigint;" + reader.ReadToEnd() + "INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (32773, 1, 'Dupont')");
@@ -93,13 +93,13 @@ namespace RepDaemon.Tests
             using (var conn = _Db.Open(_Db.First))
             {
                 var op = new Operation();
-                op.Instructions.Add(new InsInsertMagic("article", new Field("code", "A1"), new Field("libelle", "Chemise")));
-                op.Instructions.Add(new InstructionUpdateWithCondition("article", new Field[] { new Field("qte", 3) }, "code = '{0}'", new Field[] { new Field("code", "A1") }, false));
+                op.Instructions.Add(new InsInsertMagic("essai", new Field("code", "A1"), new Field("libelle", "Chemise")));
+                op.Instructions.Add(new InstructionUpdateWithCondition("essai", new Field[] { new Field("qte", 3) }, "code = '{0}'", new Field[] { new Field("code", "A1") }, false));
 
                 NoReturns result = op.TraitementOperation(new ProgressTraitment(), Replicator(5), conn);
 
                 Assert.Equal(2, result.NbModifs);
-                long no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'A1' AND qte = 3"));
+                long no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_essai FROM essai WHERE code = 'A1' AND qte = 3"));
                 Assert.Equal(5, no & 0x3FFF);
                 Assert.Equal(op.Job.Id, Convert.ToUInt64(Databases.Scalar(conn, "SELECT op_id FROM operations WHERE flag = 0 AND instruction LIKE '%A1%'")));
             }
@@ -112,12 +112,12 @@ namespace RepDaemon.Tests
             {
                 long operations = Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM operations"));
                 var op = new Operation();
-                op.Instructions.Add(new InsInsertMagic("article", new Field("code", "B1")));
-                op.Instructions.Add(new InstSQL("UPDATE article SET qte = 'many' WHERE code = 'B1'"));
+                op.Instructions.Add(new InsInsertMagic("essai", new Field("code", "B1")));
+                op.Instructions.Add(new InstSQL("UPDATE essai SET qte = 'many' WHERE code = 'B1'"));
 
                 Assert.ThrowsAny<Exception>(() => op.TraitementOperation(new ProgressTraitment(), Replicator(5), conn));
 
-                Assert.Equal(0L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM article WHERE code = 'B1'")));
+                Assert.Equal(0L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM essai WHERE code = 'B1'")));
                 Assert.Equal(operations, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM operations")));
                 Assert.Equal(0UL, op.Job.Id);
             }
@@ -132,13 +132,13 @@ namespace RepDaemon.Tests
             using (var conn = _Db.Open(_Db.First))
             using (var ctx = new ContexteReplicateur(new ProgressTraitment(), Replicator(5), conn))
             {
-                var article = new MagicField("no_article");
+                var essai = new MagicField("no_essai");
                 ctx.SendToReplicateur(new Instructions
                 {
-                    new InsInsertMagic("article", article, new Field("code", "C1")),
-                    new InsUpdateMagic("article", new Field("libelle", "Pull"), MagicNumber.CreateMagic(article.MagicID)),
+                    new InsInsertMagic("essai", essai, new Field("code", "C1")),
+                    new InsUpdateMagic("essai", new Field("libelle", "Pull"), MagicNumber.CreateMagic(essai.MagicID)),
                 });
-                no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'C1' AND libelle = 'Pull'"));
+                no = Convert.ToInt64(Databases.Scalar(conn, "SELECT no_essai FROM essai WHERE code = 'C1' AND libelle = 'Pull'"));
                 id = Convert.ToUInt64(Databases.Scalar(conn, "SELECT max(op_id) FROM operations"));
                 sent = RepJob.LoadFromBase(ctx.ProgressTraitment, conn, id).ToXml();
             }
@@ -148,7 +148,7 @@ namespace RepDaemon.Tests
                 var received = new Operation(RepJob.LoadFromXMLWithError(sent));
                 received.TraitementOperation(new ProgressTraitment(), Replicator(7), conn, RepJob.OperationWay.Received);
 
-                Assert.Equal(no, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_article FROM article WHERE code = 'C1' AND libelle = 'Pull'")));
+                Assert.Equal(no, Convert.ToInt64(Databases.Scalar(conn, "SELECT no_essai FROM essai WHERE code = 'C1' AND libelle = 'Pull'")));
                 Assert.Equal((int)OperationFlag.OPFlag_Received, Convert.ToInt32(Databases.Scalar(conn, "SELECT flag FROM operations WHERE op_id = " + id)));
 
                 var again = new Operation(RepJob.LoadFromXMLWithError(sent));
@@ -191,9 +191,9 @@ namespace RepDaemon.Tests
             using (var conn = _Db.Open(_Db.First))
             using (var ctx = new ContexteReplicateur(new ProgressTraitment(), Replicator(5), conn))
             {
-                ctx.SQLExecute("INSERT INTO article (no_article, code) VALUES (81925, 'R1'), (98309, 'R2')");
-                ctx.SQLReader("SELECT no_article FROM article WHERE code IN ('R1', 'R2')", row => ctx.SqlExecute("UPDATE article SET qte = 9 WHERE no_article = {0}", row.DataReader.GetInt64(0)));
-                Assert.Equal(2L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM article WHERE qte = 9")));
+                ctx.SQLExecute("INSERT INTO essai (no_essai, code) VALUES (81925, 'R1'), (98309, 'R2')");
+                ctx.SQLReader("SELECT no_essai FROM essai WHERE code IN ('R1', 'R2')", row => ctx.SqlExecute("UPDATE essai SET qte = 9 WHERE no_essai = {0}", row.DataReader.GetInt64(0)));
+                Assert.Equal(2L, Convert.ToInt64(Databases.Scalar(conn, "SELECT count(*) FROM essai WHERE qte = 9")));
             }
         }
     }
