@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using Npgsql;
-using NetworkLayer.Utilitaires;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -13,44 +11,26 @@ namespace RepDaemon.Tests
     public class P061_ReplicationTests : IClassFixture<P061_ReplicationTests.Databases>
     {
         /// <summary>
-        /// Two databases of their own (two replicators) on the server named by PGHOST, PGPORT and
-        /// PGUSER, made from the shipped baseSOS.sql plus a small business table, dropped at the end.
+        /// Two bases booted by the program (two replicators), each with a small table of the tests'
+        /// own and a seller.
         /// </summary>
         public class Databases : IDisposable
         {
-            public readonly string First = "repdaemon_test_" + Guid.NewGuid().ToString("N");
-            public readonly string Second = "repdaemon_test_" + Guid.NewGuid().ToString("N");
+            private readonly P041_MiseAJourTests.BootedBase _First = new P041_MiseAJourTests.BootedBase();
+            private readonly P041_MiseAJourTests.BootedBase _Second = new P041_MiseAJourTests.BootedBase();
+            public string First => _First.DbName;
+            public string Second => _Second.DbName;
 
             public Databases()
             {
-                string schema;
-                using (var reader = new StreamReader(typeof(Operation).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql")))
-                    schema = reader.ReadToEnd();
-                foreach (string name in new[] { First, Second })
-                {
-                    using (var conn = Open("postgres"))
-                        Execute(conn, "CREATE DATABASE " + name);
-                    using (var conn = Open(name))
-                    {
-                        Execute(conn, schema);
-                        Execute(conn, "CREATE TABLE essai (no_essai BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0)");
-                        // The sellers' revisions, as upgrade step rev_user_5_16 makes them.
-                        using (var reader = new StreamReader(typeof(Operation).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V5.V5_16.rev_user_5_16.sql")))
-                            Execute(conn, "ALTER TABLE vendeur ADD COLUMN no_rev_user bigint;" + reader.ReadToEnd() + "INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (32773, 1, 'Dupont')");
-                    }
-                }
+                foreach (var booted in new[] { _First, _Second })
+                    booted.Scalar("CREATE TABLE essai (no_essai BIGINT NOT NULL PRIMARY KEY, code VARCHAR(20) NOT NULL UNIQUE, libelle VARCHAR(50), qte INTEGER NOT NULL DEFAULT 0);"
+                        + "INSERT INTO vendeur (no_vendeur, code_vendeur, nom) VALUES (32773, 1, 'Dupont')");
             }
 
             public NpgsqlConnection Open(string database)
             {
-                var url = new VNWURL();
-                url.Protocol = "postgres";
-                url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-                url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-                url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-                url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-                url.Path = database;
-                var conn = StringSQL.CreateConnection(url);
+                var conn = StringSQL.CreateConnection(P041_MiseAJourTests.BootedBase.Url(database));
                 conn.Open();
                 return conn;
             }
@@ -69,9 +49,8 @@ namespace RepDaemon.Tests
 
             public void Dispose()
             {
-                using (var conn = Open("postgres"))
-                    foreach (string name in new[] { First, Second })
-                        Execute(conn, "DROP DATABASE " + name + " WITH (FORCE)");
+                _First.Dispose();
+                _Second.Dispose();
             }
         }
 
