@@ -25,9 +25,6 @@ namespace RepDaemon.Tests
         public P016_MailboxTests(P030_033_BusinessCoreTests.Database db)
         {
             _Db = db;
-            if (_Db.Scalar("SELECT to_regclass('groupe_profils')") == DBNull.Value)
-                using (var reader = new StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V2.V2_2.GroupeProfils.sql")))
-                    _Db.Scalar(reader.ReadToEnd());
             _Pool = new SqlConnectionsPool { DbURL = db.Daemon.SqlPool.DbURL, MaxConcurrentConnect = 10 };
             SGBDM.ListeConnexions = _Pool;
             SGBDM.Replicateur = new LienReplicateur { CurrentUser = new LienReplicateur.Utilisateur { No_Profil = "3001", Name = "marie" } };
