@@ -166,7 +166,7 @@ namespace RepDaemon.Tests
                 WithParams(new FormatParams(), () =>
                 {
                     using (var form = new Form { ClientSize = new Size(400, 200) })
-                    using (var list = new Browse.Browse { Dock = DockStyle.Fill, SqlAddTable = "magasin", SqlChampDeReference = "no_magasin", SqlAddColSelect = "code_magasin", SqlAddWhere = "no_magasin > 1000" })
+                    using (var list = new Browse.Browse { Dock = DockStyle.Fill, SqlAddTable = "magasin", SqlChampDeReference = "no_magasin", SqlAddColSelect = "code_magasin", SqlAddWhere = "no_magasin BETWEEN 1001 AND 1003" })
                     {
                         var nom = new BrowseColumnHeader { ChampSQL = "nom, mail1", Width = 200 };
                         list.Columns.Add(nom);

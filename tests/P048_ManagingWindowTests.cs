@@ -36,6 +36,7 @@ namespace RepDaemon.Tests
             {
                 browse.SqlAddTable = "magasin";
                 browse.SqlChampDeReference = "no_magasin";
+                browse.SqlAddWhere = "no_magasin BETWEEN 1001 AND 1003";
                 browse.TypeFormSaisie = typeof(Fiche).AssemblyQualifiedName;
                 browse.Columns.Add(new BrowseColumnHeader { ChampSQL = "nom", Width = 200 });
                 browse.EventCreation += (s, e) => e.BrowseContext = "société 8";
