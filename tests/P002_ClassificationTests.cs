@@ -13,21 +13,12 @@ namespace RepDaemon.Tests
     [Collection("WinForms")]
     public class P002_ClassificationTests : IClassFixture<P002_ClassificationTests.Database>, IDisposable
     {
-        /// <summary>
-        /// The system tables, the classification tables of the upgrade step RFS_8_02 (over two
-        /// empty tables it alters) with the columns of the later steps the screen edits, and a
-        /// root classification "Homme" (HOM).
-        /// </summary>
-        public class Database : P042_RepGestionSQLTests.Database
+        /// <summary>A booted base with a root classification "Homme" (HOM).</summary>
+        public class Database : P041_MiseAJourTests.BootedBase
         {
             public Database()
             {
-                Execute("CREATE TABLE cpt_liencomptarfs (no_cpt_liencomptarfs BIGINT PRIMARY KEY); CREATE TABLE si_transporteur (no_si_transporteur BIGINT PRIMARY KEY);");
-                using (var reader = new System.IO.StreamReader(typeof(SqlConnectionsPool).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.V8.V8_02.RFS_8_02.sql")))
-                    Execute(reader.ReadToEnd());
-                Execute(@"
-ALTER TABLE classification ADD COLUMN libellecourt VARCHAR(50) NOT NULL DEFAULT '', ADD COLUMN use INTEGER DEFAULT 1, ADD COLUMN options JSON;
-INSERT INTO classification (no_classification, code, libelle) VALUES (16384, 'HOM', 'Homme');");
+                Scalar("INSERT INTO classification (no_classification, code, libelle) VALUES (1001, 'HOM', 'Homme')");
             }
         }
 
@@ -70,7 +61,7 @@ INSERT INTO classification (no_classification, code, libelle) VALUES (16384, 'HO
             P003_BrowseTests.WithParams(new P003_BrowseTests.FormatParams(), () =>
             {
                 var fiche = new ParamRFSRFSModif();
-                fiche.SetBrowseContext((long?)16384);
+                fiche.SetBrowseContext((long?)1001);
                 fiche.Ouvrir(null, null);
                 Form window = fiche.FindForm();
                 UiTest.PumpUntil(() => Find<Label>(window, "vLabelCRFS").Text == "HOM");
@@ -80,12 +71,12 @@ INSERT INTO classification (no_classification, code, libelle) VALUES (16384, 'HO
                 ((Button)window.AcceptButton).PerformClick();
                 UiTest.Pump(300);
                 Assert.False(window.IsDisposed);
-                Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT count(*) FROM classification WHERE no_classificationlien = 16384")));
+                Assert.Equal(0L, Convert.ToInt64(Scalar("SELECT count(*) FROM classification WHERE no_classificationlien = 1001")));
 
                 Find<TextBox>(window, "vTextBoxClassification").Text = "Chemises";
                 ((Button)window.AcceptButton).PerformClick();
                 UiTest.PumpUntil(() => window.IsDisposed);
-                long no = Convert.ToInt64(Scalar("SELECT no_classification FROM classification WHERE no_classificationlien = 16384 AND code = 'CHE' AND libelle = 'Chemises'"));
+                long no = Convert.ToInt64(Scalar("SELECT no_classification FROM classification WHERE no_classificationlien = 1001 AND code = 'CHE' AND libelle = 'Chemises'"));
 
                 var modification = new ParamRFSRFSModif();
                 modification.Ouvrir(null, no);
