@@ -10,7 +10,6 @@ using IOLicence.Distribution;
 using LoadResources;
 using NetworkLayer.Utilitaires;
 using norroZo.Utilitaire;
-using Npgsql;
 using RepClient;
 using RepCommon;
 using RepGestionBase;
@@ -27,33 +26,48 @@ namespace RepDaemon.Tests
     /// back into the new base at the next connection.
     /// </summary>
     [Collection("RepMetier")]
-    public class P041_LastChanceExportTests : IDisposable
+    public class P041_LastChanceExportTests : IClassFixture<P041_LastChanceExportTests.Bases>, IDisposable
     {
-        readonly string _Old = "repdaemon_lce_" + Guid.NewGuid().ToString("N");
-        readonly string _New = "repdaemon_lce_" + Guid.NewGuid().ToString("N");
+        /// <summary>
+        /// Two bases booted by the program: the child's own, with sales of its NUR (5) and of
+        /// another service (7), and the one it downloads from its parent, without them (both
+        /// hold the ticket and the salesperson that the service's sales refer to).
+        /// </summary>
+        public class Bases : IDisposable
+        {
+            public readonly P041_MiseAJourTests.BootedBase Old = new P041_MiseAJourTests.BootedBase();
+            public readonly P041_MiseAJourTests.BootedBase New = new P041_MiseAJourTests.BootedBase();
+
+            public Bases()
+            {
+                const string Tickets = "INSERT INTO vendeur (no_vendeur, code_vendeur) VALUES (49157, 1); INSERT INTO entvte (no_entvte) VALUES (16389);";
+                Old.Scalar(Tickets + "INSERT INTO vendeur (no_vendeur, code_vendeur) VALUES (65541, 2); INSERT INTO entvte (no_entvte) VALUES (16391);"
+                    + "INSERT INTO ligvte (no_ligvte, no_entvte, no_vendeur) VALUES (16389, 16389, NULL), (32773, 16389, 49157), (16391, 16391, 65541)");
+                New.Scalar(Tickets);
+            }
+
+            public void Dispose()
+            {
+                Old.Dispose();
+                New.Dispose();
+            }
+        }
+
+        readonly Bases _Bases;
         readonly string _Zone = Path.Combine(Path.GetTempPath(), "lce-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly RepDaemon _Daemon;
 
         /// <summary>
-        /// Two bases made from baseSOS.sql and P041_Reports.sql: the child's own, with
-        /// sales of its NUR (5) and of another service (7), and the one it downloads from its
-        /// parent, without them. The child's daemon (not master) over the first, in the state a
-        /// loaded licence leaves it (keeper, installed, authorised).
+        /// The child's daemon (not master) over its own base, in the state a loaded licence leaves
+        /// it (keeper, installed, authorised).
         /// </summary>
-        public P041_LastChanceExportTests()
+        public P041_LastChanceExportTests(Bases bases)
         {
-            foreach (string db in new[] { _Old, _New })
-            {
-                Execute("postgres", "CREATE DATABASE " + db);
-                Execute(db, Resource(typeof(SqlConnectionsPool).Assembly, "RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql"));
-                Execute(db, Resource(typeof(P041_LastChanceExportTests).Assembly, "P041_Reports.sql"));
-            }
-            Execute(_Old, "INSERT INTO ligvte (no_ligvte, no_entvte, no_vendeur) VALUES (16389, 16389, NULL), (32773, 16389, 49157), (16391, 16391, 65541)");
-
+            _Bases = bases;
             Directory.CreateDirectory(_Zone);
-            var config = new RepConfig { ZonePath = _Zone, IsMasterRep = false, SQLServerURL = Url(_Old) };
+            var config = new RepConfig { ZonePath = _Zone, IsMasterRep = false, SQLServerURL = Url(_Bases.Old.DbName) };
             _Daemon = new RepDaemon(_Zone + "repdconf.xml", config);
-            _Daemon.SqlPool.DbURL = Url(_Old);
+            _Daemon.SqlPool.DbURL = Url(_Bases.Old.DbName);
             typeof(ReplicationDaemon).GetField("_environment", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_Daemon, new IOLicenceKeeper(_Daemon.Licence, 5));
             typeof(ReplicationDaemon).GetField("_Installed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_Daemon, true);
             _Daemon.LicenceAuthorized = true;
@@ -79,13 +93,13 @@ namespace RepDaemon.Tests
             cron.Flags = CronTabOptions.Seek;
             cron.AfterFilterCreated += (Export.FilterEventHandler)Delegate.CreateDelegate(typeof(Export.FilterEventHandler), export,
                 typeof(LastChanceExport).GetMethod("cronExport_AfterFilterCreated", BindingFlags.NonPublic | BindingFlags.Instance));
-            using (DbConnection old = Connect(_Old))
+            using (DbConnection old = Connect(_Bases.Old.DbName))
                 Assert.Contains(": 2 ligne(s)", cron.Run(new ContexteReplicateur(tt, _Daemon.CreateEnvironment(), old), "system"));
 
-            using (DbConnection renewed = Connect(_New))
+            using (DbConnection renewed = Connect(_Bases.New.DbName))
                 export.ExecutePendingImports(tt, renewed);
 
-            Assert.Equal("16389 16389 -|32773 16389 49157", Execute(_New, "SELECT string_agg(no_ligvte || ' ' || no_entvte || ' ' || COALESCE(no_vendeur::text, '-'), '|' ORDER BY no_ligvte) FROM ligvte"));
+            Assert.Equal("16389 16389 -|32773 16389 49157", _Bases.New.Scalar("SELECT string_agg(no_ligvte || ' ' || no_entvte || ' ' || COALESCE(no_vendeur::text, '-'), '|' ORDER BY no_ligvte) FROM ligvte"));
             Assert.StartsWith("done-vte-", Path.GetFileName(Directory.GetFiles(folder).Single()));
         }
 
@@ -104,22 +118,9 @@ namespace RepDaemon.Tests
                 Assert.Throws<LException>(() => DistributionFile<ExportCronArgs>.ImportFromStdAuthArchiveXml(definition));
         }
 
-        static string Resource(Assembly assembly, string name)
-        {
-            using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                return reader.ReadToEnd();
-        }
-
         static VNWURL Url(string database)
         {
-            var url = new VNWURL();
-            url.Protocol = "postgres";
-            url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-            url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-            url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-            url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-            url.Path = database;
-            return url;
+            return P041_MiseAJourTests.BootedBase.Url(database);
         }
 
         static DbConnection Connect(string database)
@@ -129,18 +130,9 @@ namespace RepDaemon.Tests
             return conn;
         }
 
-        static object Execute(string database, string sql)
-        {
-            using (var conn = Connect(database))
-            using (var command = new NpgsqlCommand(sql, (NpgsqlConnection)conn))
-                return command.ExecuteScalar();
-        }
-
         public void Dispose()
         {
             _Daemon.SqlPool.CloseConnections(new ProgressTraitment());
-            foreach (string db in new[] { _Old, _New })
-                Execute("postgres", "DROP DATABASE " + db + " WITH (FORCE)");
             Directory.Delete(_Zone, true);
         }
     }

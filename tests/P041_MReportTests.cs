@@ -1,17 +1,12 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Text;
 using LoadResources;
 using ManagedReports.Cron;
 using ManagedReports.Params;
-using NetworkLayer.Utilitaires;
 using norroZo.Utilitaire;
 using norteRo.Metier.BaseSetup;
-using Npgsql;
-using RepCommon;
 using RepGestionBase;
-using RepGestionSQL;
 using Xunit;
 
 namespace RepDaemon.Tests
@@ -21,34 +16,38 @@ namespace RepDaemon.Tests
     /// mails it to profiles as an internal message.
     /// </summary>
     [Collection("RepMetier")]
-    public class P041_MReportTests : IDisposable
+    public class P041_MReportTests : IClassFixture<P041_MReportTests.Database>
     {
-        readonly string _Name = "repdaemon_mreport_" + Guid.NewGuid().ToString("N");
-        readonly ReplicationDaemon _Daemon;
-
         /// <summary>
-        /// A base made from baseSOS.sql (with the UPPER functions the service adds on boot) and
-        /// P041_Reports.sql with the sales of two stores,
-        /// and a service of NUR 5 over it.
+        /// A base booted by the program whose store takes the boot's currency (Euro, 16384) as in
+        /// an installed base, with the sales of two stores in euros (1001, 1002) and one in
+        /// dollars (1003).
         /// </summary>
-        public P041_MReportTests()
+        public class Database : P041_MiseAJourTests.BootedBase
         {
-            Execute("postgres", "CREATE DATABASE " + _Name);
-            Execute(_Name, Resource("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.baseSOS.sql", typeof(SqlConnectionsPool).Assembly));
-            Execute(_Name, Resource("RepDaemon.Utilitaires.MiseAJour.Formats.SqlScripts.BaseModifs.UPPERs.sql", typeof(SqlConnectionsPool).Assembly));
-            Execute(_Name, Resource("P041_Reports.sql", typeof(P041_MReportTests).Assembly));
-            Execute(_Name, "INSERT INTO entvte (no_entvte, no_magasin) VALUES (16389, 1001), (32773, 1002); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (16389, 16389), (32773, 16389), (49157, 32773)");
-            _Daemon = new ReplicationDaemon(null);
-            _Daemon.SqlPool.DbURL = Url(_Name);
-            // As RepDaemon sizes its pool (the report reads definitions on a second connection).
-            _Daemon.SqlPool.MaxConcurrentConnect = _Daemon.Config.RemoteConfiguration.MaxSqlConnections;
-            _Daemon.Start();
-            RepMetier.Comportement.SchemaPool = _Daemon.SqlPool;
+            public Database()
+            {
+                Scalar("UPDATE magasin SET no_monnaies = 16384 WHERE no_magasin = 16384;"
+                    + " INSERT INTO monnaies (no_monnaies, nom, symbole, code_int, code_int_a) VALUES (2002, 'dollar', '$', '840', 'USD');"
+                    + " INSERT INTO magasin (no_magasin, code_magasin, no_monnaies, nom) VALUES (1001, 1, 16384, 'Lyon'), (1002, 2, 16384, 'Nice'), (1003, 3, 2002, 'Boston');"
+                    + " INSERT INTO entvte (no_entvte, no_magasin) VALUES (16389, 1001), (32773, 1002), (49157, 1003);"
+                    + " INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (16389, 16389), (32773, 16389), (49157, 32773), (65541, 49157)");
+                // As RepDaemon sizes its pool (the report reads definitions on a second connection).
+                Daemon.SqlPool.MaxConcurrentConnect = Daemon.Config.RemoteConfiguration.MaxSqlConnections;
+            }
+        }
+
+        readonly Database _Db;
+
+        public P041_MReportTests(Database db)
+        {
+            _Db = db;
+            RepMetier.Comportement.SchemaPool = _Db.Daemon.SqlPool;
         }
 
         ContexteReplicateur Context()
         {
-            return new ContexteReplicateur(_Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(_Daemon) { NUR = 5 });
+            return new ContexteReplicateur(_Db.Daemon.CreateTraitment(LString.From("test")), new RepEnvironment(_Db.Daemon) { NUR = 5 });
         }
 
         CronTache Task(string noEdition, bool exportPDF = false, string filters = "")
@@ -57,7 +56,7 @@ namespace RepDaemon.Tests
             task.Libelle = "Ventes";
             var args = new CronArgsMReport { NoEdition = noEdition, ExportPDF = exportPDF, ExportCSV = true, Filters = filters };
             args.MsgOut.Subject = "Ventes du jour";
-            args.MsgOut.Destinataires.Add("3001");
+            args.MsgOut.Destinataires.Add("16384");
             args.MsgOut.AttachmentName = "ventes";
             task.Config = args.ToXml();
             return task;
@@ -79,12 +78,20 @@ namespace RepDaemon.Tests
                     GroupBy = "e.no_magasin",
                     OrderBy = "e.no_magasin",
                 });
-            return Execute(_Name, "SELECT no_definitions FROM definitions").ToString();
+            return _Db.Scalar("SELECT no_definitions FROM definitions WHERE uid = '{ventes-magasin}'").ToString();
+        }
+
+        static string Filter(params string[] stores)
+        {
+            var filter = new Filters.UserFilterComponent(null, null);
+            foreach (string store in stores)
+                filter.Include("Magasin", store);
+            return filter.XMLFilter;
         }
 
         string Attachment(string name)
         {
-            return Encoding.UTF8.GetString(Convert.FromBase64String((string)Execute(_Name, "SELECT string_agg(data, '' ORDER BY ordre) FROM piece_jointe_data JOIN piece_jointe USING (no_piece_jointe) WHERE name = '" + name + "'")));
+            return Encoding.UTF8.GetString(Convert.FromBase64String((string)_Db.Scalar("SELECT string_agg(data, '' ORDER BY ordre) FROM piece_jointe_data JOIN piece_jointe USING (no_piece_jointe) WHERE name = '" + name + "'")));
         }
 
         [Fact]
@@ -92,9 +99,9 @@ namespace RepDaemon.Tests
         {
             string noEdition = ImportAnalysis();
             using (var ctx = Context())
-                Assert.Equal("", Task(noEdition).Run(ctx, "test"));
+                Assert.Equal("", Task(noEdition, false, Filter("1001", "1002")).Run(ctx, "test"));
 
-            Assert.Equal("Ventes du jour|3001|ventes.csv", Execute(_Name, "SELECT m.subject || '|' || p.no_profil || '|' || j.name FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe)"));
+            Assert.Equal("Ventes du jour|16384", _Db.Scalar("SELECT m.subject || '|' || p.no_profil FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe) WHERE j.name = 'ventes.csv'"));
             string csv = Attachment("ventes.csv");
             Assert.Equal("Magasin,Tickets\n1001,2\n1002,1\n", csv.Replace("\r\n", "\n").TrimStart('\uFEFF'));
         }
@@ -106,17 +113,12 @@ namespace RepDaemon.Tests
         [Fact]
         public void AnalysisOverTwoCurrenciesIsMailedOncePerCurrency()
         {
-            Execute(_Name, "INSERT INTO monnaies (no_monnaies, nom, symbole, code_int, code_int_a) VALUES (2001, 'euro', 'E', '978', 'EUR'), (2002, 'dollar', '$', '840', 'USD');"
-                + " INSERT INTO magasin (no_magasin, code_magasin, no_monnaies, nom) VALUES (1001, 1, 2001, 'Lyon'), (1002, 2, 2002, 'Boston')");
-            var filter = new Filters.UserFilterComponent(null, null);
-            filter.Include("Magasin", "1001");
-            filter.Include("Magasin", "1002");
             string noEdition = ImportAnalysis();
             using (var ctx = Context())
-                Assert.Equal("", Task(noEdition, true, filter.XMLFilter).Run(ctx, "test"));
+                Assert.Equal("", Task(noEdition, true, Filter("1001", "1003")).Run(ctx, "test"));
 
-            Assert.Equal("ventes, en Dollar.csv|ventes, en Dollar.pdf|ventes, en Euro.csv|ventes, en Euro.pdf", Execute(_Name, "SELECT string_agg(name, '|' ORDER BY name) FROM piece_jointe"));
-            foreach (var store in new[] { new[] { "Euro", "1001", "1002" }, new[] { "Dollar", "1002", "1001" } })
+            Assert.Equal("ventes, en Dollar.csv|ventes, en Dollar.pdf|ventes, en Euro.csv|ventes, en Euro.pdf", _Db.Scalar("SELECT string_agg(name, '|' ORDER BY name) FROM piece_jointe WHERE name LIKE 'ventes, en %'"));
+            foreach (var store in new[] { new[] { "Euro", "1001", "1003" }, new[] { "Dollar", "1003", "1001" } })
             {
                 string csv = Attachment("ventes, en " + store[0] + ".csv").Replace("\r\n", "\n");
                 Assert.Contains("\n" + store[1] + ",", csv);
@@ -130,60 +132,26 @@ namespace RepDaemon.Tests
         [Fact]
         public void MissingAnalysisFailsTheTaskAndSendsNothing()
         {
+            object messages = _Db.Scalar("SELECT count(*) FROM imessage");
             using (var ctx = Context())
                 Assert.Contains("n'a pas été trouvé", Task("404").Run(ctx, "test"));
-            Assert.Equal(0L, Execute(_Name, "SELECT count(*) FROM imessage"));
+            Assert.Equal(messages, _Db.Scalar("SELECT count(*) FROM imessage"));
         }
 
         /// <summary>
-        /// The boot's auto-update (AutoUpdateDefinitions, on a master whose build changed) stores
-        /// the built-in report elements once: an unchanged build writes nothing.
+        /// The boot's auto-update (AutoUpdateDefinitions, on a master whose build changed) has
+        /// stored the built-in report elements: an unchanged build writes nothing.
         /// </summary>
         [Fact]
         public void BuiltInReportElementsAreStoredOnce()
         {
+            Assert.Equal(100L, _Db.Scalar("SELECT count(*) FROM definitions WHERE category = 16 AND uid LIKE '{propriete-%'"));
+            object operations = _Db.Scalar("SELECT count(*) FROM operations");
+
             var checkReports = typeof(RepDaemon).Assembly.GetType("RepDaemon.Utilitaires.MiseAJour.AutoUpdateDefinitions").GetMethod("CheckReports", BindingFlags.NonPublic | BindingFlags.Static);
             using (var ctx = Context())
                 checkReports.Invoke(null, new object[] { ctx });
-            Assert.Equal(100L, Execute(_Name, "SELECT count(*) FROM definitions WHERE category = 16 AND uid LIKE '{propriete-%'"));
-
-            using (var ctx = Context())
-                checkReports.Invoke(null, new object[] { ctx });
-            Assert.Equal(100L, Execute(_Name, "SELECT count(*) FROM operations"));
-        }
-
-        static string Resource(string name, Assembly assembly)
-        {
-            using (var reader = new StreamReader(assembly.GetManifestResourceStream(name)))
-                return reader.ReadToEnd();
-        }
-
-        static VNWURL Url(string database)
-        {
-            var url = new VNWURL();
-            url.Protocol = "postgres";
-            url.Host = Environment.GetEnvironmentVariable("PGHOST") ?? "127.0.0.1";
-            url.Port = ushort.Parse(Environment.GetEnvironmentVariable("PGPORT") ?? "5432");
-            url.User = Environment.GetEnvironmentVariable("PGUSER") ?? "postgres";
-            url.Password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "";
-            url.Path = database;
-            return url;
-        }
-
-        static object Execute(string database, string sql)
-        {
-            using (var conn = StringSQL.CreateConnection(Url(database)))
-            {
-                conn.Open();
-                using (var command = new NpgsqlCommand(sql, conn))
-                    return command.ExecuteScalar();
-            }
-        }
-
-        public void Dispose()
-        {
-            _Daemon.Stop();
-            Execute("postgres", "DROP DATABASE " + _Name + " WITH (FORCE)");
+            Assert.Equal(operations, _Db.Scalar("SELECT count(*) FROM operations"));
         }
     }
 }

@@ -11,9 +11,9 @@ namespace norroZo.IMail
 {
     /// <summary>
     /// Message interne envoyé à des profils : one imessage row, one imessageprofil row per
-    /// recipient (in TargetDirectory, not yet shown) and its attachments (piece_jointe, its data
-    /// in blocks in piece_jointe_data, linked by piece_jointe_imessage), written through the
-    /// replication as one operation.
+    /// recipient (in TargetDirectory, not yet shown) and its attachments (piece_jointe with the
+    /// md5 of its content, its data in blocks in piece_jointe_data, linked by
+    /// piece_jointe_imessage), written through the replication as one operation.
     /// </summary>
     public class UMessage
     {
@@ -154,6 +154,7 @@ namespace norroZo.IMail
                     pieceJointe,
                     new Field("name", attachment.Name ?? ""),
                     new Field("size", (attachment.Content ?? new byte[0]).Length),
+                    new Field("md5", IOLicence.Md5Hash.HexaHash(attachment.Content ?? new byte[0])),
                     new Field("total_block", blocks)));
                 for (int i = 0; i < blocks; i++)
                 {
