@@ -98,10 +98,12 @@ namespace RepDaemon.Tests
         public void AnalysisIsMailedAsCsv()
         {
             string noEdition = ImportAnalysis();
-            using (var ctx = Context())
-                Assert.Equal("", Task(noEdition, false, Filter("1001", "1002")).Run(ctx, "test"));
+            // Run twice, as on two days with the same sales: the second message holds the same file.
+            for (int i = 0; i < 2; i++)
+                using (var ctx = Context())
+                    Assert.Equal("", Task(noEdition, false, Filter("1001", "1002")).Run(ctx, "test"));
 
-            Assert.Equal("Ventes du jour|16384", _Db.Scalar("SELECT m.subject || '|' || p.no_profil FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe) WHERE j.name = 'ventes.csv'"));
+            Assert.Equal("2|Ventes du jour|16384", _Db.Scalar("SELECT count(*) || '|' || min(m.subject) || '|' || min(p.no_profil) FROM imessage AS m JOIN imessageprofil AS p USING (no_imessage) JOIN piece_jointe_imessage USING (no_imessage) JOIN piece_jointe AS j USING (no_piece_jointe) WHERE j.name = 'ventes.csv'"));
             string csv = Attachment("ventes.csv");
             Assert.Equal("Magasin,Tickets\n1001,2\n1002,1\n", csv.Replace("\r\n", "\n").TrimStart('\uFEFF'));
         }

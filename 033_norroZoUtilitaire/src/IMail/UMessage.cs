@@ -12,8 +12,9 @@ namespace norroZo.IMail
     /// <summary>
     /// Message interne envoyé à des profils : one imessage row, one imessageprofil row per
     /// recipient (in TargetDirectory, not yet shown) and its attachments (piece_jointe with the
-    /// md5 of its content, its data in blocks in piece_jointe_data, linked by
-    /// piece_jointe_imessage), written through the replication as one operation.
+    /// md5 of its content, one row for a content of the same size and md5, its data in blocks in
+    /// piece_jointe_data, linked by piece_jointe_imessage), written through the replication as
+    /// one operation.
     /// </summary>
     public class UMessage
     {
@@ -150,7 +151,7 @@ namespace norroZo.IMail
                 string data = Convert.ToBase64String(attachment.Content ?? new byte[0]);
                 int blocks = Math.Max(1, (data.Length + TailleBlock - 1) / TailleBlock);
                 var pieceJointe = new MagicField("no_piece_jointe");
-                instructions.Add(new InsInsertMagic("piece_jointe",
+                instructions.Add(new InstInsertToUpdateMagic("piece_jointe", new[] { "size", "md5" },
                     pieceJointe,
                     new Field("name", attachment.Name ?? ""),
                     new Field("size", (attachment.Content ?? new byte[0]).Length),
@@ -158,7 +159,7 @@ namespace norroZo.IMail
                     new Field("total_block", blocks)));
                 for (int i = 0; i < blocks; i++)
                 {
-                    instructions.Add(new InsInsertMagic("piece_jointe_data",
+                    instructions.Add(new InstInsertToUpdateMagic("piece_jointe_data", new[] { "no_piece_jointe", "ordre" },
                         new MagicField("no_piece_jointe", "", pieceJointe.MagicID),
                         new Field("ordre", i),
                         new Field("data", data.Substring(i * TailleBlock, Math.Min(TailleBlock, data.Length - i * TailleBlock)))));
