@@ -30,16 +30,7 @@ namespace LienSGBDM
         /// </summary>
         public static Traitment Action(Form Fenetre, Action<ContexteFrontEnd> Faire, Action<Traitment> Fin = null)
         {
-            var traitment = new Traitment();
-            traitment.OnDo((source, stats) =>
-            {
-                using (var contexte = new ContexteFrontEnd(source))
-                    Faire(contexte);
-            });
-            if (Fin != null)
-                traitment.OnNoError(source => Fin(source));
-            traitment.BeginExecute(Fenetre);
-            return traitment;
+            return Action(Fenetre, Faire, Fin, null, true);
         }
 
         /// <summary>
