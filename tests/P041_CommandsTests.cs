@@ -158,7 +158,7 @@ namespace RepDaemon.Tests
             public Link(Service service)
             {
                 Client.Open(new OpenConfig(VNWURL.FromString("null://127.0.0.1:" + service.Port)));
-                foreach (string head in new[] { "PLANIFIED_CLOSE", "KICKED", "FREEMSG", "TBL_CHANGED" })
+                foreach (string head in new[] { "PLANIFIED_CLOSE", "KICKED", "FREEMSG", "TBL_CHANGED", "NEWMSG" })
                     Client.InterceptNotice(head, (c, h, d) => { lock (Notices) Notices.Add(h + " " + d); return true; });
             }
 
@@ -420,6 +420,30 @@ namespace RepDaemon.Tests
                 Assert.Equal(RepProtocol.RESOURCENOTREACHABLE, admin.Q("EXECUTENOW", "autre").AnswerCode);
                 // the supervising service holds the reference base: it has no parent to resync from
                 Assert.Equal(500, (int)admin.Q("LOCALRESYNC", "check").AnswerCode);
+            }
+        }
+
+        [Fact]
+        public void AMessageWrittenToALoggedInProfileIsAnnouncedOnItsLinkAlone()
+        {
+            using (var admin = new Link(_Service).Admin())
+            {
+                var tt = new ProgressTraitment();
+                var conn = _Service.Daemon.SqlPool.GetConnection(tt);
+                try
+                {
+                    using (var ctx = new ContexteReplicateur(tt, _Service.Daemon.CreateEnvironment(), conn))
+                    {
+                        new norroZo.IMail.MetierMsg("paul", "Caisse").SendToNoProfil(ctx, "2");
+                        new norroZo.IMail.MetierMsg("paul", "Inventaire").SendToNoProfil(ctx, "16384");
+                    }
+                }
+                finally { _Service.Daemon.SqlPool.Delock(conn); }
+                SpinWait.SpinUntil(() => { lock (admin.Notices) return admin.Notices.Any(n => n.StartsWith("NEWMSG")); }, 10000);
+                Thread.Sleep(500);
+                long unread = (long)_Service.Scalar("SELECT count(*) FROM imessageprofil WHERE no_profil = 16384 AND shown = 0 AND directory NOT IN ('SENT', 'TRASH')");
+                lock (admin.Notices)
+                    Assert.Equal(new[] { "NEWMSG " + unread }, admin.Notices.Where(n => n.StartsWith("NEWMSG")));
             }
         }
 

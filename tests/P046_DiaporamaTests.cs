@@ -68,7 +68,7 @@ namespace RepDaemon.Tests
                     using (var form = new Form { ClientSize = new Size(200, 150) })
                     {
                         WindowsManager.Manager.MainWindow = form;
-                        var diaporama = new Diaporama { Dock = DockStyle.Fill, Modifiable = DiaporamaModifiableState.Modifiable, TitleDiaporamaByDefault = "Veste", PhotosSizeMax = 64 };
+                        var diaporama = new Diaporama { Dock = DockStyle.Fill, Modifiable = DiaporamaModifiableState.Modifiable, TitleDiaporamaByDefault = "Veste" };
                         form.Controls.Add(diaporama);
                         form.Show();
                         long lie = 0;
@@ -89,7 +89,8 @@ namespace RepDaemon.Tests
                         relu.NoDiaporama = lie;
                         UiTest.PumpUntil(() => relu.Photos.Count == 3);
                         Assert.Equal(Color.Red.ToArgb(), ((Bitmap)relu.Photos[0].Image).GetPixel(5, 5).ToArgb());
-                        Assert.All(relu.Photos, p => Assert.NotNull(p.Image));
+                        // No size limit is set (slideshow or user setting): the photos keep their size.
+                        Assert.All(relu.Photos, p => Assert.Equal(new Size(40, 30), p.Image.Size));
                         var image = relu.Controls.OfType<PictureBox>().Single();
                         Assert.NotNull(image.Image);
                         Image zoom = null;

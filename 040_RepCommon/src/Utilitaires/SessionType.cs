@@ -19,6 +19,7 @@ namespace RepCommon.Utilitaires
 		/// </summary>
 		FrontOffice = 0x1,
 		FrontEnd = FrontOffice,
+		External = FrontOffice,
 
 		/// <summary>
 		/// Autre réplicateur
@@ -40,7 +41,6 @@ namespace RepCommon.Utilitaires
 		/// Programme externe parlant le protocole
 		/// </summary>
 		Protocol = 0x8,
-		External = Protocol,
 
 		Administration = 0x10,
 		Admin = Administration,
