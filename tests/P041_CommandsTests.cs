@@ -390,7 +390,15 @@ namespace RepDaemon.Tests
         {
             using (var admin = new Link(_Service).Admin())
             using (var other = new Link(_Service).Admin())
+            using (var waiting = new Link(_Service))
+            using (var soap = new Link(_Service))
             {
+                // a workstation at its login screen and a program logged in by SOAP are passed over
+                waiting.Q("HELLO", "3");
+                waiting.Q("USER", "admin");
+                soap.Q("HELLO", "3");
+                soap.Q("USER", "vendeur");
+                Assert.Equal(RepProtocol.CommandOk, soap.Q("SOAP", "soap_login plaintext vente").AnswerCode);
                 // the list of the links goes crypted only: a DES key is agreed first, as RepStream does
                 Assert.Equal(RepProtocol.EXCEPTION_RAISED, admin.Q("WHO").AnswerCode);
                 // the certificate the service start loads from its zone (none is shipped here)

@@ -32,7 +32,7 @@ namespace RepDaemon.Cmds
                 {
                     RepSessionData session = s.ContextData as RepSessionData;
 
-                    if (session != null)
+                    if (session != null && ((session.SessionMode & RepSessionModes.FeLike) > 0 || session.Service != null))
                     {
                         RepConnectedUser user = new RepConnectedUser(s);
                         user.macHash = session.macHash;
