@@ -150,7 +150,7 @@ namespace AvSaisie
 						catch { }
 						break;
 					case TypePropriete.Decimal:
-						try { this.vNPropriete.Value = Convert.ToDecimal(val); }
+						try { this.vNPropriete.Value = Convert.ToDecimal(val, System.Globalization.NumberFormatInfo.InvariantInfo); }
 						catch { }
 						break;
 					case TypePropriete.Table:
@@ -243,6 +243,18 @@ namespace AvSaisie
 		}
 
 		private void avRechPropriete_DataChanged(object sender, EventArgs e)
+		{
+			if (this.MetierModele != null && this.isMod)
+				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
+		}
+
+		private void vComboBox1_TextChanged(object sender, EventArgs e)
+		{
+			if (this.MetierModele != null && this.isMod)
+				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
+		}
+
+		private void avDate1_DataChanged(object sender, EventArgs e)
 		{
 			if (this.MetierModele != null && this.isMod)
 				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
@@ -348,6 +360,7 @@ namespace AvSaisie
 			this.vComboBox1.Name = "vComboBox1";
 			this.vComboBox1.Size = new System.Drawing.Size(363, 21);
 			this.vComboBox1.TabIndex = 5;
+			this.vComboBox1.TextChanged += new System.EventHandler(this.vComboBox1_TextChanged);
 			// 
 			// avDate1
 			// 
@@ -359,6 +372,7 @@ namespace AvSaisie
 			this.avDate1.Name = "avDate1";
 			this.avDate1.Size = new System.Drawing.Size(76, 21);
 			this.avDate1.TabIndex = 6;
+			this.avDate1.DataChanged += new System.EventHandler(this.avDate1_DataChanged);
 			// 
 			// Proprieter
 			// 
