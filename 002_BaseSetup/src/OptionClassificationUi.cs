@@ -93,6 +93,7 @@ namespace BaseSetup
     internal sealed class OptionClassificationDisplayAdapter : ICustomTypeDescriptor
     {
         private readonly Dictionary<string, string> _labelsByKey;
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<OptionClassification, string[]> _displayedOptions = new System.Runtime.CompilerServices.ConditionalWeakTable<OptionClassification, string[]>();
 
         public string Key { get; private set; }
         public OptionClassification Value { get; private set; }
@@ -104,11 +105,15 @@ namespace BaseSetup
             _labelsByKey = labelsByKey ?? new Dictionary<string, string>();
             // Forces the stored Key to match the dictionary key. A null value throws here.
             value.Key = key;
-            if (Value.Options != null)
+            string[] displayed;
+            if (Value.Options != null && !(_displayedOptions.TryGetValue(value, out displayed) && ReferenceEquals(displayed, Value.Options)))
             {
                 // Works on a copy, then replaces the array, so anything still holding the old
                 // array keeps the stored form.
-                Value.Options = UnescapeOptions((string[])Value.Options.Clone());
+                displayed = UnescapeOptions((string[])Value.Options.Clone());
+                Value.Options = displayed;
+                _displayedOptions.Remove(value);
+                _displayedOptions.Add(value, displayed);
             }
         }
 
