@@ -149,6 +149,8 @@ namespace BaseSetup
 
 		private readonly JavaScriptSerializer _OptionsSerializer = new JavaScriptSerializer();
 
+		private Dictionary<string, MetierClassification.OptionClassification> _OptionsForSave;
+
 		private ToolStrip toolStripOptions;
 
 		private ToolStripButton buttonAjouterOption;
@@ -1179,16 +1181,17 @@ namespace BaseSetup
 			_MetierClassification.SetClassificationNoSaison(avRechercheSaison.NextGenChoix);
 			_MetierClassification.SetClassificationNoEtiquette(avRechercheEtiq.NextGenChoix);
 			_MetierClassification.SetClassificationNoGrilleTaille(avRechercheGT.NextGenChoix);
-			// Option values are escaped in place before the dictionary is handed to the business
-			// object, so the saved options are the escaped ones.
+			// Option values are escaped on a copy before it is handed to the business object, so
+			// the saved options are the escaped ones and the grid keeps the values as entered.
 			PrepareOptionsForSave();
-			_MetierClassification.Options = GetOptionsDictionary();
+			_MetierClassification.Options = _OptionsForSave;
 			_MetierClassification.LibelleCourt = slibelleCourts.Text;
 		}
 		
 		private void PrepareOptionsForSave()
 		{
-			foreach (MetierClassification.OptionClassification option in GetOptionsDictionary().Values)
+			_OptionsForSave = DeserializeOptions(SerializeOptionsToJson(), false) ?? GetOptionsDictionary();
+			foreach (MetierClassification.OptionClassification option in _OptionsForSave.Values)
 			{
 				OptionClassificationDisplayAdapter.EscapeValueOptions(option);
 			}
