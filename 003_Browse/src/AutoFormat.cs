@@ -368,10 +368,10 @@ namespace Browse
                         // Each level gets "" when alias[0] is empty, the same '_' alias when
                         // alias[0] starts with '_', and otherwise alias[1] to alias[4] for levels
                         // 1 to 4.
-                        AutoFormat.ForceFormat(headerN1, FormatHeaderType.Niveau1, alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[1]);
-                        AutoFormat.ForceFormat(headerN2, FormatHeaderType.Niveau2, alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[2]);
-                        AutoFormat.ForceFormat(headerN3, FormatHeaderType.Niveau3, alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[3]);
-                        AutoFormat.ForceFormat(headerN4, FormatHeaderType.Niveau4, alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[4]);
+                        AutoFormat.ForceFormat(headerN1, FormatHeaderType.Niveau1, alias.Length == 0 || alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[1]);
+                        AutoFormat.ForceFormat(headerN2, FormatHeaderType.Niveau2, alias.Length == 0 || alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[2]);
+                        AutoFormat.ForceFormat(headerN3, FormatHeaderType.Niveau3, alias.Length == 0 || alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[3]);
+                        AutoFormat.ForceFormat(headerN4, FormatHeaderType.Niveau4, alias.Length == 0 || alias[0].Length == 0 ? "" : alias[0][0] == '_' ? alias[0] : alias[4]);
                         // Levels are placed right after the main column. For example, with
                         // PosIndex 3 the levels sit at 4, 5, 6 and 7.
                         headerN1.PosIndex = Column.PosIndex + 1;
@@ -917,7 +917,7 @@ namespace Browse
                 // as "_v.modpropriete7" or "_v.critpropriete7". Otherwise model properties use
                 // alias[0] and criterion properties use alias[5], for example "c.propriete7", so
                 // criterion properties need six aliases.
-                headerP.ChampSQL = alias[0].Length == 0 ? "" : (alias[0][0] == '_' ? alias[0] + (isMod ? ".mod" : ".crit") : alias[isMod ? 0 : 5] + ".") + "propriete" + i;
+                headerP.ChampSQL = alias.Length == 0 || alias[0].Length == 0 ? "" : (alias[0][0] == '_' ? alias[0] + (isMod ? ".mod" : ".crit") : alias[isMod ? 0 : 5] + ".") + "propriete" + i;
                 // Property types without a specific format fall back to Default.
                 switch ((TemplateObjet.ParamsControl.LocalComportement.TypePropriete)UserParams.GetInt32("Params" + (isMod ? "Mod" : "Crit") + "TypePropriete" + i))
                 {
