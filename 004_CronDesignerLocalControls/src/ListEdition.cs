@@ -151,7 +151,7 @@ public class ListEdition : AvForm.VForm
                 case norteRo.Metier.Mouvement.MetierMvt.TypeRealMvt.Transfert:
                 case norteRo.Metier.Mouvement.MetierMvt.TypeRealMvt.Production:
                 case norteRo.Metier.Mouvement.MetierMvt.TypeRealMvt.Consommation:
-                    if ((list != null) && (list.Count > 0))
+                    if ((list != null) && (list.Count > 0) && (tee._NoBons != null))
                     {
                         for (int index = 0; index < tee._NoBons.Length; index++)
                         {
@@ -166,7 +166,7 @@ public class ListEdition : AvForm.VForm
                     }
                     break;
                 case norteRo.Metier.Mouvement.MetierMvt.TypeRealMvt.Commande:
-                    if ((list != null) && (list.Count > 0))
+                    if ((list != null) && (list.Count > 0) && (tee._NoBons != null))
                     {
                         for (int index = 0; index < tee._NoBons.Length; index++)
                         {
@@ -179,7 +179,7 @@ public class ListEdition : AvForm.VForm
                     }
                     break;
                 default:
-                    if ((list != null) && (list.Count > 0))
+                    if ((list != null) && (list.Count > 0) && (tee._NoBons != null))
                     {
                         for (int index = 0; index < tee._NoBons.Length; index++)
                         {
