@@ -455,8 +455,8 @@ namespace CronDesigner.LocalControls
         {
             vTextBoxHost.Text = vTextBoxHost.Text.Trim();
             // The host may carry a port as "host:port", for example "smtp.example.org:587" gives
-            // host "smtp.example.org" and port 587. A non-numeric port makes Convert.ToInt32 throw
-            // here, outside the try below.
+            // host "smtp.example.org" and port 587. A non-numeric port is reported as a connection
+            // error.
             string[] LesAdresses = vTextBoxHost.Text.Split(':');
             SmtpClient Client = null;
             // the only special part that you need to handle is where you
@@ -467,7 +467,15 @@ namespace CronDesigner.LocalControls
             }
             else
             {
-                Client = new System.Net.Mail.SmtpClient(LesAdresses[0], System.Convert.ToInt32(LesAdresses[1]));
+                try
+                {
+                    Client = new System.Net.Mail.SmtpClient(LesAdresses[0], System.Convert.ToInt32(LesAdresses[1]));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this.FindForm(), ex.Message, LoadPack.StringFormat("Erreur de connexion"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
             }
 
             Client.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -478,13 +486,13 @@ namespace CronDesigner.LocalControls
             try
             {
                 System.Net.Mail.MailMessage MailMessage = new System.Net.Mail.MailMessage();
-                // The test message is sent from the recipient address typed in vTextBoxEM; an
-                // empty or invalid value throws and is reported through the catch.
-                MailMessage.From = new System.Net.Mail.MailAddress(vTextBoxEM.Text);
+                // The test message is sent from the sender address when filled in, otherwise from
+                // vTextBoxEM; an empty or invalid value throws and is reported through the catch.
+                MailMessage.From = new System.Net.Mail.MailAddress(vTextAdressEmetteur.Text.Trim() != "" ? vTextAdressEmetteur.Text.Trim() : vTextBoxEM.Text);
 
                 // Recipients are a ';'-separated list; blank entries are skipped so a trailing ';'
                 // adds no empty address.
-                string[] LesDestinataires = this.iMailDestinataires1.GetDestinatairesList().Split(';');
+                string[] LesDestinataires = vTextBoxEM.Text.Split(';');
                 foreach (string UnDestinataires in LesDestinataires)
                 {
                     if (UnDestinataires.Trim() != string.Empty)
