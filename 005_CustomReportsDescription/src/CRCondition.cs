@@ -192,7 +192,7 @@ public class CRCondition {
 				else if (_Field2Cst != null)
 					f2 = info.ConvertToComparable(formater.SuperVar(page, content, _Field2Cst));
 				else if (Field2IF != null)
-					f2 = (IComparable) FetchCondition(_Conditions, Field2IF).Resolve(formater, page, content, detailUid, subKey);
+					f2 = (IComparable) FetchCondition(_Conditions, Field2IF)?.Resolve(formater, page, content, detailUid, subKey);
 			}
 		} else if (_Field2 != null) {
 			ConnectorDesc.Field.StaticFieldInfo info = content.Data.GetFieldInfo(_Field2);
@@ -227,7 +227,7 @@ public class CRCondition {
 			case Constantes.ConditionOperator.Smaller: return (f1 == null) ? (f2 != null) : f1.CompareTo(f2) < 0;
 			// Greater returns false for a null left side even if the right is also null.
 			case Constantes.ConditionOperator.Greater: return (f1 == null) ? false : f1.CompareTo(f2) > 0;
-			case Constantes.ConditionOperator.SmallerOrEquals: return (f1 == null) ? (f2 == null) : f1.CompareTo(f2) <= 0;
+			case Constantes.ConditionOperator.SmallerOrEquals: return (f1 == null) ? true : f1.CompareTo(f2) <= 0;
 			case Constantes.ConditionOperator.GreaterOrEquals: return (f1 == null) ? (f2 == null) : f1.CompareTo(f2) >= 0;
 			case Constantes.ConditionOperator.Different: return (f1 == null) ? (f2 != null) : f1.CompareTo(f2) != 0;
 			// Stateful: true on the first non-null value and on every later change, e.g. A, A, B
