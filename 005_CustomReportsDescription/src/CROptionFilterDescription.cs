@@ -63,16 +63,15 @@ public string Query { get { return _Query; } set { _Query = value; } }
 		FilterComponent fs = new UserFilterComponent(ctx.Pool, ctx.UserParams);
 		fs.FilterQuery(_Query);
 		fs.XMLFilter = s;
-		// The whole query is lowercased, so any case-sensitive literal inside it is lowercased
-		// too.
-		string sqlReq = _Query.ToLower();
+		// The query keeps its original case, so case-sensitive literals inside it are preserved.
+		string sqlReq = _Query;
 
 		if (fs.SQLFilter != "") {
-			// Only the first-found pattern " where " is matched, with spaces on both sides;
-			// Replace rewrites every occurrence, so a nested subquery's where also gets the
-			// filter.
-			if (sqlReq.ToLower().Contains(" where "))
-				 sqlReq = sqlReq.Replace(" where ", " where (" + fs.SQLFilter + ") and ");
+			// Only the first pattern " where " outside parentheses is matched, with spaces on both
+			// sides, so a nested subquery's where is left untouched.
+			int wherePos = FindTopLevelWhere(sqlReq);
+			if (wherePos >= 0)
+				 sqlReq = sqlReq.Substring(0, wherePos) + " where (" + fs.SQLFilter + ") and " + sqlReq.Substring(wherePos + 7);
 			else sqlReq += " where " + fs.SQLFilter;
 		}
 
@@ -81,6 +80,19 @@ public string Query { get { return _Query; } set { _Query = value; } }
 		if (sqlField == null)
 			return sqlReq;
 		else return String.Format("{0} IN ({1})", sqlField, sqlReq);
+	}
+
+	// --------------------------------------------
+	private static int FindTopLevelWhere(string sql) {
+		string lower = sql.ToLower();
+		int depth = 0;
+		for (int i = 0; i < lower.Length; i++) {
+			char c = lower[i];
+			if (c == '(') depth++;
+			else if (c == ')') depth--;
+			else if (depth == 0 && String.CompareOrdinal(lower, i, " where ", 0, 7) == 0) return i;
+		}
+		return -1;
 	}
 
 }
