@@ -578,6 +578,26 @@ namespace DesignProgress
                 CurrentRect.Height += difference_move_y;
                 break;
             }
+            // A handle dragged past the opposite edge flips the rectangle, and the drag continues
+            // from the mirrored corner so the fixed edge stays put.
+            if (CurrentRect.Width < 0f)
+            {
+                CurrentRect.X += CurrentRect.Width;
+                CurrentRect.Width = -CurrentRect.Width;
+                if (_current_action == UIAction.SizeSE) _current_action = UIAction.SizeSW;
+                else if (_current_action == UIAction.SizeSW) _current_action = UIAction.SizeSE;
+                else if (_current_action == UIAction.SizeNE) _current_action = UIAction.SizeNW;
+                else if (_current_action == UIAction.SizeNW) _current_action = UIAction.SizeNE;
+            }
+            if (CurrentRect.Height < 0f)
+            {
+                CurrentRect.Y += CurrentRect.Height;
+                CurrentRect.Height = -CurrentRect.Height;
+                if (_current_action == UIAction.SizeSE) _current_action = UIAction.SizeNE;
+                else if (_current_action == UIAction.SizeNE) _current_action = UIAction.SizeSE;
+                else if (_current_action == UIAction.SizeSW) _current_action = UIAction.SizeNW;
+                else if (_current_action == UIAction.SizeNW) _current_action = UIAction.SizeSW;
+            }
             // Unrotated elements are clamped to the viewport. The far-edge checks run last and
             // win, so an element larger than the viewport ends with a negative X or Y.
             if (_SelectedObjectForManipulation.GetOrientation() == 0f)
