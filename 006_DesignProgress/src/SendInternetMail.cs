@@ -30,6 +30,10 @@ namespace DesignProgress
         /// Indique si on a terminé l'envoi du courrier
         /// </summary>
         bool _Finished = false;
+        /// <summary>
+        /// Indique l'erreur éventuelle survenue lors de l'envoi du courrier
+        /// </summary>
+        Exception _SendError = null;
 
         #endregion
 
@@ -98,8 +102,9 @@ namespace DesignProgress
 
         void _Client_SendCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            // Set whether the send succeeded, failed or was cancelled; AsyncCompletedEventArgs is
-            // not inspected, so errors from the server are not reported here.
+            // Set whether the send succeeded, failed or was cancelled; the error, if any, is kept
+            // so the worker can report it.
+            _SendError = e.Error;
             _Finished = true;
         }
 
@@ -135,6 +140,7 @@ namespace DesignProgress
             // Reset before SendAsync so a completion left over from an earlier send cannot end
             // this wait at once.
             _Finished = false;
+            _SendError = null;
 
             _Client.SendAsync((MailMessage)Source.ContextData, null);
 
@@ -145,6 +151,9 @@ namespace DesignProgress
                 Source.CancelCheck();
                 System.Threading.Thread.Sleep(50);
             }
+
+            if (_SendError != null)
+                throw _SendError;
         }
 
         #endregion
