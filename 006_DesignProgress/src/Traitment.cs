@@ -28,9 +28,10 @@ namespace DesignProgress
             set
             {
                 _Cacher = value;
-                // Runs synchronously on the form's thread. It throws if no calling form is set, or
-                // if its handle is not yet created.
-                _InvokeCtrl.Invoke(new ThreadStart(_GestionCacheCache));
+                // Runs synchronously on the form's thread. Without a calling form whose handle
+                // exists, only the flag is stored and is applied when the window is created.
+                if (_InvokeCtrl != null && _InvokeCtrl.IsHandleCreated)
+                    _InvokeCtrl.Invoke(new ThreadStart(_GestionCacheCache));
             }
         }
 
@@ -270,6 +271,7 @@ namespace DesignProgress
             {
                 this._ManualResetEvent.Set();
                 ResetCancel();
+                this._InvokeErr = null;
                 try
                 {
                     Stats.Reset();
@@ -311,11 +313,11 @@ namespace DesignProgress
                     if (!AvForm.WindowsManager.Manager.MainWindow.IsDisposed)
                         AvForm.WindowsManager.Manager.MainWindow.BeginInvoke(new EndInvokeTraitmentProc(EndOfProc), Err);
                     
-                    // Only rethrows on the worker thread, where nothing catches it. EndOfProc was
-                    // already queued with the same error.
+                    // Logged on the worker thread rather than rethrown there, where nothing would
+                    // catch it. EndOfProc was already queued with the same error.
                     if (Err != null && this.ThrowErrors)
                     {
-                        throw Err;
+                        logger.ULog.AppLog.Error(Err);
                     }
                 }
                 else
@@ -430,8 +432,8 @@ namespace DesignProgress
                 {
                     if (this.ThrowErrors)
                     {
-                        // With a calling form, the worker thread has already rethrown, so it is
-                        // not rethrown again here on the main thread.
+                        // With a calling form, the worker thread has already logged it, so it is
+                        // not rethrown here on the main thread.
                         if (_InvokeCtrl == null)
                             throw Err;
                     }
@@ -542,11 +544,11 @@ namespace DesignProgress
         {
             Form c = null;
             // A first argument that is a Control is taken as the calling form and removed from the
-            // data. The cast to Form throws if it is a Control that is not a Form. Example: (form,
+            // data. A Control that is not a Form is replaced by the form containing it. Example: (form,
             // a, b) gives ContextData = {a, b}.
             if (Donnees != null && Donnees.Length > 0 && Donnees[0] is Control)
             {
-                c = (Form)(Donnees[0]);
+                c = ((Control)(Donnees[0])).FindForm();
                 //Transfert dans un tableau
                 object[] param = new object[Donnees.Length - 1];
                 if (param.Length > 0)
