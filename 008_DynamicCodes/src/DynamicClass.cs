@@ -28,7 +28,7 @@ namespace DynamicCodes
             // TemplateObjet and DynamicCodes are both built into this assembly.
             CPara.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
             CompilerResults Res = CodeDomProvider.CreateProvider(Provider).CompileAssemblyFromSource(CPara, Code);
-            if (Res.Errors.Count > 0)
+            if (Res.Errors.HasErrors)
             {
                 string s = "";
                 foreach (var errs in Res.Errors)
