@@ -417,6 +417,8 @@ namespace Echeancier
 		/// <summary>Quand un chekbox a été cliqué dans la zone rechercher les bons en fonction du magasin ou de la société</summary>
 		private void vRadioButtonSociete_CheckedChanged(object sender, EventArgs e)
 		{
+			if(!vRadioButtonSociete.Checked) return;
+
 			// On affiche la recherche société
 			avRechFileSociete.Enabled = true;
 
@@ -491,6 +493,7 @@ namespace Echeancier
 			{
 				foreach(string oneNoRec in NoRec)
 				{
+					vNumericUpDownFrais.Value -= _ManageEcheancier.BonsReception[oneNoRec].Frais;
 					_ManageEcheancier.BonsReception.Remove(oneNoRec);
 				}
 
@@ -500,6 +503,7 @@ namespace Echeancier
 			{
 				foreach(string oneNoRec in NoRec)
 				{
+					vNumericUpDownFrais.Value -= _ManageEcheancier.BonsReception[oneNoRec].Frais;
 					_ManageEcheancier.BonsReception.Remove(oneNoRec);
 					_ManageEcheancier.BonsReceptionDeleted.Add(oneNoRec);
 				}
