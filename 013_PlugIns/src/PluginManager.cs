@@ -736,14 +736,14 @@ namespace PlugIns
                     // target's predecessor.
                     if (enumEntry.PluginEntry.RefPriority != "")
                     {
-                        string[] OthersEntries = enumEntry.PluginEntry.RefPriority.Split(new char[] { '¤' });
+                        string[] OthersEntries = enumEntry.PluginEntry.RefPriority.Split(new char[] { '¤' }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string OtherEntry in OthersEntries)
                         {
                             string ToSearch = OtherEntry;
 
                             bool after = true;
                             string addChar = "+";
-                            // An empty token makes OtherEntry[0] throw.
+                            // Empty tokens are dropped by the split, so OtherEntry[0] exists.
                             if (OtherEntry[0] == '+')
                                 ToSearch = OtherEntry.Substring(1);
                             else if (OtherEntry[0] == '-' & OtherEntry.Length > 1)
