@@ -694,6 +694,8 @@ namespace PlugIns
             }
             if (ImageToReach == null)
                 ImageToReach = GetRawImage(64);
+            if (ImageToReach == null)
+                return null;
 
             // An image that already fits is returned as the cached instance itself, so disposing
             // it affects later calls. Larger images are scaled into a new bitmap owned by the
