@@ -52,6 +52,7 @@ namespace IMailer
         public void ClearAttachments()
         {
             _PiecesJointes = new Dictionary<string, RepGestionBase.Utilitaire.IMessage.MetierMsgAttachement>();
+            _MessageTotalSize = 0;
             listView1.Items.Clear();
         }
 
@@ -60,6 +61,7 @@ namespace IMailer
             if (!_PiecesJointes.ContainsKey(pj.Name))
             {
                 _PiecesJointes.Add(pj.Name, pj);
+                _MessageTotalSize += pj.Size;
                 AttachmentItem item = new AttachmentItem(System.IO.Path.GetFileNameWithoutExtension(pj.Name), GetIndexForPJ(this, pj.Name), pj);
                 listView1.Items.Add(item);
             }
@@ -269,7 +271,8 @@ namespace IMailer
             foreach (AttachmentItem item in listView1.SelectedItems)
             {
                 tmp.Add(item);
-                _PiecesJointes.Remove(item.Attachment.Name);
+                if (_PiecesJointes.Remove(item.Attachment.Name))
+                    _MessageTotalSize -= item.Attachment.Size;
             }
             foreach (AttachmentItem item in tmp)
             {
@@ -399,7 +402,6 @@ namespace IMailer
         private void listView1_DragEnter(object sender, DragEventArgs e)
         {
             e.Effect = DragDropEffects.Copy;
-            PrepareDrag();
         }
 
         void PrepareDrag()
