@@ -329,7 +329,7 @@ namespace ImpressionDirect.Eltron
                     case MetierMvt.TypeRealMvt.commande_achat:
                         // A fixed quantity given by the caller replaces the quantity stored on the
                         // line.
-                        if (OptionsBon.Qte > 0) query.Append("'" + OptionsBon.Qte.ToString() + "'"); else query.Append("d.qt_cde - d.qt_liv - d.qt_ann as qte ");
+                        if (OptionsBon.Qte > 0) query.Append(OptionsBon.Qte.ToString() + " as qte "); else query.Append("d.qt_cde - d.qt_liv - d.qt_ann as qte ");
                         query.Append(", n2.libelle, coderef(m.coderef, c.coderef), getsclassificationcourt(m.no_classification), COALESCE((SELECT MIN(co1.code) FROM code AS co1 LEFT JOIN critcode AS cc1 ON(co1.no_code = cc1.no_code) WHERE co1.type = 14 AND cc1.no_critmod = c.no_critmod AND cc1.no_libtaille = a.no_libtaille), ''), a.no_dispotaille ");
                         query.Append("FROM detcde AS d ");
                         query.Append("LEFT JOIN ligcde AS l ON(l.no_ligcde = d.no_ligcde) ");
@@ -340,7 +340,7 @@ namespace ImpressionDirect.Eltron
                     case MetierMvt.TypeRealMvt.reception:
                     case MetierMvt.TypeRealMvt.avoir:
                     case MetierMvt.TypeRealMvt.receptionf:
-                        if (OptionsBon.Qte > 0) query.Append("'" + OptionsBon.Qte.ToString() + "'"); else query.Append("d.qt_liv as qte ");
+                        if (OptionsBon.Qte > 0) query.Append(OptionsBon.Qte.ToString() + " as qte "); else query.Append("d.qt_liv as qte ");
                         query.Append(", n2.libelle, coderef(m.coderef, c.coderef), getsclassificationcourt(m.no_classification), COALESCE((SELECT MIN(co1.code) FROM code AS co1 LEFT JOIN critcode AS cc1 ON(co1.no_code = cc1.no_code) WHERE co1.type = 14 AND cc1.no_critmod = c.no_critmod AND cc1.no_libtaille = a.no_libtaille), ''), a.no_dispotaille ");
                         query.Append("FROM detmvt AS d ");
                         query.Append("LEFT JOIN ligmvt AS l ON(l.no_ligmvt = d.no_ligmvt) ");
@@ -350,7 +350,7 @@ namespace ImpressionDirect.Eltron
                     default:
                         // For movements with entry type 32 the ordered quantity is used instead of
                         // the moved quantity.
-                        if (OptionsBon.Qte > 0) query.Append("'" + OptionsBon.Qte.ToString() + "'"); else query.Append("CASE WHEN mm.typeent = 32 THEN d.qt_cde ELSE d.qt_mvt END as qte ");
+                        if (OptionsBon.Qte > 0) query.Append(OptionsBon.Qte.ToString() + " as qte "); else query.Append("CASE WHEN mm.typeent = 32 THEN d.qt_cde ELSE d.qt_mvt END as qte ");
                         query.Append(", n2.libelle, coderef(m.coderef, c.coderef), getsclassificationcourt(m.no_classification), COALESCE((SELECT MIN(co1.code) FROM code AS co1 LEFT JOIN critcode AS cc1 ON(co1.no_code = cc1.no_code) WHERE co1.type = 14 AND cc1.no_critmod = c.no_critmod AND cc1.no_libtaille = a.no_libtaille), ''), a.no_dispotaille ");
                         query.Append("FROM mvtlig AS l ");
                         query.Append("LEFT JOIN mvtmagasin AS mm ON(mm.no_mvtmagasin = l.no_mvtmagasin) ");
@@ -860,7 +860,7 @@ namespace ImpressionDirect.Eltron
             this.Write(String.Format("A{0},{1},2,1,1,1,N,\"{2}\"\n", addX + 340, addY1 + 170, InfoModele.Ligne_Info));
             this.Write(String.Format("A{0},{1},2,3,1,1,N,\"{2}\"\n", addX + 340, addY1 + 154, InfoModele.Code_Modele));
             this.Write(String.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", addX + 340, addY1 + 134, InfoModele.Niveau2));
-            this.Write(String.Format("A{0},{1},134,2,2,1,1,N,\"{2}\"\n", addX + 190, addY1 + 134, InfoModele.Niveau3));
+            this.Write(String.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", addX + 190, addY1 + 134, InfoModele.Niveau3));
             this.Write(String.Format("A{0},{1},2,2,1,1,N,\"{2}\"\n", addX + 340, addY1 + 116, InfoModele.LibelleModele));
             this.Write(String.Format("A{0},{1},2,3,2,2,N,\"{2}\"\n", addX + 340, addY1 + 100, InfoModele.Taille));
             this.Write(String.Format("A{0},{1},2,3,2,2,N,", addX + 200, addY1 + 100)); this.FormatPV(InfoModele.Pv);
