@@ -133,6 +133,15 @@ namespace InfosReaders
 			}
 		}
 
+		private static bool _HasBanque(string banque_alias, IDataReader DataReader)
+		{
+			string prefix = banque_alias + "_";
+			for (int i = 0; i < DataReader.FieldCount; i++)
+				if (DataReader.GetName(i).StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase) && !DataReader.IsDBNull(i))
+					return true;
+			return false;
+		}
+
 		public static InfosCompteBancaire CreateFromDataReader(string compte_alias, string banque_alias, string banquepays_alias, IDataReader DataReader, InfosReaderAntiDoubleInstance antiDoubleInstances)
 		{
 			InfosCompteBancaire comptebanque = new InfosCompteBancaire();
@@ -147,9 +156,11 @@ namespace InfosReaders
 			comptebanque._Flag = DataReader.GetInt32(DataReader.GetOrdinal(compte_alias + "_flag"));
 			// The same pool is passed down, so the bank's country is pooled too. The bank is
 			// pooled after it is fully built.
-			comptebanque._Banque = InfosBanque.CreateFromDataReader(banque_alias, banquepays_alias, DataReader, antiDoubleInstances);
+			bool hasBanque = _HasBanque(banque_alias, DataReader);
+			if (hasBanque)
+				comptebanque._Banque = InfosBanque.CreateFromDataReader(banque_alias, banquepays_alias, DataReader, antiDoubleInstances);
 			// With no pool, a new bank and country are built for every account.
-			if (antiDoubleInstances != null)
+			if (hasBanque && antiDoubleInstances != null)
 				comptebanque._Banque = antiDoubleInstances.MakeUnique(comptebanque._Banque);
 			return comptebanque;
 		}
