@@ -413,11 +413,11 @@ namespace InfosReaders
 		{
 			IEnumerable<InfosMagasin> magasins = _FilterMags(_FilterMags(this, filterComponent.CurrentSessionForcedFilters), filterComponent.RAWFilter);
 
-			// The first shop's currency becomes the reference, even if that shop is in quarantine.
+			// The first non-quarantined shop's currency becomes the reference.
 			string lastMonnaie = "";
 			foreach (InfosMagasin magasin in magasins)
 			{
-                if (lastMonnaie == "")
+                if (lastMonnaie == "" && !magasin.EnQuarantaine)
                 {
                     lastMonnaie = magasin.Monnaie.NoMonnaie;
                 }
