@@ -201,16 +201,16 @@ namespace logger
                     if (_ResolvedDate == null)
                     {
                         DateTime d = DateTime.MinValue;
-                        if (DateTag.Length == 12 && DateTime.TryParseExact(DateTag, LogDateTagFile, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+                        if (DateTag.Length >= 12 && DateTime.TryParseExact(DateTag.Substring(0, 12), LogDateTagFile, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                         {
                             _ResolvedDate = d;
                         }
-                        else if (DateTime.TryParseExact(DateTag, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+                        else if (DateTag.Length >= 8 && DateTime.TryParseExact(DateTag.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                         {
                             _ResolvedDate = d;
                         }
                     }
-                    return _ResolvedDate.Value;
+                    return _ResolvedDate ?? DateTime.MinValue;
                 }
             }
             public int Counter;
