@@ -105,7 +105,7 @@ namespace logger
                         if (this.InputStream == null)
                             return null;
                     }
-                    result = await InputStream.ReadLineAsync();
+                    result = await InputStream.ReadLineAsync().ConfigureAwait(false);
                     if (result != null)
                         break;
                     else
@@ -228,7 +228,7 @@ namespace logger
                 {
                     string line;
 
-                    while ((line = await sr.ReadLineAsync()) != null)
+                    while ((line = await sr.ReadLineAsync().ConfigureAwait(false)) != null)
                     {
                         ULogParsedLine lpline;
 
@@ -263,7 +263,7 @@ namespace logger
         {
             // Walks back through older files in the same folder until one holds a signature; null
             // if none does.
-            byte[] signature = includeThisFile ? await SearchLastSignatureForFileAsync(filename) : null;
+            byte[] signature = includeThisFile ? await SearchLastSignatureForFileAsync(filename).ConfigureAwait(false) : null;
             while (signature == null)
             {
                 var previousFile = ULogSystem.FetchLogFiles(Path.GetDirectoryName(filename)).LastOrDefault(f => f.CompareTo(filename) < 0);
