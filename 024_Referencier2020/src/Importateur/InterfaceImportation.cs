@@ -190,8 +190,15 @@ namespace Referencier2020.Importateur
                     // and becomes "the user declined to reprocess". When it ends false, mapping
                     // and the end of the import go ahead.
                     if (test)
+                    {
                         test = MessageBox.Show(this, LoadPack.StringFormat("Le fichier \"{0}\" a déjà été importé.\nVoulez-vous le retraiter?", new System.IO.FileInfo(sFichier).Name.ToUpper()),
                             LoadPack.Translate("Tentative de réimportation"), MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.No;
+                        if (!test)
+                        {
+                            SGBDM.Action(this.FindForm(), (c) => { oExtracteur.Importer(sFichier, c); }, (t2) => { _ApresTraitement(oExtracteur, oExtracteur.GetOpens()); });
+                            return;
+                        }
+                    }
                     // GetOpens gives the reference types that could not be matched. Each one opens
                     // its own mapping screen before the import is finalised.
                     if (!test) _ApresTraitement(oExtracteur, oExtracteur.GetOpens());
