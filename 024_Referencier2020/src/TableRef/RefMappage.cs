@@ -63,8 +63,8 @@ namespace Referencier2020.TableRef
             if (Filtre != null)
             {
                 // Single quotes are doubled so that the value stays inside the SQL string literal.
-                // This assignment replaces the whole where-clause set in UpdateIU.
-                this.browse.SqlAddWhere = string.Format("r.no_param_referencier = '{0}'", Filtre.ToString().Replace("'", "''"));
+                // This assignment keeps the type condition from UpdateIU and adds the configuration condition.
+                this.browse.SqlAddWhere = string.Format("r.typemapping = {0} AND r.no_param_referencier = '{1}'", (int)this.TypeMapping, Filtre.ToString().Replace("'", "''"));
                 this._DataRef.No_Referencier = Filtre.ToString();
                 this._No_Param_Referencier = this._DataRef.No_Referencier;
             }
