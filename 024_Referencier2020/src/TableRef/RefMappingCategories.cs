@@ -118,8 +118,8 @@ namespace Referencier2020.TableRef
     #endregion
     #region Magasin
     /// <summary>
-    /// The base query always aliases the joined table as "c", yet the second argument here is
-    /// "mag", unlike every other screen.
+    /// The base query always aliases the joined table as "c", so the second argument here is
+    /// "c", as on every other screen.
     /// </summary>
     public class RefMagasin : RefMappage
     {
@@ -128,7 +128,7 @@ namespace Referencier2020.TableRef
             this.TypeMapping = MetierRefMapping.TypeRefMapping.MAGASIN;
             this.Text = LoadPack.Translate("Mappage des magasins");
             this.Intro = LoadPack.Translate("Gérer ici les mappages des magasins.");
-            Browse.AutoFormat.ForceFormat(this.bRef, Browse.FormatHeaderType.MAG, "mag");
+            Browse.AutoFormat.ForceFormat(this.bRef, Browse.FormatHeaderType.MAG, "c");
             this._DataRef.TableRecherche = AvRechFile.table.MAGASIN;
         }
     }
