@@ -497,7 +497,7 @@ namespace torbeZo
                             }
                             // The SIRET must appear inside the VAT number as written, so a SIRET
                             // typed with spaces never matches a VAT number without spaces.
-                            if (!GetMembreTVAIntra().Contains(GetMembreSIRET()))
+                            if (!(GetMembreTVAIntra() ?? "").Contains(GetMembreSIRET()))
                             {
                                 lret.Add(18);
                             }
@@ -563,7 +563,8 @@ namespace torbeZo
         {
             MetierClient mc = new MetierClient();
             mc.Load(Contexte,
-                new RepMetier.ChampWhere("familleclient", string.Format("familleclient.no_familleclient IN(SELECT no_familleclient FROM membre LEFT JOIN cachemembre ON (cachemembre.no_membre = membre.no_membre) WHERE cachemembre.prefix = '{0}' AND cachemembre.cle = '{1}')", Prefix.Trim().SqlEscape(), CodeExterne.Trim().SqlEscape())));
+                new RepMetier.ChampWhere("familleclient", string.Format("familleclient.no_familleclient IN(SELECT no_familleclient FROM membre LEFT JOIN cachemembre ON (cachemembre.no_membre = membre.no_membre) WHERE cachemembre.prefix = '{0}' AND cachemembre.cle = '{1}')", Prefix.Trim().SqlEscape(), CodeExterne.Trim().SqlEscape())),
+                new RepMetier.ChampWhere("membre", string.Format("membre.no_membre IN(SELECT no_membre FROM cachemembre WHERE cachemembre.prefix = '{0}' AND cachemembre.cle = '{1}')", Prefix.Trim().SqlEscape(), CodeExterne.Trim().SqlEscape())));
             return mc;
         }
         public static MetierClient LoadCode(ContexteMetier Contexte, string Code, List<PluginMetier> PluginMetiers = null)
