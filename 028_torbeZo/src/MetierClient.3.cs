@@ -369,9 +369,9 @@ namespace torbeZo
             {
                 // A missing date is stored as 0 in all three parts. This is the value GetAge and
                 // GetMembreDateDeNaissance treat as "not set".
-                _Membre["jj1"] = 0;
-                _Membre["mm1"] = 0;
-                _Membre["aa1"] = 0;
+                _Membre["jj1"] = (short)0;
+                _Membre["mm1"] = (short)0;
+                _Membre["aa1"] = (short)0;
             }
         }
 
@@ -736,7 +736,7 @@ namespace torbeZo
             Msg.BigBody = Body;
 
             // Envoi mail ?
-            if (isMail && IsMail)
+            if (isMail && IsMail && GetMembreMail() != "")
             {
                 Msg.AddRecipient(GetMembreMail());
             }
