@@ -494,7 +494,8 @@ namespace torbeZo
                         throw new LoadResources.LException("Client {0} non trouvé", this);
 					}
 				}
-                client.RepPriorities = Constantes.RepPriorities.TRESFORTE;
+                if (client != null)
+                    client.RepPriorities = Constantes.RepPriorities.TRESFORTE;
                 return client;
 			}
 			/// <summary>
