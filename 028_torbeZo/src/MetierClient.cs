@@ -215,7 +215,8 @@ namespace torbeZo
                     // the merged member still exists.
                     long no_famConserver = ReadSQL(ContexteMetier, string.Format("SELECT no_familleclient FROM membre WHERE no_membre = {0}", no_membreConserver));
                     long no_famAFusionner = ReadSQL(ContexteMetier, string.Format("SELECT no_familleclient FROM membre WHERE no_membre = {0}", no_membreAFusionner));
-                    instructions.Add(ReadSQLFamille(ContexteMetier, no_famConserver, no_famAFusionner));
+                    if (nbFamille == 1)
+                        instructions.Add(ReadSQLFamille(ContexteMetier, no_famConserver, no_famAFusionner));
 
                     // The family's addresses and the family record are merged only when the merged
                     // member is the only member of its family. Otherwise other members still point
