@@ -32,9 +32,13 @@ namespace melnoZo.TypeCompter
             List<GestionCompter.DonneeCompter> L = new List<GestionCompter.DonneeCompter>();
             while (!_File.EndOfStream)
             {
-                // No field count or header check is made, so every line must hold at least five
-                // fields in this layout.
+                // No header check is made; lines with fewer than five fields in this layout are
+                // skipped.
                 List<String> DataLigne = LecteurFile.AvSplit(_File.ReadLine(), TSeparateur.POINT);
+                if (DataLigne.Count < 5)
+                {
+                    continue;
+                }
 
                 string Date = DataLigne[0];
                 string Heure = DataLigne[1];
