@@ -275,7 +275,7 @@ namespace obteLin
 						pHisto.Value.ReceptionPv = pHisto.Value.Tmp_ReceptionPv;
 
 						string cleStock = pHisto.Value.CleStock();
-						if (dicStock.ContainsKey(cleStock))
+						if (pHisto.Value.Date.Date == dtMvtDate.Date && dicStock.ContainsKey(cleStock))
 						{
 							CStock stock = dicStock[cleStock];
 							// The stock fields are passed by reference so DecStock can change the
