@@ -1464,6 +1464,7 @@ namespace sydaZo.PrestaShop.LinkApi
                 settings.IgnoreWhitespace = true;
 
                 int imported = 0;
+                string nextLM = null;
                 using (var reader = XmlReader.Create(new StringReader(response), settings))
                 {
                     while (reader.Read() && reader.Name != "changes")
@@ -1474,9 +1475,9 @@ namespace sydaZo.PrestaShop.LinkApi
                     {
                         var changesDate = reader.AttributeCount > 0 ? reader.GetAttribute("date") : null;
                         if (changesDate != null)
-                            syncInfo.LM = changesDate;
+                            nextLM = changesDate;
                         else
-                            syncInfo.LM = StringSQL.FormatSQLDateTime(_ServerTime.Value);
+                            nextLM = StringSQL.FormatSQLDateTime(_ServerTime.Value);
                     }
 
                     while (true)
@@ -1507,7 +1508,10 @@ namespace sydaZo.PrestaShop.LinkApi
                     }
                 }
 
-                if (imported > 0)
+                if (errors == 0 && nextLM != null)
+                    syncInfo.LM = nextLM;
+
+                if (imported > 0 && errors == 0)
                     SaveSyncInfos(ctx);
 
                 return errors;
@@ -2769,7 +2773,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_niveau3 IN ({0})", "niveau3");
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_niveau4 IN ({0})", "niveau4");
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "critmod", true, "t_lastmaj", "t_lastmodif");
-                    PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "article", false, "t_dateinsert");
+                    PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM article AS a LEFT JOIN critmod AS c ON (c.no_critmod = a.no_critmod) WHERE a.no_article IN ({0})", "article", false, "t_dateinsert");
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "collection", false);
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "{0}", "modele");
                     foreach (var pd in args.ctx.SqlList<long>($@"SELECT c.no_modele FROM critmod AS c WHERE c.no_sequencephoto IN (
