@@ -209,8 +209,13 @@ namespace norroZo.Utilitaire
             // The replicator reads from disk and the client reads over the API. Both return null
             // when nothing is found, so this returns null instead of throwing.
             using (var stream = GetPhotoStream(ctx, Convert.ToInt64(noPhoto), photoSize)) {
-                if (stream != null)
-                    return Image.FromStream(stream);
+                if (stream != null) {
+                    // The image keeps reading from its stream, so it gets its own in-memory copy.
+                    var buffer = new MemoryStream();
+                    stream.CopyTo(buffer);
+                    buffer.Seek(0, SeekOrigin.Begin);
+                    return Image.FromStream(buffer);
+                }
             }
             return null;
         }
@@ -284,6 +289,7 @@ namespace norroZo.Utilitaire
             _FetchPhotoMutex.Wait();
             try
             {
+                AssureDirectoryExists(Path.GetDirectoryName(file));
                 using (var dst = File.OpenWrite(file)) {
                     await src.CopyToAsync(dst).ConfigureAwait(false);
                 }
@@ -411,7 +417,7 @@ namespace norroZo.Utilitaire
                 // Building a thumbnail from the local original avoids a database or network fetch.
                 // A resize failure is only logged, and the code falls through to the other
                 // sources.
-                if (photoSize != PhotoSize.ORIGINAL) {
+                if (resolvedPhotoSize != PhotoSize.ORIGINAL) {
                     var originalFile = CheckPhotoFileExists(ctx.Daemon, noPhoto, PhotoSize.ORIGINAL);
                     if (originalFile != null) {
                         try {
@@ -433,7 +439,7 @@ namespace norroZo.Utilitaire
                     if (db_filename != null) {
                         // A thumbnail was asked for, so it is built from the file just extracted.
                         // On failure the original path is returned instead.
-                        if (photoSize != PhotoSize.ORIGINAL) {
+                        if (resolvedPhotoSize != PhotoSize.ORIGINAL) {
                             try {
                                 if (!Directory.Exists(photoPath))
                                     Directory.CreateDirectory(photoPath);
@@ -618,7 +624,7 @@ namespace norroZo.Utilitaire
                 // indexes.
                 foreach (TClassTable table1 in (TClassTable)_SequencePhoto.GetTables("listesequencephoto"))
                 {
-                    if (!table1.A_Supprimer && table1["no_photo"] != null && !indexPhotoDejaAuto.ContainsKey((Int64)table1["index"]))
+                    if (!table1.A_Supprimer && table1["no_photo"] != null && table1["index"] != null && !indexPhotoDejaAuto.ContainsKey((Int64)table1["index"]))
                         indexPhotoDejaAuto.Add((long)table1["index"], table1);
                 }
                 foreach (TClassTable table in (TClassTable)_SequencePhoto.GetTables("listesequencephoto"))
@@ -1135,7 +1141,7 @@ namespace norroZo.Utilitaire
                 MagicNumber Magic = null;
                 foreach (TClassTable liste_sequencephoto in (TClassTable)_SequencePhoto.GetTables("listesequencephoto"))
                 {
-                    if ((long)liste_sequencephoto["no_photo"] == No_Photo)
+                    if ((long?)liste_sequencephoto["no_photo"] == No_Photo)
                     {
                         Magic = liste_sequencephoto.MagicNumber;
                         break;
