@@ -97,7 +97,10 @@ namespace PolarisJETUtils
 				{
 				}
 			});
-			thread.Start();
+			this.Load += delegate(object s, EventArgs e)
+			{
+				thread.Start();
+			};
 		}
 
 		private void ShowException(Exception e)
