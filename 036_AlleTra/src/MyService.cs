@@ -12,6 +12,8 @@ namespace AlleTra
         private static string _ConfigurationFile = "";
         
         private IDaemon.IServiceDaemon _Service;
+        private readonly object _ServiceLock = new object();
+        private bool _StopRequested;
 
 		private static void Main(string[] args)
 		{
@@ -96,6 +98,8 @@ namespace AlleTra
                 this.RequestAdditionalTime(600000);
 
             string configFileName = _ConfigurationFile;
+            lock (_ServiceLock)
+                _StopRequested = false;
 
             // Vérifie que la source d'événements existe
             if (!EventLog.SourceExists("Rensaren"))
@@ -114,9 +118,17 @@ namespace AlleTra
                     // The engine type is found by name at run time; a missing assembly or type
                     // throws here and is caught below.
                     IDaemon.IServiceCreateRepDaemon csr = Activator.CreateInstance(Type.GetType("RepDaemon.ServiceCreateRepDaemon, RepDaemon")) as IDaemon.IServiceCreateRepDaemon;
-                    _Service = csr.CreateServiceDaemon(configFileName);
+                    IDaemon.IServiceDaemon service = csr.CreateServiceDaemon(configFileName);
+                    bool started;
+                    lock (_ServiceLock)
+                    {
+                        if (_StopRequested)
+                            return;
+                        _Service = service;
+                        started = _Service.Start();
+                    }
 
-                    if (!_Service.Start())
+                    if (!started)
                         this.Stop();
                 }
                 catch (Exception generic)
@@ -131,6 +143,9 @@ namespace AlleTra
 
 		protected override void OnStop()
 		{
+            lock (_ServiceLock)
+            {
+            _StopRequested = true;
             // Null when start-up never completed, so there is nothing to stop.
             if (_Service != null)
             {
@@ -140,6 +155,7 @@ namespace AlleTra
 
                 _Service.Stop();
                 _Service = null;
+            }
             }
 		}
 	}
