@@ -473,7 +473,7 @@ namespace ProtConcert
                         break;
                 }
             }
-            catch (InvalidOperationException)	{}
+            catch (InvalidOperationException lEx0)	{ if (!_Sortie) Erreur(LoadPack.StringFormat("Erreur sur le TPE\n{0}", lEx0.Message)); }
             catch (ThreadAbortException) { }
             catch (TimeoutException lEx0)	
             {
@@ -497,6 +497,8 @@ namespace ProtConcert
         /// </summary>
         public void Run(decimal Montant, int Caisse, int CodeMonnaies)
         {
+            // Flags any previous run to stop and closes the port so a blocked read fails.
+            Avorte();
             lock (_Mutex)
             {
 
@@ -510,20 +512,18 @@ namespace ProtConcert
                     _Log.Info(_Action);
 
 
-                    // The window is shown before the worker starts and is closed by CloseFrom when
-                    // the worker ends.
+                    // The window is shown before the worker starts and is closed on the UI thread
+                    // when the worker ends.
                     _Fenetre = new FormTpe();
                     _Fenetre._CommunicationTpe = this;
                     _Fenetre.SauvePos = false; //on ne compatibilise pas la dimension Formulaire dynamique indeed sinon sortie de l'ecran
                     SendKeys.Flush();
                     _Fenetre.ShowOwned(_FromInvoke);
 
-                    // Flags any previous run to stop and closes the port so a blocked read fails.
-                    Avorte();
                     _Thread = new Thread(_ParameterizedThreadStart);
                     // Order must match the casts in _ParameterizedThreadStart: till, amount,
                     // currency.
-                    _Thread.Start(new object[] { Caisse, Montant, CodeMonnaies });
+                    _Thread.Start(new object[] { Caisse, Montant, CodeMonnaies, _Fenetre });
                     return;
                 }
                 catch (Exception lEx0)
@@ -643,6 +643,7 @@ namespace ProtConcert
         private void _ParameterizedThreadStart(object obj)
         {
             object[] Tab = (object[])obj;
+            FormTpe lFenetre = (FormTpe)Tab[3];
             lock (_Mutex)
             {
                 try
@@ -709,7 +710,8 @@ namespace ProtConcert
                 finally
                 {
                     // Queued after any result event, so the window closes whatever the outcome.
-                    _FromInvoke.BeginInvoke((Delegate)new ThreadStart(CloseFrom));
+                    if (_FromInvoke != null)
+                        _FromInvoke.BeginInvoke((Delegate)new ThreadStart(delegate { CloseFenetre(lFenetre); }));
                 }
             }
         }
@@ -751,6 +753,14 @@ namespace ProtConcert
             if ((_Fenetre != null) && (!_Fenetre.IsDisposed))
             {
                 _Fenetre.Close();
+            }
+        }
+
+        private void CloseFenetre(FormTpe Fenetre)
+        {
+            if ((Fenetre != null) && (!Fenetre.IsDisposed))
+            {
+                Fenetre.Close();
             }
         }
 
