@@ -173,6 +173,11 @@ namespace RepClient
                                         if (lectureLog == null || instance.Value.DateChanged > instance.Value.DateLoaded)
                                         {
                                             instance.Value.DateLoaded = DateTime.UtcNow;
+                                            if (lectureLog != null)
+                                            {
+                                                lectureLog.Dispose();
+                                                instance.Value.LogReader = null;
+                                            }
                                             doing.SetProgress("question superviseur sur les journaux à envoyer");
 
                                             var logPosition = _Replicateur.WebAPI.GetString(_Traitment, string.Format("Logs.RetrievePosition?NUR={0}", instance.Key));
