@@ -383,6 +383,14 @@ namespace RepDaemon.Cmds
                                 // rows refer to them.
                                 ctxReplicateur.SendToReplicateur(ops, RepPriorities.Highest, JobTypes.High);
                                 ops = new Instructions();
+                                // Stores are now written, so their current numbers are read again.
+                                ctxReplicateur.SQLReader("SELECT no_magasin, code_magasin FROM magasin", delegate (SQLReaderResult data)
+                                {
+                                    int temp = data.DataReader.GetInt32(1);
+                                    if (!isExistMagasin.ContainsKey(temp))
+                                        isExistMagasin.Add(temp, new Magasin(data.DataReader.GetString(0), temp));
+                                    isExistMagasin[temp].Current_No = data.DataReader.GetString(0);
+                                });
                                 // Replaces each exported user's Last_No mapping with the database
                                 // no_profil, matched by user name. Crontab rows later use
                                 // Current_No.
@@ -484,10 +492,6 @@ namespace RepDaemon.Cmds
                                                 OperationTraitment.Logs.Error(LoadResources.LoadPack.StringFormat("La tâche automatisée «{0}» n'a pas pu être importée : le profil associé n'existe pas sur cette installation !", ctab.Operation));
                                             }
                                         }
-                                        // The same instruction is then also added to ops, so it
-                                        // may be present both under its group and at the top
-                                        // level.
-                                        ops.Add(ins);
                                     }
                                 }
                                 ctxReplicateur.SendToReplicateur(ops, RepPriorities.Highest, JobTypes.High);
