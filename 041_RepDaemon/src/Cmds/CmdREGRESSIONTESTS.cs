@@ -100,7 +100,7 @@ namespace RepDaemon.Cmds
                 }
                 else
                 {
-                    string[] tests = ReceivedPacket.Data.ToLower().Split(',', ' ', ';');
+                    string[] tests = ReceivedPacket.Data.ToLower().Split(new char[] { ',', ' ', ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (int t = 0; t < tests.Length; t++)
                     {
