@@ -105,7 +105,7 @@ namespace RepDaemon.Cmds
           String chaine = VNWAuthChallengeResponse.GetResponse(mdpToHave, SessionData.Password.mdpChallenge);
  
           bool passwordMatch = false;
-          switch ((string)args[0])
+          switch (((string)args[0]).ToLower())
           {
             case "plaintext":
               {
