@@ -60,7 +60,8 @@ namespace RepDaemon.Cmds
                         {
 
                             user.Type = "FE";
-                            user.No_Profil = prt.NoProfil;
+                            if (prt != null)
+                                user.No_Profil = prt.NoProfil;
                             user.Rights = session.UserRights.SaveToString();
                             user.BaseParams = ((RepDaemon)slot.ParentDaemon).Config.SQLServerROURL.ToString();
                         }
