@@ -726,8 +726,13 @@ namespace RepDaemon.Cmds
                     }
                     catch
                     {
-                        // Returning here leaves the session logged in, because that state was set
-                        // above.
+                        // The login state and the count set above are undone before answering.
+                        SessionData.bIsLoggued = false;
+                        SessionData.SessionMode = SessionType.GuestConnexion;
+                        lock (RepDaemon._NbConnexionsTAMutex)
+                        {
+                            RepDaemon._NbConnexionsREP--;
+                        }
                         return GetResponsePacket(slot, ReceivedPacket, RepProtocol.SGBDNotReady);
                     }
 
