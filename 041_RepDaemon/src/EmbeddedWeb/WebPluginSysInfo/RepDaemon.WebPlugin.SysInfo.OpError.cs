@@ -70,7 +70,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 				if(s_opid != 0)
 				{
 					new SQLDirectReader(Pserveur.SqlPool,
-						string.Format("SELECT op_id, priority, date_insert, instruction, erreur, oa, typeop, (SELECT ARRAY_ACCUM(magasin.code_magasin || ' : ' || magasin.ville) FROM magasin WHERE ARRAY[no_magasin] <@ no_magasins), flag FROM operations WHERE op_id = '{0}'", s_opid))
+						string.Format("SELECT op_id, priority, date_insert, instruction, erreur, oa, typeop, (SELECT ARRAY_ACCUM(magasin.code_magasin || ' : ' || magasin.ville) FROM magasin WHERE ARRAY[no_magasin] <@ no_magasins), flag FROM operations WHERE op_id = '{0}'", unchecked((long)s_opid)))
 						.OnData((SQLDirectReader reader, SQLReaderResult result) => {
 							while(result.DataReader.Read())
 							{
@@ -97,7 +97,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 									Response.Write("<strong>Magasins concernés : </strong>");
 									// A null or empty store array means the operation targets
 									// every store.
-									if(result.DataReader.GetValue(7) == null || ((object[])result.DataReader.GetValue(7)).Length == 0)
+									if(result.DataReader.IsDBNull(7) || result.DataReader.GetValue(7) == null || ((object[])result.DataReader.GetValue(7)).Length == 0)
 										Response.Write("tous");
 									else
 									{
@@ -108,7 +108,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 									}
 									
 									//Erreur
-									var err = result.DataReader.GetString(4);
+									var err = result.DataReader.IsDBNull(4) ? null : result.DataReader.GetString(4);
 									Response.Write("<h3>Erreur</h3>");
 									if(err == null || err == "")
 										Response.Write("<p>Erreur non disponible</p>");
