@@ -56,7 +56,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 								Response.Write("<tr>");
 								Response.Write("<td class='caseTitre'>"); Response.Write(SqlDataResult.DataReader.GetString(0)); Response.Write("</td>");
 								Response.Write("<td class='case'>"); Response.Write(SqlDataResult.DataReader.GetString(1)); Response.Write("</td>");
-								Response.Write("<td class='case'>"); Response.Write(SqlDataResult.DataReader.GetString(2)); Response.Write("</td>");
+								Response.Write("<td class='case'>"); Response.Write(SqlDataResult.DataReader.GetValue(2).ToString()); Response.Write("</td>");
 								Response.Write("</tr>");
 							}
 						};
