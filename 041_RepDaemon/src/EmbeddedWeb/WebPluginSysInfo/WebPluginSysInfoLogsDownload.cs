@@ -51,7 +51,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 							Response.ContentType = "application/x-gzip";
 						else
 							Response.ContentType = "application/binary";
-						Response.ContentDisposition = "attachment; filename=" + archive + "; size=" + lfs.ToString ();
+						Response.ContentDisposition = "attachment; filename=\"" + new string (Path.GetFileName (archive).Where (c => !char.IsControl (c) && c != '"' && c != '\\').ToArray ()) + "\"; size=" + lfs.ToString ();
 						Response.WriteFromStream (strea);
 					}
 					finally
