@@ -79,7 +79,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 
 				foreach (ActiveInformationLogger.ActiveInformationRoot root in lstRoots)
 				{
-					if (selected != "" && root.RootThread.Name.Contains (selected))
+					if (selected != "" && root.RootThread.Name != null && root.RootThread.Name.Contains (selected))
 					{
 						_PrintLine (Response, "selected", root);
 						foundRoot = root;
@@ -114,7 +114,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 				// Roots whose thread name is empty are not listed.
 				if (szName != "")
 				{
-					if (selected != "" && szName.Contains (selected))
+					if (selected != "" && szName != null && szName.Contains (selected))
 					{
 						_PrintLine (Response, "selected", root);
 					}
