@@ -164,10 +164,9 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo {
         {
             RepSessionData s1Data = (RepSessionData)S1.ContextData;
             RepSessionData s2Data = (RepSessionData)S2.ContextData;
-            // Mode comparison is attempted whenever the session objects differ, even when both are
-            // in the same mode. In that case none of the four tests fires and control falls
-            // through to the name comparison.
-            if ((s1Data != s2Data) || (s1Data.SessionMode != s2Data.SessionMode))
+            // Mode comparison is made only when the two sessions are in different modes. When both
+            // are in the same mode, control falls through to the name comparison.
+            if (s1Data.SessionMode != s2Data.SessionMode)
             {
                 if ((s1Data.SessionMode == RepCommon.Utilitaires.SessionType.Replication))
                 {
