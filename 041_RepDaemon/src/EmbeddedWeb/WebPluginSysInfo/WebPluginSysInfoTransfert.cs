@@ -1,5 +1,6 @@
 #region Using Directives
 using System;
+using System.Security;
 
 using LoadResources;
 using TemplateObjet;
@@ -78,7 +79,7 @@ namespace RepDaemon.EmbeddedWeb.WebPluginSysInfo
 				Response.Write ("<td>");
 				// Strips the temporary and zone root paths so only the relative part is shown.
 				// Every occurrence is removed, not just a leading one.
-				Response.Write (lock0.Filename.Replace (refdmn.Config.TmpPath, "").Replace (refdmn.Config.ZonePath, ""));
+				Response.Write (SecurityElement.Escape (lock0.Filename.Replace (refdmn.Config.TmpPath, "").Replace (refdmn.Config.ZonePath, "")));
 				Response.WriteLine ("</td>");
 				Response.Write ("<td>");
 				// Speed is divided by 1024 to show kB/s; for example 2048 shows as 2.00 kB/s.
