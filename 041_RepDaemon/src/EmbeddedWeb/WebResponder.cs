@@ -228,6 +228,12 @@ namespace RepDaemon.EmbeddedWeb
 									SourceFile.Close();
 									Response.ResponseCode = System.Net.HttpStatusCode.ServiceUnavailable;
 									Response.WriteLine("ServiceUnavailable");
+									Response.ChunkedTransfer = true;
+									Args.OutputStream.Write(Response.GetRawHeaders());
+									Stream ErrStream = new ChunkedTransfertStreamEncoder(Args.OutputStream);
+									byte[] ErrMsg = System.Text.Encoding.ASCII.GetBytes("ServiceUnavailable");
+									ErrStream.Write(ErrMsg, 0, ErrMsg.Length);
+									ErrStream.Close();
 									return;
 								}
 								try
