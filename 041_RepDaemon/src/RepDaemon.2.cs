@@ -517,7 +517,7 @@ namespace RepDaemon {
                     // Only replication client sessions whose service number is missing from the
                     // authorized list are kicked. A child with bit 1 of action set is still
                     // recorded in childs but is not authorized, so its connection is dropped here.
-                    if (slot != null && slot.Online && (slotData.SessionMode & ConnexionModes.cmRepToRepCli) > 0 && !autorizedReps.Contains(slotData.Service.NoInterne)) {
+                    if (slot != null && slot.Online && slotData != null && (slotData.SessionMode & ConnexionModes.cmRepToRepCli) > 0 && slotData.Service != null && !autorizedReps.Contains(slotData.Service.NoInterne)) {
                         slotsToKick.Add(slot);
                     }
                 }
