@@ -313,7 +313,7 @@ namespace RepDaemon
 			if (altPort > 0)
 				ports.Add((int)altPort);
 
-			foreach (string addr in _config.ListenAddress.Split(new char[] { ',', ' ', ';' }))
+			foreach (string addr in _config.ListenAddress.Split(new char[] { ',', ' ', ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				foreach (int port in ports)
 				{
@@ -328,7 +328,7 @@ namespace RepDaemon
 			// un serveur maître a un port de service optionnel en 'https'
 			if (_config.IsMasterRep && secPort > 0 && secPort != _config.StdListenPort + 443)
 			{
-				foreach (string addr in _config.ListenAddress.Split(new char[] { ',', ' ', ';' }))
+				foreach (string addr in _config.ListenAddress.Split(new char[] { ',', ' ', ';' }, StringSplitOptions.RemoveEmptyEntries))
 					result.Add(new UriBuilder("https", addr, secPort).Uri.ToString());
 			}
 			_IWebService.Configuration.BindAddressesList = String.Join(" ", result);
