@@ -182,19 +182,22 @@ namespace RepDaemon
                             // The same next free token can be found for two requests in one pass
                             // unless it has been removed from _LTokens; the Remove below is what
                             // keeps it from being granted twice.
-                            var next = FindNextFreeToken(ctx.ProgressTraitment, ttk);
-
-                            if (next != null && next.State.HasFlag(TokenState.Free))
+                            lock (LTokensMutex)
                             {
-                                // The operation is created lazily, so when no request can be met,
-                                // nothing is sent.
-                                if (op == null) op = new Operation();
-                                // Moving a token means changing the replicator that owns its
-                                // rep_token row; the wanted-token request is deleted in the same
-                                // operation so it is not served again.
-                                op.Instructions.Add(new InstructionUpdate("rep_token", new[] { new Field("no_rep_replicateur", no_rep_replicateur) }, next.NoInterne));
-                                op.Instructions.Add(new InstructionDelete("rep_wanted_token", no_interne));
-                                _LTokens.Remove(next);
+                                var next = FindNextFreeToken(ctx.ProgressTraitment, ttk);
+
+                                if (next != null && next.State.HasFlag(TokenState.Free))
+                                {
+                                    // The operation is created lazily, so when no request can be met,
+                                    // nothing is sent.
+                                    if (op == null) op = new Operation();
+                                    // Moving a token means changing the replicator that owns its
+                                    // rep_token row; the wanted-token request is deleted in the same
+                                    // operation so it is not served again.
+                                    op.Instructions.Add(new InstructionUpdate("rep_token", new[] { new Field("no_rep_replicateur", no_rep_replicateur) }, next.NoInterne));
+                                    op.Instructions.Add(new InstructionDelete("rep_wanted_token", no_interne));
+                                    _LTokens.Remove(next);
+                                }
                             }
                         }, _config.HostName, (int)_config.ListenPort).ConfigureAwait(false);
                         if (op != null && op.Instructions.Count > 0)
