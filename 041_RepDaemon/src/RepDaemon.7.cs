@@ -198,7 +198,7 @@ namespace RepDaemon
                     {
                         // For TLR, a change to remote_configuration sets the pause to -1 when the
                         // value is "false" and to -99 otherwise. Any params_base row also forces a
-                        // full reload. A null params_value throws here.
+                        // full reload. A null params_value is treated as not "false".
                         case "params_base":
                             one = true;
                             if (!IsTLR)
@@ -206,7 +206,7 @@ namespace RepDaemon
 
                                 if ((queryArgs.GetField("params_key") ?? "").ToLower() != "remote_configuration")
                                     continue;
-                                if (queryArgs.GetField("params_value").ToLower() == "false")
+                                if ((queryArgs.GetField("params_value") ?? "").ToLower() == "false")
                                     args.Context.Daemon.SetInternalValue(args.Context, InternalDataTypes.PauseMins, "-1");
                                 else
                                     args.Context.Daemon.SetInternalValue(args.Context, InternalDataTypes.PauseMins, "-99");
