@@ -233,11 +233,12 @@ namespace RepDaemon
                                                                 // Content-Disposition values, the last one sets the
                                                                 // extension.
                                                                 string ext = ".jpg";
-                                                                if (ls.Headers.Contains("Content-Disposition"))
+                                                                if (ls.Content.Headers.Contains("Content-Disposition"))
                                                                 {
-                                                                    foreach (var hd in ls.Headers.GetValues("Content-Disposition"))
+                                                                    foreach (var hd in ls.Content.Headers.GetValues("Content-Disposition"))
                                                                     {
-                                                                        ext = Path.GetExtension(System.Net.Http.Headers.ContentDispositionHeaderValue.Parse(hd).FileName);
+                                                                        var fileExt = Path.GetExtension((System.Net.Http.Headers.ContentDispositionHeaderValue.Parse(hd).FileName ?? "").Trim('"'));
+                                                                        if (!string.IsNullOrEmpty(fileExt)) ext = fileExt;
                                                                     }
                                                                 }
                                                                 await MetierSequencePhoto.SavePhotoFileFromStream(this, no, m, ext).ConfigureAwait(false);
