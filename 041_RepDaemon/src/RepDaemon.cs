@@ -208,11 +208,15 @@ namespace RepDaemon
 											Path.DirectorySeparatorChar, _ExePath);
 								}
 
+								string updaterArgs = "";
 								if (System.Environment.OSVersion.Platform == PlatformID.Unix)
 								{
 									// On Unix the executable is run through mono.
-									p = "mono " + p;
+									updaterArgs = "\"" + p + "\" ";
+									p = "mono";
 								}
+
+								string argsFile = uargs.SaveIntoArgsFile();
 
 								if (PlanStop)
 								{
@@ -246,8 +250,8 @@ namespace RepDaemon
 
 								try
 								{
-									logs.Info("pré-Lancement «{0}»", "argfile \"" + uargs.SaveIntoArgsFile() + "\"");
-									psi.Arguments = "argfile \"" + uargs.SaveIntoArgsFile() + "\"";
+									logs.Info("pré-Lancement «{0}»", "argfile \"" + argsFile + "\"");
+									psi.Arguments = updaterArgs + "argfile \"" + argsFile + "\"";
 								}
 								catch (System.Exception argfileexc)
 								{
