@@ -475,15 +475,20 @@ namespace RepDaemon
             string filePath = _config.ZonePath + "op-errs" + System.IO.Path.DirectorySeparatorChar + date + ".txt.gz";
             string tempPath = _config.ZonePath + "op-errs" + System.IO.Path.DirectorySeparatorChar + date + ".tmp";
 
-            // A .tmp left behind by an interrupted run is discarded. The .gz archive is the only
-            // copy that counts between runs.
-            if (System.IO.File.Exists(tempPath)) System.IO.File.Delete(tempPath);
-
+            // A .tmp left behind by an interrupted run already holds the archive text plus the
+            // rows taken since, so it is reused as the working copy and new rows go after it.
             System.IO.FileStream gzipStream = null;
+            bool keepTemp = false;
+            if (System.IO.File.Exists(tempPath))
+            {
+              gzipStream = System.IO.File.Open(tempPath, System.IO.FileMode.Open);
+              gzipStream.Seek(0, System.IO.SeekOrigin.End);
+              keepTemp = true;
+            }
             // An existing archive is inflated into the temp file first, so rows from an earlier
             // run on the same day stay in front of the new ones. The stream stays at its end after
             // CopyTo, so later writes append.
-            if (System.IO.File.Exists(filePath))
+            else if (System.IO.File.Exists(filePath))
               using (System.IO.FileStream tmpStream = System.IO.File.Open(filePath, System.IO.FileMode.Open))
               {
                 var inflate = new ICSharpCode.SharpZipLib.GZip.GZipInputStream(tmpStream);
@@ -524,13 +529,14 @@ namespace RepDaemon
                   sw.WriteLine($"/*** fin opération {OpIdUtils.Format((ulong)opid)} ***/");
                 });
                 // The batch is flushed to disk before its rows are blanked below. If blanking
-                // fails, the text is already in the temp file, though that file is deleted in the
-                // finally block.
+                // fails, the text is already in the temp file, and that file is kept for the next
+                // run once rows have been blanked.
                 sw.Flush();
                 gzipStream.Flush(true);
                 // Blanking the instruction and resetting flag to 0 keeps the op_id row but takes
                 // it out of the error selection, so it isn't archived twice.
                 ctx.SqlExecute($"UPDATE operations SET instruction = '', flag = 0 WHERE op_id IN ({StringSQL.GenerationIN(opidQ)})");
+                keepTemp = true;
               }
 
               // The old archive is replaced only after every batch of the day has gone into the
@@ -544,6 +550,7 @@ namespace RepDaemon
                 using (var ouputDef = new ICSharpCode.SharpZipLib.GZip.GZipOutputStream(finalStream))
                   gzipStream.CopyTo(ouputDef);
               }
+              keepTemp = false;
             }
             finally
             {
@@ -552,8 +559,8 @@ namespace RepDaemon
                 sw.Close();
                 sw.Dispose();
               }
-              // The temp file is always removed, even on failure. Only the .gz remains on disk.
-              if (System.IO.File.Exists(tempPath))
+              // The temp file is removed unless blanked rows are held only there after a failure.
+              if (!keepTemp && System.IO.File.Exists(tempPath))
                 System.IO.File.Delete(tempPath);
             }
 
