@@ -176,7 +176,7 @@ namespace RepDaemon
                     Configs = _ConfigsCollection.RepServices;
                 } catch (Exception Ex) {
                     Logs.AddCritical(new Exception(LoadPack.Translate("Erreur au chargement de la configuration !") + Ex.Message));
-                    // On a load failure Services stays null, so Run would fail on the null array;
+                    // On a load failure Services stays null, so Run starts no service;
                     // Count and the enumerator still report zero.
                     return;
                 }
@@ -275,7 +275,7 @@ namespace RepDaemon
                 /*
                  * Démarre les sérvices de chaque serveur...
                  */
-                foreach(RepDaemon srv in Services) {
+                foreach(RepDaemon srv in Services ?? new RepDaemon[0]) {
                     try {
                         Logs.AddEntry(LogType.INFO, string.Format("Démarrage du service «{0}»...", srv.Config.HostName));
                         // Each service starts independently: a failure is logged to that service's
