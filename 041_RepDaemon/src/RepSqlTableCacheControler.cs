@@ -35,12 +35,15 @@ namespace RepDaemon
         }
 
         /// <summary>
-        /// Enumeration runs without the lock, so it is not protected against adds from the indexer
-        /// on other threads.
+        /// Enumeration runs over a copy taken under the lock, so adds from the indexer
+        /// on other threads do not disturb it.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return _CacheControl.GetEnumerator();
+            lock (_CacheControl)
+            {
+                return new List<KeyValuePair<string, SqlModifiedDates>>(_CacheControl).GetEnumerator();
+            }
         }
     }
 
