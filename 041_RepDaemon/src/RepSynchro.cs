@@ -1048,9 +1048,14 @@ namespace RepDaemon
                                             try
                                             {
                                                 job = RepJob.LoadFromBase(PropagateTraitment, conn, jobToSend.OpId);
+                                                if (job == null)
+                                                {
+                                                    Log.Warning("Opération n°{0} introuvable ?!", OpIdUtils.Format(jobToSend.OpId));
+                                                    _SessionData.SendSupplier.Done(PropagateTraitment, new PriorityOPID(jobToSend.Priority, jobToSend.OpId));
+                                                }
                                                 // An operation still flagged WaitingSent is skipped
                                                 // on this pass.
-                                                if (((job.F & RepJobFlags.WaitingSent) == RepJobFlags.WaitingSent))
+                                                else if (((job.F & RepJobFlags.WaitingSent) == RepJobFlags.WaitingSent))
                                                     job = null;
                                             }
                                             finally
