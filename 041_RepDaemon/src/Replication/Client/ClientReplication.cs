@@ -294,11 +294,12 @@ namespace RepDaemon.Replication.Client
                 // 
                 request.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CustomCertificateValidation);
                 // Fin HTTPS Chain Validation
-                if (_AuthInfo != null)
+                var current = _AuthInfo;
+                if (current != null && current.Header != _HttpHeaderApiKey && current.Header != "X-API-Token")
                 {
-                    // Whatever header is already set, such as a pinned placeholder or an earlier
-                    // key, is also sent on the proof request.
-                    request.Headers.Add(_AuthInfo.Header, _AuthInfo.Value);
+                    // A header that carries no credential, such as a pinned placeholder, is also
+                    // sent on the proof request. An earlier key or token is not.
+                    request.Headers.Add(current.Header, current.Value);
                 }
                 request.Method = "GET";
                 // Acquisition du flux d'entrée
@@ -580,8 +581,9 @@ namespace RepDaemon.Replication.Client
                 // 
                 request.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CustomCertificateValidation);
                 // Fin HTTPS Chain Validation
-                if (_AuthInfo != null)
-                    request.Headers.Add(_AuthInfo.Header, _AuthInfo.Value);
+                var current = _AuthInfo;
+                if (current != null && current.Header != _HttpHeaderApiKey && current.Header != "X-API-Token")
+                    request.Headers.Add(current.Header, current.Value);
 
                 request.Method = "GET";
                 // Acquisition du flux d'entrée
