@@ -358,7 +358,7 @@ namespace RepDaemon
                     try
                     {
                         var os = Environment.OSVersion;
-                        switch(os.Version.Major)
+                        switch(os.Platform == PlatformID.Win32NT && os.Version.Major == 6 ? (os.Version.Minor == 1 ? 7 : os.Version.Minor >= 2 ? 8 : 6) : os.Version.Major)
                         {
                             case 7:
                                 TypeSante TypeSante_7 = TypeSante.info;
@@ -383,9 +383,9 @@ namespace RepDaemon
 
                             case 8:
 
-                                // Version 6.x builds do not match any case, so they produce no OS
+                                // Version 6.0 builds do not match any case, so they produce no OS
                                 // alert.
-                                if (os.Version.Minor == 0)
+                                if (os.Version.Minor == 2)
                                 {
                                     string purse8 = LoadPack.Translate("Votre Windows 8.0 est obsolète. Il faut le mettre à jour en 8.1 ou 10 (cliquez ici pour plus d'information)");
                                     lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), purse8, TypeSante.danger, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_blank").ToJson());
