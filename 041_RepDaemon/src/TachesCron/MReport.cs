@@ -210,7 +210,9 @@ namespace RepDaemon.TachesCron
 										if (outfile != "")
 										{
 											attachments.Add(outfile);
-											askedAttachments.Add(baseNameCsv.Replace(".csv", LoadPack.StringFormat(", en {0}", TemplateObjet.API.FormatString.Style(monnaie.Nom) + ".csv")));
+											var csvName = baseNameCsv.Replace(".csv", LoadPack.StringFormat(", en {0}", TemplateObjet.API.FormatString.Style(monnaie.Nom) + ".csv"));
+											askedAttachments.Add(csvName);
+											ctx.Logs.NF525.Audit110_ExportationDonnees($"Exportation de l'édition {Libelle} dans le CSV : {csvName}");
 										}
 									}
 								}
