@@ -106,7 +106,7 @@ namespace RepDaemon.TelviniaLink
             // Url par défaut : auth serveur
             this.GetAuthenticateCallback = delegate(AuthRequestInfo info)
             {
-                return GetCompleteURL("auth/server/{role}/{uid}", new QueryArg { Name = "role", Value = "ep" }, new QueryArg { Name = "uid", Value = info.Guid });
+                return GetCompleteURL("auth/server/{role}/{uid}".Replace("{role}", "ep").Replace("{uid}", Uri.EscapeDataString(info.Guid)));
             };
         }
 
@@ -243,7 +243,7 @@ namespace RepDaemon.TelviniaLink
             if (request != null && request.RequestUri.Host == this._BaseUrl.Host && request.RequestUri.Port == this._BaseUrl.Port)
             {
                 // Cas spécial : nego TOTP => accepter le cert serveur tel quel
-                if (request.RequestUri.AbsolutePath == "/api/Core/App/SharedKeyProof")
+                if (request.RequestUri.AbsolutePath == "/api/Core/App/SharedKeyProof" || (this._AuthRequestInfo != null && this.GetAuthenticateCallback != null && request.RequestUri.AbsolutePath == new Uri(this.GetAuthenticateCallback(this._AuthRequestInfo)).AbsolutePath))
                 {
                     // Enregistrer fingerprint cert serveur pour validation ultérieure
                     var authRequestInfo = this._AuthRequestInfo;
