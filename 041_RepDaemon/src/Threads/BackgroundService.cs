@@ -42,7 +42,9 @@ namespace RepDaemon.Threads
 				{
 					// Start is idempotent: a second call while running leaves the current loop in
 					// place.
-					if (ServiceTask != null) return;
+					if (ServiceTask != null && !ServiceTask.IsCompleted) return;
+					ServiceTraitment?.Dispose();
+					ServiceTraitment = null;
 					ServiceTraitment = Service.CreateTraitment(LoadResources.LString.From(this.ToString()), LogName).NoUserCancel();
 					ServiceTask = ExecutionLoop(ServiceTraitment);
 				}
@@ -144,6 +146,10 @@ namespace RepDaemon.Threads
 						}
 					}
 				}
+			}
+			catch (Exception ex) when (tt.CancellationToken.IsCancellationRequested == false)
+			{
+				tt.Logs.Error(ex);
 			}
 			catch { }
 		}
