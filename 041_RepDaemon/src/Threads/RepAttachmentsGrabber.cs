@@ -215,9 +215,9 @@ namespace RepDaemon.Threads
             {
                 foreach (PJProfil PJProgressing in _Works)
                 {
-                    // Entries with NbBlockTotal still at zero or below are skipped, so they do not
-                    // show up as in progress until their size is known.
-                    if (PJProgressing.No_Profil == No_Profil && PJProgressing.PieceJointe.NbBlockTotal > 0)
+                    // Entries with NbBlockTotal still at zero or below are skipped unless they carry
+                    // an error, so they do not show up as in progress until their size is known.
+                    if (PJProgressing.No_Profil == No_Profil && (PJProgressing.PieceJointe.NbBlockTotal > 0 || !String.IsNullOrEmpty(PJProgressing.PieceJointe.Erreur)))
                     {
                         _LPJProgression.Add(PJProgressing);
                     }
