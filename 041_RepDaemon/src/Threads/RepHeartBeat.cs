@@ -143,9 +143,9 @@ namespace RepDaemon.Threads
 						RepHeartProc heart = h;
 						heart.Traitment = tt;
 
-						// Only a task in the Running state is skipped; a job still waiting to
-						// start may be launched a second time.
-						if (heart._CurrentExecutionTask?.Status == TaskStatus.Running)
+						// A job whose previous task has not completed yet is skipped, whatever
+						// state that task is in.
+						if (heart._CurrentExecutionTask?.IsCompleted == false)
 						{
 							tt.Logs.Warning("Le processus '{0}' est déjà en cours d'exécution, on skip cette exécution !", heart.Name);
 						}
