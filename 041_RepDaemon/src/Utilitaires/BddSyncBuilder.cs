@@ -405,10 +405,20 @@ namespace RepDaemon.Utilitaires
 						// a build.
 						if (_PreparingId == 0)
 						{
-							_PreparingId = service.BackgroundTaskRun(async lctx =>
+							// Placeholder until the task records its own ID; the task clears it when done.
+							_PreparingId = ulong.MaxValue;
+							try
 							{
-								await BuildArchive(lctx, magInfo.Item1, magInfo.Item2).ConfigureAwait(false);
-							}, "bdd-sync").ID;
+								service.BackgroundTaskRun(async lctx =>
+								{
+									await BuildArchive(lctx, magInfo.Item1, magInfo.Item2).ConfigureAwait(false);
+								}, "bdd-sync");
+							}
+							catch
+							{
+								_PreparingId = 0;
+								throw;
+							}
 						}
 					}
 					finally
