@@ -156,9 +156,12 @@ namespace RepDaemon.Utilitaires
                                         }
                                     }
 
-                                    // Written outside the lock; the waiting loops only read this
-                                    // after arret is set.
-                                    dicFiles[new FileInfo(thisfile).Name] = sha.Hash;
+                                    // Written under the lock, like every other access made while
+                                    // the workers run.
+                                    lock (this)
+                                    {
+                                        dicFiles[new FileInfo(thisfile).Name] = sha.Hash;
+                                    }
                                     ok = true;
                                 }
                             }
