@@ -259,7 +259,7 @@ namespace RepDaemon.Utilitaires
                 case "adresses":
                     return string.Format("SELECT no_{0}, {1}, a.t_lastmodif FROM {0} AS a LEFT JOIN membre AS m USING(no_membre) WHERE a.quarantaine <> 0",
                         Name.Table,
-                        "m.nom || ' ' || m.prenom || ' ' || UPPER(a.libelle) || ' ' || a.raisonsociale");
+                        "COALESCE(m.nom, '') || ' ' || COALESCE(m.prenom, '') || ' ' || COALESCE(UPPER(a.libelle), '') || ' ' || COALESCE(a.raisonsociale, '')");
                 case "modele":
                     return string.Format("SELECT no_{0}, {1}, t_lastmodif FROM {0} WHERE quarantaine <> 0",
                         Name.Table,
@@ -267,7 +267,7 @@ namespace RepDaemon.Utilitaires
                 case "critmod":
                     return string.Format("SELECT no_{0}, {1}, c.t_lastmodif FROM {0} AS c LEFT JOIN modele AS m USING(no_modele) LEFT JOIN niveau1 USING(no_niveau1) LEFT JOIN niveau2 USING(no_niveau2)  LEFT JOIN niveau3 USING(no_niveau3) LEFT JOIN niveau4 USING(no_niveau4) WHERE c.quarantaine <> 0",
                         Name.Table,
-                        "UPPER(m.code_modele) || ' ' || niveau1.libelle || ' ' || niveau2.libelle|| ' ' || niveau3.libelle|| ' ' || niveau4.libelle");
+                        "COALESCE(UPPER(m.code_modele), '') || ' ' || COALESCE(niveau1.libelle, '') || ' ' || COALESCE(niveau2.libelle, '')|| ' ' || COALESCE(niveau3.libelle, '')|| ' ' || COALESCE(niveau4.libelle, '')");
                 default:
                     return string.Format("SELECT no_{0}, {1}, t_lastmodif FROM {0} WHERE quarantaine <> 0",
                         Name.Table,
