@@ -83,7 +83,7 @@ namespace RepDaemon.Utilitaires
                 else
                     throw new ArgumentException();
             }
-            else if (NeedToCompress(Filename.Substring(Filename.LastIndexOf('.'))))
+            else if (NeedToCompress(Filename.Substring(Math.Max(0, Filename.LastIndexOf('.')))))
                 NewElement = HttpDownloadArgs.CreateArgsForFile(
                     ID,
                     Crypto,
