@@ -290,6 +290,7 @@ namespace RepDaemon.Utilitaires
                 }
             }
 
+            this.ImportOPS(ImportTraitment, SqlConnection, CleanImport, l_ops.ToArray());
             this.ImportVTE(ImportTraitment, SqlConnection, CleanImport, l_vtes.ToArray());
         }
 
