@@ -208,7 +208,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 		{
 			string Sql = "SELECT p.rights, p.no_profil, gp.quarantaine, p.* FROM profil AS p \r\n" +
 				"LEFT JOIN groupe_profils_composition AS gpc ON (p.no_profil = gpc.no_profil) LEFT JOIN groupe_profils AS gp ON" +
-				"(gpc.no_groupe_profils = gp.no_groupe_profils and gp.rights <> '*' or gp.rights is null)";
+				"(gpc.no_groupe_profils = gp.no_groupe_profils and (gp.rights <> '*' or gp.rights is null))";
 
 			Dictionary<string, string> usersRights = new Dictionary<string, string>();
 			Dictionary<string, bool> userGroups = new Dictionary<string, bool>();
@@ -1084,7 +1084,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 								sw.Write("     Taille : ");
 								sw.Write(result.DataReader.GetString(1));
 								sw.Write("     Nombre d'enregistrements : ");
-								sw.WriteLine(result.DataReader.GetString(2));
+								sw.WriteLine(result.DataReader.GetValue(2));
 							}
 						};
 						cvReader.Execute(ConversionControl);
@@ -1244,7 +1244,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 						if (vr is decimal)
 						{
 							decimal? valRef = vr as decimal?;
-							decimal? valNew = Convert.ToDecimal(vn);
+							decimal? valNew = vn is DBNull ? (decimal?)null : Convert.ToDecimal(vn);
 
 							if (valRef.HasValue && valNew.HasValue)
 							{
@@ -1268,7 +1268,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 						else if (vr is long)
 						{
 							long? valRef = vr as long?;
-							long? valNew = Convert.ToInt64(vn);
+							long? valNew = vn is DBNull ? (long?)null : Convert.ToInt64(vn);
 
 							if (valRef.HasValue && valNew.HasValue)
 							{
@@ -1290,7 +1290,7 @@ namespace RepDaemon.Utilitaires.MiseAJour
 						else if (vr is int)
 						{
 							int? valRef = vr as int?;
-							int? valNew = Convert.ToInt32(vn);
+							int? valNew = vn is DBNull ? (int?)null : Convert.ToInt32(vn);
 
 							if (valRef.HasValue && valNew.HasValue)
 							{
@@ -1331,11 +1331,11 @@ namespace RepDaemon.Utilitaires.MiseAJour
 					{
 						InsUpdateMagic instruction = new InsUpdateMagic(_Table, fields, data.DataReader.GetString(0));
 						instruction.Erreur = false;
-						if (!instructions.ContainsKey(data.DataReader.GetString(1) ?? ""))
+						if (!instructions.ContainsKey(data.DataReader.GetValue(1) as string ?? ""))
 						{
-							instructions.Add(data.DataReader.GetString(1) ?? "", new Instructions());
+							instructions.Add(data.DataReader.GetValue(1) as string ?? "", new Instructions());
 						}
-						instructions[data.DataReader.GetString(1) ?? ""].Add(instruction);
+						instructions[data.DataReader.GetValue(1) as string ?? ""].Add(instruction);
 					}
 				});
 
