@@ -70,7 +70,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats
                     Int32 csize = SqlDataResult.DataReader.GetInt32(1);
 
                     // The first row of each group becomes the kept photo.
-                    if (info == null || cmd5 != md5 || csize != size)
+                    if (info == null || cmd5 != md5 || csize != size || cmd5 == "" || csize == 0)
                     {
                         info = new _Info();
                         info.No_Photo = SqlDataResult.DataReader.GetString(2);
