@@ -40,8 +40,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats
         {
             Progress.Todo = 1;
 
-            // The LEFT JOINs can return nulls for no_critmod or no_magasin, and GetString would
-            // then throw on that row.
+            // The LEFT JOINs can return nulls for no_critmod or no_magasin; such rows are
+            // skipped.
             SQLDirectReader reader = new SQLDirectReader(this._SqlConnection, "SELECT l.no_critmod, e.no_magasin, d.no_libtaille FROM si_detcdecli AS d LEFT JOIN si_ligcdecli AS l ON(l.no_si_ligcdecli = d.no_si_ligcdecli) LEFT JOIN si_entcdecli AS e ON(l.no_si_entcdecli = e.no_si_entcdecli) WHERE d.no_article IS null");
 
             RepGestionBase.Replication.Instructions instructions = new RepGestionBase.Replication.Instructions();
@@ -52,6 +52,9 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats
                 {
                     // Each row checks for cancellation, so a long read can be stopped.
                     Reader.CancelCheck();
+
+                    if (SqlDataResult.DataReader.IsDBNull(0) || SqlDataResult.DataReader.IsDBNull(1))
+                        continue;
 
                     InstArticle article = new InstArticle(
                         SqlDataResult.DataReader.GetString(0),
