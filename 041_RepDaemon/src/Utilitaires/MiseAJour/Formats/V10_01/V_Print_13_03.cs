@@ -147,6 +147,7 @@ begin
         IF(TG_OP = UPPER('UPDATE')) THEN
             IF new.maj<> old.maj and new.datevaleur<> old.datevaleur THEN
                 UPDATE mvtdet SET t_maj = new.maj, t_datevaleur = new.datevaleur WHERE no_mvtlig IN(SELECT no_mvtlig FROM mvtlig WHERE no_mvtmagasin = new.no_mvtmagasin);
+                UPDATE mvtlig SET maj = new.maj WHERE no_mvtmagasin = new.no_mvtmagasin;
         ELSE
             IF new.maj<> old.maj THEN
                 UPDATE mvtdet SET t_maj = new.maj WHERE no_mvtlig IN(SELECT no_mvtlig FROM mvtlig WHERE no_mvtmagasin = new.no_mvtmagasin);
