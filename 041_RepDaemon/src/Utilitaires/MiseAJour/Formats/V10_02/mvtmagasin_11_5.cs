@@ -100,7 +100,7 @@ BEGIN
         WHERE mm.no_entmvtclone = noentmvt LOOP	
 			IF vues.no_entmvt is not null THEN
                 notemp = getentmvtclone(vues.no_entmvt);
-                IF notemp is not null THEN
+                IF notemp is not null AND notemp <> vues.no_entmvt THEN
                     return notemp;
                 END IF;
             END IF;
