@@ -25,8 +25,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         {
             Progress.Todo = 1;
 
-            // numeric(3,2) holds values only up to 9.99, so a percentage of 10 or more overflows.
-            SQLCreateColumn("bon", "pourcentage", "numeric(3,2)");
+            // numeric(5,2) holds values up to 999.99, so any percentage up to 100 fits.
+            SQLCreateColumn("bon", "pourcentage", "numeric(5,2)");
         }
     }
 }
