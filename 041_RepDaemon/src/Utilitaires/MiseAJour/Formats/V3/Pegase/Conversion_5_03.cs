@@ -34,10 +34,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         {
             Progress.Todo = 1;
 
-            // Rows with P1 outside [-1, 1] are zeroed first, because numeric(6,4) holds at most
-            // 99.9999 and the type change would otherwise fail on larger values. Only P1 is
+            // Rows with any of P1 to P6 outside [-1, 1] are zeroed first, because numeric(6,4) holds at most
+            // 99.9999 and the type change would otherwise fail on larger values. Each of P1 to P6 is
             // checked.
-            SQLExecute("UPDATE soldeprix SET P1 = 0, p2 = 0, p3 = 0, p4 = 0, p5 = 0, p6 = 0 WHERE P1 < -1 or P1 > 1");
+            SQLExecute("UPDATE soldeprix SET P1 = 0, p2 = 0, p3 = 0, p4 = 0, p5 = 0, p6 = 0 WHERE P1 < -1 or P1 > 1 or p2 < -1 or p2 > 1 or p3 < -1 or p3 > 1 or p4 < -1 or p4 > 1 or p5 < -1 or p5 > 1 or p6 < -1 or p6 > 1");
 
             // Each column is changed separately inside the step's transaction, so a failure on any
             // one of them undoes them all.
