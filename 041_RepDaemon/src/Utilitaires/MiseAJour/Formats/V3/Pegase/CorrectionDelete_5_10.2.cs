@@ -1339,7 +1339,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 
             SQLExecuteNoError("ALTER TABLE ONLY membre\r\n    ADD CONSTRAINT membre_no_familleclient_fkey FOREIGN KEY (no_familleclient) REFERENCES familleclient(no_familleclient) ON UPDATE CASCADE ON DELETE CASCADE;");
 
-            SQLExecuteNoError("ALTER TABLE ONLY membre\r\n    ADD CONSTRAINT membre_no_sequencephoto_fkey FOREIGN KEY (no_sequencephoto) REFERENCES sequencephoto(no_sequencephoto) ON UPDATE CASCADE ON DELETE CASCADE;");
+            SQLExecuteNoError("ALTER TABLE ONLY membre\r\n    ADD CONSTRAINT membre_no_sequencephoto_fkey FOREIGN KEY (no_sequencephoto) REFERENCES sequencephoto(no_sequencephoto) ON UPDATE CASCADE ON DELETE SET NULL;");
 
             SQLExecuteNoError("ALTER TABLE ONLY membrenotdouble\r\n    ADD CONSTRAINT membrenotdouble_no_membre_fkey FOREIGN KEY (no_membre) REFERENCES membre(no_membre) ON UPDATE CASCADE ON DELETE CASCADE;");
 
