@@ -50,7 +50,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             ContexteReplicateur ctx = GetContexteMetier(ConversionTraitment);
             List<long> liste = new List<long>();
             // Each pass picks at most 100 rows and the loop stops only when a query returns none;
-            // a pass that rolls back is retried with the next query.
+            // a pass that fails on selected rows rolls back and raises the error.
             do
             {
                 liste = ctx.SqlList<long>("SELECT no_detmvt FROM detmvt LEFT JOIN ligmvt " +
@@ -73,6 +73,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 catch
                 {
                     ctx.RollBack();
+                    if (liste.Count > 0)
+                        throw;
                 }
             } while (liste.Count > 0);
 
@@ -95,6 +97,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 catch
                 {
                     ctx.RollBack();
+                    if (liste.Count > 0)
+                        throw;
                 }
             } while (liste.Count > 0);
         }
