@@ -3,7 +3,7 @@ using IOLicence;
 
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {
-    /// <summary>Conversion de la version 6.05 pour la table droit</summary>
+    /// <summary>Conversion de la version 6.06 pour la table droit</summary>
     internal class Droit_6_06 : ConversionTable
     {
         #region Méthodes surchargées
@@ -11,7 +11,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         #region Abstraites
         protected override string Table { get => "droit"; }
 
-        protected override decimal Version { get => 6.05m; }
+        protected override decimal Version { get => 6.06m; }
 
         public override bool DoDelayed()
         {
