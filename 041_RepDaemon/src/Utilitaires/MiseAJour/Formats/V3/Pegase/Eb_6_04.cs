@@ -118,8 +118,11 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 // Column 2 counts detail lines and column 3 sums their pvt.
                 ctx.SQLReader($"SELECT (SELECT SUM(remise) FROM detvte WHERE no_ligvte = {no_ligvte}), \r\n                            (SELECT SUM(rg) FROM modreg LEFT JOIN reglement AS r1 USING(no_reglement)  WHERE no_ligvte = {no_ligvte} and (r1.type_reg = 'rb' or ((r1.flag & 4096) = 4096)) and (no_bon not in({StringSQL.GenerationIN(listbon)}) or no_bon is null)),  (SELECT count(*) FROM detvte WHERE no_ligvte = {no_ligvte}),  (SELECT SUM(pvt) FROM detvte WHERE no_ligvte = {no_ligvte} )\r\n                            FROM modreg mr\r\n                            LEFT JOIN reglement AS r USING(no_reglement)                     \r\n                            WHERE /*r.type_reg = 'rb' and*/ no_ligvte = {no_ligvte}", (data) =>
                 {
-                    // The discount sum is read without a null check.
-                    remisetotal = data.DataReader.GetDecimal(1);
+                    // A missing discount sum leaves the total at zero.
+                    if (!data.DataReader.IsDBNull(1))
+                    {
+                        remisetotal = data.DataReader.GetDecimal(1);
+                    }
                     ndebit = data.DataReader.GetInt32(2);
                     if (!data.DataReader.IsDBNull(3))
                     {
