@@ -34,7 +34,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 			Progress.Todo = 1;
 			// The two divisions run in this order: 13015 becomes 13.015, and 1302 becomes 130.2
 			// and then 13.02.
-			SQLExecute("UPDATE tableversion SET version = version / 1000 WHERE version > 1000;");
+			SQLExecute("UPDATE tableversion SET version = version / CASE WHEN version >= 10000 THEN 1000 ELSE 10 END WHERE version > 1000;");
 			SQLExecute("UPDATE tableversion SET version = version / 10 WHERE version > 100;");
 
 			if (GetContexteMetier(ConversionTraitment).IsTLR)
