@@ -43,8 +43,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             SQLExecuteNoError(@"CREATE INDEX IF NOT EXISTS ix_bon_transac_guid
     ON bon USING btree
     (transac_guid ASC NULLS LAST)
-    WHERE transac_guid IS NOT NULL
-    TABLESPACE pg_default;");
+    TABLESPACE pg_default
+    WHERE transac_guid IS NOT NULL;");
         }
     }
 }
