@@ -93,7 +93,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 								while (src.DataReader.Read())
 								{
 									no_report = src.DataReader.GetString(0);
-									profilDef = src.DataReader.GetString(1);
+									profilDef = src.DataReader.IsDBNull(1) ? null : src.DataReader.GetString(1);
 									opts = (EMEditionOptions)src.DataReader.GetInt32(2);
 									anaDef = src.DataReader.GetString(3);
 								}
