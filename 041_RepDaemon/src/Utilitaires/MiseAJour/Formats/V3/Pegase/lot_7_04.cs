@@ -111,6 +111,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                                             // deleted.
                                             if (no_lot != data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_lot")) || no_critmod != data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_critmod")))
                                             {
+                                                if (no_lot != data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_lot")))
+                                                    no_libtaille = 0;
                                                 no_lot = data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_lot"));
                                                 no_critmod = data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_critmod"));
                                                 no_lotcomposant = data.DataReader.GetInt64(data.DataReader.GetOrdinal("no_lotcomposant"));
