@@ -64,7 +64,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 
         sql = new InsUpdateMagic("pays", new[]
         {
-          new Field("regextel1", "^((0|\\+32|0032)[4][0-9]{9})$"),
+          new Field("regextel1", "^((0|\\+32|0032)[4][0-9]{8})$"),
           new Field("regextel2", "^((0|\\+32|0032)[0-9]{9})$"),
           new Field("regexatel1", "^((0|\\+32|0032)[0-9]{9})$"),
           new Field("regexafax", "^((0|\\+32|0032)[0-9]{9})$")
