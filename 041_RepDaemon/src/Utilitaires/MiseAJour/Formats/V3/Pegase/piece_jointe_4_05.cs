@@ -52,6 +52,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 SQLDirectReader.QuickSql(ConversionTraitment, __direct, "DELETE FROM ressource" );
 
                 bool ContinueTransfert = false;
+                int offset = 0;
                 while (!ContinueTransfert)
                 {
                     Queue<string> pj = new Queue<string>();
@@ -60,7 +61,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                     // be moved after the header rows exist.
                     using (var log = ConversionTraitment.Logs.Do("Sélection des pièces jointes"))
                     {
-                        (new SQLDirectReader(_SqlConnection, @"SELECT no_piece_jointe, type, size, md5, quarantaine FROM piece_jointe LIMIT 50")).OnData(delegate(SQLDirectReader reader, SQLReaderResult results)
+                        (new SQLDirectReader(_SqlConnection, String.Format(@"SELECT no_piece_jointe, type, size, md5, quarantaine FROM piece_jointe ORDER BY no_piece_jointe LIMIT 50 OFFSET {0}", offset))).OnData(delegate(SQLDirectReader reader, SQLReaderResult results)
                         {
                             while (results.DataReader.Read())
                             {
@@ -134,8 +135,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                             }
                         }
 
-                        // The outer loop is left after this pass, whether or not rows were found.
-                        ContinueTransfert = true;
+                        // The next pass reads the following attachments.
+                        offset += inst.Count;
                     }
                     else
                         ContinueTransfert = true;
