@@ -120,7 +120,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                     // Invoices are grouped by vendor identity, currency symbol and company, so
                     // each distinct combination yields one entity. When the store has no currency,
                     // the highest symbol among that company's stores stands in.
-                    ctxMetier.SQLReader(@"SELECT vd_adresse1, vd_adresse2, vd_adresse3, vd_code_poste, vd_ville, vd_pays, vd_nom, vd_raisonsociale,  COALESCE(mo.symbole, ((SELECT max(symbole) FROM monnaies LEFT JOIN magasin USING(no_monnaies) WHERE  magasin.no_societe = facture.no_societee))), array_accum(no_facture) FROM facture LEFT JOIN magasin on(magasin.no_magasin = no_magasine) LEFT JOIN monnaies as mo USING(no_monnaies) GROUP BY  vd_nom, vd_adresse1, vd_adresse2, vd_adresse3, vd_code_poste, vd_ville, vd_pays, vd_raisonsociale, symbole, facture.no_societee", (data) =>
+                    ctxMetier.SQLReader(@"SELECT COALESCE(vd_adresse1, ''), COALESCE(vd_adresse2, ''), COALESCE(vd_adresse3, ''), COALESCE(vd_code_poste, ''), COALESCE(vd_ville, ''), COALESCE(vd_pays, ''), COALESCE(vd_nom, ''), COALESCE(vd_raisonsociale, ''),  COALESCE(mo.symbole, ((SELECT max(symbole) FROM monnaies LEFT JOIN magasin USING(no_monnaies) WHERE  magasin.no_societe = facture.no_societee)), ''), array_accum(no_facture) FROM facture LEFT JOIN magasin on(magasin.no_magasin = no_magasine) LEFT JOIN monnaies as mo USING(no_monnaies) GROUP BY  vd_nom, vd_adresse1, vd_adresse2, vd_adresse3, vd_code_poste, vd_ville, vd_pays, vd_raisonsociale, symbole, facture.no_societee", (data) =>
                     {
                         var i = 0;
                         var chaine = new System.Text.StringBuilder();
