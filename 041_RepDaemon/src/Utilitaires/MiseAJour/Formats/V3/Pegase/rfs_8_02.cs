@@ -53,9 +53,9 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             do
             {
                 // Updates at most 10 rows per statement and loops until a pass changes nothing,
-                // with a short pause between passes. Rows where no_sous_famille is null stay null
-                // and are picked up again, so this loop can keep finding rows.
-                result = ctx.SQLExecute("UPDATE modele set no_classification = no_sous_famille WHERE no_modele IN(SELECT no_modele FROM modele WHERE no_classification is null limit 10)");
+                // with a short pause between passes. Rows where no_sous_famille is null are not
+                // selected, so the loop ends once no row remains to copy.
+                result = ctx.SQLExecute("UPDATE modele set no_classification = no_sous_famille WHERE no_modele IN(SELECT no_modele FROM modele WHERE no_classification is null and no_sous_famille is not null limit 10)");
                 System.Threading.Thread.Sleep(10);
             } while (result > 0);
 
