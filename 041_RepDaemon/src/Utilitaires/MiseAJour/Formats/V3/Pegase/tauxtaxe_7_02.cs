@@ -54,9 +54,9 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 // deletes below therefore also include the ids that were already deleted.
                 ins.Clear();
 
-                // For each duplicated (no_taxe, date) group, only the lowest id is removed. A
-                // group with three or more rows still has duplicates after this.
-                ids.AddRange(ctx.SqlList<Int64>("SELECT min(no_tauxtaxe) FROM tauxtaxe where quarantaine = 0 group by no_taxe, date having count(*) > 1"));
+                // For each duplicated (no_taxe, date) group, every row except the highest id is
+                // removed.
+                ids.AddRange(ctx.SqlList<Int64>("SELECT t.no_tauxtaxe FROM tauxtaxe t where t.quarantaine = 0 and exists (SELECT 1 FROM tauxtaxe t2 where t2.quarantaine = 0 and t2.no_taxe = t.no_taxe and t2.date = t.date and t2.no_tauxtaxe > t.no_tauxtaxe)"));
                 ids.AddRange(ctx.SqlList<Int64>("SELECT no_tauxtaxe FROM tauxtaxe where quarantaine = 1"));
                 foreach (var id in ids)
                     ins.Add(new InstructionDelete("tauxtaxe", id.ToString()));
