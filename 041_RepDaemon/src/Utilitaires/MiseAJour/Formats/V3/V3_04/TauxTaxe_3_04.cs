@@ -126,10 +126,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.V3_04
 
                         // An old 19.6% rate queues the taxe for a 20% insert unless a 20% row was
                         // already read; if it comes later, the removal above undoes it. A taxe
-                        // with two 19.6% rows is queued twice, since Contains is not checked here.
+                        // is queued at most once, even with several 19.6% rows.
                         if (v == 0.196)
                         {
-                            if (!tva20ok)
+                            if (!tva20ok && !taxe20toDo.Contains(n))
                             {
                                 taxe20toDo.Add(n);
                             }
@@ -137,7 +137,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.V3_04
                         // Same rule for 7% leading to a 10% insert.
                         if (v == 0.07)
                         {
-                            if (!tva10ok)
+                            if (!tva10ok && !taxe10toDo.Contains(n))
                             {
                                 taxe10toDo.Add(n);
                             }
