@@ -17,7 +17,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.V3_04
         {
             Progress.Todo = 1;
             SQLExecute("CREATE OR REPLACE FUNCTION ConvertToDate(mydate text) RETURNS TIMESTAMP AS\n$$\nDECLARE\n"
-            + "     a date;\nBEGIN\n"
+            + "     a timestamp;\nBEGIN\n"
             + "     if mydate is NULL then    \n"
             + "    RETURN NULL;\n"
             + "     end if;\n"
