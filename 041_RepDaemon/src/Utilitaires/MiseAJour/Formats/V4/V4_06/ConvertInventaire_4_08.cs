@@ -144,9 +144,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_06
                 }
                 catch
                 {
-                    // Any failure rolls back every job queued so far and is swallowed, so the
-                    // conversion still reports done.
+                    // Any failure rolls back every job queued so far and is passed on to the
+                    // caller.
                     ctxr.RollBack();
+                    throw;
                 }
             }
             Progress.Done++;
