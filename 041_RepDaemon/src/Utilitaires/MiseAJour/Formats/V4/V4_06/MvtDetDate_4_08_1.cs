@@ -61,7 +61,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V4.V4_06
             SQLExecute("UPDATE mvtdetdate  \r\n" +
                               "SET qt_a = (SELECT qt_a FROM mvtdet AS d WHERE d.no_mvtdet = mvtdetdate.no_mvtdet) \r\n" +
                               "WHERE no_mvtdetdate = \r\n" +
-                              "(SELECT no_mvtdetdate FROM mvtdetdate WHERE no_mvtdet IN(SELECT DISTINCT no_mvtdet FROM mvtdetdate) ORDER BY datevaleur desc LIMIT 1);");
+                              "(SELECT dd.no_mvtdetdate FROM mvtdetdate AS dd WHERE dd.no_mvtdet = mvtdetdate.no_mvtdet ORDER BY dd.datevaleur desc LIMIT 1);");
 
             // Copies qt_mvt into qt_mvtcde on every row, overwriting the default 0 set above.
             SQLExecute("UPDATE mvtdetdate  \r\n" +
