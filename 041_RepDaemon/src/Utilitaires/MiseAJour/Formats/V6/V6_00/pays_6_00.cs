@@ -67,6 +67,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V6.V6_00
                 if (prefixInternational != null)
                     mpays.SetPaysPrefixTelephoneInternational(prefixInternational);
                 mpays.Sauvegarde(ctx, false);
+                if (prefixMobile != null)
+                    ctx.SendToReplicateur(new InsUpdateMagic("pays", new Field("mobile_prefix", prefixMobile), mpays.GetNoPays()));
 			}
         }
 
