@@ -69,10 +69,13 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats
                 try
                 {
                     // Errors are swallowed because the column may already exist.
+                    base.SQLExecute("SAVEPOINT sp_date_insert");
                     base.SQLExecute("ALTER TABLE operations ADD COLUMN date_insert TIMESTAMP");
+                    base.SQLExecute("RELEASE SAVEPOINT sp_date_insert");
                 }
                 catch
                 {
+                    base.SQLExecuteNoError("ROLLBACK TO SAVEPOINT sp_date_insert");
                 }
             }
             // Indexes are dropped and recreated on every path, so each database ends up with the
