@@ -48,9 +48,14 @@ namespace RepDaemon.Utilitaires
         {
             if (EstDansLaPlageHoraire())
             {
-                // Outside the window nothing is started and the guard stays set until a later run
-                // clears it.
+                // Outside the window nothing is started and the guard is cleared so that a later run
+                // can start again.
                 repDaemon.DoThreadedWork(ThreadMethod, "photos", "Rappatriement des photos manquantes");
+            }
+            else
+            {
+                _TLR = null;
+                _RappatriementEnCours = null;
             }
         }
 
@@ -159,6 +164,11 @@ namespace RepDaemon.Utilitaires
                 if (_NoPhotos.Count > 0)
                 {
                     Programmation(rd);
+                }
+                else
+                {
+                    _TLR = null;
+                    _RappatriementEnCours = null;
                 }
             }
             catch
