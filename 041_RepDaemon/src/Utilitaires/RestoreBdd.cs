@@ -93,9 +93,13 @@ namespace RepDaemon.Utilitaires
 				}
 				catch
 				{
-					// If the properties file cannot be written, the staged file is removed. A
-					// staged file without its type must not later be restored as Standard.
-					File.Delete(RestoreFilename);
+					// If the properties file cannot be written, a copied staged file is removed
+					// and a moved one is put back. A staged file without its type must not later
+					// be restored as Standard.
+					if (Copy)
+						File.Delete(RestoreFilename);
+					else
+						File.Move(RestoreFilename, Filename);
 					File.Delete(RestoreFilename + ".properties");
 					throw;
 				}
@@ -138,6 +142,7 @@ namespace RepDaemon.Utilitaires
 				catch (Exception e)
 				{
 					Traitment.Logs.Warning(e);
+					throw;
 				}
 			}
 
