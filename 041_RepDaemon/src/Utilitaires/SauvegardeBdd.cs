@@ -476,10 +476,13 @@ namespace RepDaemon.Utilitaires
                                 ControleSavThread savCtrl = new ControleSavThread();
                                 savCtrl.RunHash(dest_temp);
 
-                                // Nothing here checks the exit code, so a failed directory dump is
-                                // still moved into place unless an exception is thrown.
+                                // A non-zero exit code fails the dump before it is moved into place.
                                 process.WaitForExit();
                                 savCtrl.StopHashWait();
+                                if (process.ExitCode != 0)
+                                {
+                                    throw new Exception(LoadPack.StringFormat("Le processus de sauvegarde a échoué ({0})!", process.ExitCode));
+                                }
                             }
 
                             // Any previous dump at the destination is replaced.
