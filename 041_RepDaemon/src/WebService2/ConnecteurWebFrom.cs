@@ -78,6 +78,8 @@ namespace RepDaemon.WebService2
             {
                 StringBuilder sb_filter = new StringBuilder();
                 string valeurSql = value?.Replace("'", "''");
+                if (!EstIdentifiantSql(field))
+                    throw new ArgumentException("field");
                 sb_filter.Append(field);
                 switch (Operator.ToLower())
                 {
@@ -515,6 +517,17 @@ namespace RepDaemon.WebService2
         public static string FormatPrix(RepGestionBase.ContexteMetier ContexteMetier, decimal valeur, string symbole)
         {
             return string.Format("{0:############0." + "0000".Substring(0, ContexteMetier.UserParams.LocalComportement.TailleDecimal) + "} {1}", valeur, symbole);
+        }
+        private static bool EstIdentifiantSql(string texte)
+        {
+            if (string.IsNullOrEmpty(texte))
+                return false;
+            foreach (char c in texte)
+            {
+                if (!char.IsLetterOrDigit(c) && c != '_' && c != '.')
+                    return false;
+            }
+            return true;
         }
         public const string droitUI = "droit:Connected";
         static Dictionary<string, GridGUIDParams> GuidUI = new Dictionary<string, GridGUIDParams>();
@@ -966,6 +979,8 @@ namespace RepDaemon.WebService2
                                 sortsb.Append("\", dir: \"");
                                 sortsb.Append(ds.dir);
                                 sortsb.Append("\"}, ");                                
+                                if (!ds.field.Split(',').All(f => EstIdentifiantSql(f.Trim())) || (ds.dir.ToLower() != "asc" && ds.dir.ToLower() != "desc"))
+                                    throw new ArgumentException("sort");
                                 orderBy.Append(ds.field.Replace(",", " " + ds.dir + ","));
                                 orderBy.Append(" ");
                                 orderBy.Append(ds.dir);
@@ -1082,6 +1097,7 @@ namespace RepDaemon.WebService2
             if (OrderUnion != null && OrderUnion != "")
             {
                 Req.Insert(0, "(");
+                Req.Append(")");
                 Req.Append(" ORDER BY ");
                 Req.Append(OrderUnion);
             }
@@ -1824,6 +1840,8 @@ namespace RepDaemon.WebService2
                         sortsb.Append("\", dir: \"");
                         sortsb.Append(ds.dir);
                         sortsb.Append("\"}, ");
+                        if (!ds.field.Split(',').All(f => EstIdentifiantSql(f.Trim())) || (ds.dir.ToLower() != "asc" && ds.dir.ToLower() != "desc"))
+                            throw new ArgumentException("sort");
                         orderBy.Append(ds.field.Replace(",", " " + ds.dir + ","));
                         orderBy.Append(" ");
                         orderBy.Append(ds.dir);
