@@ -285,6 +285,8 @@ namespace RepDaemon.WebService2.CoreAPI
                         options |= SauvegardeConfig.SAV_DSN | SauvegardeConfig.SAV_CATALOG | SauvegardeConfig.SAV_SETTINGS;
                     }
                 }
+                try
+                {
                 SauvegardeBdd archiver = maintenanceMode ? SauvegardeBdd.PourMaintenance(options) : SauvegardeBdd.PourSauvegarde(options, null);
                 response.NomArchive = Path.Combine("backups", archiver.GetAutoName(ctx));
                 response.IdProcessus = daemon.DoThreadedWork((localPGTT) =>
@@ -312,6 +314,12 @@ namespace RepDaemon.WebService2.CoreAPI
                         _CurrentBddBackup = null;
                     }
                 }, "core", null).ToString();
+                }
+                catch
+                {
+                    _CurrentBddBackup = null;
+                    throw;
+                }
                 return response;
             }
 		}
