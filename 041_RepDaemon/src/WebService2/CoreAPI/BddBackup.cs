@@ -74,12 +74,15 @@ namespace RepDaemon.WebService2.CoreAPI
                     {
                         // Runs on the worker thread, so the slot is released even when the backup
                         // fails.
-                        _CurrentBddBackup = null;
+                        lock (_BddBackupSync)
+                        {
+                            _CurrentBddBackup = null;
+                        }
                     }
                 }, "core").ToString();
 
-                // Set after the thread is started; since the thread's finally may run first, a
-                // very quick backup could leave this slot filled.
+                // Set after the thread is started; the thread's finally waits for this lock, so it
+                // clears the slot only after this assignment.
                 _CurrentBddBackup = response;
 
                 return response;
