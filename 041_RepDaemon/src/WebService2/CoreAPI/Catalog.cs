@@ -731,6 +731,7 @@ namespace RepDaemon.WebService2.CoreAPI
             // CheckSite again.
             var result = new Classification();
             result.Stores = FetchStores(response, ctx, noSite, filter);
+            result.RFS = FetchRFS(response, ctx, noSite, filter);
             result.Collections = FetchCollections(response, ctx, noSite, filter);
             result.Seasons = FetchSeasons(response, ctx, noSite, filter);
             result.Manufacturers = FetchManufacturers(response, ctx, noSite, filter);
