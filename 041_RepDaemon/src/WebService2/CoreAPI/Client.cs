@@ -214,12 +214,12 @@ namespace RepDaemon.WebService2.CoreAPI
             {
                 // On établit le format du pays d'abord
                 norroZo.MetierPays MPays = norroZo.MetierPays.LoadFromPays(ContexteMetier, MetierClient.GetAdressesNoPays().ToString());
-                if (FormatString.IsPhone(MetierClient.GetMembreTel2(), ContexteMetier.UserParams, MPays.GetNoPays(), false) == false)
+                if (FormatString.IsPhone(MetierClient.GetMembreTel2(), ContexteMetier.UserParams, MPays.GetNoPays(), false) == false && !(MetierClient.GetMembreTel2() ?? "").StartsWith("?!"))
                 {
                     MetierClient.SetMembreTel2("?!" + MetierClient.GetMembreTel2());
                 }
 
-                if (FormatString.IsPhone(MetierClient.GetMembreTel1(), ContexteMetier.UserParams, MPays.GetNoPays(), true) == false)
+                if (FormatString.IsPhone(MetierClient.GetMembreTel1(), ContexteMetier.UserParams, MPays.GetNoPays(), true) == false && !(MetierClient.GetMembreTel1() ?? "").StartsWith("?!"))
                 {
                     MetierClient.SetMembreTel1("?!" + MetierClient.GetMembreTel1());
                 }
@@ -507,7 +507,7 @@ namespace RepDaemon.WebService2.CoreAPI
             public Client.Bon[] Avantages;
 
             [Description("Optin (La liste de diffusion d'envoye par e-mail est utilisé pour cette options)")]
-            public bool? Optin = false;
+            public bool? Optin;
 
             [Description("Date de dernière modification du client")]
             public DateTime DateDerniereModification;
@@ -663,11 +663,11 @@ namespace RepDaemon.WebService2.CoreAPI
         [PHCAPIMethodDoc("Retourne les ID des ventes client du plus récent au moins récent", returnDescription: "long[]")]
         public static long[] GetVteClient(ContexteMetier ContexteMetier, [PHCAPIParamDoc("Numéro du client")] long IDClient)
         {
-            return ContexteMetier.SqlList<long>($@"SELECT no_ligvte 
+            return ContexteMetier.SqlList<long>($@"SELECT no_entvte 
                                                                         FROM carte 
                                                                         LEFT JOIN ligvte USING(no_carte)
                                                                         LEFT JOIN entvte USING(no_entvte)
-                                                                        WHERE no_membre = {IDClient} ORDER BY date_vte desc").ToArray();
+                                                                        WHERE no_membre = {IDClient} GROUP BY no_entvte, date_vte ORDER BY date_vte desc").ToArray();
         }
     }
 }
