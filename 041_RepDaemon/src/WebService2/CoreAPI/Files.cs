@@ -175,8 +175,10 @@ namespace RepDaemon.WebService2.CoreAPI
                 bool dd = false;
                 foreach (string zn in _DownloadZones)
                 {
-                    string s = zn + System.IO.Path.DirectorySeparatorChar.ToString();
-                    if (chemin == zn || chemin.StartsWith(s))
+                    string zp = Path.GetFullPath(Path.Combine(daemon.Config.ZonePath, zn));
+                    string s = zp + System.IO.Path.DirectorySeparatorChar.ToString();
+                    string full = Path.GetFullPath(realpath);
+                    if (full == zp || full.StartsWith(s))
                     {
                         dd = true;
                         break;
@@ -333,7 +335,7 @@ namespace RepDaemon.WebService2.CoreAPI
             /* S'il n'existe pas, créer le répertoire et écrire le fichier d'autorisations */
             if (!(fichier_existe_deja))
             {
-                string rep = true_destination_filename.Substring(0, true_destination_filename.IndexOf(Path.GetFileName(true_destination_filename)));
+                string rep = Path.GetDirectoryName(true_destination_filename);
                 if (!System.IO.Directory.Exists(rep))
                 {
                     System.IO.Directory.CreateDirectory(rep);
