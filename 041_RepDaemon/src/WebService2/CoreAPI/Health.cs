@@ -212,10 +212,10 @@ namespace RepDaemon.WebService2.CoreAPI
                 ti.Name = result.DataReader.GetString(3);
                 ti.TaskType = result.DataReader.GetString(4);
                 // Timestamps are cast to varchar in SQL and parsed back with the invariant
-                // culture, treating them as UTC. A NULL column would make GetString throw, which
-                // matters for tasks that have never run.
-                ti.NextExecution = DateTime.Parse(result.DataReader.GetString(5), CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
-                ti.LastExecution = DateTime.Parse(result.DataReader.GetString(6), CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+                // culture, treating them as UTC. A NULL column gets the 2000-01-01 placeholder,
+                // which matters for tasks that have never run.
+                ti.NextExecution = result.DataReader.IsDBNull(5) ? new System.DateTime(2000, 01, 01) : DateTime.Parse(result.DataReader.GetString(5), CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+                ti.LastExecution = result.DataReader.IsDBNull(6) ? new System.DateTime(2000, 01, 01) : DateTime.Parse(result.DataReader.GetString(6), CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
                 ti.User = result.DataReader.GetString(7);
                 ti.InExecution = executingTask.Contains(ti.ID);
                 // 0 means the task is not in the current task list.
@@ -288,7 +288,7 @@ namespace RepDaemon.WebService2.CoreAPI
             RepSessionData Sd2 = (RepSessionData)S2.ContextData;
             // Slots whose session mode differs are ordered by mode first: replication sessions
             // sort before everything else, maintenance sessions after everything else.
-            if ((object)Sd1 != (object)Sd2 || Sd1.SessionMode != Sd2.SessionMode)
+            if ((object)Sd1 != (object)Sd2 && Sd1.SessionMode != Sd2.SessionMode)
             {
                 if (Sd1.SessionMode == SessionType.Replication)
                     return -1;
