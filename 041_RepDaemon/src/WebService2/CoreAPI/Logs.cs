@@ -1183,7 +1183,7 @@ namespace RepDaemon.WebService2.CoreAPI
                                 break;
 
                             default:
-                                o.Write(line.OriginalLine);
+                                o.WriteLine(line.OriginalLine);
                                 break;
                         }
                     }
