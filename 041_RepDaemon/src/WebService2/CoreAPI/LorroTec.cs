@@ -758,8 +758,9 @@ namespace RepDaemon.WebService2.CoreAPI
                         queryWEs.Add(String.Format("b.no_membre = {0}", customer.GetMembreNoMembre()));
                     }
                 }
-                query.Append(" AND ");
+                query.Append(" AND (");
                 query.Append(String.Join(" OR ", queryWEs));
+                query.Append(")");
             }
 
             // Ordering by t_lastmodif lets a caller page by passing the last date seen as
@@ -1404,9 +1405,9 @@ namespace RepDaemon.WebService2.CoreAPI
             }
             if(lastDate != null)
             {
-                // lastDate is formatted with FormatSQLDate here, not FormatSQLDateTime. Any time
-                // part the caller sends may not be applied.
-                queryWEs.Add(String.Format("l.t_lastmodif > '{0}'", StringSQL.FormatSQLDate(lastDate.Value)));
+                // lastDate is formatted with FormatSQLDateTime, so the time part the caller sends
+                // is applied.
+                queryWEs.Add(String.Format("l.t_lastmodif > '{0}'", StringSQL.FormatSQLDateTime(lastDate.Value)));
             }
 
             if(queryWEs.Count > 0)
@@ -1498,9 +1499,9 @@ namespace RepDaemon.WebService2.CoreAPI
                                                 WHERE d.no_ligvte IN ({0})", String.Join(",", sales.Keys)),
                 (r)=>
                 {
-                    // The link row's own sale (t_no) is indexed in sales. That sale must be in the
-                    // loaded page, or the dictionary lookup throws.
-                    sales[r.DataReader.GetInt64("t_no")].retour_de.Add(r.DataReader.GetInt64("f_no"));
+                    // The detail's sale (f_no) is indexed in sales. The IN filter guarantees it is
+                    // in the loaded page.
+                    sales[r.DataReader.GetInt64("f_no")].retour_de.Add(r.DataReader.GetInt64("t_no"));
                 }
                 );
             }
@@ -2628,10 +2629,10 @@ namespace RepDaemon.WebService2.CoreAPI
                 query.Append(" AND (");
                 query.AppendFormat("GREATEST(critcode.t_lastmodif, critmod.t_lastmodif, modele.t_lastmodif, libtaille.t_lastmodif) > '{0}'", StringSQL.FormatSQLDateTime(lastModif.Value));
                 // lastSKU lets a caller resume inside a group of rows with the same timestamp. It
-                // matches only the exact SKU given, not the SKUs after it.
+                // matches the SKU given and the SKUs after it.
                 if (lastSKU != null)
                 {
-                    query.AppendFormat("OR (GREATEST(critcode.t_lastmodif, critmod.t_lastmodif, modele.t_lastmodif, libtaille.t_lastmodif) = '{0}' AND {2} = '{1}')", StringSQL.FormatSQLDateTime(lastModif.Value), FormatString.SqlEscape(lastSKU), skuField);
+                    query.AppendFormat("OR (GREATEST(critcode.t_lastmodif, critmod.t_lastmodif, modele.t_lastmodif, libtaille.t_lastmodif) = '{0}' AND {2} >= '{1}')", StringSQL.FormatSQLDateTime(lastModif.Value), FormatString.SqlEscape(lastSKU), skuField);
                 }
                 query.Append(")");
             }
