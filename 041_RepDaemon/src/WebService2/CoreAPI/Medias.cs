@@ -166,9 +166,17 @@ namespace RepDaemon.WebService2.CoreAPI
                             {
                                 fileName = Path.Combine(helper.AttachmentPath, noAttachment.ToString())
                                     + "." + HttpResource.GetExtensionFromContentType(resp.GetResponseHeader("Content-Type"));
-                                using (var localStream = File.Create(fileName))
+                                try
                                 {
-                                    fetchTraitment.Copy(remoteStream, localStream);
+                                    using (var localStream = File.Create(fileName))
+                                    {
+                                        fetchTraitment.Copy(remoteStream, localStream);
+                                    }
+                                }
+                                catch
+                                {
+                                    File.Delete(fileName);
+                                    throw;
                                 }
                             }
                         }
