@@ -314,8 +314,8 @@ namespace RepDaemon.WebService2.CoreAPI
                     var mags = new List<string>();
                     // The store array comes back as object[]. An empty array and a missing value
                     // both give an empty Magasins list. A database NULL is DBNull rather than
-                    // null, so the cast would throw on it.
-                    if (result.DataReader.GetValue(7) != null && ((object[])result.DataReader.GetValue(7)).Length > 0)
+                    // null, so it is tested separately before the cast.
+                    if (result.DataReader.GetValue(7) != null && result.DataReader.GetValue(7) != DBNull.Value && ((object[])result.DataReader.GetValue(7)).Length > 0)
                     {
                         foreach (var mag in (object[])result.DataReader.GetValue(7))
                         {
