@@ -170,7 +170,7 @@ namespace RepDaemon.WebService2.CoreAPI {
                     // modification date and column 2 the display name. Every
                     // SQLPourListeEnregistrement must select them in that order.
                     d.ID = r.DataReader.GetString(0);
-                    d.DerniereModification = r.DataReader.GetDateTime(1);
+                    d.DerniereModification = r.DataReader.IsDBNull(1) ? DateTime.MinValue : r.DataReader.GetDateTime(1);
                     d.Nom = r.DataReader.GetString(2);
 
                     // Every column from index 3 onward becomes a key/value pair named after the
