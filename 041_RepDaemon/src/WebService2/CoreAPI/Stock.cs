@@ -254,7 +254,7 @@ namespace RepDaemon.WebService2.CoreAPI
                         {
                             sa.IDArticle = data.DataReader.GetInt64(2);
                         }
-                        sa.EAN = data.DataReader.GetString(3).Trim();
+                        sa.EAN = data.DataReader.IsDBNull(3) ? "" : data.DataReader.GetString(3).Trim();
                         la.Add(sa);
                     });
 
@@ -291,7 +291,7 @@ namespace RepDaemon.WebService2.CoreAPI
                         {
                             sa.IDArticle = data.DataReader.GetInt64(2);
                         }
-                        sa.EAN = data.DataReader.GetString(3).Trim();
+                        sa.EAN = data.DataReader.IsDBNull(3) ? "" : data.DataReader.GetString(3).Trim();
                         la.Add(sa);
                     });
             if (agregeas)
