@@ -335,7 +335,7 @@ namespace RepDaemon.WebService2.CoreAPI {
             CA = (decimal?)ContexteMetier.SQLReader(string.Format(@"SELECT SUM(ca_reel) 
                                                                     FROM entvte
                                                                     LEFT JOIN magasin USING(no_magasin) 
-                                                                    WHERE date_vte >= '{0}' AND date_vte <= '{1}' AND code_magasin = {2}{3} ", StringSQL.FormatSQLDate(DateVenteDebut), StringSQL.FormatSQLDate(DateVenteFin), CodeMagasin, Caisse != -1 ? string.Format(" AND caisse % 100 = {0}", Caisse) : ""));
+                                                                    WHERE date_vte >= '{0}' AND date_vte <= '{1}' AND code_magasin = {2}{3} ", StringSQL.FormatSQLDate(DateVenteDebut), StringSQL.FormatSQLDate(DateVenteFin), CodeMagasin, Caisse != -1 ? string.Format(" AND caisse % 100 = {0}", Caisse % 100) : ""));
             if (!CA.HasValue) {
                 CA = value;
             }
