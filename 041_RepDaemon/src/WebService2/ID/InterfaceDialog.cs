@@ -150,9 +150,8 @@ namespace RepDaemon.WebService2.ID
             }
             else
             {
-                // UnifiedID is wrapped in single quotes without escaping, whereas the connect name
-                // below goes through FormatString.Escape.
-                str.Replace("{CURRENT_USER}", "'" + session.UnifiedID + "'");
+                // UnifiedID is wrapped in single quotes and escaped, like the connect name below.
+                str.Replace("{CURRENT_USER}", "'" + TemplateObjet.API.FormatString.Escape(session.UnifiedID, true) + "'");
                 WebServiceSessionProfil profil = (session as WebServiceSessionProfil);
                 if (profil != null)
                 {
