@@ -222,7 +222,7 @@ function refreshauto() {{
     if (data.length > max1 + 1 && cpt == 1)
     {{
          noOneSelect = data[max1 + 1].no_reference;
-    }} else if (cpt == 1)
+    }} else if (cpt == 1 && max1 > 0)
     {{
         noOneSelect = data[max1 - 1].no_reference;
     }}
@@ -674,7 +674,7 @@ $(""#rechercheencourt"").kendoMultiSelect({{
                     {
                         Result.Append(@",");
                     }
-                    Result.AppendFormat(@"{{ text:""{0}"" , value:{1} }} ", f.champ, f.index);
+                    Result.AppendFormat(@"{{ text:""{0}"" , value:{1} }} ", EncodeJsString(f.champ), f.index);
                     i++;
                 }
 
