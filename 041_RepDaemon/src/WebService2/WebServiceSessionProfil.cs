@@ -229,10 +229,12 @@ namespace RepDaemon.WebService2
                                 return (HttpStatusCode.Unauthorized, new RestApiError("Accès temporairement suspendu"));
                             }
 
-                            // Replaces the whole set, so the base APIs added at creation ("Core",
-                            // "CommonApi", "Files") remain only if the new access point grants
-                            // them itself.
-                            _GrantedApi = newAppAccess.GrantedApi;
+                            // Rebuilt from the base APIs added at creation ("Core",
+                            // "CommonApi", "Files") plus those the new access point grants.
+                            HashSet<string> newGrantedApis = new HashSet<string>(new string[] { "Core", "CommonApi", "Files" });
+                            foreach (string api in newAppAccess.GrantedApi)
+                                newGrantedApis.Add(api);
+                            _GrantedApi = newGrantedApis;
 
                             //  Options pour le client
                             foreach (System.Collections.Generic.KeyValuePair<string, IAppConfig> appAccessOption in newAppAccess.GetAppAccessOptions())
