@@ -372,14 +372,16 @@ namespace RepGestionSQL
         {
             get
             {
-                // The schema is built lazily under its own lock. The first reader waits up to
-                // 10000 ms to get a connection, and other readers block until it is done.
+                // The schema is built lazily. A reader that finds it missing waits up to
+                // 10000 ms to get a connection, without holding the schema lock meanwhile.
                 lock (_BaseSchemaSyncObject)
                 {
-                    if (_BaseSchema == null)
-                        ReloadSchema(10000);
-                    return _BaseSchema;
+                    if (_BaseSchema != null)
+                        return _BaseSchema;
                 }
+                ReloadSchema(10000);
+                lock (_BaseSchemaSyncObject)
+                    return _BaseSchema;
             }
         }
 
