@@ -2220,7 +2220,10 @@ namespace RepMetier
             if (Inexistant)
             {
                 foreach (TClassTable ClassTable in GetTable())
+                {
+                    ClassTable._A_Supprimer = true;
                     ClassTable.Delete(Inexistant);
+                }
                 foreach (TClassTables ClassTables in GetTables())
                     ClassTables.Delete(Inexistant);
             }
