@@ -526,14 +526,14 @@ namespace RepMetier
 			}
 			public void RemoveRange( int Index, int Count )
 			{
-				// Index is fixed on purpose: the records are not removed until the loop ends, but
-				// each pass reads the same slot, so only the first record is cleared Count times.
+				// The records are not removed until the loop ends, so each pass reads its own
+				// slot and every record in the range is cleared once.
 				for ( int i=Index; i<Index+Count; i++ )
 				{
 					// Enlever la référence vers le Table et de tous ceux qui descende.
-					_ClassTables[Index].Clear();
-					_RemoveNo( _ClassTables[Index] );
-					_DicClass.Remove( _ClassTables[Index]._MagicNumber.Magic );
+					_ClassTables[i].Clear();
+					_RemoveNo( _ClassTables[i] );
+					_DicClass.Remove( _ClassTables[i]._MagicNumber.Magic );
 				}
 				_ClassTables.RemoveRange( Index, Count );
 			}
@@ -614,10 +614,10 @@ namespace RepMetier
 				{
 					foreach (string Champ in _Champs)
 					{
-						// A null or non-comparable value in x throws NullReferenceException.
+						// A null value sorts before any other value; a non-comparable value throws.
 						// Fields are compared in the given order, and the first one that differs
 						// decides the order.
-						int Cmp = (x[Champ] as IComparable).CompareTo(y[Champ]);
+						int Cmp = Comparer.Default.Compare(x[Champ], y[Champ]);
 						if (Cmp != 0)
 							return Cmp;
 					}
