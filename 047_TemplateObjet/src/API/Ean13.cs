@@ -290,12 +290,12 @@ namespace TemplateObjet.API
             long ePC2 = Convert.ToInt64(position2GTIN, 2);
 
             string p1 = ePC1.ToString().PadLeft(6, '0');
-            // ePC2 holds the indicator digit followed by 6 digits. A nonzero indicator gives 7
-            // characters and a 14-digit result after the leading "0".
-            string p2 = ePC2.ToString().PadLeft(6, '0');
+            // ePC2 holds the indicator digit followed by 6 digits. The indicator is moved back
+            // in front of the company prefix.
+            string p2 = ePC2.ToString().PadLeft(7, '0');
             // The key is recomputed rather than stored, since SGTIN does not carry the check
             // digit.
-            return "0" + p1 + p2 + CalCulKey(p1 + p2);
+            return p2.Substring(0, 1) + p1 + p2.Substring(1) + CalCulKey(p2.Substring(0, 1) + p1 + p2.Substring(1));
         }
 
         public static byte[] RFIDStringToBytes(string rfid)
