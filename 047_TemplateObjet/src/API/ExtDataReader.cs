@@ -32,7 +32,8 @@ namespace TemplateObjet.API
 
 		public static string GetStringNotNull(this IDataReader data, string columnName)
 		{
-			var val = data.GetString(data.GetOrdinal(columnName));
+			var idx = data.GetOrdinal(columnName);
+			var val = data.IsDBNull(idx) ? null : data.GetString(idx);
 			if (val == null)
 				return "";
 			return val;
