@@ -70,7 +70,7 @@ namespace TemplateObjet.API
 
                         // Steps back to the culture's first weekday, so week 1 may begin in late
                         // December.
-                        Date = Date.AddDays(-(int)Date.DayOfWeek + (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek);
+                        Date = Date.AddDays(-(((int)Date.DayOfWeek - (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 7) % 7));
                         Resultat = Date.AddDays(semaine * 7);
 
                         return Resultat;
@@ -182,7 +182,7 @@ namespace TemplateObjet.API
                         }
                         while (week != 1);
 
-                        Date = Date.AddDays(-(int)Date.DayOfWeek + (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek);
+                        Date = Date.AddDays(-(((int)Date.DayOfWeek - (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 7) % 7));
                         Resultat = Date.AddDays(semaine * 7);
 
                         return Resultat;
@@ -370,7 +370,7 @@ namespace TemplateObjet.API
                         else if (s[0].ToLower() == EndDay.ToLower())
                             s[0] = DateTime.DaysInMonth(Convert.ToInt32(s[2]), Convert.ToInt32(s[1])).ToString();
 
-                        return GetDate(s[0] + "/" + s[1] + "/" + s[2]);
+                        return new DateTime(CultureInfo.CurrentCulture.Calendar.ToFourDigitYear(Convert.ToInt32(s[2])), Convert.ToInt32(s[1]), Convert.ToInt32(s[0]));
                 }
             }
             catch { }
