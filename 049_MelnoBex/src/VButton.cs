@@ -407,10 +407,10 @@ namespace MelnoBex
                 switch (ImageAlign)
                 {
                     case ContentAlignment.BottomCenter:
-                        bottom = System.Math.Min(DisplayRectangle.Height - _inter, _Image.Width);
-                        // Centred square icon box: for a 100 x 30 area its left is 3 + (100 - 30)
-                        // / 2 = 38.
-                        _DestImage = new Rectangle(DisplayRectangle.Left + _inter + (DisplayRectangle.Width - DisplayRectangle.Height) / 2, DisplayRectangle.Top + _inter, DisplayRectangle.Height - _inter2, DisplayRectangle.Height - _inter2);
+                        bottom = System.Math.Min(DisplayRectangle.Height - _inter2, _Image.Height);
+                        // Centred square icon box on the bottom edge: for a 100 x 30 area and a
+                        // 32 px icon the box is 24 px and its left is (100 - 24) / 2 = 38.
+                        _DestImage = new Rectangle(DisplayRectangle.Left + (DisplayRectangle.Width - bottom) / 2, DisplayRectangle.Top + DisplayRectangle.Height - _inter - bottom, bottom, bottom);
                         break;
                     case ContentAlignment.MiddleCenter:
                         _DestImage = new Rectangle(DisplayRectangle.Left + _inter + (DisplayRectangle.Width - DisplayRectangle.Height) / 2, DisplayRectangle.Top + _inter, DisplayRectangle.Height - _inter2, DisplayRectangle.Height - _inter2);
