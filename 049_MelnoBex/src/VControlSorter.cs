@@ -87,6 +87,7 @@ namespace MelnoBex
         /// </summary>
         public void SetOrdre(List<string> OrderedTitles)
         {
+            Dictionary<int, Control> previous = new Dictionary<int, Control>(_ItemsByOrder);
             _ItemsByOrder.Clear();
 
             int o = 0;
@@ -98,6 +99,16 @@ namespace MelnoBex
                     Control ctrl = _ItemsByTitle[T];
                     ctrl.Parent.Tag = o++;
                     _ItemsByOrder.Add((int)ctrl.Parent.Tag, ctrl);
+                }
+            }
+
+            // Items not named keep their previous relative order after the named ones.
+            for (int i = 0; i < _LastOrder; i++)
+            {
+                if (!_ItemsByOrder.ContainsValue(previous[i]))
+                {
+                    previous[i].Parent.Tag = o++;
+                    _ItemsByOrder.Add((int)previous[i].Parent.Tag, previous[i]);
                 }
             }
 
