@@ -154,16 +154,17 @@ namespace MelnoBex
 			OwnerDraw=true;
 		}
 		/// <summary>
-		/// The finalizer empties the linked menu's items and breaks the link, but only when the
+		/// Disposing empties the linked menu's items and breaks the link, but only when the
 		/// collection has a menu set.
 		/// </summary>
-		~VMMenuItem()
+		protected override void Dispose(bool disposing)
 		{
-			if (IMenu._Menu!=null) 
+			if (disposing && IMenu._Menu!=null) 
 			{
 				IMenu._Menu.MenuItems.Clear() ;
 				IMenu._Menu = null;
 			}
+			base.Dispose(disposing);
 		}
 		#endregion création
 
