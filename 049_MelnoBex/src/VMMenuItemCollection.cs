@@ -189,7 +189,7 @@ namespace MelnoBex
                                 for (int i=1; i<Count;i++)
                                 {
                                     VMMenuItem m = this[i];
-                                    if (m.Visible)
+                                    if (m != null && m.Visible)
                                     {
                                         System.Windows.Forms.MeasureItemEventArgs mi= new MeasureItemEventArgs(e.Graphics, i);
                                         m.PaintOnMeasureItem(mi);
