@@ -38,6 +38,7 @@ namespace MelnoBex
 
         protected override void OnPaint(PaintEventArgs pe)
         {
+            base.OnPaint(pe);
             Pen color1, color2;
             // Normal draws no border at all. The other styles draw a one-pixel frame on the Width
             // - 1 and Height - 1 edges.
@@ -63,7 +64,7 @@ namespace MelnoBex
                     color2 = new Pen(Color.Crimson);
                     pe.Graphics.DrawLine(color1, new Point(0, 0), new Point(0, this.Height - 1));
                     pe.Graphics.DrawLine(color1, new Point(0, 0), new Point(this.Width - 1, 0));
-                    pe.Graphics.DrawLine(color2, new Point(0, pe.ClipRectangle.Bottom - 1), new Point(this.Width - 1, this.Height - 1));
+                    pe.Graphics.DrawLine(color2, new Point(0, this.Height - 1), new Point(this.Width - 1, this.Height - 1));
                     pe.Graphics.DrawLine(color2, new Point(this.Width - 1, 0), new Point(this.Width - 1, this.Height - 1));
                     break;
             }
