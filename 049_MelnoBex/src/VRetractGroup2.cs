@@ -437,7 +437,7 @@ namespace MelnoBex
 					return;
 
 				if (ProvideGrip == true)
-					_UserConfort.SauvParam(Name + ".Height2", Height);
+					_UserConfort.SauvParam(Name + ".Height2", Size.Height);
 				_UserConfort.SauvParam(Name + "._vPanelContainer.Height2", vPanelContainer.Height);
 				_UserConfort.SauvParam(Name + ".IsCollapsed2", IsCollapsed);
 			}
@@ -534,6 +534,7 @@ namespace MelnoBex
 						_FirstLoad = true;
 						if (NePasSauvegarder == true)
 							return;
+						_UserConfort = null;
 						if (ProvideGrip == true)
 							Size = new Size(Width, (int)UserConfort.LoadParam(Name + ".Height2", Height));
 						vPanelContainer.Height = (int)UserConfort.LoadParam(Name + "._vPanelContainer.Height2", vPanelContainer.Height);
@@ -541,6 +542,7 @@ namespace MelnoBex
 						// Expand; collapsing afterwards keeps the loaded height in _RealSize.
 						IsCollapsed = (bool)UserConfort.LoadParam(Name + ".IsCollapsed2", IsCollapsed);
 						ReSize();
+						_UserConfort = UserConfort;
 					}
 				}
 			}
