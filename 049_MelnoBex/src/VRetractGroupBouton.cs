@@ -47,11 +47,12 @@ namespace MelnoBex
 		//---------------------------------------------------------
 		public bool Enabled
 		{
-			// Reads false and ignores writes until a button is attached, so an Enabled value set
-			// earlier is lost.
-			get{if(_Button!=null) return _Button.Enabled; return  false;}
-			set{if(_Button!=null) _Button.Enabled=value;}
+			// Until a button is attached, an Enabled value set earlier is kept and copied at attachment.
+			get{if(_Button!=null) return _Button.Enabled; return  _Enabled.GetValueOrDefault();}
+			set{_Enabled=value; if(_Button!=null) _Button.Enabled=value;}
 		}
+		//---------------------------------------------------------
+		private bool? _Enabled=null;
 		//---------------------------------------------------------
 		private VButton _Button=null;
 		//----------------------------------------------------------------
@@ -80,15 +81,22 @@ namespace MelnoBex
 		//----------------------------------------------------------------
 		internal void SetBouton(VButton Button)
 		{
-			// Click subscribers are copied only once, at attachment; handlers added to Click
-			// afterwards never reach the button.
-			if(Click!=null)
-				Button.Click+=Click;
+			// The button's clicks are forwarded to the current Click subscribers.
+			Button.Click+=new EventHandler(Button_Click);
+			if(_Enabled.HasValue)
+				Button.Enabled=_Enabled.Value;
 			Button.Text=_Text;
 			Button.ImageFromIconPack=_ImageFromIconPack;
 			// The icon size is fixed at 16 for every attached button.
 			Button.IconSize=16;
 			_Button=Button;
+		}
+		//----------------------------------------------------------------
+		private void Button_Click(object sender,EventArgs e)
+		{
+			EventHandler handler=Click;
+			if(handler!=null)
+				handler(sender,e);
 		}
 
 	}
