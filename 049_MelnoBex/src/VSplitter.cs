@@ -24,6 +24,8 @@ namespace MelnoBex
 			// Requis pour la prise en charge du Concepteur Windows Forms
 			//
 			InitializeComponent();
+			this.Resize += new System.EventHandler( this.VSplitter_Resize );
+			this.SplitterMoved += new SplitterEventHandler( this.VSplitter_Resize );
 			this.SetStyle( ControlStyles.AllPaintingInWmPaint |
 				ControlStyles.DoubleBuffer |
 				ControlStyles.OptimizedDoubleBuffer,true );
