@@ -112,13 +112,16 @@ namespace VegaGecko64
 
         ~WebBrowser()
         {
-            PurgeObject();
+            Dispose(false);
         }
 
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            PurgeObject();
+            if (disposing)
+            {
+                PurgeObject();
+            }
         }
 
         private void PurgeObject()
@@ -298,6 +301,10 @@ namespace VegaGecko64
             };
             b.NSSError += (sender, e) =>
             {
+                if (System.Windows.Forms.MessageBox.Show(this.FindForm(), "Le certificat de la machine distante n'est pas valide. Voulez-vous lui faire confiance ?", "Certificat", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                {
+                    return;
+                }
                 var a = Xpcom.ProfileDirectory;
                 var service = CertOverrideService.GetService();
                 service.ValidityOverride += Service_ValidityOverride;
@@ -342,7 +349,10 @@ namespace VegaGecko64
 
         private void dansLeNavigateurToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Process.Start(_url);
+            if (!string.IsNullOrEmpty(_url))
+            {
+                Process.Start(_url);
+            }
         }
 
 
