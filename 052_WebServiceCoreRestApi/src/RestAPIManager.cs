@@ -922,12 +922,12 @@ namespace WebServiceCore.RestApi
 
                 try
                 {
-                    apiRequestLimiter = resource.ApiRequestLimiter;
-                    if (apiRequestLimiter != null)
+                    SemaphoreSlim resourceLimiter = resource.ApiRequestLimiter;
+                    if (resourceLimiter != null)
                     {
                         using (var dt = tt.Doing("Attente ressource API"))
                         {
-                            if (!await apiRequestLimiter.WaitAsync(MAX_REQUEST_RESOURCE_TIME, tt.CancellationToken).ConfigureAwait(false))
+                            if (!await resourceLimiter.WaitAsync(MAX_REQUEST_RESOURCE_TIME, tt.CancellationToken).ConfigureAwait(false))
                             {
                                 _Logs.Warning("Une requête a du être abandonnée car toutes les ressources pour cette entrée d'API sont utilisées ({0} {1})", resource.HttpMethod, resource.ApiName + "." + resource.Method.Name);
                                 ConfigureResponse(lnk, HttpStatusCode.ServiceUnavailable, returnDataCoding, new RestApiError("Toutes les ressources pour cette entrée d'API sont actuellement utilisées et le service est surchargé. Veuillez réessayer plus tard."));
@@ -935,6 +935,7 @@ namespace WebServiceCore.RestApi
                                 return;
                             }
                         }
+                        apiRequestLimiter = resourceLimiter;
                     }
 
                     WebSession session = null;
@@ -1017,25 +1018,26 @@ namespace WebServiceCore.RestApi
                     {
                         using (tt.Doing("Attente ressource session"))
                         {
-                            requestConcurrentAccessLimiter = session._RequestsLimiter;
-                            if (!await requestConcurrentAccessLimiter.WaitAsync(resource.Attr.ConcurrentRequestsAccessTimeout, tt.CancellationToken).ConfigureAwait(false))
+                            if (!await session._RequestsLimiter.WaitAsync(resource.Attr.ConcurrentRequestsAccessTimeout, tt.CancellationToken).ConfigureAwait(false))
                             {
                                 _Logs.Warning("Une requête a du être abandonnée car toutes les ressources pour ce jeton sont utilisées ({0} {1})", resource.HttpMethod, resource.ApiName + "." + resource.Method.Name);
                                 ConfigureResponse(lnk, HttpStatusCode.ServiceUnavailable, returnDataCoding, new RestApiError("Toutes les ressources du service sont actuellement utilisées et ce dernier est surchargé. Veuillez réessayer plus tard."));
                                 requestConcurrentAccessLimiter = null;
                                 return;
                             }
+                            requestConcurrentAccessLimiter = session._RequestsLimiter;
 
                             if (resource.Attr.AllowedConcurrentRequestsByToken > 0)
                             {
-                                concurrentAccessLimiter = session._RequestsApiLimiter.GetOrAdd(resource.ApiName, (k) => new SemaphoreSlim(resource.Attr.AllowedConcurrentRequestsByToken));
-                                if (!await concurrentAccessLimiter.WaitAsync(resource.Attr.ConcurrentRequestsAccessTimeout, tt.CancellationToken).ConfigureAwait(false))
+                                SemaphoreSlim tokenLimiter = session._RequestsApiLimiter.GetOrAdd(resource.ApiName, (k) => new SemaphoreSlim(resource.Attr.AllowedConcurrentRequestsByToken));
+                                if (!await tokenLimiter.WaitAsync(resource.Attr.ConcurrentRequestsAccessTimeout, tt.CancellationToken).ConfigureAwait(false))
                                 {
                                     _Logs.Warning("Une requête a du être abandonnée car toutes les ressources pour ce jeton sont utilisées ({0} {1})", resource.HttpMethod, resource.ApiName + "." + resource.Method.Name);
                                     ConfigureResponse(lnk, HttpStatusCode.ServiceUnavailable, returnDataCoding, new RestApiError("Toutes les ressources du service sont actuellement utilisées et ce dernier est surchargé. Veuillez réessayer plus tard."));
                                     concurrentAccessLimiter = null;
                                     return;
                                 }
+                                concurrentAccessLimiter = tokenLimiter;
                             }
                         }
                     }
