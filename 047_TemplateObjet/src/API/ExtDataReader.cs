@@ -17,8 +17,9 @@ namespace TemplateObjet.API
 
 			foreach (var columname in columnsName)
 			{
-				// GetString throws on DBNull, so every listed column must be non-null.
-				var val = data.GetString(data.GetOrdinal(columname));
+				// A NULL column counts as empty.
+				var idx = data.GetOrdinal(columname);
+				var val = data.IsDBNull(idx) ? null : data.GetString(idx);
 
 				if (val != null && val.Trim() != "")
 					return val;
