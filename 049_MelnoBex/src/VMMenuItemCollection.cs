@@ -558,17 +558,6 @@ namespace MelnoBex
             this._Menu = pmenu; 
             components = new System.ComponentModel.Container();
         }
-        /// <summary>
-        /// The finalizer clears the owning menu's items and drops the reference.
-        /// </summary>
-        ~VMMenuItemCollection()
-        {
-            if (_Menu!=null)
-            {
-                _Menu.MenuItems.Clear();
-                _Menu =null;
-            }
-        }
         public virtual VMainMenu GetMainMenu()
         {
             return _Menu as VMainMenu;
