@@ -164,6 +164,19 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void ListSortsOnAFieldEmptyInSomeRecords()
+        {
+            var famille = new MetierFamille { Nom = "Leroy" };
+            famille.AddCle("web", "b2");
+            famille.AddCle("web", null);
+            famille.AddCle("web", "a1");
+
+            famille.Cles.Sort("cle");
+
+            Assert.Equal(new[] { null, "a1", "b2" }, new[] { (string)famille.Cles[0]["cle"], (string)famille.Cles[1]["cle"], (string)famille.Cles[2]["cle"] });
+        }
+
+        [Fact]
         public void DataFailingItsCheckIsNotSavedAndTheErrorIsNamed()
         {
             var famille = new MetierFamille();
