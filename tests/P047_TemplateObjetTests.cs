@@ -44,6 +44,32 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void RfidTagOfAGtin14DecodesBackToTheSameGtin()
+        {
+            // Indicator digit 1 in front of the EAN's company prefix.
+            byte[] epc = Ean13.GenerateEPCRFIDCode("14006381333938", "1");
+            Assert.Equal("14006381333938", Ean13.DecodeEPCRFIDCode(epc));
+        }
+
+        [Fact]
+        public void ScriptDateReadsTheDayFirstWhateverTheCulture()
+        {
+            var before = Thread.CurrentThread.CurrentCulture;
+            var beforePack = LoadPack.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = LoadPack.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                Assert.Equal(new DateTime(2024, 2, 29), FormatDate.ScriptDate(new DateTime(2024, 2, 10), "<EndDay>/<Month>/<Year>"));
+                Assert.Equal(new DateTime(2024, 3, 5), FormatDate.ScriptDate(new DateTime(2024, 2, 10), "5/3/<Year>"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+                LoadPack.CurrentCulture = beforePack;
+            }
+        }
+
+        [Fact]
         public void ProcessCallerDeliversAllOutputBeforeReturning()
         {
             var lines = new List<string>();
