@@ -149,6 +149,45 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void SorterPutsTheTitlesLeftOutOfASavedOrderAfterTheOthers()
+        {
+            using (var sorter = new VControlSorter())
+            {
+                sorter.AddItem(new VLabel(), "Ventes");
+                sorter.AddItem(new VLabel(), "Stock");
+                sorter.AddItem(new VLabel(), "Clients");
+
+                sorter.SetOrdre(new List<string> { "Clients" });
+
+                Assert.Equal(new[] { "Clients", "Ventes", "Stock" }, sorter.GetTitlesByOrder());
+            }
+        }
+
+        [Fact]
+        public void RetractGroupButtonRunsAHandlerAddedAfterItIsShown()
+        {
+            var bouton = new VRetractGroupBouton { Text = "Supprimer" };
+            using (var form = new Form { ClientSize = new Size(400, 200) })
+            {
+                var group = new VRetractGroup2 { Name = "messages", Dock = DockStyle.Fill, Title = "Messages" };
+                form.Controls.Add(group);
+                group.Buttons.AddRange(new[] { bouton });
+                form.Show();
+                UiTest.Pump(50);
+                int clicks = 0;
+                // As a screen does in its Load, once the group has made its buttons.
+                bouton.Click += (sender, e) => clicks++;
+
+                foreach (Control c in group.Controls)
+                    if (c is VButton b && b.Text == "Supprimer")
+                        b.PerformClick();
+
+                Assert.Equal(1, clicks);
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void UnreadableSavedSplitterPositionFallsBackToTheMiddle()
         {
             var beforeConfort = CurrentUser.ConfortParams;
