@@ -220,10 +220,10 @@ namespace RepMetier
                 {
                     if (t.IsModification)
                     {
-                        var Insrwy = t.Write(_ContextTransaction.ContextedeSauvegarde);
-                        if (Insrwy != null)
+                        var InfoBlocks = t.Write(_ContextTransaction.ContextedeSauvegarde);
+                        if (InfoBlocks != null)
                         {
-                            foreach (BlockInstructions.InformationBlock Bif in Insrwy)
+                            foreach (BlockInstructions.InformationBlock Bif in InfoBlocks)
                             {
                                 _ContextTransaction.ContexteMetier.ProgressTraitment.CancelCheck();
                                 if (Bif.Instructions.Count != 0)
