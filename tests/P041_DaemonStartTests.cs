@@ -86,6 +86,27 @@ namespace RepDaemon.Tests
             }
             Assert.Throws<WebException>(() => new WebClient().DownloadString($"http://127.0.0.1:{port}/api"));
         }
+
+        [Fact]
+        public void AListenAddressListWrittenWithCommaAndSpaceIsListenedOnEachAddress()
+        {
+            string file = WriteConfig(out _, out int port);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<ListenAddress>127.0.0.1</ListenAddress>", "<ListenAddress>127.0.0.1, 127.0.0.2</ListenAddress>"));
+            var daemon = (RepDaemon)new ServiceCreateRepDaemon().CreateServiceDaemon(file);
+            try
+            {
+                Assert.True(((IServiceDaemon)daemon).Start());
+                using (var web = new WebClient())
+                {
+                    Assert.Contains("/api", web.DownloadString($"http://127.0.0.1:{port}/api"));
+                    Assert.Contains("/api", web.DownloadString($"http://127.0.0.2:{port}/api"));
+                }
+            }
+            finally
+            {
+                daemon.Stop();
+            }
+        }
     }
 
     /// <summary>
