@@ -328,8 +328,8 @@ namespace RepDaemon
                         // days gives danger.
                         if (DateTime.Now - ldate > TimeSpan.FromHours(30))
                         {
-                            string purse = string.Format("Votre dernière sauvegarde date du {0:d} (Cliquer ici pour utiliser une sauvegarde automatique et sécurisée)", ldate);
-                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sauvegarde"), purse, (TypeSante)((DateTime.Now - ldate).TotalDays < 7.0 ? TypeSante.warning : TypeSante.danger), "?url=https://shop.example/services/pack-sav.html?polaris_access=<ACCESS_KEY>",target:"_self").ToJson());
+                            string message = string.Format("Votre dernière sauvegarde date du {0:d} (Cliquer ici pour utiliser une sauvegarde automatique et sécurisée)", ldate);
+                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sauvegarde"), message, (TypeSante)((DateTime.Now - ldate).TotalDays < 7.0 ? TypeSante.warning : TypeSante.danger), "?url=https://shop.example/services/pack-sav.html?polaris_access=<ACCESS_KEY>",target:"_self").ToJson());
                         }
                     }
                     catch (Exception ex)
@@ -366,19 +366,19 @@ namespace RepDaemon
                                 // date, warning inside that window, and danger from that date on.
                                 var fin7 = new DateTime(2020, 1, 14);
 
-                                string purse7 = LoadPack.Translate("Votre Windows 7 sera obsolète le 14 janvier 2020 (cliquez ici pour plus d'information)");
+                                string message7 = LoadPack.Translate("Votre Windows 7 sera obsolète le 14 janvier 2020 (cliquez ici pour plus d'information)");
 
                                 if (DateTime.Now >= fin7)
                                 {
                                     TypeSante_7 = TypeSante.danger;
-                                    purse7 = LoadPack.Translate("Votre Windows 7 est obsolète le 14 janvier 2020 (cliquez ici pour plus d'information)");
+                                    message7 = LoadPack.Translate("Votre Windows 7 est obsolète le 14 janvier 2020 (cliquez ici pour plus d'information)");
                                 }
                                 else if ((fin7 - DateTime.Now).Days < 130)
                                 {
                                     TypeSante_7 = TypeSante.warning;
                                 }
 
-                                lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), purse7, TypeSante_7, "?url=https://support.microsoft.com/fr-fr/help/4057281/windows-7-support-will-end-on-january-14-2020", "_blank").ToJson());
+                                lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), message7, TypeSante_7, "?url=https://support.microsoft.com/fr-fr/help/4057281/windows-7-support-will-end-on-january-14-2020", "_blank").ToJson());
                                 break;
 
                             case 8:
@@ -387,8 +387,8 @@ namespace RepDaemon
                                 // alert.
                                 if (os.Version.Minor == 2)
                                 {
-                                    string purse8 = LoadPack.Translate("Votre Windows 8.0 est obsolète. Il faut le mettre à jour en 8.1 ou 10 (cliquez ici pour plus d'information)");
-                                    lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), purse8, TypeSante.danger, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_blank").ToJson());
+                                    string message8 = LoadPack.Translate("Votre Windows 8.0 est obsolète. Il faut le mettre à jour en 8.1 ou 10 (cliquez ici pour plus d'information)");
+                                    lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), message8, TypeSante.danger, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_blank").ToJson());
                                 }
                                 else
                                 {
@@ -396,12 +396,12 @@ namespace RepDaemon
 
                                     Nullable<TypeSante> TypeSante_8 = null;
                                     var fin8 = new DateTime(2023, 1, 10);
-                                    string purse8 = LoadPack.Translate("Votre Windows 8.1 sera obsolète le 10 janvier 2023 (cliquez ici pour plus d'information)");
+                                    string message8 = LoadPack.Translate("Votre Windows 8.1 sera obsolète le 10 janvier 2023 (cliquez ici pour plus d'information)");
 
                                     if (DateTime.Now >= fin8)
                                     {
                                         TypeSante_8 = TypeSante.danger;
-                                        purse8 = LoadPack.Translate("Votre Windows 8.1 est obsolète le 10 janvier 2023 (cliquez ici pour plus d'information)");
+                                        message8 = LoadPack.Translate("Votre Windows 8.1 est obsolète le 10 janvier 2023 (cliquez ici pour plus d'information)");
                                     }
                                     else if ((fin8 - DateTime.Now).Days < 130)
                                     {
@@ -414,7 +414,7 @@ namespace RepDaemon
 
                                     if (TypeSante_8.HasValue)
                                     {
-                                        lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), purse8, TypeSante_8.Value, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_blank").ToJson());
+                                        lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), message8, TypeSante_8.Value, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_blank").ToJson());
                                     }
 
                                     
@@ -444,7 +444,7 @@ namespace RepDaemon
                                 // is more recent decides the age.
                                 var last_date = date_ReleaseId > date_DisplayVersion ? date_ReleaseId : date_DisplayVersion;
 
-                                string purse9 = LoadPack.StringFormat("Votre {0} est obsolète. Il faut le mettre à jour (cliquez ici pour plus d'information)", VersionOs.NameOs(os));
+                                string message9 = LoadPack.StringFormat("Votre {0} est obsolète. Il faut le mettre à jour (cliquez ici pour plus d'information)", VersionOs.NameOs(os));
 
                                 int fin9_2 = -670;
                                 int fin9_3 = -450;
@@ -471,7 +471,7 @@ namespace RepDaemon
 
                                 if (TypeSante_9.HasValue)
                                 {
-                                    lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), purse9, TypeSante_9.Value, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_self").ToJson());
+                                    lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sécurité"), message9, TypeSante_9.Value, "?url=https://support.microsoft.com/fr-fr/help/13853/windows-lifecycle-fact-sheet", "_self").ToJson());
                                 }
 
                                 break;
@@ -510,8 +510,8 @@ namespace RepDaemon
                         var qop = Convert.ToInt64(ContexteMetier.SQLReader(@"select count(*) from operations"));
                         if(qop > 300000)
                         {
-                            string purse = string.Format("Votre système a trop d'opérations ({0}) dans la file d'attente", qop);
-                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte réplication"), purse, (TypeSante)(qop >= 800000 ? TypeSante.danger : TypeSante.warning )).ToJson());
+                            string message = string.Format("Votre système a trop d'opérations ({0}) dans la file d'attente", qop);
+                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte réplication"), message, (TypeSante)(qop >= 800000 ? TypeSante.danger : TypeSante.warning )).ToJson());
                         }
                     }
                     catch (Exception ex)
@@ -669,13 +669,13 @@ namespace RepDaemon
                     data.WantedVer = Utilitaires.GestionMiseAJour.GetVersion(data.ParamMajPolaris.VersionWanted);
 
                     TypeSante TypeSante_10 = TypeSante.warning;
-                    string purse10 = LoadPack.Translate("Une mise à jour de Polaris est disponible");
+                    string message10 = LoadPack.Translate("Une mise à jour de Polaris est disponible");
                     // A higher major version marks the update as mandatory and raises it to
                     // danger.
                     if (LoadPack.ProductVersion.Major < data.NextVersion.Major)
                     {
                         TypeSante_10 = TypeSante.danger;
-                        purse10 = LoadPack.Translate("Une mise à jour du Polaris pour la NF525 est disponible, cette mise à jour est obligatoire");
+                        message10 = LoadPack.Translate("Une mise à jour du Polaris pour la NF525 est disponible, cette mise à jour est obligatoire");
                     }
 
                     string lien = $"?url=https://changelog.example/licence-validation/changelog.php?from={LoadPack.ProductVersion.ToString()}&to={data.NextVersion.ToString()}";
@@ -684,7 +684,7 @@ namespace RepDaemon
                     // only a "contact your reseller" alert is shown.
                     if (data.NextVersion.Major > ContexteMetier.IOLicence.ReleaseInt)
                     {
-                        lstJson.Add(new InfoSante(cpt++, purse10, LoadPack.Translate("contactez votre revendeur pour l'installer"), TypeSante_10).ToJson());
+                        lstJson.Add(new InfoSante(cpt++, message10, LoadPack.Translate("contactez votre revendeur pour l'installer"), TypeSante_10).ToJson());
                     }
 
                     else if (data.WantedVer != null)
@@ -707,7 +707,7 @@ namespace RepDaemon
                             // differs from the wanted one.
                             if (data.VersionToInstall != data.ParamMajPolaris.VersionWanted)
                             {
-                                lstJson.Add(new InfoSante(cpt++, purse10, "Polaris version : " + LoadPack.VersionToString(data.WantedVer) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
+                                lstJson.Add(new InfoSante(cpt++, message10, "Polaris version : " + LoadPack.VersionToString(data.WantedVer) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
                             }
                         }
                         else if (data.ParamMajPolaris.DateWanted != DateTime.MaxValue && data.WantedVer > LoadPack.ProductVersion)
@@ -729,12 +729,12 @@ namespace RepDaemon
                         }
                         else
                         {
-                            lstJson.Add(new InfoSante(cpt++, purse10, "Polaris version : " + LoadPack.VersionToString(data.NextVersion) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
+                            lstJson.Add(new InfoSante(cpt++, message10, "Polaris version : " + LoadPack.VersionToString(data.NextVersion) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
                         }
                     }
                     else
                     {
-                        lstJson.Add(new InfoSante(cpt++, purse10, "Polaris version : " + LoadPack.VersionToString(data.NextVersion) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
+                        lstJson.Add(new InfoSante(cpt++, message10, "Polaris version : " + LoadPack.VersionToString(data.NextVersion) + " (Consulter le journal des modifications)", TypeSante_10, lien).ToJson());
                     }
                 }
             }
