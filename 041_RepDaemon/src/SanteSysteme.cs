@@ -289,7 +289,7 @@ namespace RepDaemon
 
                         // 5368709120 bytes is 5 GiB. At or below that the alert is danger, and
                         // between 5 and 15 GiB it is warning.
-                        lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Espace disque faible"), Info, (TypeSante)(item.AvailableFreeSpace <= 5368709120 ? TypeSante.danger : TypeSante.warning)).ToJson());
+                        lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Espace disque faible"), Info, item.AvailableFreeSpace <= 5368709120 ? TypeSante.danger : TypeSante.warning).ToJson());
                     }
                 }
                 cpt = _cpt;
@@ -329,7 +329,7 @@ namespace RepDaemon
                         if (DateTime.Now - ldate > TimeSpan.FromHours(30))
                         {
                             string message = string.Format("Votre dernière sauvegarde date du {0:d} (Cliquer ici pour utiliser une sauvegarde automatique et sécurisée)", ldate);
-                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sauvegarde"), message, (TypeSante)((DateTime.Now - ldate).TotalDays < 7.0 ? TypeSante.warning : TypeSante.danger), "?url=https://shop.example/services/pack-sav.html?polaris_access=<ACCESS_KEY>",target:"_self").ToJson());
+                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte sauvegarde"), message, (DateTime.Now - ldate).TotalDays < 7.0 ? TypeSante.warning : TypeSante.danger, "?url=https://shop.example/services/pack-sav.html?polaris_access=<ACCESS_KEY>",target:"_self").ToJson());
                         }
                     }
                     catch (Exception ex)
@@ -511,7 +511,7 @@ namespace RepDaemon
                         if(qop > 300000)
                         {
                             string message = string.Format("Votre système a trop d'opérations ({0}) dans la file d'attente", qop);
-                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte réplication"), message, (TypeSante)(qop >= 800000 ? TypeSante.danger : TypeSante.warning )).ToJson());
+                            lstJson.Add(new InfoSante(_cpt++, LoadPack.Translate("Alerte réplication"), message, qop >= 800000 ? TypeSante.danger : TypeSante.warning).ToJson());
                         }
                     }
                     catch (Exception ex)
