@@ -311,7 +311,7 @@ namespace RepDaemon
 				ports.Add(mainPort);
 			ushort altPort = _config.ListenPort;
 			if (altPort > 0)
-				ports.Add((int)altPort);
+				ports.Add(altPort);
 
 			foreach (string addr in _config.ListenAddress.Split(new char[] { ',', ' ', ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
