@@ -17,7 +17,7 @@ namespace RepDaemon.Tests
         [Fact]
         public void TheWeeklyMaintenancePlanRunsOnSundayMidnightStrictlyAfterTheLastRun()
         {
-            // the plan the service gives its database maintenance task (Repdaemon.6)
+            // the plan the service gives its database maintenance task (RepDaemon.DatabaseControl.cs)
             var plan = new CronTache.Plan("0 0 * * * 0");
             Assert.Equal(new DateTime(2024, 5, 19, 0, 0, 0), plan.GetNextExecution(new DateTime(2024, 5, 15, 10, 30, 12)));
             Assert.Equal(new DateTime(2024, 5, 26, 0, 0, 0), plan.GetNextExecution(new DateTime(2024, 5, 19, 0, 0, 0)));

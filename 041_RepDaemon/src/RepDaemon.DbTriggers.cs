@@ -39,7 +39,7 @@ namespace RepDaemon
             public ulong NoGroupeMagasins;
             public ulong NoGroupeClients;
         }
-#if DUPLICATE_IMAGE_FILE_HEADER // second copy of the struct declared in Repdaemon.6.cs
+#if DUPLICATE_IMAGE_FILE_HEADER // second copy of the struct declared in RepDaemon.DatabaseControl.cs
         private struct _IMAGE_FILE_HEADER
         {
             public ushort Machine;

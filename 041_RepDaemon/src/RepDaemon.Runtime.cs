@@ -534,7 +534,7 @@ namespace RepDaemon
 		#region Déclencheurs de la base
 
 		/// <summary>
-		/// Registers the handlers of the changes of the base (RepDaemon.7 and below).
+		/// Registers the handlers of the changes of the base (RepDaemon.DbTriggers.cs and below).
 		/// </summary>
 		void InstallTriggers()
 		{
