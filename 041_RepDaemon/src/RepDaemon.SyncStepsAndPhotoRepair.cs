@@ -158,12 +158,12 @@ namespace RepDaemon
                             }
                         }
 
-                        using(var TraitPTP = tt.Doing("Téléchargement des photos"))
+                        using(var doingDownload = tt.Doing("Téléchargement des photos"))
                         {
-                            int totaL = listToDo.Count;
+                            int total = listToDo.Count;
                             while (listToDo.Count > 0)
                             {
-                                TraitPTP.SetProgress("{0}/{1}", totaL - listToDo.Count, totaL);
+                                doingDownload.SetProgress("{0}/{1}", total - listToDo.Count, total);
 
                                 DateTime now = DateTime.Now;
                                 // Allowed window check. 0 and 0 means no limit. If StartHour <=
@@ -172,7 +172,7 @@ namespace RepDaemon
                                 // allows 22:00 to 06:59.
                                 if(!((ps.StartHour == 0 && ps.EndHour == 0) || (ps.StartHour <= ps.EndHour && now.Hour >= ps.StartHour && now.Hour <= ps.EndHour) || (ps.StartHour > ps.EndHour && (now.Hour <= ps.EndHour || now.Hour >= ps.StartHour))))
                                 {
-                                    using (var doingsh = tt.Doing("Attente heures de propagation ({0}h - {1}h)", ps.StartHour, ps.EndHour))
+                                    using (var doingWaitHours = tt.Doing("Attente heures de propagation ({0}h - {1}h)", ps.StartHour, ps.EndHour))
                                     {
                                         // Outside the window, sleep an hour and then check again;
                                         // the photo stays queued, so none is skipped.
