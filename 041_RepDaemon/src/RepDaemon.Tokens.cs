@@ -76,14 +76,14 @@ namespace RepDaemon
                                         }
                                         else
                                         {
-                                            using (var gg = tt.Doing("Archivage du fichier {0}", Path.GetFileName(fic)))
+                                            using (var doingArchive = tt.Doing("Archivage du fichier {0}", Path.GetFileName(fic)))
                                             {
                                                 // Compression writes to a temporary file and is
                                                 // renamed only once complete, so a partial archive
                                                 // never carries the final .bz2 name that the check
                                                 // above trusts.
                                                 var new_fic = GetNewTmpFilename();
-                                                gg.SetProgress("compression (initialisation)");
+                                                doingArchive.SetProgress("compression (initialisation)");
                                                 try
                                                 {
                                                     // Each read pulls at most 512 KiB (512 << 10 =
@@ -113,7 +113,7 @@ namespace RepDaemon
                                                                     // reports 100 directly. With readed = 262144 and
                                                                     // totalLength = 1048576, the ratio is 0.25 and
                                                                     // {0:P0} shows "25 %".
-                                                                    gg.SetProgress("compression ({0:P0})", totalLength == 0 ? 100.0 : ((double)readed / totalLength));
+                                                                    doingArchive.SetProgress("compression ({0:P0})", totalLength == 0 ? 100.0 : ((double)readed / totalLength));
                                                                 }
                                                             } while (curLen > 0);
                                                         }
@@ -122,9 +122,9 @@ namespace RepDaemon
                                                     // archive already carries them when it appears under
                                                     // its final name.
                                                     File.SetAttributes(new_fic, FileAttributes.ReadOnly | FileAttributes.Archive | FileAttributes.Hidden);
-                                                    gg.SetProgress("déplacement archive");
+                                                    doingArchive.SetProgress("déplacement archive");
                                                     File.Move(new_fic, target_fic);
-                                                    gg.SetProgress("suppression journal");
+                                                    doingArchive.SetProgress("suppression journal");
                                                     // The log is deleted only after the archive exists
                                                     // under its final name, so a failure at any earlier
                                                     // step leaves the original log in place.
