@@ -477,26 +477,26 @@ namespace RepDaemon
 
             // A .tmp left behind by an interrupted run already holds the archive text plus the
             // rows taken since, so it is reused as the working copy and new rows go after it.
-            System.IO.FileStream gzipStream = null;
+            System.IO.FileStream tempStream = null;
             bool keepTemp = false;
             if (System.IO.File.Exists(tempPath))
             {
-              gzipStream = System.IO.File.Open(tempPath, System.IO.FileMode.Open);
-              gzipStream.Seek(0, System.IO.SeekOrigin.End);
+              tempStream = System.IO.File.Open(tempPath, System.IO.FileMode.Open);
+              tempStream.Seek(0, System.IO.SeekOrigin.End);
               keepTemp = true;
             }
             // An existing archive is inflated into the temp file first, so rows from an earlier
             // run on the same day stay in front of the new ones. The stream stays at its end after
             // CopyTo, so later writes append.
             else if (System.IO.File.Exists(filePath))
-              using (System.IO.FileStream tmpStream = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+              using (System.IO.FileStream archiveStream = System.IO.File.Open(filePath, System.IO.FileMode.Open))
               {
-                var inflate = new ICSharpCode.SharpZipLib.GZip.GZipInputStream(tmpStream);
+                var inflate = new ICSharpCode.SharpZipLib.GZip.GZipInputStream(archiveStream);
                 var tmpStr = System.IO.File.Create(tempPath);
                 inflate.CopyTo(tmpStr);
-                gzipStream = tmpStr;
+                tempStream = tmpStr;
               }
-            else gzipStream = System.IO.File.Create(tempPath);
+            else tempStream = System.IO.File.Create(tempPath);
 
             #endregion
 
@@ -505,7 +505,7 @@ namespace RepDaemon
             System.IO.StreamWriter sw = null;
             try
             {
-              sw = new System.IO.StreamWriter(gzipStream, System.Text.Encoding.UTF8);
+              sw = new System.IO.StreamWriter(tempStream, System.Text.Encoding.UTF8);
               var q = opsToCleanByDay[date];
               while (q.Count > 0)
               {
@@ -532,7 +532,7 @@ namespace RepDaemon
                 // fails, the text is already in the temp file, and that file is kept for the next
                 // run once rows have been blanked.
                 sw.Flush();
-                gzipStream.Flush(true);
+                tempStream.Flush(true);
                 // Blanking the instruction and resetting flag to 0 keeps the op_id row but takes
                 // it out of the error selection, so it isn't archived twice.
                 ctx.SqlExecute($"UPDATE operations SET instruction = '', flag = 0 WHERE op_id IN ({StringSQL.GenerationIN(opidQ)})");
@@ -544,11 +544,11 @@ namespace RepDaemon
               if (System.IO.File.Exists(filePath)) System.IO.File.Delete(filePath);
               // The temp file is rewound so the whole plain text, old plus new, is recompressed
               // into the new archive.
-              gzipStream.Seek(0, System.IO.SeekOrigin.Begin);
+              tempStream.Seek(0, System.IO.SeekOrigin.Begin);
               using (System.IO.FileStream finalStream = System.IO.File.Create(filePath))
               {
-                using (var ouputDef = new ICSharpCode.SharpZipLib.GZip.GZipOutputStream(finalStream))
-                  gzipStream.CopyTo(ouputDef);
+                using (var deflate = new ICSharpCode.SharpZipLib.GZip.GZipOutputStream(finalStream))
+                  tempStream.CopyTo(deflate);
               }
               keepTemp = false;
             }
