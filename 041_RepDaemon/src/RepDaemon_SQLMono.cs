@@ -492,9 +492,8 @@ namespace RepDaemon
               using (System.IO.FileStream archiveStream = System.IO.File.Open(filePath, System.IO.FileMode.Open))
               {
                 var inflate = new ICSharpCode.SharpZipLib.GZip.GZipInputStream(archiveStream);
-                var tmpStr = System.IO.File.Create(tempPath);
-                inflate.CopyTo(tmpStr);
-                tempStream = tmpStr;
+                tempStream = System.IO.File.Create(tempPath);
+                inflate.CopyTo(tempStream);
               }
             else tempStream = System.IO.File.Create(tempPath);
 
