@@ -837,9 +837,9 @@ namespace RepDaemon
 								// The reply lists, separated by spaces, the operation ids the
 								// parent does not have. Empty tokens from repeated spaces are
 								// skipped.
-								foreach (var dnnu in AnswerList.StrErr.Split(' '))
-									if (dnnu != "")
-										nonExistents.Add(Convert.ToUInt64(dnnu));
+								foreach (var missingOpId in AnswerList.StrErr.Split(' '))
+									if (missingOpId != "")
+										nonExistents.Add(Convert.ToUInt64(missingOpId));
 
 								AnswerList = null;
                                 message = null;
