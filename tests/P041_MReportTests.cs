@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using LoadResources;
@@ -129,6 +131,33 @@ namespace RepDaemon.Tests
                 Assert.Contains("(" + store[1] + ") Tj", pdf);
                 Assert.DoesNotContain("(" + store[2] + ") Tj", pdf);
             }
+        }
+
+        /// <summary>
+        /// Each CSV file mailed is written on the NF525 audit trail, also when there is one a
+        /// currency.
+        /// </summary>
+        [Fact]
+        public void EachCurrencysCsvIsAudited()
+        {
+            string noEdition = ImportAnalysis();
+            string trail = Path.Combine(_Db.Zone, "audit-nf525", "5");
+            Directory.CreateDirectory(trail);
+            var logs = _Db.Daemon.LogSystem;
+            var previous = logs.NF525Manager;
+            logs.OpenAuditNF525(new logger.GestionnaireAuditNF525(5, trail));
+            try
+            {
+                using (var ctx = Context())
+                    Assert.Equal("", Task(noEdition, false, Filter("1001", "1003")).Run(ctx, "test"));
+            }
+            finally
+            {
+                logs.OpenAuditNF525(previous);
+            }
+            string audited = string.Join("\n", Directory.GetFiles(trail, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Assert.Contains("dans le CSV : ventes, en Euro.csv", audited);
+            Assert.Contains("dans le CSV : ventes, en Dollar.csv", audited);
         }
 
         [Fact]
