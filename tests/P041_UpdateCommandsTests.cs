@@ -88,6 +88,21 @@ namespace RepDaemon.Tests
             }
         }
 
+        /// <summary>
+        /// The names of a list may be parted by a comma and a space, as a person writes them.
+        /// </summary>
+        [Fact]
+        public void RegressionTestsRunAListPartedByCommaAndSpace()
+        {
+            _Service.Daemon.Config.AllowRegressionsTests = true;
+            using (var link = new P041_CommandsTests.Link(_Service).Admin())
+            {
+                var run = link.Q("REGRESSIONTESTS", "gc, gc");
+                Assert.True(RepProtocol.CmdTerminatedOK == run.AnswerCode, run.StrErr);
+                Assert.Equal(2, run.StringDatas.Count(l => l.StartsWith("Mémoire GC : ")));
+            }
+        }
+
         [Fact]
         public void UpdateCommandsRefuseWithoutLoginRightOrArgument()
         {
