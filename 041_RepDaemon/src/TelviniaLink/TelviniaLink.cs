@@ -320,7 +320,7 @@ namespace RepDaemon.TelviniaLink
                 request.ServerCertificateValidationCallback = CustomCertificateValidation;
 
                 var authInfo = this._AuthInfo;
-                if (authInfo != null)
+                if (authInfo != null && authInfo.Header != this._HttpHeaderApiKey && authInfo.Header != "X-API-Key" && authInfo.Header != "X-API-Token")
                 {
                     request.Headers.Add(authInfo.Header, authInfo.Value);
                 }
