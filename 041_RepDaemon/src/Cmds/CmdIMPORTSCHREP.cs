@@ -234,17 +234,17 @@ namespace RepDaemon.Cmds
 
                                 ctxReplicateur.SQLReader("SELECT no_magasin, code_magasin FROM magasin", delegate (SQLReaderResult data)
                                 {
-                                    int temp = data.DataReader.GetInt32(1);
-                                    if (isExistMagasin.ContainsKey(temp))
+                                    int codeMagasin = data.DataReader.GetInt32(1);
+                                    if (isExistMagasin.ContainsKey(codeMagasin))
                                     {
                                         // Current_No is the number the row has in the database
                                         // now. Last_No keeps the number from the export.
-                                        isExistMagasin[temp].Current_No = data.DataReader.GetString(0);
+                                        isExistMagasin[codeMagasin].Current_No = data.DataReader.GetString(0);
                                     }
                                     else
                                     {
-                                        isExistMagasin.Add(temp, new Magasin(data.DataReader.GetString(0), temp));
-                                        isExistMagasin[temp].Current_No = data.DataReader.GetString(0);
+                                        isExistMagasin.Add(codeMagasin, new Magasin(data.DataReader.GetString(0), codeMagasin));
+                                        isExistMagasin[codeMagasin].Current_No = data.DataReader.GetString(0);
                                     }
 
                                     // Existing store numbers map to themselves, so the
@@ -386,10 +386,10 @@ namespace RepDaemon.Cmds
                                 // Stores are now written, so their current numbers are read again.
                                 ctxReplicateur.SQLReader("SELECT no_magasin, code_magasin FROM magasin", delegate (SQLReaderResult data)
                                 {
-                                    int temp = data.DataReader.GetInt32(1);
-                                    if (!isExistMagasin.ContainsKey(temp))
-                                        isExistMagasin.Add(temp, new Magasin(data.DataReader.GetString(0), temp));
-                                    isExistMagasin[temp].Current_No = data.DataReader.GetString(0);
+                                    int codeMagasin = data.DataReader.GetInt32(1);
+                                    if (!isExistMagasin.ContainsKey(codeMagasin))
+                                        isExistMagasin.Add(codeMagasin, new Magasin(data.DataReader.GetString(0), codeMagasin));
+                                    isExistMagasin[codeMagasin].Current_No = data.DataReader.GetString(0);
                                 });
                                 // Replaces each exported user's Last_No mapping with the database
                                 // no_profil, matched by user name. Crontab rows later use
