@@ -50,9 +50,9 @@ namespace RepDaemon.Cmds
 
             // The login check runs before a pooled connection is taken, so a refused client never
             // holds one.
-            var loginninspro = RepDaemon.CanLogIn(SessionType.ListingProfile);
-            if (loginninspro != null)
-                return GetResponsePacket(slot, ReceivedPacket, loginninspro);
+            var refusal = RepDaemon.CanLogIn(SessionType.ListingProfile);
+            if (refusal != null)
+                return GetResponsePacket(slot, ReceivedPacket, refusal);
 
             VNWPacket ReportedResponse = null;
             var nbp = -1;
