@@ -21,7 +21,7 @@ public class ListEdition : AvForm.VForm
 {
     public static ListEdition FormEdition = null;
     private List<TypeEditionEtq> list = new List<TypeEditionEtq>();
-    private bool nontime = false;
+    private bool impressionOuverte = false;
     public static object mutex = new object();
 
     private System.ComponentModel.IContainer components;
@@ -60,10 +60,10 @@ public class ListEdition : AvForm.VForm
             }
 
             listeAvecBouton1.Liste = list;
-            // nontime is true while a preview or direct print is open, so the form stays even when
+            // impressionOuverte is true while a preview or direct print is open, so the form stays even when
             // no jobs remain. Clearing FormEdition lets the next print request create a new
             // window.
-            if (list.Count == 0 && !nontime)
+            if (list.Count == 0 && !impressionOuverte)
             {
                 FormEdition = null;
                 Kill();
@@ -228,20 +228,20 @@ public class ListEdition : AvForm.VForm
                 {
                     // Holds the window open while the preview is shown; the finally block resets
                     // the flag even if the preview throws.
-                    nontime = true;
+                    impressionOuverte = true;
                     try
                     {
                         LienSGBDM.Impressions.VReporter.BuildAndPreview((AvForm.VForm)AvForm.WindowsManager.Manager.MainWindow, list, LoadPack.CurrentCulture);
                     }
                     finally
                     {
-                        nontime = false;
+                        impressionOuverte = false;
                     }
                 }
                 else
                 {
-                    nontime = true;
-                    // Direct printing runs as a separate action, so nontime is reset inside it
+                    impressionOuverte = true;
+                    // Direct printing runs as a separate action, so impressionOuverte is reset inside it
                     // rather than here.
                     SGBDM.Action(FindForm(), delegate (ContexteFrontEnd c)
                     {
@@ -254,7 +254,7 @@ public class ListEdition : AvForm.VForm
                         }
                         finally
                         {
-                            nontime = false;
+                            impressionOuverte = false;
                         }
                     }, null, null, false);
                 }
