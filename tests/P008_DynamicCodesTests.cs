@@ -28,5 +28,13 @@ namespace RepDaemon.Tests
             Assert.Equal("Pull 3", text.Evaluate(caller, 3));
             Assert.Same(text, DynamicMathFormula.CacheDynamicMathFormula("texte[\"nom\"] + \" \" + args[0]"));
         }
+
+        [Fact]
+        public void ACodeThatCompilesWithAWarningGivesItsClass()
+        {
+            // The local variable that is never read only raises a warning.
+            object instance = DynamicClass.GetClassFrom("Avertie", "public class Avertie { public int Deux() { int inutile = 1; return 2; } }", "");
+            Assert.Equal(2, instance.GetType().GetMethod("Deux").Invoke(instance, null));
+        }
     }
 }
