@@ -34,11 +34,13 @@ INSERT INTO vendeur (no_vendeur, code_vendeur, no_magasin, no_pays, no_code, nom
             }
         }
 
+        private readonly Database _Db;
         private readonly SqlConnectionsPool _Pool;
         private readonly ProgressTraitment _Tt = new ProgressTraitment();
 
         public P018_InfosReadersTests(Database db)
         {
+            _Db = db;
             _Pool = db.CreatePool();
         }
 
@@ -92,6 +94,15 @@ INSERT INTO vendeur (no_vendeur, code_vendeur, no_magasin, no_pays, no_code, nom
             Assert.True(paul.EnQuarantaine);
             Assert.Null(paul.Magasin);
             Assert.Equal("", paul.CodeEANVendeur);
+        }
+
+        [Fact]
+        public void AnAccountWithoutBankIsBuiltWithAnEmptyBank()
+        {
+            _Db.Scalar("INSERT INTO comptebanque (no_comptebanque, no_banque, nom) VALUES (16395, NULL, 'Caisse')");
+            InfosCompteBancaire compte = InfosCompteBancaire.CreateFromNo(_Tt, _Pool, "16395");
+            Assert.Equal("Caisse", compte.Nom);
+            Assert.Equal("", compte.Banque.NoBanque);
         }
     }
 }
