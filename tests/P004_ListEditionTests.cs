@@ -104,5 +104,17 @@ INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde, pa, pv) VALUES (1,
             Assert.Equal("Commande 1", job.port.Titre);
             Assert.Equal(new[] { "P24", "P6" }, printer.Texte.Split('\n').Where(l => l.StartsWith("P")));
         }
+
+        [Fact]
+        public void AnOrderGivenByItsTemporaryNumberOnlyIsPrintedWithoutCountingItsPrint()
+        {
+            int before = Print();
+            var job = new TypeEditionEtq { Name = "Commande 1", typeBon = MetierMvt.TypeRealMvt.Commande, _tmpNoBons = new[] { "1" }, modePrepa = true };
+            Run(job);
+
+            Assert.Equal(2, job.EtatProgression);
+            Assert.Equal(new[] { 24, 6 }, job.pes.Select(p => p.Etiquettes.Count));
+            Assert.Equal(before, Print());
+        }
     }
 }
