@@ -116,6 +116,18 @@ INSERT INTO critcode (no_critcode, no_critmod, no_code, no_libtaille) VALUES (1,
         }
 
         [Fact]
+        public void TheLineOfAPurchaseOrderPrintsTheQuantityAsked()
+        {
+            _Db.Scalar(@"INSERT INTO entcde (no_entcde, no_magasin, code_ent, datevaleur) VALUES (2, 16387, 2, '2026-01-10');
+INSERT INTO ligcde (no_ligcde, no_entcde, no_critmod) VALUES (2, 2, 1);
+INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde, pa, pv) VALUES (2, 2, 10, 30, 21.40, 49.90);");
+            var printer = new ImprimanteEltron();
+            Print(printer, new OptionBons { Mode = OptionBons.Modes.Lignes, TypeMvt = norteRo.Metier.Mouvement.MetierMvt.TypeRealMvt.commande_achat, Ligne = new List<string> { "2" }, Qte = 3 });
+
+            Assert.Equal(new[] { "P3" }, printer.Texte.Split('\n').Where(l => l.StartsWith("P")));
+        }
+
+        [Fact]
         public void RfidLabelsGetASerialPerCopyWrittenToTheTagAndTheQrCode()
         {
             var printer = new ImprimanteEltron();
