@@ -128,8 +128,8 @@ public class ListEdition : AvForm.VForm
 
         // The row's extra cell at index Columns.Count holds the job object, which is how the row
         // is matched.
-        var Item1 = listeAvecBouton1.Items.Cast<BListViewItem>().FirstOrDefault(x => x.data[listeAvecBouton1.Columns.Count].donnee == tee);
-        listeAvecBouton1.OnAppelLigneParLigne(listeAvecBouton1.Liste, tee, Item1);
+        var ligneJob = listeAvecBouton1.Items.Cast<BListViewItem>().FirstOrDefault(x => x.data[listeAvecBouton1.Columns.Count].donnee == tee);
+        listeAvecBouton1.OnAppelLigneParLigne(listeAvecBouton1.Liste, tee, ligneJob);
 
         SGBDM.Action(tee.parentForm, delegate (ContexteFrontEnd c)
         {
@@ -195,10 +195,10 @@ public class ListEdition : AvForm.VForm
             c.SendToReplicateur(100, instructions, RepPriorities.Normal, JobTypes.PourGestion);
             if (list.Count > 0 || tee._XMLFilter != null || tee._NoLigneBons != null)
                 tee.pes = PlancheGenerator.CreatePlanchesForMvt(c, tee.typeBon, list.ToArray(), tee._NoLigneBons, tee._XMLFilter, tee.args, tee.modePrepa);
-            List<PlanchesEtiquettes.PlancheResult> list2 = new List<PlanchesEtiquettes.PlancheResult>();
-            if (Source != null) list2.AddRange(Source);
-            if (tee.pes != null) list2.AddRange(tee.pes);
-            tee.pes = list2.ToArray();
+            List<PlanchesEtiquettes.PlancheResult> planches = new List<PlanchesEtiquettes.PlancheResult>();
+            if (Source != null) planches.AddRange(Source);
+            if (tee.pes != null) planches.AddRange(tee.pes);
+            tee.pes = planches.ToArray();
             // A job that produces no sheets fails here, before anything is printed or previewed.
             if (tee.pes.Length == 0)
                 throw new Exception(LoadPack.Translate("Aucune étiquette à imprimer pour cette sélection de bon !"));
@@ -247,9 +247,9 @@ public class ListEdition : AvForm.VForm
                     {
                         try
                         {
-                            foreach (VReport.VReport item2 in list)
+                            foreach (VReport.VReport rapport in list)
                             {
-                                BuildAndPrintEti(c.ProgressTraitment, item2, LoadPack.CurrentCulture);
+                                BuildAndPrintEti(c.ProgressTraitment, rapport, LoadPack.CurrentCulture);
                             }
                         }
                         finally
@@ -267,7 +267,7 @@ public class ListEdition : AvForm.VForm
                 tee.EtatProgression = 2;
             }
 
-            listeAvecBouton1.OnAppelLigneParLigne(listeAvecBouton1.Liste, tee, Item1);
+            listeAvecBouton1.OnAppelLigneParLigne(listeAvecBouton1.Liste, tee, ligneJob);
             tee.parentForm.Kill();
             tee.parentForm = null;
             StartPrint();
