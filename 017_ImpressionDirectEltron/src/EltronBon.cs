@@ -768,22 +768,22 @@ namespace ImpressionDirect.Eltron
                     magicRfid },
                 new AutoCalCul[] { new AutoCode("serialrfid", "gtin", "nur", "") });
 
-            NoReturns useless = ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Normale, RepCommon.Constantes.JobTypes.Standard, null, false);
+            NoReturns retours = ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.Normale, RepCommon.Constantes.JobTypes.Standard, null, false);
 
             // Without a returned magic value no serial can be built, so the label is abandoned
             // instead of printing a tag with no number.
-            if (useless == null || useless.ListMagic.Count == 0)
+            if (retours == null || retours.ListMagic.Count == 0)
             {
                 throw new Exception("Erreur de génération du code RFID");
             }
 
             // The replicator's magic value is shifted right by 14 bits before use; e.g. a value of
             // 81920 gives 5.
-            long num1 = Convert.ToInt64(useless.ListMagic[0].Valeur) >> 14;
+            long compteur = Convert.ToInt64(retours.ListMagic[0].Valeur) >> 14;
             // The serial is NUR shifted left 24 bits plus the shifted counter; e.g. NUR 3 and
             // counter 5 give 50331653. NUR must stay small enough that the sum fits in a signed
             // 64-bit value.
-            string SerialNumber = ((System.Int64)((((System.Int64)ctx.NUR) << 24) + num1)).ToString();
+            string SerialNumber = ((((System.Int64)ctx.NUR) << 24) + compteur).ToString();
 
             // The EPC bytes are sent as an uppercase hex string with no separators, as the ^RFW,H
             // command and the QR payload expect.
