@@ -255,7 +255,7 @@ namespace RepDaemon.Utilitaires
                 case "bon":
                     return string.Format("SELECT no_{0}, {1}, b.t_lastmodif FROM {0} AS b LEFT JOIN code AS c USING(no_code) WHERE b.quarantaine <> 0",
                           Name.Table,
-                          "b.libelle || ' ' || c.code");
+                          "b.libelle || ' ' || COALESCE(c.code, '')");
                 case "adresses":
                     return string.Format("SELECT no_{0}, {1}, a.t_lastmodif FROM {0} AS a LEFT JOIN membre AS m USING(no_membre) WHERE a.quarantaine <> 0",
                         Name.Table,
