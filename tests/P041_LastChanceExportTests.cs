@@ -13,6 +13,7 @@ using norroZo.Utilitaire;
 using RepClient;
 using RepCommon;
 using RepGestionBase;
+using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepDaemon.Utilitaires;
 using TemplateObjet;
@@ -116,6 +117,23 @@ namespace RepDaemon.Tests
             Assert.DoesNotContain(files, f => f.StartsWith("vte"));
             using (Stream definition = typeof(LastChanceExport).Assembly.GetManifestResourceStream("RepDaemon.Utilitaires.Exports.VTE.export.xml"))
                 Assert.Throws<LException>(() => DistributionFile<ExportCronArgs>.ImportFromStdAuthArchiveXml(definition));
+        }
+
+        [Fact]
+        public void OperationsOfTheServiceAreSavedAndPutBackInTheNewBase()
+        {
+            var tt = new ProgressTraitment();
+            var export = new LastChanceExport(_Daemon);
+            // An operation written on the child (NUR 5), still in its operations table.
+            using (DbConnection old = Connect(_Bases.Old.DbName))
+                new Operation(new RepJob(new InsInsertMagic("vendeur", new Field("code_vendeur", 3)))).TraitementOperation(tt, _Daemon.CreateEnvironment(), old);
+
+            export.Export(tt);
+            using (DbConnection renewed = Connect(_Bases.New.DbName))
+                export.ExecutePendingImports(tt, renewed);
+
+            Assert.Equal(1L, _Bases.New.Scalar("SELECT count(*) FROM vendeur WHERE code_vendeur = 3"));
+            Assert.Contains(Directory.GetFiles(_Zone + "recoveries", "*", SearchOption.AllDirectories).Select(Path.GetFileName), f => f.StartsWith("done-operations-"));
         }
 
         static VNWURL Url(string database)
