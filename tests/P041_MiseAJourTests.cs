@@ -165,6 +165,26 @@ namespace RepDaemon.Tests
             }
         }
 
+        [Fact]
+        public void StoredVersionsWrittenAsWholeNumbersAreReadBack()
+        {
+            // Version_12_01 (12.014) reads a stored version of 10000 or more as thousandths and
+            // one below as hundredths: 13015 is 13.015, 1302 is 13.02.
+            _Base.Scalar("INSERT INTO tableversion (nomtable, version) VALUES ('stored_in_thousandths', 13015), ('stored_in_hundredths', 1302); UPDATE tableversion SET version = 12.0 WHERE nomtable = 'version'");
+            try
+            {
+                Assert.True(_Base.Convert());
+                Dictionary<string, decimal> versions = _Base.Versions();
+                Assert.Equal(13.015m, versions["stored_in_thousandths"]);
+                Assert.Equal(13.02m, versions["stored_in_hundredths"]);
+                Assert.Equal(12.014m, versions["version"]);
+            }
+            finally
+            {
+                _Base.Scalar("DELETE FROM tableversion WHERE nomtable IN ('stored_in_thousandths', 'stored_in_hundredths')");
+            }
+        }
+
         private readonly BootedBase _Base;
 
         public P041_MiseAJourTests(BootedBase Base)
