@@ -19,7 +19,7 @@ namespace RepDaemon.Utilitaires
 
         private List<Thread> Threads = new List<Thread>();
 
-        private string dosssier = "";
+        private string dossier = "";
 
         private bool arret = false;
 
@@ -27,9 +27,9 @@ namespace RepDaemon.Utilitaires
         /// Starts one worker per processor. The workers keep picking up new files until
         /// StopHashWait sets arret.
         /// </summary>
-        public void RunHash(string dosssier)
+        public void RunHash(string dossier)
         {
-            this.dosssier = dosssier;
+            this.dossier = dossier;
             for (int i = 0; i < System.Environment.ProcessorCount; i++)
             {
                 Thread thread = new Thread(this.MyMethod) { Name = "Thread" + i.ToString()};
@@ -44,9 +44,9 @@ namespace RepDaemon.Utilitaires
         public  void StopHashWait()
         {
             int nbFile = 0;
-            if(Directory.Exists(this.dosssier))
+            if(Directory.Exists(this.dossier))
             {
-                nbFile = Directory.GetFiles(this.dosssier).Length;
+                nbFile = Directory.GetFiles(this.dossier).Length;
             }
 
             while (true)
@@ -56,13 +56,13 @@ namespace RepDaemon.Utilitaires
                     // Done only once every file present at the start has an entry and every entry
                     // has a non-empty hash. Files added later are still picked up before arret is
                     // set.
-                    bool tmp = dicFiles.Count >= nbFile;
+                    bool done = dicFiles.Count >= nbFile;
 
                     foreach(var t in dicFiles)
                     {
-                        tmp &= t.Value.Length != 0;
+                        done &= t.Value.Length != 0;
                     }
-                    arret = tmp;
+                    arret = done;
                 }
                 Thread.Sleep(1000);
                 if (arret)
@@ -74,20 +74,20 @@ namespace RepDaemon.Utilitaires
 
             // CreateNew makes this throw if "signe.txt" already exists, so a folder is never
             // signed twice.
-            using (var signe =  File.Open(Path.Combine(dosssier, "signe.txt"), FileMode.CreateNew , FileAccess.ReadWrite, FileShare.None))
+            using (var signe =  File.Open(Path.Combine(dossier, "signe.txt"), FileMode.CreateNew , FileAccess.ReadWrite, FileShare.None))
             {
                 HashAlgorithm sha = new SHA256Managed();
                 sha.Initialize();
 
                 // NonClosingStream keeps the file open after the hashing stream closes, so the
                 // global hash can be appended below.
-                using (var csNod = new CryptoStream( new NonClosingStream(signe), sha, CryptoStreamMode.Write))
+                using (var hashStream = new CryptoStream( new NonClosingStream(signe), sha, CryptoStreamMode.Write))
                 {
-                    using (StreamWriter toolsEditLine = new StreamWriter(new NonClosingStream(csNod), Encoding.UTF8))
+                    using (StreamWriter writer = new StreamWriter(new NonClosingStream(hashStream), Encoding.UTF8))
                     {
                         foreach (var t in dicFiles)
                         {
-                            toolsEditLine.WriteLine(t.Key + ";" + Crypte.SignerHash(t.Value));
+                            writer.WriteLine(t.Key + ";" + Crypte.SignerHash(t.Value));
                         }
                     }
                 }
@@ -96,9 +96,9 @@ namespace RepDaemon.Utilitaires
                 // out of its own hash, which ControlHash relies on.
                 signe.Flush();
 
-                using (StreamWriter toolsEditLine = new StreamWriter(signe, Encoding.UTF8))
+                using (StreamWriter writer = new StreamWriter(signe, Encoding.UTF8))
                 {
-                    toolsEditLine.WriteLine(Crypte.SignerHash(sha.Hash));
+                    writer.WriteLine(Crypte.SignerHash(sha.Hash));
                 }
             }
         }
@@ -107,9 +107,9 @@ namespace RepDaemon.Utilitaires
         {
             while (!arret)
             {
-                if (Directory.Exists(dosssier))
+                if (Directory.Exists(dossier))
                 {
-                    String[] files = Directory.GetFiles(dosssier);
+                    String[] files = Directory.GetFiles(dossier);
                     string thisfile = "";
                     // Claims the file under the lock with an empty hash. An empty array means "in
                     // progress", so no other worker hashes it too.
@@ -148,11 +148,11 @@ namespace RepDaemon.Utilitaires
                                     HashAlgorithm sha = new SHA256Managed();
                                     sha.Initialize();
 
-                                    using (var csNod = new CryptoStream(new NonClosingStream(inputFile), sha, CryptoStreamMode.Read))
+                                    using (var hashStream = new CryptoStream(new NonClosingStream(inputFile), sha, CryptoStreamMode.Read))
                                     {
-                                        using (StreamReader toolsEditLine = new StreamReader(new NonClosingStream(csNod), Encoding.UTF8))
+                                        using (StreamReader reader = new StreamReader(new NonClosingStream(hashStream), Encoding.UTF8))
                                         {
-                                            toolsEditLine.ReadToEnd();
+                                            reader.ReadToEnd();
                                         }
                                     }
 
@@ -193,29 +193,29 @@ namespace RepDaemon.Utilitaires
             }
         }
 
-        public bool ControlHash(string dosssier)
+        public bool ControlHash(string dossier)
         {
-            this.dosssier =  dosssier;
-            string founded = null;
+            this.dossier =  dossier;
+            string line = null;
             HashAlgorithm sha = new SHA256Managed();
             sha.Initialize();
             // Rehashes every line except the last, which should reproduce the hash written when
             // signing.
-            using (var csNod = new CryptoStream(Stream.Null, sha, CryptoStreamMode.Write))
+            using (var hashStream = new CryptoStream(Stream.Null, sha, CryptoStreamMode.Write))
             {
-                using (StreamWriter toolsEditLine = new StreamWriter(new NonClosingStream(csNod), Encoding.UTF8))
+                using (StreamWriter writer = new StreamWriter(new NonClosingStream(hashStream), Encoding.UTF8))
                 {
-                    using (var signe = File.Open(Path.Combine(dosssier, "signe.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+                    using (var signe = File.Open(Path.Combine(dossier, "signe.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
                     {
-                        using (StreamReader toolsEditLineReader = new StreamReader(new NonClosingStream(signe), Encoding.UTF8))
+                        using (StreamReader reader = new StreamReader(new NonClosingStream(signe), Encoding.UTF8))
                         {
-                            while(!toolsEditLineReader.EndOfStream)
+                            while(!reader.EndOfStream)
                             {
-                                if (founded != null)
+                                if (line != null)
                                 {
-                                    toolsEditLine.WriteLine(founded);
+                                    writer.WriteLine(line);
                                 }
-                                founded = toolsEditLineReader.ReadLine();
+                                line = reader.ReadLine();
                             }
                         }
                     }
@@ -223,12 +223,12 @@ namespace RepDaemon.Utilitaires
             }
 
             // An empty signature file counts as corrupt and throws rather than returning false.
-            if (founded == null)
+            if (line == null)
             {
                 throw new System.Exception("Aucune signature détectée dans l'archive");
             }
 
-            if (!logger.Crypte.VerifierHash(sha.Hash, founded))
+            if (!logger.Crypte.VerifierHash(sha.Hash, line))
             {
                 return false;
             }
@@ -243,21 +243,21 @@ namespace RepDaemon.Utilitaires
 
             int nbFile = 0;
 
-            if (Directory.Exists(dosssier))
+            if (Directory.Exists(dossier))
             {
-                nbFile = Directory.GetFiles(dosssier).Length;
+                nbFile = Directory.GetFiles(dossier).Length;
             }
             while (true)
             {
                 lock (this)
                 {
-                    bool tmp = dicFiles.Count >= nbFile;
+                    bool done = dicFiles.Count >= nbFile;
 
                     foreach (var t in dicFiles)
                     {
-                        tmp &= t.Value.Length != 0;
+                        done &= t.Value.Length != 0;
                     }
-                    arret = tmp;
+                    arret = done;
                 }
                 Thread.Sleep(1000);
                 if (arret)
@@ -267,21 +267,21 @@ namespace RepDaemon.Utilitaires
 
             }
 
-            founded = null;
+            line = null;
 
 
-            using (var signe = File.Open(Path.Combine(dosssier, "signe.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            using (var signe = File.Open(Path.Combine(dossier, "signe.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
             {
-                using (StreamReader toolsEditLine = new StreamReader(new NonClosingStream(signe), Encoding.UTF8))
+                using (StreamReader reader = new StreamReader(new NonClosingStream(signe), Encoding.UTF8))
                 {
-                    while (!toolsEditLine.EndOfStream)
+                    while (!reader.EndOfStream)
                     {
                         // Each line is checked one step late, so the final global-hash line is
                         // never parsed as a file entry. A listed file with no computed hash fails
                         // the check.
-                        if (founded != null)
+                        if (line != null)
                         {
-                            string[] value = founded.Split(new char[] {';'});
+                            string[] value = line.Split(new char[] {';'});
 
                             if (dicFiles.ContainsKey(value[0]))
                             {
@@ -296,7 +296,7 @@ namespace RepDaemon.Utilitaires
                             }
                         }
 
-                        founded = toolsEditLine.ReadLine();
+                        line = reader.ReadLine();
                     }
                 }
             }
