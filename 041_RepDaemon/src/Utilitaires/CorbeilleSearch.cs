@@ -226,7 +226,7 @@ namespace RepDaemon.Utilitaires
             CorbeilleSearch cs = new CorbeilleSearch(ContexteMetier);
             foreach (InfoTable name in cs._Names)
             {
-                string cb = cs.CategoryPath(name, ContexteMetier.UserParams);
+                cs.CategoryPath(name, ContexteMetier.UserParams);
             }
             return true;
         }
@@ -284,7 +284,7 @@ namespace RepDaemon.Utilitaires
         private string GetLibelle(InfoTable Name)
         {
             string table = Name.Table;
-            StringBuilder liteBuilder = new StringBuilder();
+            StringBuilder libelleBuilder = new StringBuilder();
             int keyCount = 0;
             foreach (DescriptionChamp descriptionChamp in Name.Champs)
             {
@@ -292,54 +292,54 @@ namespace RepDaemon.Utilitaires
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append("utilisateur");
+                    libelleBuilder.Append("utilisateur");
                     keyCount++;
                 }
                 if (descriptionChamp.Nom.ToLower() == "libelle")
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append("libelle");
+                    libelleBuilder.Append("libelle");
                     keyCount++;
                 }
                 if (descriptionChamp.Nom.ToLower() == "pays")
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append("pays");
+                    libelleBuilder.Append("pays");
                     keyCount++;
                 }
                 if (descriptionChamp.Nom.ToLower() == "nom")
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append("nom");
+                    libelleBuilder.Append("nom");
                     keyCount++;
                 }
                 if (descriptionChamp.Nom.ToLower() == "prenom")
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append("prenom");
+                    libelleBuilder.Append("prenom");
                     keyCount++;
                 }
                 if (descriptionChamp.Nom.ToLower().IndexOf("name") >= 0)
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
-                    liteBuilder.Append(descriptionChamp.Nom.ToLower());
+                    libelleBuilder.Append(descriptionChamp.Nom.ToLower());
                     keyCount++;
                 }
                 // Columns that start with "code" are included, except for the three postal and
@@ -348,18 +348,18 @@ namespace RepDaemon.Utilitaires
                 {
                     if (keyCount > 0)
                     {
-                        liteBuilder.Append(" || ' ' || ");
+                        libelleBuilder.Append(" || ' ' || ");
                     }
                     // For a Reference code, the value is shown as its low 14 bits, a dash, then
                     // the rest shifted down by 14 (16383 is 2^14-1). For example, 16385 displays
                     // as "1-1".
                     if (new TClassChampStruct(descriptionChamp.Nom, Name.Table, false, false, descriptionChamp.Type, descriptionChamp.Taille, descriptionChamp.NotNull, "").Type == TClassChampStruct.TypeDeChamps.Reference)
                     {
-                        liteBuilder.AppendFormat("({0} & {1}) || '-' || ({0} >> {2})", descriptionChamp.Nom.ToLower(), 16383, 14);
+                        libelleBuilder.AppendFormat("({0} & {1}) || '-' || ({0} >> {2})", descriptionChamp.Nom.ToLower(), 16383, 14);
                     }
                     else
                     {
-                        liteBuilder.Append(descriptionChamp.Nom.ToLower());
+                        libelleBuilder.Append(descriptionChamp.Nom.ToLower());
                     }
                     keyCount++;
                 }
@@ -367,7 +367,7 @@ namespace RepDaemon.Utilitaires
 
             if (keyCount > 0)
             {
-                return liteBuilder.ToString();
+                return libelleBuilder.ToString();
             }
             return string.Format("no_{0}", new object[]
             {
