@@ -139,7 +139,7 @@ namespace RepDaemon.Utilitaires
 
                         #region Export des operations
                         logToken.SetProgress("");
-                        Stream ostfile = null;
+                        Stream opsFile = null;
 
                         if (this.NeedExportOperations())
                         {
@@ -147,8 +147,8 @@ namespace RepDaemon.Utilitaires
                             {
                                 try
                                 {
-                                    ostfile = IO.File.Create(Repertoire + "operations-" + Tag + ".txt.gz");
-                                    using (IO.StreamWriter wr = new IO.StreamWriter(new GZipOutputStream(ostfile), Encoding.UTF8))
+                                    opsFile = IO.File.Create(Repertoire + "operations-" + Tag + ".txt.gz");
+                                    using (IO.StreamWriter wr = new IO.StreamWriter(new GZipOutputStream(opsFile), Encoding.UTF8))
                                     {
                                         opToken.SetProgress("Détermination nombre d'opérations à sauver");
                                         List<ulong> op_ids = new List<ulong>();
@@ -190,10 +190,10 @@ namespace RepDaemon.Utilitaires
                                 }
                                 finally
                                 {
-                                    if (ostfile != null)
+                                    if (opsFile != null)
                                     {
-                                        ostfile.Close();
-                                        ostfile = null;
+                                        opsFile.Close();
+                                        opsFile = null;
                                     }
                                 }
                             }
@@ -307,21 +307,21 @@ namespace RepDaemon.Utilitaires
                         #region Lit les opérations depuis le fichier of gzip format
                         using (IO.StreamReader srFile = new IO.StreamReader(new GZipInputStream(IO.File.OpenRead(item)), Encoding.UTF8))
                         {
-                            StringBuilder operationser = null;
+                            StringBuilder jobXml = null;
                             while (!srFile.EndOfStream)
                             {
                                 string line = srFile.ReadLine();
                                 if (line.StartsWith("// --------------------- BEGINNING OF A NEW REP JOB ---------------------"))
                                 {
-                                    operationser = new StringBuilder();
+                                    jobXml = new StringBuilder();
                                 }
                                 else if (line.StartsWith("// --------------------------- END OF REP JOB ---------------------------"))
                                 {
-                                    if (operationser != null)
+                                    if (jobXml != null)
                                     {
                                         try
                                         {
-                                            RepJob job = RepJob.LoadFromXMLWithError(operationser.ToString());
+                                            RepJob job = RepJob.LoadFromXMLWithError(jobXml.ToString());
                                             using (ImportTraitment.LogDoing("Ré-importation auto. de l'opération {0}", job.Id.Format()))
                                             {
                                                 Operation op = new Operation(job);
@@ -332,12 +332,12 @@ namespace RepDaemon.Utilitaires
                                         {
                                             ImportTraitment.Logs.Warning(ex);
                                         }
-                                        operationser = null;
+                                        jobXml = null;
                                     }
                                 }
-                                else if (operationser != null)
+                                else if (jobXml != null)
                                 {
-                                    operationser.AppendLine(line);
+                                    jobXml.AppendLine(line);
                                 }
                             }
                         }
