@@ -457,5 +457,14 @@ namespace RepDaemon.Tests
             Assert.DoesNotContain("{SERVICE_NAME}", body);
             Assert.DoesNotContain("{NURID}", _Run.Call("GET", "/ijournaux?nurid=3").body);
         }
+
+        [Fact]
+        public void HealthListsACronTaskThatNeverRan()
+        {
+            using (var conn = RunningDaemon.Open(_Run.DbName))
+                RunningDaemon.Execute(conn, "INSERT INTO crontab (no_crontab, no_rep_replicateur, no_profil, libelle, minutes, heures, operation, args) VALUES (81990, 16389, 16384, 'Jamais lancée', '0', '0', 'RepDaemon|RepDaemon.TachesCron.RepostOperations', '')");
+            var (code, body) = _Run.Call("GET", "/core/api/Health.CronTasksList?output=json", ServiceCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Contains("Jamais lancée"), code + " " + body);
+        }
     }
 }
