@@ -466,5 +466,12 @@ namespace RepDaemon.Tests
             var (code, body) = _Run.Call("GET", "/core/api/Health.CronTasksList?output=json", ServiceCookie());
             Assert.True(code == HttpStatusCode.OK && body.Contains("Jamais lancée"), code + " " + body);
         }
+
+        [Fact]
+        public void LogsViewAsTextKeepsOneJournalLineALine()
+        {
+            var (code, body) = _Run.Call("GET", "/core/api/Logs.View?NUR=0&date=" + DateTime.Today.ToString("yyyy-MM-dd"), AdminCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Split('\n').Count(l => l.Contains("\t")) > 1, code + " " + body);
+        }
     }
 }
