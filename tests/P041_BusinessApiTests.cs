@@ -282,6 +282,14 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void VenteGetCAOfTill101CountsTill1()
+        {
+            _Base.Scalar("INSERT INTO entvte (no_entvte, no_magasin, date_vte, caisse, ca_reel) VALUES (81930, 32768, '2020-03-02', 1, 12.5)");
+            var (code, body) = _Base.Call("GET", "/core/api/Vente.GetCA?DateVenteDebut=2020-03-02&DateVenteFin=2020-03-02&CodeMagasin=2&Caisse=101&output=json", _Base.ProfileCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Contains("12.5"), code + " " + body);
+        }
+
+        [Fact]
         public void MediasFetchPhotoServesThePhotoOfTheZoneFolderAndAThumbnailOfIt()
         {
             byte[] png;
