@@ -290,6 +290,20 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void LorroTecGetVouchersOfNoCustomerKeepsTheOtherFilters()
+        {
+            string cookie = _Base.ProfileCookie();
+            var (code, body) = _Base.Call("POST", "/core/api/LorroTec.CreateVouchers?transac_id=T-2&output=json", cookie,
+                "[{\"name\":\"Valable\",\"type\":\"Reduction\",\"amount\":5},{\"name\":\"Rendu\",\"type\":\"Reduction\",\"amount\":6}]");
+            Assert.True(code == HttpStatusCode.OK, code + " " + body);
+            _Base.Scalar("UPDATE bon SET n_retour = 1 WHERE transac_guid = 'T-2' AND lower(libelle) = 'rendu'");
+            string valable = (string)_Base.Scalar("SELECT trim(c.code) FROM bon b JOIN code c ON (c.no_code = b.no_code) WHERE b.transac_guid = 'T-2' AND lower(b.libelle) = 'valable'");
+            string rendu = (string)_Base.Scalar("SELECT trim(c.code) FROM bon b JOIN code c ON (c.no_code = b.no_code) WHERE b.transac_guid = 'T-2' AND lower(b.libelle) = 'rendu'");
+            (code, body) = _Base.Call("GET", "/core/api/LorroTec.GetVouchers?CodeMagasin=1&customers=" + Uri.EscapeDataString("[null]") + "&output=json", cookie);
+            Assert.True(code == HttpStatusCode.OK && body.Contains(valable) && !body.Contains(rendu), code + " " + body);
+        }
+
+        [Fact]
         public void MediasFetchPhotoServesThePhotoOfTheZoneFolderAndAThumbnailOfIt()
         {
             byte[] png;
