@@ -1376,8 +1376,8 @@ namespace RepDaemon.WebService2
             pbmodele.ListColonne.Add(colliblelleModele);
             ParamsBrowse.Colonne collibelleCritere = new ParamsBrowse.Colonne("clibelle", "Libellé critère", hidden: true, ParamTypeUtilisation: "LibCritereUse");
             pbmodele.ListColonne.Add(collibelleCritere);
-            ParamsBrowse.Colonne coldsdsd = new ParamsBrowse.Colonne("coderef", "Code de référence", hidden: true);
-            pbmodele.ListColonne.Add(coldsdsd);
+            ParamsBrowse.Colonne colcoderef = new ParamsBrowse.Colonne("coderef", "Code de référence", hidden: true);
+            pbmodele.ListColonne.Add(colcoderef);
             ParamsBrowse.Colonne colcollection = new ParamsBrowse.Colonne("collibelle", "Collection");
             pbmodele.ListColonne.Add(colcollection);
             ParamsBrowse.Colonne colsaison = new ParamsBrowse.Colonne("slibelle", "Saison");
@@ -1661,8 +1661,8 @@ namespace RepDaemon.WebService2
             pbmodele2.ListColonne.Add(colliblelleModele);
             collibelleCritere = new ParamsBrowse.Colonne("clibelle", "Libellé critère");
             pbmodele2.ListColonne.Add(collibelleCritere);
-            coldsdsd = new ParamsBrowse.Colonne("coderef", "Code de référence");
-            pbmodele2.ListColonne.Add(coldsdsd);
+            colcoderef = new ParamsBrowse.Colonne("coderef", "Code de référence");
+            pbmodele2.ListColonne.Add(colcoderef);
             colcollection = new ParamsBrowse.Colonne("collibelle", "Collection");
             pbmodele2.ListColonne.Add(colcollection);
             colsaison = new ParamsBrowse.Colonne("slibelle", "Saison");
