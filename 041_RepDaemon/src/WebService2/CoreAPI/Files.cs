@@ -172,7 +172,7 @@ namespace RepDaemon.WebService2.CoreAPI
                     throw new FileNotFoundException();
                 }
                 /* Les ressources disponibles sont réduites aux zones disponibles en téléchargement */
-                bool dd = false;
+                bool zoneTelechargeable = false;
                 foreach (string zn in _DownloadZones)
                 {
                     string zp = Path.GetFullPath(Path.Combine(daemon.Config.ZonePath, zn));
@@ -180,11 +180,11 @@ namespace RepDaemon.WebService2.CoreAPI
                     string full = Path.GetFullPath(realpath);
                     if (full == zp || full.StartsWith(s))
                     {
-                        dd = true;
+                        zoneTelechargeable = true;
                         break;
                     }
                 }
-                if (!dd)
+                if (!zoneTelechargeable)
                 {
                     throw new FileNotFoundException();
                 }
