@@ -368,22 +368,22 @@ namespace RepDaemon.WebService2.CoreAPI
                 }
 
                 // Validation du nom de fichier
-                string prfix = "audit-nf525-", suffix = string.Format("-NUR{0}.log", NUR);
+                string prefix = "audit-nf525-", suffix = string.Format("-NUR{0}.log", NUR);
                 // GetFileName drops any directory part of the name, so the file is always created
                 // under zNF525.
                 filename = Path.GetFileName(filename);
 
                 // Est-ce un nom de fichier valide
-                if (!filename.StartsWith(prfix))
+                if (!filename.StartsWith(prefix))
                     throw new Exception("Le nom de fichier n'est pas correct pour une archive");
                 // LastIndexOf returns -1 when the suffix is missing, which makes this negative. A
                 // zero result means nothing sits between prefix and suffix. Both cases are
                 // rejected.
-                if ((filename.LastIndexOf(suffix) - prfix.Length) <= 0)
+                if ((filename.LastIndexOf(suffix) - prefix.Length) <= 0)
                     throw new Exception("Le nom de fichier n'est pas correct pour une archive");
 
                 // Extraction du ytm
-                string ytm = filename.Substring(prfix.Length, filename.LastIndexOf(suffix) - prfix.Length);
+                string ytm = filename.Substring(prefix.Length, filename.LastIndexOf(suffix) - prefix.Length);
                 // At least 8 characters are required before the first 4 are taken as the
                 // subdirectory name. For audit-nf525-XXXXXXXX-NUR12.log, ytm is XXXXXXXX and the
                 // directory is XXXX.
