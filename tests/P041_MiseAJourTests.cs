@@ -282,5 +282,18 @@ namespace RepDaemon.Tests
                 Directory.Delete(zone, true);
             }
         }
+
+        [Fact]
+        public void OperationsStep_GoesOnWhenDateInsertIsThereAlready()
+        {
+            // operations_1_8 (1.0808) only adds date_insert to a base at 1.0801 or above, in its
+            // transaction; the column is there already, and the step and the ones after it run.
+            // The base is put back as it was then: with the old keys that Operations_2_02 drops,
+            // without the typeop that Operations_2_04 adds.
+            _Base.Scalar("ALTER TABLE operations ADD COLUMN numoperation_date DATE, ADD COLUMN numoperation_time TIME, ADD COLUMN numoperation_id INTEGER, ADD COLUMN numoperation_cpt INTEGER, DROP COLUMN typeop;"
+                + "UPDATE tableversion SET version = 1.0801 WHERE nomtable = 'operations'");
+            Assert.True(_Base.Convert());
+            Assert.Equal(2.0401m, _Base.Versions()["operations"]);
+        }
     }
 }
