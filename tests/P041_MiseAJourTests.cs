@@ -295,5 +295,17 @@ namespace RepDaemon.Tests
             Assert.True(_Base.Convert());
             Assert.Equal(2.0401m, _Base.Versions()["operations"]);
         }
+
+        [Fact]
+        public void TaxRateStep_KeepsOneOfThreeRatesOfADateAndMakesItsIndex()
+        {
+            // tauxtaxe_7_02 (7.02) deletes the rates that repeat a tax and a date, then makes the
+            // unique index of the two. Put back before it, with three rates of one tax on a date.
+            _Base.Scalar("DROP INDEX IF EXISTS k_taux_date; INSERT INTO taxe (no_taxe) VALUES (9001); INSERT INTO tauxtaxe (no_tauxtaxe, no_taxe, date, taux) VALUES (900001, 9001, '2024-01-01', 0.2), (900002, 9001, '2024-01-01', 0.2), (900003, 9001, '2024-01-01', 0.2);"
+                + "UPDATE tableversion SET version = 7.01 WHERE nomtable = 'tauxtaxe'");
+            Assert.True(_Base.Convert());
+            Assert.Equal(1L, _Base.Scalar("SELECT count(*) FROM tauxtaxe WHERE no_taxe = 9001"));
+            Assert.Equal(1L, _Base.Scalar("SELECT count(*) FROM pg_indexes WHERE indexname = 'k_taux_date'"));
+        }
     }
 }
