@@ -307,5 +307,18 @@ namespace RepDaemon.Tests
             Assert.Equal(1L, _Base.Scalar("SELECT count(*) FROM tauxtaxe WHERE no_taxe = 9001"));
             Assert.Equal(1L, _Base.Scalar("SELECT count(*) FROM pg_indexes WHERE indexname = 'k_taux_date'"));
         }
+
+        [Fact]
+        public void MovementDateStep_GivesTheLastDateOfEachDetailItsQuantity()
+        {
+            // MvtDetDate_4_08_1 (4.0810) copies the qt_a of each movement detail onto its latest
+            // dated row. Put back before it, with two details, one of them on two dates.
+            _Base.Scalar("INSERT INTO mvtent (no_mvtent) VALUES (900031); INSERT INTO mvtmagasin (no_mvtmagasin, no_mvtent, no_magasin) VALUES (900032, 900031, 16384); INSERT INTO mvtlig (no_mvtlig, no_mvtmagasin) VALUES (900033, 900032);"
+                + "INSERT INTO mvtdet (no_mvtdet, no_mvtlig, qt_a) VALUES (900011, 900033, 4), (900012, 900033, 7);"
+                + "INSERT INTO mvtdetdate (no_mvtdetdate, no_mvtdet, datevaleur) VALUES (900021, 900011, '2024-01-01'), (900022, 900011, '2024-02-01'), (900023, 900012, '2024-01-15');"
+                + "UPDATE tableversion SET version = 4.08 WHERE nomtable = 'mvtdetdate'");
+            Assert.True(_Base.Convert());
+            Assert.Equal("0,4,7", _Base.Scalar("SELECT string_agg(qt_a::text, ',' ORDER BY no_mvtdetdate) FROM mvtdetdate WHERE no_mvtdetdate IN (900021, 900022, 900023)"));
+        }
     }
 }
