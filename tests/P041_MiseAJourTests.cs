@@ -320,5 +320,17 @@ namespace RepDaemon.Tests
             Assert.True(_Base.Convert());
             Assert.Equal("0,4,7", _Base.Scalar("SELECT string_agg(qt_a::text, ',' ORDER BY no_mvtdetdate) FROM mvtdetdate WHERE no_mvtdetdate IN (900021, 900022, 900023)"));
         }
+
+        [Fact]
+        public void CountryStep_GivesTheOverseasDepartmentsTheirMobilePrefixes()
+        {
+            // pays_6_00 (6.02) makes Martinique and the other overseas departments, with their ISO
+            // codes and phone prefixes, the mobile ones too. Put back before it, it runs again, its
+            // business objects on the schema of this base (another test may start a service).
+            RepMetier.Comportement.SchemaPool = _Base.Daemon.SqlPool;
+            _Base.Scalar("UPDATE pays SET mobile_prefix = ''; UPDATE tableversion SET version = 6.01 WHERE nomtable = 'pays'");
+            Assert.True(_Base.Convert());
+            Assert.Equal("06,07", _Base.Scalar("SELECT mobile_prefix FROM pays WHERE iso_3166a2 = 'mq'"));
+        }
     }
 }
