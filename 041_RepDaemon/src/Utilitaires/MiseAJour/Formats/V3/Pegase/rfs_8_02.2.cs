@@ -79,7 +79,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             ContexteReplicateur ctx = GetContexteMetier(ConversionTraitment);
 
             // D'abord on crée des classifications racines qui correspondent au rayon (comme avant, mais sous famille terminale)
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_rayon, code_rayon, hscode, libelle, quarantaine FROM rayon",
                 (data) =>
                 {
@@ -101,7 +101,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             );
 
             // Ensuite on crée les famille comme des classifications non terminales de niveau 1
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_famille, no_rayon, code_famille,  hscode, libelle, quarantaine FROM famille",
                 (data) =>
                 {
@@ -120,7 +120,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 }
             );
             // Et enfin les sous-familles comme des classifications terminales de niveau 2
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_sous_famille, no_famille, code_sous_famille, hscode, libelle, no_grille_taille, no_groupe_taxe, no_etiquette, no_saison, quarantaine FROM sous_famille",
                 (data) =>
                 {
@@ -151,7 +151,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             );
 
             // Génération données SI
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_si_rayon, no_si_site, no_rayon, no_sequencephoto, libelle, description, smart_url, summary, ordre FROM si_rayon",
                 (data) =>
                 {
@@ -172,7 +172,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 }
             );
 
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_si_famille, no_si_site, no_famille, no_sequencephoto, libelle, description, smart_url, summary, ordre FROM si_famille",
                 (data) =>
                 {
@@ -191,7 +191,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
                 }
             );
 
-            ((ContexteMetier)ctx).SQLReader(
+            ctx.SQLReader(
                 "SELECT no_si_sous_famille, no_si_site, no_sous_famille, no_sequencephoto, libelle, description, smart_url, summary, ordre FROM si_sous_famille",
                 (data) =>
                 {
