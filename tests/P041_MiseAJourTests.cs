@@ -284,7 +284,7 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void OperationsStep_GoesOnWhenDateInsertIsThereAlready()
+        public void OperationsStepGoesOnWhenDateInsertIsThereAlready()
         {
             // operations_1_8 (1.0808) only adds date_insert to a base at 1.0801 or above, in its
             // transaction; the column is there already, and the step and the ones after it run.
@@ -297,7 +297,7 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void TaxRateStep_KeepsOneOfThreeRatesOfADateAndMakesItsIndex()
+        public void TaxRateStepKeepsOneOfThreeRatesOfADateAndMakesItsIndex()
         {
             // tauxtaxe_7_02 (7.02) deletes the rates that repeat a tax and a date, then makes the
             // unique index of the two. Put back before it, with three rates of one tax on a date.
@@ -309,7 +309,7 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void MovementDateStep_GivesTheLastDateOfEachDetailItsQuantity()
+        public void MovementDateStepGivesTheLastDateOfEachDetailItsQuantity()
         {
             // MvtDetDate_4_08_1 (4.0810) copies the qt_a of each movement detail onto its latest
             // dated row. Put back before it, with two details, one of them on two dates.
@@ -322,7 +322,7 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
-        public void CountryStep_GivesTheOverseasDepartmentsTheirMobilePrefixes()
+        public void CountryStepGivesTheOverseasDepartmentsTheirMobilePrefixes()
         {
             // pays_6_00 (6.02) makes Martinique and the other overseas departments, with their ISO
             // codes and phone prefixes, the mobile ones too. Put back before it, it runs again, its
