@@ -682,7 +682,7 @@ namespace RepDaemon.WebService2.CoreAPI
             
                 // Sizes include indexes and TOAST (pg_total_relation_size). The row count is
                 // PostgreSQL's live tuple estimate from statistics, not an exact count. The left
-                // join can give a NULL n_live_tup, which would make GetInt64 throw.
+                // join can give a NULL n_live_tup, counted as 0.
                 string sql = "SELECT tablename, pg_total_relation_size(tablename::varchar), n_live_tup FROM pg_tables AS t LEFT JOIN pg_stat_user_tables AS st ON (t.tablename = st.relname) WHERE t.schemaname='public'";
                 // The table filter is escaped before being inserted; empty or null returns all
                 // public tables.
@@ -695,7 +695,7 @@ namespace RepDaemon.WebService2.CoreAPI
                     var res = new DbTableInfo();
                     res.Name = row.DataReader.GetString(0);
                     res.Size = row.DataReader.GetInt64(1);
-                    res.RecordsCount = row.DataReader.GetInt64(2);
+                    res.RecordsCount = row.DataReader.IsDBNull(2) ? 0 : row.DataReader.GetInt64(2);
 
                     // Only tables known to the loaded schema report unvalidated upward relations;
                     // any other table gets an empty list.
