@@ -2774,7 +2774,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_niveau4 IN ({0})", "niveau4");
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "critmod", true, "t_lastmaj", "t_lastmodif");
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM article AS a LEFT JOIN critmod AS c ON (c.no_critmod = a.no_critmod) WHERE a.no_article IN ({0})", "article", false, "t_dateinsert");
-                    PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "collection", false);
+                    PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "SELECT c.no_modele FROM critmod AS c WHERE c.no_collection IN ({0})", "collection", false);
                     PrepareCatalogAddProductIf(args.ctx, prod, syncerComputedProducts.SyncInfo, "{0}", "modele");
                     foreach (var pd in args.ctx.SqlList<long>($@"SELECT c.no_modele FROM critmod AS c WHERE c.no_sequencephoto IN (
                                                 SELECT s.no_sequencephoto
