@@ -97,5 +97,12 @@ namespace RepDaemon.Tests
             Read(typeof(FichierTCGroup), 20, "7.05/03/2021.14:30.11\n7.05/03/2021.15:00.2\n");
             Assert.Equal("2 13", Counts(20));
         }
+
+        [Fact]
+        public void AShoppertrackFileEndingWithABlankLineKeepsItsCounts()
+        {
+            Read(typeof(FichierShoppertrack), 12, "05032021.14:30.7.12.9\n\n");
+            Assert.Equal("2 21", Counts(12));
+        }
     }
 }
