@@ -49,6 +49,33 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void MergingTwoMembersOfOneFamilyKeepsTheFamilysTotals()
+        {
+            string cookie = _Base.ProfileCookie();
+            long kept = Put(cookie, "{\"Nom\":\"Garnier\",\"Prenom\":\"Paul\",\"Email\":\"paul@mode.test\",\"Cles\":[\"G-1\"]}");
+            long merged = Put(cookie, "{\"Nom\":\"Garnier\",\"Prenom\":\"Anne\",\"Email\":\"anne@mode.test\",\"Cles\":[\"G-2\"]}");
+            object famille = _Base.Scalar($"SELECT no_familleclient FROM membre WHERE no_membre = {kept}");
+            _Base.Scalar($"UPDATE membre SET no_familleclient = {famille} WHERE no_membre = {merged}; UPDATE familleclient SET t_totalavoir = 10 WHERE no_familleclient = {famille}");
+
+            Assert.Equal(kept, Put(cookie, "{\"Cles\":[\"G-1\",\"G-2\"]}"));
+            Assert.Equal(10m, _Base.Scalar($"SELECT t_totalavoir FROM familleclient WHERE no_familleclient = {famille}"));
+        }
+
+        [Fact]
+        public void AnExternalKeyLoadsItsOwnMemberOfTheFamily()
+        {
+            string cookie = _Base.ProfileCookie();
+            long chef = Put(cookie, "{\"Nom\":\"Fabre\",\"Prenom\":\"Louis\",\"Email\":\"louis@mode.test\",\"Cles\":[\"F-1\"]}");
+            long enfant = Put(cookie, "{\"Nom\":\"Fabre\",\"Prenom\":\"Emma\",\"Email\":\"emma@mode.test\",\"Cles\":[\"F-2\"]}");
+            _Base.Scalar($"UPDATE membre SET no_familleclient = (SELECT no_familleclient FROM membre WHERE no_membre = {chef}) WHERE no_membre = {enfant}");
+            using (var ctx = _Base.Context())
+            {
+                Assert.Equal(chef, MetierClient.LoadCleExterne(ctx, "web", "F-1").GetMembreNoMembre());
+                Assert.Equal(enfant, MetierClient.LoadCleExterne(ctx, "web", "F-2").GetMembreNoMembre());
+            }
+        }
+
+        [Fact]
         public void DeleteCustomersAnonymisesTheCustomer()
         {
             string cookie = _Base.ProfileCookie();
