@@ -46,5 +46,35 @@ namespace RepDaemon.Tests
                 "SELECT code_modele || ' ' || qt_vte || ':' || v_pv_r || ':' || v_pa || ':' || v_pv_t || ' ' || qt_st || ':' || s_pa || ':' || s_pv || ' ' || quarantaine FROM historique WHERE no_modele = 13107200 AND date = CURRENT_DATE"));
             Assert.NotNull(_Base.Scalar("SELECT params_value FROM params_base WHERE params_key = 'histodate'"));
         }
+
+        [Fact]
+        public void TheWeeklyRunCountsAnOlderRowOfTheWeekOnlyOnce()
+        {
+            // A brand of its own in store 2: four in stock, one sold today, and an older row of the
+            // week dated its Sunday (written by a daily run) with three sold.
+            _Base.Scalar(@"INSERT INTO marque (no_marque, libelle, nom) VALUES (14041088, 'soie', 'soie');
+                INSERT INTO modele (no_modele, code_modele, libelle, no_marque) VALUES (14024704, 'ROBE', 'robe', 14041088);
+                INSERT INTO critmod (no_critmod, no_modele, code, libelle) VALUES (14057472, 14024704, 'ROBE-B', 'bleu');
+                INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, std, pamp, pva) VALUES (14073856, 14057472, 32768, 16396, 4, 10, 30);
+                INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (14090240, 32768, CURRENT_DATE);
+                INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (14106624, 14090240);
+                INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte, pv, pvt, remise, pamp, maj, date_vte) VALUES
+                    (14123008, 14106624, 14073856, 14057472, 1, 30, 30, 0, 10, 2, CURRENT_DATE);
+                INSERT INTO historique (no_historique, no_categorie1, no_categorie2, no_categorie3, no_categorie4, no_sous_famille, no_marque, no_magasin, date, qt_vte)
+                    SELECT 14139392, no_categorie1, no_categorie2, no_categorie3, no_categorie4, no_sous_famille, no_marque, 32768, CURRENT_DATE - EXTRACT(DOW FROM CURRENT_DATE)::int, 3 FROM modele WHERE no_modele = 14024704");
+
+            CronTache task = CronTache.CreateFromOperation("RepDaemon|obteLin.TacheHistorique");
+            task.Config = new CronArgsHistorique { TypeDeRecolte = TypeDeRecolte.Semaine, HPermanent = false }.ToXml();
+            string report;
+            using (var ctx = _Base.Context())
+                report = task.Run(ctx, "test");
+            Assert.True(report == "", report);
+
+            // The row of the week's key date (its Tuesday) holds the stock before the week's sale,
+            // 4 + 1; the older row is quarantined.
+            Assert.Equal("1 5 0", _Base.Scalar(
+                "SELECT qt_vte || ' ' || qt_st || ' ' || quarantaine FROM historique WHERE no_marque = 14041088 AND date = CURRENT_DATE - EXTRACT(DOW FROM CURRENT_DATE)::int + 2"));
+            Assert.Equal(1, _Base.Scalar("SELECT quarantaine FROM historique WHERE no_historique = 14139392"));
+        }
     }
 }
