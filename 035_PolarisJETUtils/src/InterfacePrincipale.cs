@@ -55,21 +55,21 @@ namespace PolarisJETUtils
 			{
 				try
 				{
-					foreach (string path in Directory.GetLogicalDrives())
+					foreach (string lecteur in Directory.GetLogicalDrives())
 					{
 						if (!this._FenetreOuverte)
 						{
 							break;
 						}
-						string path2 = Path.Combine(path, "var", "polaris");
-						if (Directory.Exists(path2))
+						string dossierPolaris = Path.Combine(lecteur, "var", "polaris");
+						if (Directory.Exists(dossierPolaris))
 						{
-							string[] directories = Directory.GetDirectories(path2, "audit-nf525", SearchOption.AllDirectories);
+							string[] directories = Directory.GetDirectories(dossierPolaris, "audit-nf525", SearchOption.AllDirectories);
 							for (int i = 0; i < directories.Length; i++)
 							{
 								// Copied into a per-iteration local so each queued delegate lists
 								// its own folder.
-								string path3 = directories[i];
+								string dossierAudit = directories[i];
 								if (!this._FenetreOuverte)
 								{
 									break;
@@ -78,7 +78,7 @@ namespace PolarisJETUtils
 								// BeginInvoke.
 								base.BeginInvoke(new Action(delegate()
 								{
-									foreach (string item in Directory.GetDirectories(path3))
+									foreach (string item in Directory.GetDirectories(dossierAudit))
 									{
 										this.comboBoxJET.Items.Add(item);
 									}
@@ -126,19 +126,19 @@ namespace PolarisJETUtils
 		{
 			try
 			{
-				string text = this.comboBoxJET.Text.Trim();
-				if (text == "" || !Directory.Exists(text))
+				string dossierJET = this.comboBoxJET.Text.Trim();
+				if (dossierJET == "" || !Directory.Exists(dossierJET))
 				{
 					throw new Exception("la piste d'audit est introuvable");
 				}
-				DateTime value = this.dateTimePickerDebut1.Value;
-				DateTime value2 = this.dateTimePickerFin1.Value;
+				DateTime debut = this.dateTimePickerDebut1.Value;
+				DateTime fin = this.dateTimePickerFin1.Value;
 				// Reversed pickers are swapped so the reader always receives start <= end.
-				if (value2 < value)
+				if (fin < debut)
 				{
-					DateTime temp = value;
-					value = value2;
-					value2 = temp;
+					DateTime temp = debut;
+					debut = fin;
+					fin = temp;
 				}
 				this.saveFileDialog1.DefaultExt = "audit.gz";
 				this.saveFileDialog1.AddExtension = true;
@@ -147,7 +147,7 @@ namespace PolarisJETUtils
 				this.saveFileDialog1.Filter = "Archive JET compressée (.audit.gz)|.audit.gz";
 				// For a folder named 42 this gives archive-jet-NUR42-du-<start>-au-<end>, with
 				// both dates written as yyyyMMdd.
-				this.saveFileDialog1.FileName = string.Format("archive-jet-NUR{0}-du-{1}-au-{2}", Path.GetFileName(text), value.ToString("yyyyMMdd"), value2.ToString("yyyyMMdd"));
+				this.saveFileDialog1.FileName = string.Format("archive-jet-NUR{0}-du-{1}-au-{2}", Path.GetFileName(dossierJET), debut.ToString("yyyyMMdd"), fin.ToString("yyyyMMdd"));
 				if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
 				{
 					string fileName = this.saveFileDialog1.FileName;
@@ -160,7 +160,7 @@ namespace PolarisJETUtils
 							// Disposal runs inner to outer: the reader first, then the gzip stream
 							// writes its trailer, then the file closes. Reordering would leave an
 							// incomplete archive.
-							using (logger.LecteurPisteAuditNF525 lecteurPisteAuditNF = new logger.LecteurPisteAuditNF525(text, new DateTime?(value), new DateTime?(value2)))
+							using (logger.LecteurPisteAuditNF525 lecteurPisteAuditNF = new logger.LecteurPisteAuditNF525(dossierJET, debut, fin))
 							{
 								lecteurPisteAuditNF.CopyTo(gzipStream);
 							}
@@ -180,9 +180,9 @@ namespace PolarisJETUtils
 					}
 				}
 			}
-			catch (Exception e2)
+			catch (Exception ex)
 			{
-				this.ShowException(e2);
+				this.ShowException(ex);
 			}
 		}
 
