@@ -1053,9 +1053,9 @@ namespace torbeZo
                     ContexteMetier.SQLReader(CreateQuery(ContexteMetier, No_Membre, RechercheCorrespondance), rs =>
                     {
                         ClientIndice ClientIndice = new ClientIndice();
-                        ClientIndice.No_Membre = (long)rs.DataReader.GetInt64(0);
-                        int indice = (int)rs.DataReader.GetInt32(1);
-                        int indicemax = (int)rs.DataReader.GetInt32(2);
+                        ClientIndice.No_Membre = rs.DataReader.GetInt64(0);
+                        int indice = rs.DataReader.GetInt32(1);
+                        int indicemax = rs.DataReader.GetInt32(2);
 
                         // Similarity ratio of the score to the maximum score from the query. For
                         // example, 3 / 4 gives 0.75. A ratio of 1 or more is ignored. If indicemax
