@@ -208,7 +208,7 @@ namespace norroZo.Utilitaire
         {
             // The replicator reads from disk and the client reads over the API. Both return null
             // when nothing is found, so this returns null instead of throwing.
-            using (var stream = GetPhotoStream(ctx, Convert.ToInt64(noPhoto), photoSize)) {
+            using (var stream = GetPhotoStream(ctx, noPhoto, photoSize)) {
                 if (stream != null) {
                     // The image keeps reading from its stream, so it gets its own in-memory copy.
                     var buffer = new MemoryStream();
