@@ -15,7 +15,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J40: the label print queue builds the label sheets of a purchase order (30 copies of one
+    /// The label print queue builds the label sheets of a purchase order (30 copies of one
     /// label: a sheet of 24 and one of 6) on the label base of P017, and counts the print.
     /// </summary>
     [Collection("WinForms")]

@@ -20,7 +20,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J29: labels of an article printed by EltronBon on the stand-in printer (stubs/Eltron), the
+    /// Labels of an article printed by EltronBon on the stand-in printer (stubs/Eltron), the
     /// article read from a base booted by the program and a few rows.
     /// </summary>
     public class P017_EltronTests : IClassFixture<P017_EltronTests.Database>

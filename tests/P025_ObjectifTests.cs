@@ -10,7 +10,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// Sales targets (J31) saved through the replication and read back, on a base booted by the
+    /// Sales targets saved through the replication and read back, on a base booted by the
     /// program, with store 16384 and two salespeople.
     /// </summary>
     public class P025_ObjectifTests : IClassFixture<P041_MiseAJourTests.BootedBase>

@@ -6,7 +6,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// Customers of 028 torbeZo.MetierClient (J20), reached through the business API (J13) of the
+    /// Customers of 028 torbeZo.MetierClient, reached through the business API of the
     /// running daemon: creation and update, external keys, merge, GDPR anonymisation, duplicates.
     /// </summary>
     [Collection("BusinessBase")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// The people counters' files (J27): each of the 11 formats reads a sample written from its
+    /// The people counters' files: each of the 11 formats reads a sample written from its
     /// parser, and the counts land in compterpassage through the replication.
     /// </summary>
     public class P029_TypeCompterTests : IClassFixture<P029_TypeCompterTests.Database>

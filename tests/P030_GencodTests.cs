@@ -5,7 +5,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J23: barcodes of a model's sizes entered through MetierGencod, on the booted base of
+    /// Barcodes of a model's sizes entered through MetierGencod, on the booted base of
     /// BusinessBase, each test with a model of its own in a size grid (S, M and a blank column).
     /// </summary>
     [Collection("BusinessBase")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J16/J23: the history task of 031 obteLin, made from its crontab operation and run as the
+    /// The history task of 031 obteLin, made from its crontab operation and run as the
     /// scheduler runs it, on the booted base of BusinessBase.
     /// </summary>
     [Collection("BusinessBase")]

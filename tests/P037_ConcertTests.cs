@@ -10,7 +10,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J30: a card payment run by CommunicationTpe from a calling window, with the stand-in
+    /// A card payment run by CommunicationTpe from a calling window, with the stand-in
     /// Concert terminal on the line (stubs/Concert).
     /// </summary>
     [Collection("WinForms")]

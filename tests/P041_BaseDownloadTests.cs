@@ -10,7 +10,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J10 base download and J15 sync archive: a child service whose base waits for its download
+    /// Base download and sync archive: a child service whose base waits for its download
     /// gets it from its master on loopback.
     /// </summary>
     [Collection("RepDaemon service")]
@@ -88,7 +88,7 @@ namespace RepDaemon.Tests
         }
 
         /// <summary>
-        /// Issue 8, the legacy API's sync archive (Bdd.Sync): a child service filtered by store,
+        /// The legacy API's sync archive (Bdd.Sync): a child service filtered by store,
         /// its store in group 41; the archive it is given to download holds the stock of its
         /// store only.
         /// </summary>

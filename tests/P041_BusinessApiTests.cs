@@ -202,7 +202,7 @@ namespace RepDaemon.Tests
     }
 
     /// <summary>
-    /// The business API of the legacy API /core/api (J13), one call of each class through the
+    /// The business API of the legacy API /core/api, one call of each class through the
     /// running daemon.
     /// </summary>
     [Collection("BusinessBase")]
@@ -337,7 +337,7 @@ namespace RepDaemon.Tests
     }
 
     /// <summary>
-    /// The link to a PrestaShop shop (J22), its module played by stubs/PrestaShop.
+    /// The link to a PrestaShop shop, its module played by stubs/PrestaShop.
     /// </summary>
     [Collection("BusinessBase")]
     public class P032_LinkApiTests

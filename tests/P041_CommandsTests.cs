@@ -27,7 +27,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// The daemon's network commands (J4, J5, J7, J8), sent over the binary protocol to a daemon
+    /// The daemon's network commands, sent over the binary protocol to a daemon
     /// running on loopback over a base of its own, in the state a loaded licence leaves it in.
     /// </summary>
     [Collection("RepDaemon service")]

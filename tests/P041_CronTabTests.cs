@@ -8,7 +8,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J16/J17: the scheduler of a running service (RepCronTab) over its crontab table, and the
+    /// The scheduler of a running service (RepCronTab) over its crontab table, and the
     /// notifications that reload what the service keeps from its base.
     /// </summary>
     [Collection("RepDaemon service")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J16: the execution plans of the crontab (minutes heures jom mois annee jos) that the
+    /// The execution plans of the crontab (minutes heures jom mois annee jos) that the
     /// scheduler schedules its tasks by.
     /// </summary>
     public class P041_CronTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// Database boot and schema upgrade (J9): the daemon's first pool connection over a base made
+    /// Database boot and schema upgrade: the daemon's first pool connection over a base made
     /// from the shipped baseSOS.sql runs every upgrade step, then the views, grants, indexes and
     /// scheduled tasks; ConversionTable.ConversionBase is then called again as the boot calls it.
     /// </summary>

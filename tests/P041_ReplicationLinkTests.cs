@@ -15,7 +15,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// The commands a child service sends its master (J6), from login to the operations it pushes
+    /// The commands a child service sends its master, from login to the operations it pushes
     /// and reads back, sent as RepSynchro sends them to a master daemon on loopback.
     /// </summary>
     [Collection("RepDaemon service")]
@@ -96,7 +96,7 @@ namespace RepDaemon.Tests
     }
 
     /// <summary>
-    /// J10 on a master of its own, so that the child's links leave no trace on the other tests.
+    /// The base download on a master of its own, so that the child's links leave no trace on the other tests.
     /// </summary>
     [Collection("RepDaemon service")]
     public class P041_ChildReplicationTests : IClassFixture<P041_CommandsTests.Service>
@@ -109,7 +109,7 @@ namespace RepDaemon.Tests
         }
 
         /// <summary>
-        /// J10: a child daemon (NUR 9) on its own base, its parent the master on loopback; its
+        /// A child daemon (NUR 9) on its own base, its parent the master on loopback; its
         /// replication thread logs in and carries the operations both ways.
         /// </summary>
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J17: the seat tokens of a running service, given to the tills that log in.
+    /// The seat tokens of a running service, given to the tills that log in.
     /// </summary>
     [Collection("RepDaemon service")]
     public class P041_TokensTests : IClassFixture<P041_CommandsTests.Service>

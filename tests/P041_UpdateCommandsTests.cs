@@ -11,7 +11,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// The update commands (J8, J18: SEARCHFORUPDATE, UPDATE, REGRESSIONTESTS) sent to a daemon on
+    /// The update commands (SEARCHFORUPDATE, UPDATE, REGRESSIONTESTS) sent to a daemon on
     /// loopback in the state a loaded licence leaves it in, the release server being its stand-in.
     /// </summary>
     [Collection("RepDaemon service")]

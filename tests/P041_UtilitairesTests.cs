@@ -22,7 +22,7 @@ using Xunit;
 namespace RepDaemon.Tests
 {
     /// <summary>
-    /// J15 backup and restore through pg_dump/psql, J18 update check against the release server's
+    /// Backup and restore through pg_dump/psql, update check against the release server's
     /// stand-in. A database of their own on the server named by PGHOST, PGPORT and PGUSER.
     /// </summary>
     public class P041_UtilitairesTests : IDisposable
@@ -231,7 +231,7 @@ namespace RepDaemon.Tests
         }
     }
     /// <summary>
-    /// J15 and J18 over a running service: the base a child service downloads (BddSyncBuilder),
+    /// Backup and update check over a running service: the base a child service downloads (BddSyncBuilder),
     /// the licence usage signal.
     /// </summary>
     [Collection("RepDaemon service")]

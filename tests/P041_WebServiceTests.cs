@@ -29,8 +29,8 @@ namespace RepDaemon.Tests
 {
     /// <summary>
     /// The daemon's web service, through a daemon running on loopback over a base of its own: the
-    /// REST API (J11), the legacy API /core/api (J12), the pages, downloads, UI resources and web
-    /// apps (J14).
+    /// REST API, the legacy API /core/api, the pages, downloads, UI resources and web
+    /// apps.
     /// </summary>
     public class P041_WebServiceTests : IClassFixture<P041_WebServiceTests.RunningDaemon>
     {

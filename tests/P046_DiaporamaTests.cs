@@ -14,7 +14,7 @@ namespace RepDaemon.Tests
 {
     /// <summary>
     /// The slideshow (046) on a booted base whose service moves each photo saved to the files of
-    /// its zone (J21), the front end linked to the service's web API.
+    /// its zone, the front end linked to the service's web API.
     /// </summary>
     [Collection("BusinessBase")]
     public class P046_DiaporamaTests
