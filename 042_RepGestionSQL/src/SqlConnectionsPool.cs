@@ -755,7 +755,7 @@ namespace RepGestionSQL
             }
             try
             {
-                // -1 means a 300000 ms (5 minute) total wait. After this change, TimeOut is never
+                // -1 means a 300000 ms (5 minute) total wait: TimeOut is never
                 // -1 below, so the remaining-time check always runs.
                 if (TimeOut == -1)
                     TimeOut = 300000;
