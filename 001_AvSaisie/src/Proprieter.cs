@@ -248,18 +248,6 @@ namespace AvSaisie
 				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
 		}
 
-		private void vComboBox1_TextChanged(object sender, EventArgs e)
-		{
-			if (this.MetierModele != null && this.isMod)
-				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
-		}
-
-		private void avDate1_DataChanged(object sender, EventArgs e)
-		{
-			if (this.MetierModele != null && this.isMod)
-				this.MetierModele.SetModelePropriete(this.Niveau, this.GetValue(), false);
-		}
-
 
 		#region Code généré par le Concepteur de composants 
 
@@ -360,7 +348,7 @@ namespace AvSaisie
 			this.vComboBox1.Name = "vComboBox1";
 			this.vComboBox1.Size = new System.Drawing.Size(363, 21);
 			this.vComboBox1.TabIndex = 5;
-			this.vComboBox1.TextChanged += new System.EventHandler(this.vComboBox1_TextChanged);
+			this.vComboBox1.TextChanged += new System.EventHandler(this.avRechPropriete_DataChanged);
 			// 
 			// avDate1
 			// 
@@ -372,7 +360,7 @@ namespace AvSaisie
 			this.avDate1.Name = "avDate1";
 			this.avDate1.Size = new System.Drawing.Size(76, 21);
 			this.avDate1.TabIndex = 6;
-			this.avDate1.DataChanged += new System.EventHandler(this.avDate1_DataChanged);
+			this.avDate1.DataChanged += new System.EventHandler(this.avRechPropriete_DataChanged);
 			// 
 			// Proprieter
 			// 
