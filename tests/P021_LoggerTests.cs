@@ -42,6 +42,25 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void AJournalLineCutShortIsSkippedByTheReader()
+        {
+            var sys = new ULogSystem();
+            sys.Init(_Dir);
+            sys.ChangeNUR(5);
+            var log = sys.CreateLog("t");
+            log.Info("a");
+            sys.Close();
+            var file = ULogSystem.FetchLogFiles(Path.Combine(_Dir, "5")).Single();
+            File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ffffzzz") + "\t5\tt\n");
+            sys.Init(_Dir);
+            log.Info("b");
+            sys.Close();
+
+            using (var reader = new ULogReader(sys, new[] { 5 }))
+                Assert.Equal(new[] { "a", "b", null }, Enumerable.Range(0, 3).Select(i => reader.ReadNext()?.LineBody));
+        }
+
+        [Fact]
         public void AuditLinesAreSignedInAChainAndAChangedLineIsReportedBadlySigned()
         {
             var sys = new ULogSystem();

@@ -104,6 +104,8 @@ namespace logger
                 parsedLogLine = new ULogParsedLine();
                 parsedLogLine.OriginalLine = logLine;
                 var lineElements = logLine.Split('\t');
+                if (lineElements.Length <= 9)
+                    throw new FormatException();
                 if (lineElements.Length > 9)
                 {
                     parsedLogLine.Horodatage = DateTimeOffset.Parse(lineElements[0]);
