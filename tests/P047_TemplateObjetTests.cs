@@ -107,6 +107,19 @@ namespace RepDaemon.Tests
             }
         }
 
+        [Fact]
+        public void ASystemCancelAfterTheTokenWasTakenIsReportedAsASystemAbort()
+        {
+            using (var traitment = new ProgressTraitment(LString.From("Sauvegarde")))
+            {
+                CancellationToken token = traitment.CancellationToken;
+                traitment.SystemCancel();
+                Assert.True(token.IsCancellationRequested);
+                var ex = Assert.Throws<CancelException>(() => traitment.CancelCheck());
+                Assert.True(ex.SystemAbort);
+            }
+        }
+
         public class Sample : SerializableXml<Sample>
         {
             public string Nom;

@@ -316,7 +316,7 @@ namespace TemplateObjet
             // Both the token and the flag are checked. A cancel coming only from the token always
             // reports a user abort.
             if (CancellationToken.IsCancellationRequested)
-                throw new CancelException();
+                throw new CancelException(_CancelFlag == CancelExecutionFlag.SystemAbort);
             if (_CancelFlag != CancelExecutionFlag.NoAbort)
                 throw new CancelException(_CancelFlag == CancelExecutionFlag.SystemAbort);
         }
