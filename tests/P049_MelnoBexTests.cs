@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using AvForm;
@@ -184,6 +186,38 @@ namespace RepDaemon.Tests
 
                 Assert.Equal(1, clicks);
                 form.Close();
+            }
+        }
+
+        [Fact]
+        public void TooltipIconKeepsTheWholeTextAroundIt()
+        {
+            var before = CurrentUser.Params;
+            var user = new UiTest.UserParams();
+            user.Values["ParamsFontFenetre"] = new Font(FontFamily.GenericSansSerif, 9f);
+            CurrentUser.Params = user;
+            try
+            {
+                using (var form = new Form())
+                using (var tooltip = new VTooltip())
+                {
+                    var popup = typeof(VTooltip).GetMethod("RealToolTip_Popup", BindingFlags.NonPublic | BindingFlags.Instance);
+                    var shown = typeof(VTooltip).GetField("_TextFinal", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Func<string, string> show = text =>
+                    {
+                        tooltip.SetToolTip(form, text);
+                        popup.Invoke(tooltip, new object[] { null, new PopupEventArgs(form, form, false, Size.Empty) });
+                        // The icon takes the place of a run of spaces.
+                        return Regex.Replace((string)shown.GetValue(tooltip), " +", " ");
+                    };
+
+                    Assert.Equal("Voir la fiche", show("Voir ?IMG<info>la fiche"));
+                    Assert.Equal("Enregistrer ", show("Enregistrer ?IMG<save>"));
+                }
+            }
+            finally
+            {
+                CurrentUser.Params = before;
             }
         }
 

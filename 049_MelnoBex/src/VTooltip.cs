@@ -190,8 +190,10 @@ namespace MelnoBex
                     int multiplicateur = Convert.ToInt32(Math.Truncate(16 / space.Width) + 1);
                     string txt = "";
                     // The scan stops five characters short so the five-character lookahead stays
-                    // in range. Those last five characters are appended unchanged afterwards.
-                    for (int i = 0; i < Math.Max(ToolTip.Length - 5, 0); i++)
+                    // in range. Those of the last five characters that no icon took are appended
+                    // unchanged afterwards.
+                    int i;
+                    for (i = 0; i < Math.Max(ToolTip.Length - 5, 0); i++)
                     {
                         char c = ToolTip[i];
                         if (ToolTip.Substring(i, 5) == "?IMG<")
@@ -206,7 +208,7 @@ namespace MelnoBex
                             icone.Rectangle = new Rectangle(decalagecolonne + 4, decalageligne * (int)space.Height + 2, (int)(space.Width * multiplicateur), (int)space.Height);
                             decalagecolonne += icone.Rectangle.Width;
                             txt += "".PadLeft(multiplicateur);
-                            i += indeximg - i + 1;
+                            i += indeximg - i;
                             _Listicone.Add(icone);
                         }
                         else if (c == '\n')
@@ -224,7 +226,7 @@ namespace MelnoBex
                         }
                     }
                     if (ToolTip.Length - 5 > 0)
-                        txt += ToolTip.Substring(ToolTip.Length - 5, 5);
+                        txt += ToolTip.Substring(Math.Max(i, ToolTip.Length - 5));
 
                     ToolTip = txt;
                 }
