@@ -214,10 +214,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 			SQLExecuteNoError("DROP TRIGGER imEntmvt ON entmvt;");
 			SQLExecute("CREATE TRIGGER imEntmvt BEFORE INSERT OR UPDATE ON entmvt FOR EACH ROW EXECUTE PROCEDURE imEntmvt();");
 			// When a movement header's date changes, the first and last delivery dates of every
-			// critmod on its lines are recomputed from all movements. The flag range matches the
-			// one iligmvt uses to touch dates: below 127 and not 63.
+			// critmod on its lines are recomputed from all the movements of that critmod. The flag
+			// range matches the one iligmvt uses to touch dates: below 127 and not 63.
 			SQLExecute(
-				"CREATE OR REPLACE FUNCTION impEntmvt()\nRETURNS trigger\nAS '\nBEGIN\n\tIF tg_op = upper(''UPDATE'') THEN\n\t\tIF (new.date_ent <> old.date_ent) THEN\n\t\t\tIF (new.flag_type < 127 AND new.flag_type <> 63) THEN\n      \t\t\tUPDATE critmod SET derniere_date_liv = (SELECT MAX(e.date_ent) FROM ligmvt AS l LEFT JOIN entmvt AS e  ON(l.no_entmvt = e.no_entmvt) WHERE l.no_critmod = no_critmod), premiere_date_liv = (SELECT MIN(e.date_ent) FROM ligmvt AS l LEFT JOIN entmvt AS e  ON(l.no_entmvt = e.no_entmvt) WHERE l.no_critmod = no_critmod) WHERE no_critmod IN(SELECT no_critmod FROM ligmvt WHERE no_entmvt = new.no_entmvt);\n       \t\tEND IF;\n\t\tEND IF;\n\tEND IF;\n\tRETURN new;\nEND\n' LANGUAGE plpgsql;");
+				"CREATE OR REPLACE FUNCTION impEntmvt()\nRETURNS trigger\nAS '\nBEGIN\n\tIF tg_op = upper(''UPDATE'') THEN\n\t\tIF (new.date_ent <> old.date_ent) THEN\n\t\t\tIF (new.flag_type < 127 AND new.flag_type <> 63) THEN\n      \t\t\tUPDATE critmod SET derniere_date_liv = (SELECT MAX(e.date_ent) FROM ligmvt AS l LEFT JOIN entmvt AS e  ON(l.no_entmvt = e.no_entmvt) WHERE l.no_critmod = critmod.no_critmod), premiere_date_liv = (SELECT MIN(e.date_ent) FROM ligmvt AS l LEFT JOIN entmvt AS e  ON(l.no_entmvt = e.no_entmvt) WHERE l.no_critmod = critmod.no_critmod) WHERE no_critmod IN(SELECT no_critmod FROM ligmvt WHERE no_entmvt = new.no_entmvt);\n       \t\tEND IF;\n\t\tEND IF;\n\tEND IF;\n\tRETURN new;\nEND\n' LANGUAGE plpgsql;");
 			SQLExecuteNoError("DROP TRIGGER impEntmvt ON entmvt;");
 			SQLExecute("CREATE TRIGGER impEntmvt AFTER UPDATE ON entmvt FOR EACH ROW EXECUTE PROCEDURE impEntmvt();");
 			Progress.Done++;
