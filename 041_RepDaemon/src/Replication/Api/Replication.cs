@@ -53,8 +53,10 @@ namespace RepDaemon.Replication.Api
         }
 
         [RestApi, RestApiDoc("Test de rappatriement de réplication")]
-        public void GetTest(ContexteReplicateur ctx, [RestApiDoc("Priorité souhaitée")] RepPriorities priority)
+        public void GetTest(WebServiceSession session, ContexteReplicateur ctx, [RestApiDoc("Priorité souhaitée")] RepPriorities priority)
         {
+            if (!session.IsService)
+                throw new HttpErrorException(HttpStatusCode.Forbidden);
             InstructionUpdate upd = new InstructionUpdate("profil", new[] { new RepGestionBase.Replication.Field("utilisateur", "admin") }, "16384");
             for (int i = 0; i < 1000; i++)
             {
