@@ -286,6 +286,16 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void MaintenanceSqlOfAProfileWithoutTheUpdateLevelWritesNothingThroughASelect()
+        {
+            var (code, body) = _Run.Call("GET", "/core/api/Maintenance.SQL?output=json&queries=" + Uri.EscapeDataString("SELECT nom INTO copie_magasin FROM magasin"), AdminCookie());
+            Assert.True(code == HttpStatusCode.OK && body.Contains("Erreur de requête"), code + " " + body);
+            using (var conn = RunningDaemon.Open(_Run.DbName))
+            using (var command = new NpgsqlCommand("SELECT to_regclass('copie_magasin') IS NULL", conn))
+                Assert.True((bool)command.ExecuteScalar());
+        }
+
+        [Fact]
         public void ReplicationListsAndDetailsTheOperationsInError()
         {
             string service = ServiceCookie();

@@ -217,6 +217,11 @@ namespace RepDaemon.WebService2.CoreAPI
                         Results.Add(result);
                         try
                         {
+                            if (!CanExecuteUpdate)
+                            {
+                                Ctx.Transaction(false);
+                                Ctx.SQLReader("SET TRANSACTION READ ONLY");
+                            }
                             Ctx.SQLReader(query, (t, r) =>
                             {
                                 for (int i = 0; i < r.DataReader.FieldCount; i++)
@@ -241,6 +246,11 @@ namespace RepDaemon.WebService2.CoreAPI
                         } catch (Exception ex)
                         {
                             result.error = ex.Message;
+                        }
+                        finally
+                        {
+                            if (!CanExecuteUpdate)
+                                Ctx.RollBack();
                         }
                     }
                 }
