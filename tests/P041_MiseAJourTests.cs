@@ -39,7 +39,12 @@ namespace RepDaemon.Tests
             public readonly string Zone = Path.Combine(Path.GetTempPath(), "maj-zone-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             public readonly RepDaemon Daemon;
 
-            public BootedBase()
+            public BootedBase() : this("")
+            {
+            }
+
+            /// <summary>A base that also holds these rows of the baseSOS.sql tables when it boots.</summary>
+            internal BootedBase(string Rows)
             {
                 int port = FreePort();
                 Execute("postgres", "CREATE DATABASE " + DbName);
@@ -48,7 +53,7 @@ namespace RepDaemon.Tests
                 // The rows an installed base holds and the steps take for granted, the
                 // administrator, and the row of the service.
                 Execute(DbName, P041_CommandsTests.Service.BootRows + "INSERT INTO profil (no_profil, utilisateur) VALUES (16384, 'admin');"
-                    + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port) VALUES (16389, '127.0.0.1', " + port + ")");
+                    + "INSERT INTO rep_replicateur (no_rep_replicateur, url, port) VALUES (16389, '127.0.0.1', " + port + ");" + Rows);
 
                 Daemon = StartDaemon(DbName, Zone, port);
                 var tt = new ProgressTraitment();
@@ -331,6 +336,22 @@ namespace RepDaemon.Tests
             _Base.Scalar("UPDATE pays SET mobile_prefix = ''; UPDATE tableversion SET version = 6.01 WHERE nomtable = 'pays'");
             Assert.True(_Base.Convert());
             Assert.Equal("06,07", _Base.Scalar("SELECT mobile_prefix FROM pays WHERE iso_3166a2 = 'mq'"));
+        }
+
+        [Fact]
+        public void PriceStepGivesFiveOfSixPriceListsAColumnAndBootsTheBase()
+        {
+            // Article_3_03 (3.03) moves the prices of the default list (16384) into pva and those
+            // of the other lists into pvb to pvf. A base made with an article priced in the
+            // default list and six others boots; the five columns get prices.
+            string rows = "INSERT INTO article (no_article, no_critmod) VALUES (900041, 16384);"
+                + "INSERT INTO tarification (no_tarification, libelle) SELECT 16384 + n, 'tarif ' || n FROM generate_series(0, 6) AS n;"
+                + "INSERT INTO prix_tarification (no_prix_tarification, no_tarification, no_article, pv) SELECT 900050 + n, 16384 + n, 900041, 10 * (n + 1) FROM generate_series(0, 6) AS n;";
+            using (var priced = new BootedBase(rows))
+            {
+                Assert.Equal(14.004m, priced.Versions()["article"]);
+                Assert.Equal("10.0000 true", priced.Scalar("SELECT pva || ' ' || (pvb > 0 AND pvc > 0 AND pvd > 0 AND pve > 0 AND pvf > 0) FROM article WHERE no_article = 900041"));
+            }
         }
     }
 }

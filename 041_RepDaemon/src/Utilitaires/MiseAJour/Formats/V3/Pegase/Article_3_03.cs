@@ -71,10 +71,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
             });
            Reader.Execute(ConversionTraitment);
 
-            // 98 is the character 'b', so the remaining lists take pvb, pvc and so on. Only f is
-            // created by the cleanup, so more than five extra lists would run past pvf.
+            // 98 is the character 'b', so the remaining lists take pvb, pvc and so on. The cleanup
+            // creates the columns up to f, so only the first five of them get a column.
             int carIndex = 98;
-            foreach (long noTarification in ListTarifications)
+            foreach (long noTarification in ListTarifications.Take(5))
             {
                 SQLExecute(string.Format("UPDATE tarification SET type = '{0}' WHERE no_tarification = {1}", (char)carIndex, noTarification));
                 UpdatePVA = new StringBuilder();
