@@ -353,5 +353,18 @@ namespace RepDaemon.Tests
                 Assert.Equal("10.0000 true", priced.Scalar("SELECT pva || ' ' || (pvb > 0 AND pvc > 0 AND pvd > 0 AND pve > 0 AND pvf > 0) FROM article WHERE no_article = 900041"));
             }
         }
+
+        [Fact]
+        public void CountryFormatStepGivesTheOverseasDepartmentsTheirLandlineAndMobileFormats()
+        {
+            // pays_8_06 (9.008) gives Martinique and the other overseas departments the formats of
+            // France, landline (formattel) and mobile (formattelmobile); pays_9_00 then makes the
+            // landline pattern (regextel2) from the first. Put back before it.
+            RepMetier.Comportement.SchemaPool = _Base.Daemon.SqlPool;
+            _Base.Scalar("UPDATE pays SET formattel = NULL, formattelmobile = NULL, regextel1 = NULL, regextel2 = NULL; UPDATE tableversion SET version = 9.0 WHERE nomtable = 'pays'");
+            Assert.True(_Base.Convert());
+            Assert.Equal("+33 C CC CC CC CC|+33 [6|7] CC CC CC CC", _Base.Scalar("SELECT formattel || '|' || formattelmobile FROM pays WHERE iso_3166a2 = 'mq'"));
+            Assert.Matches((string)_Base.Scalar("SELECT regextel2 FROM pays WHERE iso_3166a2 = 'mq'"), "0596123456");
+        }
     }
 }

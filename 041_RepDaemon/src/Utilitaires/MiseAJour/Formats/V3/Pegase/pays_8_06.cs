@@ -507,8 +507,9 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 			}
 		}
 		/// <summary>
-		/// Updates a single country found by its alpha-2 code through the business object, not
-		/// through raw SQL. A null argument means that value is left as it is.
+		/// Updates a single country found by its alpha-2 code: its landline format through the
+		/// business object, its mobile format (which the object has no setter for) through a
+		/// replicated update of that field. A null argument means that value is left as it is.
 		/// </summary>
 		protected void Prefixes(ContexteMetier ctx, string code_alpha2, string formattel = null, string formattelmobile = null)
 		{
@@ -523,9 +524,10 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 				// overwrite it with an empty string.
 				if (formattel != null)
 					pays.SetPaysFormatRel(formattel);
-				// The same null rule applies to the second pattern argument.
+				// The same null rule applies to the second pattern argument, which goes to
+				// formattelmobile.
 				if (formattelmobile != null)
-					pays.SetPaysFormatRel(formattelmobile);
+					ctx.SendToReplicateur(new InsUpdateMagic("pays", new Field("formattelmobile", formattelmobile), pays.GetNoPays()));
 				// The save goes through the business object, so its own rules and replication
 				// handling apply, unlike the raw SQL batch sent above.
 				pays.Sauvegarde(ctx, false); // NOSONAR
