@@ -355,6 +355,25 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void CountryStepChecksGermanNumbersWrittenWithTheirLeadingZero()
+        {
+            // pays_6_07 (6.0804) writes the patterns numbers are checked with, the other and fax
+            // ones (regexatel1, regexafax) among them. Put back before it, with Germany.
+            RepMetier.Comportement.SchemaPool = _Base.Daemon.SqlPool;
+            _Base.Scalar("INSERT INTO pays (no_pays, pays, iso_3166a2) VALUES (81920, 'allemagne', 'de'); UPDATE tableversion SET version = 6.08 WHERE nomtable = 'pays'");
+            try
+            {
+                Assert.True(_Base.Convert());
+                Assert.Matches((string)_Base.Scalar("SELECT regexatel1 FROM pays WHERE no_pays = 81920"), "030123456789");
+                Assert.DoesNotMatch((string)_Base.Scalar("SELECT regexafax FROM pays WHERE no_pays = 81920"), "+4930123456789 poste 12");
+            }
+            finally
+            {
+                _Base.Scalar("DELETE FROM pays WHERE no_pays = 81920");
+            }
+        }
+
+        [Fact]
         public void CountryFormatStepGivesTheOverseasDepartmentsTheirLandlineAndMobileFormats()
         {
             // pays_8_06 (9.008) gives Martinique and the other overseas departments the formats of

@@ -71,15 +71,12 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
         }, 0x50000);
         ct.SendToReplicateur(sql);
 
-        // Unlike the others, these patterns have no trailing $ and no leading 0 choice, so a
-        // number must start with +49 or 0049 and may carry extra characters after the eleven
-        // digits.
         sql = new InsUpdateMagic("pays", new[]
         {
-          new Field("regextel1", "^((\\+49|0049)[1-9][0-9]{10})"),
-          new Field("regextel2", "^((\\+49|0049)[1-9][0-9]{10})"),
-          new Field("regexatel1", "^((\\+49|0049)[1-9][0-9]{10})"),
-          new Field("regexafax", "^((\\+49|0049)[1-9][0-9]{10})")
+          new Field("regextel1", "^((0|\\+49|0049)[1-9][0-9]{10})$"),
+          new Field("regextel2", "^((0|\\+49|0049)[1-9][0-9]{10})$"),
+          new Field("regexatel1", "^((0|\\+49|0049)[1-9][0-9]{10})$"),
+          new Field("regexafax", "^((0|\\+49|0049)[1-9][0-9]{10})$")
         }, 0x14000);
         ct.SendToReplicateur(sql);
 
