@@ -3,7 +3,8 @@ using TemplateObjet;
 namespace RepDaemon.Utilitaires.MiseAJour.Formats.V3.Pegase
 {
     /// <summary>
-    /// Adds the modele and critmod columns to zonage, both as varchar(50).
+    /// Adds the zonage column to modele and to critmod, both as varchar(50); "zonage" only keys
+    /// the step's version.
     /// </summary>
     internal class Zonage_8_01 : ConversionTable
     {
