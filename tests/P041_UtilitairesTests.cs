@@ -188,6 +188,33 @@ namespace RepDaemon.Tests
         }
 
         /// <summary>
+        /// The signature of a folder dump, written once pg_dump has ended: a file that stays
+        /// locked to the end is given up and the signing fails instead of waiting for it.
+        /// </summary>
+        [Fact]
+        public void SigningADumpFolderWithAFileLockedToTheEndFailsInsteadOfWaiting()
+        {
+            var folder = Path.Combine(_Zone, "dump");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "toc.dat"), "toc");
+            var locked = File.Open(Path.Combine(folder, "3001.dat"), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            try
+            {
+                var type = typeof(SauvegardeBdd).Assembly.GetType("RepDaemon.Utilitaires.ControleSavThread");
+                var savCtrl = Activator.CreateInstance(type, true);
+                type.GetMethod("RunHash").Invoke(savCtrl, new object[] { folder });
+                var signing = System.Threading.Tasks.Task.Run(() => type.GetMethod("StopHashWait").Invoke(savCtrl, null));
+
+                Assert.Equal(0, System.Threading.Tasks.Task.WaitAny(new[] { signing }, TimeSpan.FromSeconds(60)));
+                Assert.True(signing.IsFaulted);
+            }
+            finally
+            {
+                locked.Dispose();
+            }
+        }
+
+        /// <summary>
         /// The service's update search (command SEARCHFORUPDATE, cron SearchUpdate) against the
         /// release server's stand-in: the newest release of the branch, its notes, and its package
         /// downloaded into the zone's updates folder, where the installer takes it.

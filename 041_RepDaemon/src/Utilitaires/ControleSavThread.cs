@@ -24,6 +24,12 @@ namespace RepDaemon.Utilitaires
         private bool arret = false;
 
         /// <summary>
+        /// Set once a wait for the hashes has begun: from then on a file that stays unreadable is
+        /// given up after its retries.
+        /// </summary>
+        private bool attente = false;
+
+        /// <summary>
         /// Starts one worker per processor. The workers keep picking up new files until
         /// StopHashWait sets arret.
         /// </summary>
@@ -49,18 +55,19 @@ namespace RepDaemon.Utilitaires
                 nbFile = Directory.GetFiles(this.dossier).Length;
             }
 
+            attente = true;
             while (true)
             {
                 lock (this)
                 {
                     // Done only once every file present at the start has an entry and every entry
-                    // has a non-empty hash. Files added later are still picked up before arret is
-                    // set.
+                    // has a non-empty hash or was given up (null). Files added later are still
+                    // picked up before arret is set.
                     bool done = dicFiles.Count >= nbFile;
 
                     foreach(var t in dicFiles)
                     {
-                        done &= t.Value.Length != 0;
+                        done &= t.Value == null || t.Value.Length != 0;
                     }
                     arret = done;
                 }
@@ -112,7 +119,7 @@ namespace RepDaemon.Utilitaires
                     String[] files = Directory.GetFiles(dossier);
                     string thisfile = "";
                     // Claims the file under the lock with an empty hash. An empty array means "in
-                    // progress", so no other worker hashes it too.
+                    // progress", so no other worker hashes it too; null means given up.
                     lock (this)
                     {
                         foreach (var pathFile in files)
@@ -169,16 +176,21 @@ namespace RepDaemon.Utilitaires
                             {
 
                                 Thread.Sleep(1000);
-                                // Retries are only counted down once stopping has been requested.
-                                // Before that, a locked file is retried every second with no
-                                // limit.
-                                if (arret)
+                                // Retries are only counted down once a wait for the hashes has
+                                // begun. Before that, a locked file is retried every second with
+                                // no limit.
+                                if (attente)
                                 {
                                     nbtry--;
                                 }
 
+                                // A file given up has no hash: signing or checking it then fails.
                                 if (nbtry < 0)
                                 {
+                                    lock (this)
+                                    {
+                                        dicFiles[new FileInfo(thisfile).Name] = null;
+                                    }
                                     ok = true;
                                 }
                             }
@@ -247,6 +259,7 @@ namespace RepDaemon.Utilitaires
             {
                 nbFile = Directory.GetFiles(dossier).Length;
             }
+            attente = true;
             while (true)
             {
                 lock (this)
@@ -255,7 +268,7 @@ namespace RepDaemon.Utilitaires
 
                     foreach (var t in dicFiles)
                     {
-                        done &= t.Value.Length != 0;
+                        done &= t.Value == null || t.Value.Length != 0;
                     }
                     arret = done;
                 }
