@@ -237,6 +237,31 @@ namespace RepDaemon.Tests
             return new RepJob(new InsInsertMagic("essai", new Field("code", code))) { NomDeTransation = transaction }.ToXml();
         }
 
+        /// <summary>
+        /// PROFILES all lists the profiles of every store; without a parameter, those of the
+        /// service's own store (1).
+        /// </summary>
+        [Fact]
+        public void ProfilesAllListsTheProfilesOfEveryStore()
+        {
+            _Service.Scalar("INSERT INTO profil (no_profil, utilisateur, password, rights, no_magasin, flag) VALUES (3, 'caissiere', 'caisse', '', 16384, 0)");
+            try
+            {
+                using (var link = new Link(_Service))
+                {
+                    link.Q("HELLO", "3");
+                    var all = link.Q("PROFILES", "all").StringDatas;
+                    Assert.Contains(all, p => p.Contains("caissiere"));
+                    Assert.Contains(all, p => p.Contains("vendeur"));
+                    Assert.DoesNotContain(link.Q("PROFILES").StringDatas, p => p.Contains("caissiere"));
+                }
+            }
+            finally
+            {
+                _Service.Scalar("DELETE FROM profil WHERE no_profil = 3");
+            }
+        }
+
         [Fact]
         public void UserAndPassLogAProfileInAgainstTheProfilTable()
         {

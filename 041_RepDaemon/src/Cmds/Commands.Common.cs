@@ -99,9 +99,9 @@ namespace RepDaemon.Cmds
 
                 var WHERE = "";
                 CurrentMag = ((RepDaemon) slot.ParentDaemon).Config.RemoteConfiguration.NoMagasin;
-                // When args[0] is true, only profiles of this service's own store number are
+                // Unless args[0] is true, only profiles of this service's own store number are
                 // listed.
-                if ((bool) args[0])
+                if (!(bool) args[0])
                     WHERE = $" AND p.no_magasin = '{CurrentMag}'";
 
                 #region Récupération des profils visibles pour le client
@@ -243,8 +243,8 @@ namespace RepDaemon.Cmds
         public override VNWPacket ValidateQuery(VNWSlot slot, RepSessionData SessionData, VNWPacket ReceivedPacket,
             out object[] args)
         {
-            // args[0] is true only for the parameter "all" in any case. An empty parameter lists
-            // every store, and any other text is a syntax error.
+            // args[0] is true only for the parameter "all" in any case, which lists every store. An
+            // empty parameter lists the service's own store, and any other text is a syntax error.
             args = new object[] {false};
 
             if ((slot.ParentDaemon as RepDaemon).RequirementError != null)
