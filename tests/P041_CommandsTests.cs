@@ -238,6 +238,22 @@ namespace RepDaemon.Tests
         }
 
         /// <summary>
+        /// The manager link of a head office service that never had its parameters from the
+        /// manager records, as it starts, the date of that first update.
+        /// </summary>
+        [Fact]
+        public void TheManagerLinkOfAHeadOfficeRecordsAParametersUpdateAtItsFirstStart()
+        {
+            Assert.Equal("", _Service.Daemon.GetInternalValue(InternalDataTypes.ParamsLastUpdate, ""));
+            var link = new global::RepDaemon.Manager.ManagerLink(_Service.Daemon);
+
+            ((System.Threading.Tasks.Task)typeof(global::RepDaemon.Manager.ManagerLink).GetMethod("OnStarted", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(link, new object[] { _Service.Daemon.CreateTraitment(LoadResources.LString.From("test")) })).Wait();
+
+            Assert.NotEqual("", _Service.Daemon.GetInternalValue(InternalDataTypes.ParamsLastUpdate, ""));
+        }
+
+        /// <summary>
         /// PROFILES all lists the profiles of every store; without a parameter, those of the
         /// service's own store (1).
         /// </summary>

@@ -432,9 +432,7 @@ namespace RepDaemon.Manager
                 return;
 
             var source = taskInfo?.Args?.ContainsKey("changed") == true ? taskInfo.Args["changed"] : null;
-            if (source == null)
-                return;
-            var varl = TemplateObjet.SerializableJSON<ICollection<ServiceParam>>.LoadFromJSON(source);
+            var varl = source != null ? TemplateObjet.SerializableJSON<ICollection<ServiceParam>>.LoadFromJSON(source) : null;
             if (varl != null && varl.Count > 0)
             {
                 var targetParams = new Dictionary<string, norroZo.Parametre.MetierParametre>();
