@@ -171,11 +171,11 @@ namespace RepDaemon.Tests
         public void TheRestApiAnswersFromTheReplicationClass()
         {
             string api = $"http://127.0.0.1:{_Service.Port}/api/Replication/Api/Replication/";
-            // the operation needs a session; the test needs the base, which no licence opens
+            // the operation and the test both need a session
             var needsSession = Assert.Throws<WebException>(() => new WebClient().DownloadString(api + "Operation?noOperation=1"));
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)needsSession.Response).StatusCode);
-            var noBase = Assert.Throws<WebException>(() => new WebClient().DownloadString(api + "Test?priority=Normal"));
-            Assert.Equal(HttpStatusCode.ServiceUnavailable, ((HttpWebResponse)noBase.Response).StatusCode);
+            var testNeedsSession = Assert.Throws<WebException>(() => new WebClient().DownloadString(api + "Test?priority=Normal"));
+            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)testNeedsSession.Response).StatusCode);
         }
 
         [Fact]

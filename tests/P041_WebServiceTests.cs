@@ -231,12 +231,6 @@ namespace RepDaemon.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/api/Replication/Api/Replication/Operation?noOperation=1").code);
         }
 
-        [Fact]
-        public void TheReplicationTestRefusesACallWithoutASession()
-        {
-            Assert.Equal(HttpStatusCode.Unauthorized, _Run.Call("GET", "/api/Replication/Api/Replication/Test?priority=Streams").code);
-        }
-
         [Theory]
         [InlineData("ACL.WhoAmI", "service de test")]
         [InlineData("ACL.UsersList?output=json", "\"admin\"")]
