@@ -339,6 +339,19 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void SaleLineStepFollowsTheModelCriterionSetOrTakenOffALine()
+        {
+            // DetVte_1_0 (1.00005) makes the trigger that gives a sale line the subfamily of its
+            // criterion's model; a line written without a criterion gets one later, then loses it.
+            _Base.Scalar("INSERT INTO sous_famille (no_sous_famille) VALUES (900062); INSERT INTO modele (no_modele, no_sous_famille) VALUES (900061, 900062); INSERT INTO critmod (no_critmod, no_modele) VALUES (900063, 900061);"
+                + "INSERT INTO entvte (no_entvte) VALUES (900065); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (900066, 900065); INSERT INTO detvte (no_detvte, no_ligvte, qt_vte) VALUES (900064, 900066, 1);"
+                + "UPDATE detvte SET no_critmod = 900063 WHERE no_detvte = 900064");
+            Assert.Equal(900062L, _Base.Scalar("SELECT no_sous_famille FROM detvte WHERE no_detvte = 900064"));
+            _Base.Scalar("UPDATE detvte SET no_critmod = NULL WHERE no_detvte = 900064");
+            Assert.Equal(DBNull.Value, _Base.Scalar("SELECT no_sous_famille FROM detvte WHERE no_detvte = 900064"));
+        }
+
+        [Fact]
         public void PriceStepGivesFiveOfSixPriceListsAColumnAndBootsTheBase()
         {
             // Article_3_03 (3.03) moves the prices of the default list (16384) into pva and those
