@@ -355,8 +355,8 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 			SB.AppendLine("END IF;");
 			SB.AppendLine("ELSEIF tg_op = upper(''DELETE'') THEN");
 			SB.AppendLine("SELECT COUNT(c.no_invcode) INTO nbTotal FROM invcode AS c WHERE c.no_entinvbar = old.no_entinvbar;");
-			SB.AppendLine("SELECT SUM(CASE WHEN (c.maj = 2) THEN 1 ELSE 0 END) INTO nbFull FROM invcode AS c WHERE c.no_entinvbar = old.no_entinvbar;");
-			SB.AppendLine("SELECT SUM(CASE WHEN (c.maj = 1) THEN 1 ELSE 0 END) INTO nbPartiel FROM invcode AS c WHERE c.no_entinvbar = old.no_entinvbar;");
+			SB.AppendLine("SELECT COALESCE(SUM(CASE WHEN (c.maj = 2) THEN 1 ELSE 0 END), 0) INTO nbFull FROM invcode AS c WHERE c.no_entinvbar = old.no_entinvbar;");
+			SB.AppendLine("SELECT COALESCE(SUM(CASE WHEN (c.maj = 1) THEN 1 ELSE 0 END), 0) INTO nbPartiel FROM invcode AS c WHERE c.no_entinvbar = old.no_entinvbar;");
 			SB.AppendLine("\t    IF nbFull = 0 AND nbPartiel = 0 THEN");
 			SB.AppendLine("UPDATE entinvbar SET maj = 0 WHERE no_entinvbar = old.no_entinvbar;");
 			SB.AppendLine("ELSE");
