@@ -460,7 +460,7 @@ namespace RepDaemon.Utilitaires.MiseAJour.Formats{
 
 
             #region Sur entmail : ajout du champ filtre et suppression de date_old_mail
-            SQLExecuteNoError("ALTER TABLE entmail ADD COLUMN filtre TEXT NOT NULL;");
+            SQLExecuteNoError("ALTER TABLE entmail ADD COLUMN filtre TEXT NOT NULL DEFAULT '';");
             SQLExecuteNoError("ALTER TABLE entmail DROP COLUMN date_old_mail;");
             Progress.Done++;
 
