@@ -85,6 +85,8 @@ namespace RepDaemon.Tests
                        "INSERT INTO ligcde (no_ligcde, no_entcde, no_critmod, qt_cde) VALUES (831, 830, 810, 5), (833, 832, 810, 7);" +
                        "INSERT INTO entmvt (no_entmvt, datevaleur, no_collection, no_magasin, maj, flag_type, date_ent) VALUES (840, '2024-02-01', 1, 1001, 2, 0, '2024-02-01');" +
                        "INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES (841, 840, 810, 3); INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pa) VALUES (842, 841, 820, 3, 2);" +
+                       "INSERT INTO entmvt (no_entmvt, datevaleur, no_collection, no_magasin, maj, flag_type, date_ent, annulation) VALUES (843, '2024-04-10', 1, 1001, 2, 0, '2024-04-10', true);" +
+                       "INSERT INTO ligmvt (no_ligmvt, no_entmvt, no_critmod, qt_liv) VALUES (844, 843, 810, 4); INSERT INTO detmvt (no_detmvt, no_ligmvt, no_article, qt_liv, pa) VALUES (845, 844, 820, 4, 2);" +
                        "INSERT INTO entvte (no_entvte, no_magasin, datecreate) VALUES (861, 1001, '2024-04-05'); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES (860, 861); INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte, pamp, maj, date_vte) VALUES (850, 860, 820, 1, 2, 2, '2024-04-05')");
             // As the delayed step diffmaterielle_13_03 builds them.
             using (var ctx = _Db.Context())
@@ -93,7 +95,8 @@ namespace RepDaemon.Tests
             Assert.Equal(6L, _Db.Scalar("SELECT count(*) FROM pg_matviews WHERE matviewname LIKE '\\_view\\_showroom%'"));
             // The cancelled order is left out; the classification is the model's parent one.
             Assert.Equal("1:5:2", _Db.Scalar("SELECT countref || ':' || qt_cde || ':' || no_classification FROM _view_showroom_commande_N_Cde WHERE no_magasin = 1001 AND no_marque = 4"));
-            // The sale after the end of the analysis is put back into the stock.
+            // The sale after the end of the analysis is put back into the stock; the cancelled
+            // delivery after it is taken off neither the quantity nor the value.
             Assert.Equal("11:22", _Db.Scalar("SELECT stock::int || ':' || pastock::int FROM _view_showroom_Hierarchie_stock WHERE no_magasin = 1001 AND no_marque = 4"));
         }
 
