@@ -86,5 +86,32 @@ INSERT INTO code (no_code, no_article, code) VALUES (16540, 16530, '376000123456
                 }
             });
         }
+
+        /// <summary>A picker whose list of models cannot be read.</summary>
+        class UnreadableListPicker : AvSelectCritere
+        {
+            public override string SQLRecherche()
+            {
+                return "SELECT no_critmod FROM critmod_absent";
+            }
+        }
+
+        [Fact]
+        public void ThePickerComesBackWhenItsListCannotBeRead()
+        {
+            var user = new P003_BrowseTests.FormatParams();
+            user.Values["ParamsPreChargementListe"] = true;
+            P003_BrowseTests.WithParams(user, () =>
+            {
+                using (var form = new Form())
+                using (var picker = new UnreadableListPicker { AutoLoad = false })
+                {
+                    form.Controls.Add(picker);
+                    form.Show();
+                    picker.Lecture();
+                    UiTest.PumpUntil(() => picker.Enabled);
+                }
+            });
+        }
     }
 }

@@ -499,7 +499,8 @@ namespace SelectionUniversel
             if (CurrentUser.Params.LocalComportement.PreChargementListe && !Params.DesignMode && LectureAuto)
             {
                 // The control stays disabled while the list loads, which prevents browsing a list
-                // that is being replaced. It is re-enabled inside the completion handler.
+                // that is being replaced. The completion handler re-enables it, after a failed
+                // load too.
                 Enabled = false;
                 DesignProgress.Traitment t = new DesignProgress.Traitment();
                 t.TraitmentProc +=
@@ -562,9 +563,8 @@ namespace SelectionUniversel
                             // that yields no list.
                             if (EvNewListModele != null)
                                 EvNewListModele(this, EventArgs.Empty);
-
-                            Enabled = true;
                         }
+                        Enabled = true;
                     };
                 t.BeginExecute(FindForm());
             }
