@@ -190,6 +190,17 @@ namespace RepDaemon.Tests
         }
 
         [Fact]
+        public void AMenuItemAddedByItsCaptionIsAThemedItem()
+        {
+            using (var menu = new VContextMenu())
+            {
+                VMenuItem item = menu.MenuItems.Add("Ouvrir", (sender, e) => { });
+                Assert.True(item.OwnerDraw);
+                Assert.Same(item, ((Menu)menu).MenuItems[0]);
+            }
+        }
+
+        [Fact]
         public void TooltipIconKeepsTheWholeTextAroundIt()
         {
             var before = CurrentUser.Params;

@@ -563,8 +563,8 @@ namespace MelnoBex
             return _Menu as VMainMenu;
         }
         /// <summary>
-        /// Only this overload wires the owner-draw handlers and sets OwnerDraw. Items added through
-        /// the other overloads keep default drawing.
+        /// Only this overload wires the owner-draw handlers and sets OwnerDraw; the caption overloads
+        /// go through it. Items added through Add(int, VMMenuItem) keep default drawing.
         /// </summary>
         public virtual int Add(VMMenuItem menuItem)
         {
@@ -584,18 +584,24 @@ namespace MelnoBex
 
         public virtual VMMenuItem Add(string caption)
         {
-            // The result is null when the created item is not a VMMenuItem.
-            return _Menu.MenuItems.Add(caption) as VMMenuItem;
+            VMMenuItem item = new VMMenuItem(caption);
+            Add(item);
+            return item;
         }
 
         public virtual VMMenuItem Add(string caption, EventHandler onClick)
         {
-            return _Menu.MenuItems.Add(caption, onClick) as VMMenuItem;
+            VMMenuItem item = new VMMenuItem(caption, onClick);
+            Add(item);
+            return item;
         }
 
         public virtual VMMenuItem Add(string caption, VMMenuItem[] Item)
         {
-            return _Menu.MenuItems.Add(caption, Item) as VMMenuItem;
+            VMMenuItem item = new VMMenuItem(caption);
+            Add(item);
+            item.MenuItems.AddRange(Item);
+            return item;
         }
 
         /// <summary>

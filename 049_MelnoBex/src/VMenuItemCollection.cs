@@ -86,12 +86,13 @@ namespace MelnoBex
         }
 
         /// <summary>
-        /// These overloads go through the base collection, which creates plain MenuItem objects, so
-        /// the cast yields null unless a VMenuItem comes back, and the item is not owner-drawn.
+        /// These overloads make a VMenuItem and add it through Add(VMenuItem), so it is owner-drawn.
         /// </summary>
         public virtual VMenuItem Add(string caption)
         {
-            return this.menu.MenuItems.Add(caption) as VMenuItem;
+            VMenuItem item = new VMenuItem(caption);
+            Add(item);
+            return item;
         }
 
         /// <summary>
@@ -101,12 +102,17 @@ namespace MelnoBex
         /// <param name="onClick">Methode apelée</param>
         public virtual VMenuItem Add(string caption, System.EventHandler onClick)
         {
-            return this.menu.MenuItems.Add(caption, onClick) as VMenuItem;
+            VMenuItem item = new VMenuItem(caption, onClick);
+            Add(item);
+            return item;
         }
 
         public virtual VMenuItem Add(string caption, VMenuItem[] Item)
         {
-            return this.menu.MenuItems.Add(caption, Item) as VMenuItem;
+            VMenuItem item = new VMenuItem(caption);
+            Add(item);
+            item.MenuItems.AddRange(Item);
+            return item;
         }
 
         /// <summary>
