@@ -107,6 +107,11 @@ namespace RepDaemon.Tests
             var printable = new PrintableFormater();
             printable.Render(data);
             Assert.Equal("Robes,Robe \"été\",12345.68,12.50", Csv(new DefaultParamsValues(), f => f.Render(printable))[1]);
+
+            // Written to a stream, the rows are all there once the export ends.
+            var raw = new MemoryStream();
+            new CSVFormater(raw, new DefaultParamsValues()).Render(printable);
+            Assert.EndsWith("Robes,Robe \"été\",12345.68,12.50" + Environment.NewLine, System.Text.Encoding.UTF8.GetString(raw.ToArray()));
         }
 
         static string[] Csv(TemplateObjet.ParamsControl.IParamsValues user, Action<CSVFormater> render)

@@ -42,7 +42,7 @@ namespace VReport.Formaters
 
         public CSVFormater(Stream Stream, IParamsValues UserParams)
         {
-            _FileStream = new StreamWriter(Stream);
+            _FileStream = new StreamWriter(Stream) { AutoFlush = true };
             SetParameters(UserParams);
         }
 
@@ -265,8 +265,9 @@ namespace VReport.Formaters
 
             try
             {
-                // Only a file opened here is closed here; a caller-supplied stream stays open and
-                // its owner must flush it.
+                // Only a file opened here is closed here; a caller-supplied stream stays open: the
+                // writer made here on it flushes each row, and a writer the caller gave is flushed
+                // by the caller.
                 if (_FileStream == null)
                 {
                     _MustCloseStream = true;
