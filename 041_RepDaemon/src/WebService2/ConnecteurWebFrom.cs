@@ -1983,17 +1983,21 @@ namespace RepDaemon.WebService2
             if (paramsbrowse == null || filtre == "")
                 return "";
 
-            foreach (ParamsBrowse.TFitreActif fa in paramsbrowse.FiltreActif)
+            // The browse and its filters are shared by every request thread.
+            lock (paramsbrowse.FiltreActif)
             {
-                if (fa.champ == filtre)
-                    return "";
-            }
+                foreach (ParamsBrowse.TFitreActif fa in paramsbrowse.FiltreActif)
+                {
+                    if (fa.champ == filtre)
+                        return "";
+                }
 
-            ParamsBrowse.TFitreActif TAc = new ParamsBrowse.TFitreActif();
-            TAc.Recherche = filtre.Split(':')[1];
-            TAc.Type = filtre.Split(':')[0];
-            TAc.index = ++paramsbrowse.MaxCpp;
-            paramsbrowse.FiltreActif.Add(TAc);
+                ParamsBrowse.TFitreActif TAc = new ParamsBrowse.TFitreActif();
+                TAc.Recherche = filtre.Split(':')[1];
+                TAc.Type = filtre.Split(':')[0];
+                TAc.index = ++paramsbrowse.MaxCpp;
+                paramsbrowse.FiltreActif.Add(TAc);
+            }
             return "";
         }
 
@@ -2007,16 +2011,19 @@ namespace RepDaemon.WebService2
             if (paramsbrowse == null || filtre == "")
                 return "";
 
-            ParamsBrowse.TFitreActif fatodelete = null;
-            foreach (ParamsBrowse.TFitreActif fa in paramsbrowse.FiltreActif)
+            lock (paramsbrowse.FiltreActif)
             {
-                if (fa.champ == filtre)
+                ParamsBrowse.TFitreActif fatodelete = null;
+                foreach (ParamsBrowse.TFitreActif fa in paramsbrowse.FiltreActif)
                 {
-                    fatodelete = fa;
+                    if (fa.champ == filtre)
+                    {
+                        fatodelete = fa;
+                    }
                 }
-            }
 
-            paramsbrowse.FiltreActif.Remove(fatodelete);
+                paramsbrowse.FiltreActif.Remove(fatodelete);
+            }
 
             return "";
         }
